@@ -1,0 +1,6 @@
+namespace BlindsAreUp.Android
+{
+    public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+    {
+    }
+}

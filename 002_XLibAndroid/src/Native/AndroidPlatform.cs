@@ -1,0 +1,1370 @@
+namespace XLibAndroid.Native;
+
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.Database;
+using Android.Graphics;
+using Android.Media;
+using Android.Net;
+using Android.OS;
+using Android.Text;
+using Android.Util;
+using Android.Views;
+using Android.Views.InputMethods;
+using AndroidX.Core.App;
+using AndroidX.Core.Content;
+using Java.IO;
+using Java.Lang;
+using Java.Util;
+using System.Drawing;
+using XLib;
+using XLib.Drawing;
+using XLib.Extras.TextToSpeech;
+using XLib.IO;
+using XLib.Native;
+using XLib.Native.OSAndroid;
+using XLib.Services;
+using XLib.Services.Casting;
+using XLib.Services.Notifications;
+using XLibAndroid.Drawing;
+using XLibAndroid.Extras.TextToSpeech;
+using XLibAndroid.Native;
+using XLibAndroid.Native.Internal.FilePicker;
+using XLibAndroid.Net;
+using XLibAndroid.Services;
+using XLibAndroid.Services.Casting;
+using XLibAndroid.Services.Notifications;
+using FontStyle = XLib.Drawing.FontStyle;
+using Math = System.Math;
+using Uri = Android.Net.Uri;
+
+public class AndroidPlatform : NativePlatform
+{
+	private string _prefsName = "";
+
+	private Context _context;
+
+	private Activity _activity;
+
+	private AndroidFileSystem _fileSystem;
+
+	private AndroidSettings _settings;
+
+	private DisplayMetrics _displayMetrics;
+
+	private AndroidResources _androidResources;
+
+	private TextToSpeechAndroid _textToSpeechAndroid;
+
+	private bool _immersiveFullScreen;
+
+	private bool _reapplyImmersiveFullScreen;
+
+	private MediaPlayer _player;
+
+	private XDelayedTask _delayedAbandonAudioFocus;
+
+	private AudioFocusRequestClass _audioFocusRequestClass;
+
+	private AudioFocusRequest? _audioFocusRequest;
+
+	private OnAudioFocusChangeListener _onAudioFocusChangeListener;
+
+	private bool _systemSoundsLoaded;
+
+	private Dictionary<string, string> _systemSoundUris;
+
+	private List<string> _systemSoundAlarmNames;
+
+	private List<string> _systemSoundNotificationNames;
+
+	private List<string> _systemSoundRingtoneNames;
+
+	private Ringtone _playingRingtone;
+
+	private System.Timers.Timer _timerStopSystemSound;
+
+	private volatile bool _preparingToPlaySystemSound;
+
+	private readonly string[] _castSettingsIntentNames = new string[2] { "android.settings.CAST_SETTINGS", "android.settings.WIFI_DISPLAY_SETTINGS" };
+
+	private readonly string[] _wifiSettingsIntentNames = new string[4] { "com.htc.wifidisplay.CONFIGURE_MODE_NORMAL", "com.samsung.wfd.LAUNCH_WFD_PICKER_DLG", "android.settings.WIFI_SETTINGS", "android.settings.WIRELESS_SETTINGS" };
+
+	public static bool ForceAllLoggingAsInfo;
+
+	private XPermission[] _requestPermissions;
+
+	private Action<XPermission[], bool> _onRequestFinished;
+
+	static AndroidPlatform()
+	{
+		XServices.Register<ICastScreen, AndroidCastScreen>();
+		XServices.Register<NativeNotificationService, AndroidNotificationService>();
+		XServices.Register<IDeviceOrientation, AndroidDeviceOrientation>();
+	}
+
+	public static void OnDestroy()
+	{
+		XServices.ClearInstances(true);
+	}
+
+	public AndroidPlatform(Context e)
+	{
+		Log.Debug("XLibLog", "Creating AndroidPlatform() : Context='{0}'", e);
+		_context = e;
+		_activity = e as Activity;
+		_displayMetrics = _context.Resources.DisplayMetrics;
+		_androidResources = new AndroidResources(_context);
+	}
+
+	public Context Context => _context;
+
+	public static Context AppContext => (XPlatform.Native as AndroidPlatform)?.Context;
+
+	public static BaseActivity BaseActivity => AppContext as BaseActivity;
+
+	public override NativeFileSystem NativeFileSystem
+	{
+		get
+		{
+			if (_fileSystem == null)
+			{
+				_fileSystem = new AndroidFileSystem(_context);
+			}
+			return _fileSystem;
+		}
+	}
+
+	public override ISettings AppSettings(bool e, string x, string y)
+	{
+		// Preferences are keyed by "<name>Prefs". Asking for a different name commits the current
+		// store before replacing it, so unsaved changes are written first.
+		string @as = (x ?? XPlatform.AppShortName) + "Prefs";
+		if (_settings == null || @as != _prefsName)
+		{
+			if (_settings != null)
+			{
+				_settings.CommitChanges();
+			}
+			_prefsName = @as;
+			ISharedPreferences by = _context.GetSharedPreferences(_prefsName, FileCreationMode.Private);
+			_settings = new AndroidSettings(by, e);
+		}
+		return _settings;
+	}
+
+	public override XFontMetrics GetFontMetrics(XFont e)
+	{
+		float x = e.Size;
+		float y = TypedValue.ApplyDimension(ComplexUnitType.Sp, x, _displayMetrics);
+		// A zero or negative pixel size falls back to 1 so that the paint and the point conversion
+		// still get a positive value.
+		if (!XLog.Assert(y > 0f, "textSize must be larger than zero", "GetFontMetrics"))
+		{
+			y = 1f;
+		}
+		TextPaint by = new TextPaint();
+		SetTextPaintFontProperties(by, e);
+		by.TextSize = y;
+		Paint.FontMetrics @as = by.GetFontMetrics();
+		// Ascent is negated because Android reports it as negative above the baseline.
+		// SizeInPoints converts pixels to points through the vertical DPI: 32 px at 160 ydpi gives
+		// 32 / (160 / 72) = 14.4 pt.
+		return new XFontMetrics
+		{
+			NativeName = "",
+			SizeInPoints = y / ((float)_displayMetrics.Ydpi / 72f),
+			Ascent = 0f - @as.Ascent,
+			Descent = @as.Descent,
+			LineSpacing = 0f - @as.Ascent + @as.Bottom + @as.Leading
+		};
+	}
+
+	public static void SetTextPaintFontProperties(TextPaint e, XFont x)
+	{
+		Typeface y = ToNativeTypeface(x);
+		e.SetTypeface(y);
+		// Fake bold is used only when bold is requested and the chosen typeface is not bold
+		// itself, such as a generic family name with Bold set.
+		e.FakeBoldText = x.Bold && !y.IsBold;
+	}
+
+	/// <summary>
+	/// The generic family names take precedence over Bold, so a bold monospace font returns the
+	/// plain Monospace typeface and relies on fake bold.
+	/// </summary>
+	public static Typeface ToNativeTypeface(XFont e)
+	{
+		if (e.Name == XFont.GenericMonospaceName)
+		{
+			return Typeface.Monospace;
+		}
+		if (e.Name == XFont.GenericSansSerifName)
+		{
+			return Typeface.SansSerif;
+		}
+		if (e.Name == XFont.GenericSerifName)
+		{
+			return Typeface.Serif;
+		}
+		if (e.Bold)
+		{
+			return Typeface.DefaultBold;
+		}
+		return Typeface.Default;
+	}
+
+	public override System.Drawing.Size MeasureText(XFont e, string x, int y, bool @as)
+	{
+		TextPaint by = new TextPaint();
+		SetTextPaintFontProperties(by, e);
+		float @do = e.Size;
+		float fb = TypedValue.ApplyDimension(ComplexUnitType.Sp, @do, _context.Resources.DisplayMetrics);
+		by.TextSize = fb;
+		by.AntiAlias = true;
+		// When wrapping is off the layout width is a very large constant, so every explicit line
+		// break still yields its own line but no line ever wraps.
+		int fc = (@as ? y : 1610612733);
+		StaticLayout fd;
+		if (Utils.ApiAtLeast(AndroidVersion.ApiLevel23))
+		{
+			Android.Text.StaticLayout.Builder fj = Android.Text.StaticLayout.Builder.Obtain(x, 0, x.Length, by, fc);
+			fj.SetAlignment(Layout.Alignment.AlignNormal);
+			fj.SetLineSpacing(0f, 1f);
+			fj.SetIncludePad(value: true);
+			fd = fj.Build();
+		}
+		else
+		{
+			fd = new StaticLayout(x, by, fc, Layout.Alignment.AlignNormal, 1f, 0f, includepad: true);
+		}
+		int fe = fd.LineCount;
+		float ff = 0f;
+		// A single line is measured with MeasureText because the layout's line width can differ
+		// from the paint's advance; multi-line text takes the widest laid-out line.
+		if (fe == 1)
+		{
+			ff = by.MeasureText(x);
+		}
+		else
+		{
+			for (int fh = 0; fh < fe; fh++)
+			{
+				ff = Math.Max(ff, fd.GetLineWidth(fh));
+			}
+		}
+		// Width is rounded up and clamped to the requested width; height comes from the layout,
+		// including font padding.
+		int fg = Math.Min((int)Math.Ceiling(ff), y);
+		XLog.Assert(fg <= y, "MeasureText", "MeasureText");
+		return new System.Drawing.Size(fg, fd.Height);
+	}
+
+	public override XGraphicsPath NewGraphicsPath()
+	{
+		return new AndroidGraphicsPath(_context);
+	}
+
+	public override XBitmap NewBitmap()
+	{
+		return new AndroidBitmap();
+	}
+
+	public override XBitmap NewBitmap(int e, int x)
+	{
+		return new AndroidBitmap(e, x);
+	}
+
+	public override bool IsNetworkAvailable()
+	{
+		try
+		{
+			if (!XLog.Assert(Context != null, "IsNetworkAvailable", "IsNetworkAvailable"))
+			{
+				return false;
+			}
+			return Connectivity.PlatformNetworkAccess == NetworkAccess.Internet;
+		}
+		catch (System.Exception x)
+		{
+			XLog.Error(x);
+			return false;
+		}
+	}
+
+	public override bool SupportsOpenSystemDialog(SystemDialog e)
+	{
+		return OpenSystemDialogInternal(e, false);
+	}
+
+	public override bool OpenSystemDialog(SystemDialog e)
+	{
+		return OpenSystemDialogInternal(e, true);
+	}
+
+	/// <summary>
+	/// With the second argument false this only checks that an activity resolves for the intent;
+	/// with it true it starts the activity. Both paths share the same switch so the check and the
+	/// action stay in step.
+	/// </summary>
+	private bool OpenSystemDialogInternal(SystemDialog e, bool x)
+	{
+		switch (e)
+		{
+		case SystemDialog.Cast:
+			// Opening the cast settings turns off background auto-connect before the activity is
+			// launched.
+			XPlatform.Tweaks.Android.CastAutoConnectWhenInBackground = false;
+			return DoActivityIntent(_castSettingsIntentNames, x);
+		case SystemDialog.Wifi:
+			return DoActivityIntent(_wifiSettingsIntentNames, x);
+		case SystemDialog.Sound:
+			return DoActivityIntent("android.settings.SOUND_SETTINGS", x);
+		case SystemDialog.DisplayOrBrightness:
+			return DoActivityIntent("android.settings.DISPLAY_SETTINGS", x);
+		case SystemDialog.DeviceInfo:
+			return DoActivityIntent("android.settings.DEVICE_INFO_SETTINGS", x);
+		case SystemDialog.TTS:
+			return DoActivityIntent("com.android.settings.TTS_SETTINGS", x);
+		case SystemDialog.BatteryOptimizations:
+			if (!Utils.ApiAtLeast(AndroidVersion.ApiLevel23))
+			{
+				return false;
+			}
+			return DoActivityIntent("android.settings.IGNORE_BATTERY_OPTIMIZATION_SETTINGS", x);
+		default:
+			if (x)
+			{
+				return base.OpenSystemDialog(e);
+			}
+			return base.SupportsOpenSystemDialog(e);
+		}
+	}
+
+	/// <summary>
+	/// Any exception from building or starting the intent counts as unsupported and returns false.
+	/// </summary>
+	private bool DoActivityIntent(string e, bool x)
+	{
+		try
+		{
+			Android.Content.Intent y = new Android.Content.Intent(e);
+			if (x)
+			{
+				_context.StartActivity(y);
+				return true;
+			}
+			if (y.ResolveActivity(_context.PackageManager) != null)
+			{
+				return true;
+			}
+		}
+		catch
+		{
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Candidate actions are tried in order and the first one that starts or resolves wins. An
+	/// exception on one entry moves on to the next instead of failing the whole call.
+	/// </summary>
+	private bool DoActivityIntent(string[] e, bool x)
+	{
+		foreach (string e2 in e)
+		{
+			try
+			{
+				Android.Content.Intent intent = new Android.Content.Intent(e2);
+				if (x)
+				{
+					_context.StartActivity(intent);
+					return true;
+				}
+				if (intent.ResolveActivity(_context.PackageManager) != null)
+				{
+					return true;
+				}
+			}
+			catch
+			{
+			}
+		}
+		return false;
+	}
+
+	public override bool SupportsVibrate
+	{
+		get
+		{
+			// Below API 11 there is no HasVibrator query, so vibration is assumed to be available.
+			if (Utils.ApiLessThan(AndroidVersion.ApiLevel11))
+			{
+				return true;
+			}
+			try
+			{
+				Vibrator vibrator = GetVibrator();
+				if (vibrator != null && vibrator.HasVibrator)
+				{
+					return true;
+				}
+			}
+			catch (System.Exception e)
+			{
+				XLog.Error(e);
+			}
+			return false;
+		}
+	}
+
+	public override void Vibrate(long[] e)
+	{
+		if (!XLog.Assert(e != null && e.Length != 0, "Vibrate", "Vibrate"))
+		{
+			return;
+		}
+		try
+		{
+			Vibrator vibrator = GetVibrator();
+			if (vibrator != null)
+			{
+				if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+				{
+					// On API 33 and later the waveform is sent with explicit vibration attributes.
+					// The -1 repeat index means the pattern plays once.
+					VibrationAttributes val = VibrationAttributes.CreateForUsage(17);
+					vibrator.Vibrate(VibrationEffect.CreateWaveform(e, -1), val);
+				}
+				else if (Utils.ApiAtLeast(AndroidVersion.ApiLevel26))
+				{
+					vibrator.Vibrate(VibrationEffect.CreateWaveform(e, -1));
+				}
+				else
+				{
+					vibrator.Vibrate(e, -1);
+				}
+			}
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+		}
+	}
+
+	private Vibrator GetVibrator()
+	{
+		Vibrator result = null;
+		try
+		{
+			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel31))
+			{
+				result = ((VibratorManager)Context.GetSystemService("vibrator_manager")).DefaultVibrator;
+			}
+			else
+			{
+				result = (Vibrator)Context.GetSystemService("vibrator");
+			}
+		}
+		catch (System.Exception x)
+		{
+			XLog.Error(x);
+		}
+		return result;
+	}
+
+	public override bool SupportsKeepScreenOn => true;
+
+	public override bool KeepScreenOn
+	{
+		set
+		{
+			if (XLog.AssertNotNull(_activity, "_activity", "KeepScreenOn"))
+			{
+				if (value)
+				{
+					Android.Views.Window window = _activity.Window;
+					WindowManagerFlags flags = WindowManagerFlags.KeepScreenOn;
+					window.AddFlags(flags);
+				}
+				else
+				{
+					Android.Views.Window window2 = _activity.Window;
+					WindowManagerFlags flags = WindowManagerFlags.KeepScreenOn;
+					window2.ClearFlags(flags);
+				}
+			}
+		}
+	}
+
+	public override bool SupportsImmersiveFullScreen => true;
+
+	public override bool ImmersiveFullScreen
+	{
+		set
+		{
+			if (!XLog.AssertNotNull(_activity, "_activity", "ImmersiveFullScreen"))
+			{
+				return;
+			}
+			// A reapply request skips the unchanged-value shortcut once, so the same state is
+			// pushed to the window again.
+			if (_reapplyImmersiveFullScreen)
+			{
+				_reapplyImmersiveFullScreen = false;
+			}
+			else if (_immersiveFullScreen == value)
+			{
+				return;
+			}
+			_immersiveFullScreen = value;
+			Android.Views.Window window = _activity.Window;
+			View decorView = window?.DecorView;
+			if (window == null || decorView == null)
+			{
+				return;
+			}
+			if (_immersiveFullScreen)
+			{
+				if (Utils.ApiAtLeast(AndroidVersion.ApiLevel30))
+				{
+					window.SetDecorFitsSystemWindows(decorFitsSystemWindows: false);
+					if (window.InsetsController != null)
+					{
+						// The value 2 selects transient bars, which appear on a swipe and hide
+						// again.
+						window.InsetsController.SystemBarsBehavior = 2;
+						window.InsetsController.Hide(WindowInsets.Type.StatusBars() | WindowInsets.Type.NavigationBars());
+					}
+					return;
+				}
+				SystemUiFlags val = SystemUiFlags.LayoutStable | SystemUiFlags.LayoutHideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky;
+				decorView.SystemUiVisibility = (StatusBarVisibility)val;
+			}
+			else if (Utils.ApiAtLeast(AndroidVersion.ApiLevel30))
+			{
+				window.SetDecorFitsSystemWindows(decorFitsSystemWindows: true);
+				if (window.InsetsController != null)
+				{
+					window.InsetsController.Show(WindowInsets.Type.StatusBars() | WindowInsets.Type.NavigationBars());
+				}
+			}
+			else
+			{
+				decorView.SystemUiVisibility = StatusBarVisibility.Visible;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Sets the reapply flag first so that the setter does not return early when the stored value
+	/// equals the new one.
+	/// </summary>
+	internal void RestoreImmersiveFullScreen()
+	{
+		_reapplyImmersiveFullScreen = true;
+		ImmersiveFullScreen = _immersiveFullScreen;
+	}
+
+	public override bool SupportsViewAppMarketPage
+	{
+		get
+		{
+			try
+			{
+				if (GetAppRatingIntent() != null)
+				{
+					return true;
+				}
+				return false;
+			}
+			catch (ActivityNotFoundException x)
+			{
+				XLog.Error(x);
+				return false;
+			}
+		}
+	}
+
+	public override void ViewAppMarketPage()
+	{
+		try
+		{
+			Android.Content.Intent appRatingIntent = GetAppRatingIntent();
+			if (appRatingIntent != null)
+			{
+				Context.StartActivity(appRatingIntent);
+				return;
+			}
+		}
+		catch (ActivityNotFoundException x)
+		{
+			XLog.Error(x);
+		}
+		// This runs when no store app handled the market intent or starting it threw; it falls
+		// back to the web store page for this package.
+		try
+		{
+			Android.Content.Intent intent = RateIntentForUrl("http://play.google.com/store/apps/details");
+			Context.StartActivity(intent);
+		}
+		catch (System.Exception x2)
+		{
+			XLog.Error(x2);
+		}
+	}
+
+	private Android.Content.Intent RateIntentForUrl(string e)
+	{
+		Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse(string.Format("{0}?id={1}", e, Context.PackageName)));
+		// NoHistory and MultipleTask keep the store page out of this app's back stack; the third
+		// flag depends on the API level.
+		ActivityFlags val = ActivityFlags.NoHistory | ActivityFlags.MultipleTask;
+		if (Utils.ApiAtLeast(AndroidVersion.ApiLevel21))
+		{
+			val |= ActivityFlags.NewDocument;
+		}
+		else
+		{
+			val |= ActivityFlags.ClearWhenTaskReset;
+		}
+		intent.AddFlags(val);
+		return intent;
+	}
+
+	/// <summary>
+	/// Only a market intent that the Play Store package resolves is returned, pinned to that
+	/// component. With the argument false the unpinned intent is returned even when no store
+	/// matches.
+	/// </summary>
+	private Android.Content.Intent GetAppRatingIntent(bool e = true)
+	{
+		Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse("market://details?id=" + Context.PackageName));
+		bool flag = false;
+		IList<ResolveInfo> list;
+		if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+		{
+			// The value 65536 is passed as the resolve flag here, where the older branch uses
+			// MatchDefaultOnly.
+			PackageManager.ResolveInfoFlags val = PackageManager.ResolveInfoFlags.Of(65536L);
+			list = Context.PackageManager.QueryIntentActivities(intent, val);
+		}
+		else
+		{
+			list = Context.PackageManager.QueryIntentActivities(intent, PackageInfoFlags.MatchDefaultOnly);
+		}
+		foreach (ResolveInfo item in list)
+		{
+			if (item.ActivityInfo.ApplicationInfo.PackageName.Equals("com.android.vending"))
+			{
+				ActivityInfo activityInfo = item.ActivityInfo;
+				ComponentName val2 = new ComponentName(activityInfo.ApplicationInfo.PackageName, activityInfo.Name);
+				intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ResetTaskIfNeeded);
+				intent.SetComponent(val2);
+				flag = true;
+				break;
+			}
+		}
+		if (!(!flag && e))
+		{
+			return intent;
+		}
+		return null;
+	}
+
+	public override bool SupportsOpenWithDefaultApp(string e)
+	{
+		try
+		{
+			return new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse(e)).ResolveActivity(Context.PackageManager) != null;
+		}
+		catch (System.Exception x)
+		{
+			XLog.Error(x);
+			return false;
+		}
+	}
+
+	public override void OpenWithDefaultApp(string e)
+	{
+		Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse(e));
+		Context.StartActivity(intent);
+	}
+
+	public override System.IO.Stream OpenAssetStream(string e)
+	{
+		AssetFileDescriptor assetFileDescriptor = _androidResources.GetAssetFileDescriptor(e);
+		if (assetFileDescriptor != null)
+		{
+			return assetFileDescriptor.CreateInputStream();
+		}
+		return null;
+	}
+
+	public override void PlayAudio(string e)
+	{
+		try
+		{
+			// Any previous player is released before focus is requested, so only one MediaPlayer
+			// exists at a time.
+			StopAudio();
+			AudioFocusStart();
+			AssetFileDescriptor assetFileDescriptor = _androidResources.GetAssetFileDescriptor(e);
+			_player = new MediaPlayer();
+			_player.SetDataSource(assetFileDescriptor.FileDescriptor, assetFileDescriptor.StartOffset, assetFileDescriptor.Length);
+			// Start happens in the prepared callback because PrepareAsync returns before the
+			// player is ready.
+			MediaPlayerOnPreparedListener @object = new MediaPlayerOnPreparedListener(delegate(MediaPlayer y)
+			{
+				try
+				{
+					y.Start();
+				}
+				catch (System.Exception x)
+				{
+					XLog.Error(x);
+				}
+			});
+			_player.SetOnPreparedListener(@object);
+			_player.PrepareAsync();
+		}
+		catch (System.Exception x)
+		{
+			XLog.Error(x);
+		}
+	}
+
+	public override void StopAudio()
+	{
+		try
+		{
+			if (_player != null)
+			{
+				if (_player.IsPlaying)
+				{
+					_player.Stop();
+				}
+				_player.Reset();
+				_player.Release();
+				_player.Dispose();
+				// Focus is released with a delay rather than at once, so a sound that starts right
+				// after this one keeps focus.
+				AudioFocusEndDelayed();
+			}
+		}
+		catch (System.Exception e)
+		{
+			XLog.Error(e);
+		}
+		// Cleared outside the try so that a failing stop or release still drops the reference.
+		_player = null;
+	}
+
+	public bool HasAudioFocus()
+	{
+		return _audioFocusRequestClass != null || _audioFocusRequest.HasValue;
+	}
+
+	public void AudioFocusStart()
+	{
+		if (!XPlatform.Tweaks.Android.UseAudioFocus)
+		{
+			return;
+		}
+		_delayedAbandonAudioFocus?.Cancel();
+		// Focus is requested again unless both fields are set; each API path sets only one of
+		// them.
+		if (_audioFocusRequestClass != null && _audioFocusRequest.HasValue)
+		{
+			return;
+		}
+		try
+		{
+			AudioManager audioManager = (AudioManager)Context.GetSystemService("audio");
+			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel26))
+			{
+				AudioAttributes val = new AudioAttributes.Builder().SetUsage(AudioUsageKind.Media).SetContentType(AudioContentType.Speech)
+					.Build();
+				_audioFocusRequestClass = new AudioFocusRequestClass.Builder(AudioFocus.GainTransientMayDuck).SetAudioAttributes(val).Build();
+				audioManager.RequestAudioFocus(_audioFocusRequestClass);
+			}
+			else
+			{
+				if (_onAudioFocusChangeListener == null)
+				{
+					_onAudioFocusChangeListener = new OnAudioFocusChangeListener();
+				}
+				_audioFocusRequest = audioManager.RequestAudioFocus(_onAudioFocusChangeListener, Android.Media.Stream.Music, AudioFocus.GainTransientMayDuck);
+			}
+		}
+		catch (System.Exception e)
+		{
+			XLog.Error(e);
+		}
+	}
+
+	public void AudioFocusEndDelayed()
+	{
+		if (!XPlatform.Tweaks.Android.UseAudioFocus)
+		{
+			return;
+		}
+		if (!HasAudioFocus())
+		{
+			_delayedAbandonAudioFocus?.Cancel();
+			return;
+		}
+		if (_delayedAbandonAudioFocus == null)
+		{
+			Action finishAction = AudioFocusEndNow;
+			// The delay is 1000 ms. When it fires, focus is held while audio or speech is still
+			// playing and the delay restarts.
+			_delayedAbandonAudioFocus = new XDelayedTask(finishAction, 1000, true);
+		}
+		_delayedAbandonAudioFocus.Start();
+	}
+
+	private void AudioFocusEndNow()
+	{
+		if (!XPlatform.Tweaks.Android.UseAudioFocus)
+		{
+			return;
+		}
+		if (!HasAudioFocus())
+		{
+			return;
+		}
+		if (IsPlayingAudio() || TextToSpeechAndroid.PlayingSpeech)
+		{
+			AudioFocusEndDelayed();
+			return;
+		}
+		try
+		{
+			AudioManager audioManager = (AudioManager)Context.GetSystemService("audio");
+			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel26))
+			{
+				audioManager.AbandonAudioFocusRequest(_audioFocusRequestClass);
+			}
+			else
+			{
+				if (!XLog.AssertNotNull(_onAudioFocusChangeListener, "_onAudioFocusChangeListener", "AudioFocusEndNow"))
+				{
+					_onAudioFocusChangeListener = new OnAudioFocusChangeListener();
+				}
+				_audioFocusRequest = audioManager.AbandonAudioFocus(_onAudioFocusChangeListener);
+			}
+		}
+		catch (System.Exception e)
+		{
+			XLog.Error(e);
+		}
+		finally
+		{
+			// Both fields are cleared even when abandoning focus throws, so HasAudioFocus reports
+			// false afterwards.
+			_audioFocusRequestClass = null;
+			_audioFocusRequest = null;
+		}
+	}
+
+	public override List<string> GetSystemSoundNames(XSystemSoundType e = XSystemSoundType.All, bool x = false)
+	{
+		try
+		{
+			// Double-checked under a lock so that concurrent callers load the sound lists only
+			// once; passing true forces a reload.
+			if (!_systemSoundsLoaded || x)
+			{
+				lock (this)
+				{
+					if (!_systemSoundsLoaded || x)
+					{
+						_systemSoundUris = new Dictionary<string, string>();
+						_systemSoundRingtoneNames = InitSounds(RingtoneType.Ringtone);
+						_systemSoundAlarmNames = InitSounds(RingtoneType.Alarm);
+						_systemSoundNotificationNames = InitSounds(RingtoneType.Notification);
+						_systemSoundsLoaded = true;
+					}
+				}
+			}
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+		}
+		List<string> list = new List<string>();
+		if ((e & XSystemSoundType.Alarm) == XSystemSoundType.Alarm && _systemSoundAlarmNames != null)
+		{
+			list.AddRange(_systemSoundAlarmNames);
+		}
+		if ((e & XSystemSoundType.Notification) == XSystemSoundType.Notification && _systemSoundNotificationNames != null)
+		{
+			list.AddRange(_systemSoundNotificationNames);
+		}
+		if ((e & XSystemSoundType.Ringtone) == XSystemSoundType.Ringtone && _systemSoundRingtoneNames != null)
+		{
+			list.AddRange(_systemSoundRingtoneNames);
+		}
+		// Removes duplicates across types and sorts the names alphabetically.
+		list = new List<string>(list.Distinct());
+		list.Sort();
+		return list;
+	}
+
+	private List<string> InitSounds(RingtoneType e)
+	{
+		List<string> list = new List<string>();
+		try
+		{
+			RingtoneManager obj = new RingtoneManager(Context);
+			obj.SetType(e);
+			ICursor cursor = obj.Cursor;
+			while (cursor.MoveToNext())
+			{
+				string text = cursor.GetString(0);
+				string text2 = cursor.GetString(1);
+				// Cursor columns 0, 1 and 2 are read as the id, the title and the base URI; the
+				// sound URI is "<base>/<id>".
+				string text3 = cursor.GetString(2) + "/" + text;
+				// A title already mapped by an earlier type is skipped. Ringtones load first, so a
+				// title shared with an alarm keeps the ringtone URI and appears only in the
+				// ringtone list.
+				if (!_systemSoundUris.ContainsKey(text2))
+				{
+					_systemSoundUris[text2] = text3;
+					list.Add(text2);
+				}
+			}
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+		}
+		return list;
+	}
+
+	public override bool PlaySystemSound(string e, int x)
+	{
+		string name = e;
+		int maxPlayTimeMillis = x;
+		// Set before the thread hop so that IsPlayingAudio reports true while the call is queued,
+		// keeping the delayed focus release from firing too early.
+		_preparingToPlaySystemSound = true;
+		if (!XObject.OnUIThread)
+		{
+			Action action = delegate
+			{
+				PlaySystemSound(name, maxPlayTimeMillis);
+			};
+			XObject.PostToUIThread(action);
+			// Off the UI thread this returns true at once, before the sound is looked up; an
+			// unknown name only shows in the log.
+			return true;
+		}
+		StopSystemSound();
+		try
+		{
+			if (_timerStopSystemSound == null)
+			{
+				_timerStopSystemSound = new System.Timers.Timer();
+				_timerStopSystemSound.Elapsed += delegate
+				{
+					StopSystemSound();
+				};
+			}
+			if (_systemSoundUris == null)
+			{
+				GetSystemSoundNames();
+			}
+			if (!_systemSoundUris.ContainsKey(name))
+			{
+				XLog.Error("Unknown sound name: '" + name + "'");
+				return false;
+			}
+			AudioFocusStart();
+			_playingRingtone = RingtoneManager.GetRingtone(Context, Uri.Parse(_systemSoundUris[name]));
+			_playingRingtone.Play();
+			// Zero or a negative time lets the sound play until it ends or is stopped.
+			if (maxPlayTimeMillis > 0)
+			{
+				_timerStopSystemSound.Interval = maxPlayTimeMillis;
+				_timerStopSystemSound.Start();
+			}
+			return true;
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+			return false;
+		}
+		finally
+		{
+			_preparingToPlaySystemSound = false;
+		}
+	}
+
+	public override void StopSystemSound()
+	{
+		// Ringtone and timer state are changed only on the UI thread; the timer's Elapsed callback
+		// arrives off it and is posted back.
+		if (!XObject.OnUIThread)
+		{
+			Action action = delegate
+			{
+				StopSystemSound();
+			};
+			XObject.PostToUIThread(action);
+			return;
+		}
+		try
+		{
+			_timerStopSystemSound?.Stop();
+		}
+		catch (System.Exception e)
+		{
+			XLog.Error(e);
+		}
+		try
+		{
+			if (_playingRingtone != null)
+			{
+				AudioFocusEndDelayed();
+			}
+			_playingRingtone?.Stop();
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+		}
+		_playingRingtone = null;
+	}
+
+	public override bool IsPlayingAudio()
+	{
+		try
+		{
+			bool? obj = _player?.IsPlaying;
+			if (obj.HasValue && obj == true)
+			{
+				return true;
+			}
+			if (_preparingToPlaySystemSound)
+			{
+				return true;
+			}
+			bool? obj2 = _playingRingtone?.IsPlaying;
+			if (obj2.HasValue && obj2 == true)
+			{
+				return true;
+			}
+		}
+		catch (System.Exception e)
+		{
+			XLog.Error(e);
+		}
+		return false;
+	}
+
+	public override void LogMessage(XLogLevel e, string x)
+	{
+		if (ForceAllLoggingAsInfo)
+		{
+			Log.Info("XLibLog", x);
+			return;
+		}
+		switch (e)
+		{
+		case XLogLevel.Debug:
+			Log.Debug("XLibLog", x);
+			break;
+		case XLogLevel.Info:
+			Log.Info("XLibLog", x);
+			break;
+		case XLogLevel.Warning:
+			Log.Warn("XLibLog", x);
+			break;
+		case XLogLevel.Error:
+		case XLogLevel.AssertionFailure:
+			Log.Error("XLibLog", x);
+			break;
+		default:
+			XLog.Error($"Unsupported Log Level: {e}");
+			break;
+		}
+	}
+
+	public override string PlatformOS
+	{
+		get
+		{
+			if (!IsEmulator)
+			{
+				if (!IsChromebook)
+				{
+					return "Android";
+				}
+				return "Android (Chromebook)";
+			}
+			return "Android (Emulator)";
+		}
+	}
+
+	public static bool IsEmulator
+	{
+		get
+		{
+			// The hardware names "goldfish" and "ranchu" are treated as the emulator.
+			if (!(Build.Hardware == "goldfish"))
+			{
+				return Build.Hardware == "ranchu";
+			}
+			return true;
+		}
+	}
+
+	public static bool IsChromebook => Utils.IsChromebook();
+
+	public override string OSVersion
+	{
+		get
+		{
+			VersionCodes sdkInt = Build.VERSION.SdkInt;
+			return $"API {(int)sdkInt}";
+		}
+	}
+
+	public override string DeviceModel => Build.Manufacturer + " - " + Build.Model;
+
+	public override void HideSoftKeyboard()
+	{
+		try
+		{
+			InputMethodManager obj = (InputMethodManager)_context.GetSystemService("input_method");
+			if (!XLog.Assert(_context is Activity, "HideSoftKeyboard", "HideSoftKeyboard"))
+			{
+				return;
+			}
+			View val = ((Android.App.Activity)_context).Window.CurrentFocus;
+			if (val == null)
+			{
+				// With no focused view, a new unattached view is used for its window token.
+				val = new View(_context);
+			}
+			obj.HideSoftInputFromWindow(val.WindowToken, HideSoftInputFlags.None);
+		}
+		catch (System.Exception e)
+		{
+			XLog.Error(e);
+		}
+	}
+
+	public override bool HasPermission(XPermission e)
+	{
+		try
+		{
+			return ContextCompat.CheckSelfPermission(Context, PermissionString(e)) == Permission.Granted;
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+			// When the check throws, the permission is reported as granted.
+			return true;
+		}
+	}
+
+	public override void RequestPermissions(XPermission[] e, Action<XPermission[], bool> x = null)
+	{
+		if (XLog.AssertNotNull(_activity, "_activity", "RequestPermissions"))
+		{
+			_requestPermissions = e;
+			_onRequestFinished = x;
+			// Only one request is tracked at a time; a second call replaces the stored permissions
+			// and callback. The request code is always 0.
+			ActivityCompat.RequestPermissions(_activity, PermissionStrings(e), 0);
+		}
+	}
+
+	public void OnRequestPermissionsResult(int e, string[] x, Permission[] y)
+	{
+		try
+		{
+			// Success reflects only the first permission's result; an empty result, such as a
+			// cancelled dialog, counts as denied.
+			bool obj = y.Length != 0 && y[0] == Permission.Granted;
+			_onRequestFinished?.Invoke(_requestPermissions, obj);
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+		}
+		_requestPermissions = null;
+		_onRequestFinished = null;
+	}
+
+	public static string[] PermissionStrings(XPermission[] e)
+	{
+		List<string> list = new List<string>();
+		foreach (XPermission e2 in e)
+		{
+			list.Add(PermissionString(e2));
+		}
+		return list.ToArray();
+	}
+
+	public static string PermissionString(XPermission e)
+	{
+		switch (e)
+		{
+		case XPermission.ExternalStorage:
+			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+			{
+				XLog.InternalError("*** ReadExternalStorage permission is obsolete since API 33 ***");
+			}
+			return "android.permission.READ_EXTERNAL_STORAGE";
+		case XPermission.ReadMediaAudio:
+			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+			{
+				return "android.permission.READ_MEDIA_AUDIO";
+			}
+			return "android.permission.READ_EXTERNAL_STORAGE";
+		case XPermission.ReadMediaImages:
+			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+			{
+				return "android.permission.READ_MEDIA_IMAGES";
+			}
+			return "android.permission.READ_EXTERNAL_STORAGE";
+		case XPermission.ReadMediaVideos:
+			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+			{
+				return "android.permission.READ_MEDIA_VIDEO";
+			}
+			return "android.permission.READ_EXTERNAL_STORAGE";
+		case XPermission.PostNotifications:
+			return "android.permission.POST_NOTIFICATIONS";
+		default:
+			XLog.InternalError($"Unsupported permission: {e}");
+			// An unsupported permission maps to an empty string after an internal error is logged.
+			return "";
+		}
+	}
+
+	public override bool SupportsClipboard => true;
+
+	public override Task SetClipboardTextAsync(string e)
+	{
+		try
+		{
+			Android.Content.ClipboardManager obj = Context.GetSystemService("clipboard") as Android.Content.ClipboardManager;
+			if (obj == null)
+			{
+				XLog.Error("No Clipboard Service!");
+			}
+			else
+			{
+				obj.PrimaryClip = Android.Content.ClipData.NewPlainText("Text", e);
+			}
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+		}
+		return Task.CompletedTask;
+	}
+
+	public override Task SetClipboardHtmlAsync(string e, string x)
+	{
+		try
+		{
+			Android.Content.ClipboardManager clipboardManager = Context.GetSystemService("clipboard") as Android.Content.ClipboardManager;
+			if (clipboardManager == null)
+			{
+				XLog.Error("No Clipboard Service!");
+			}
+			else
+			{
+				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+				stringBuilder.AppendFormat("\r\n<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.0 Transitional//EN\">\r\n<html>\r\n<head>\r\n<meta http-equiv=Content-Type content=\"text/html; charset={0}\">\r\n</head>\r\n<body>\r\n<!--StartFragment-->\r\n", System.Text.Encoding.UTF8.WebName);
+				stringBuilder.AppendLine(e);
+				stringBuilder.Append("\r\n<!--EndFragment-->\r\n</body>\r\n</html>\r\n");
+				string text = stringBuilder.ToString();
+				clipboardManager.PrimaryClip = Android.Content.ClipData.NewHtmlText("HTML Text", x, text);
+			}
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+		}
+		return Task.CompletedTask;
+	}
+
+	public override Task SetClipboardImageAsync(XBitmap e)
+	{
+		XBitmap image = e;
+		try
+		{
+			Android.Content.ClipboardManager clipboardManager = Context.GetSystemService("clipboard") as Android.Content.ClipboardManager;
+			if (clipboardManager == null)
+			{
+				XLog.Error("No Clipboard Service!");
+			}
+			else
+			{
+				// Saving the PNG runs on a worker thread and the returned task completes when the
+				// clip is set. Earlier image files are deleted first so the save does not collide
+				// with an existing file.
+				return Task.Run(delegate
+				{
+					string path = System.IO.Path.Combine(XPlatform.FileSystem.PrivateAppStoragePath, "clipboard_image.png");
+					if (System.IO.File.Exists(path))
+					{
+						System.IO.File.Delete(path);
+					}
+					string text = System.IO.Path.Combine(XPlatform.FileSystem.PrivateAppStoragePath, "clipboard");
+					if (!System.IO.Directory.Exists(text))
+					{
+						System.IO.Directory.CreateDirectory(text);
+					}
+					string text2 = System.IO.Path.Combine(text, "clipboard_image.png");
+					if (System.IO.File.Exists(text2))
+					{
+						System.IO.File.Delete(text2);
+					}
+					image.Save(text2, XImageFormat.PNG);
+					// The authority is "<package>.provider", so the manifest must declare a
+					// FileProvider that covers the clipboard folder.
+					Uri uriForFile = FileProvider.GetUriForFile(Context, Context.ApplicationContext.PackageName + ".provider", new Java.IO.File(text2));
+					clipboardManager.PrimaryClip = Android.Content.ClipData.NewUri(Context.ContentResolver, "Image", uriForFile);
+				});
+			}
+		}
+		catch (System.Exception e2)
+		{
+			XLog.Error(e2);
+		}
+		return Task.CompletedTask;
+	}
+
+	public override XTextToSpeech GetTextToSpeech()
+	{
+		if (_textToSpeechAndroid == null)
+		{
+			_textToSpeechAndroid = new TextToSpeechAndroid();
+		}
+		return _textToSpeechAndroid;
+	}
+
+	public override async Task<XFileData> PickFile(string[] e = null, string x = null)
+	{
+		string.IsNullOrEmpty(x);
+		return await FilePickerImplementation.GetInstance(_context).PickFile(e);
+	}
+
+	public override async Task<XFileData> PickFileForSaving(string e, string x, string y = null)
+	{
+		string.IsNullOrEmpty(y);
+		return await FilePickerImplementation.GetInstance(_context).PickFileForSaving(e, x);
+	}
+}

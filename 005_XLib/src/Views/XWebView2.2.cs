@@ -1,0 +1,5 @@
+using XLib.Native.Views;
+
+namespace XLib.Views
+{
+}

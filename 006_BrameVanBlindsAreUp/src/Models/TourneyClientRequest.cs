@@ -1,0 +1,23 @@
+namespace BrameVan.BlindsAreUp.Models;
+
+public class TourneyClientRequest
+{
+    public TourneyClientRequestType RequestType;
+
+    public TourneyServerConnectionType ConnectionType;
+
+    public string? ClientPublicKey;
+
+    /// <summary>
+    /// The connection type and client key are left unset and must be filled in before sending.
+    /// </summary>
+    public TourneyClientRequest(TourneyClientRequestType rt)
+    {
+        this.RequestType = rt;
+    }
+
+    public string? ToXml()
+    {
+        return TourneyServerConfig.ToXml(this);
+    }
+}

@@ -1,0 +1,4 @@
+using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
+
+
+namespace BrameVan.BlindsAreUp.Models;

@@ -1,0 +1,26 @@
+using XLib;
+using XLib.Drawing;
+using XLib.Types;
+using XLib.Views.Layouts;
+using BrameVan.BlindsAreUp.Features.Seating.Views;
+using BrameVan.BlindsAreUp.Features.Tourney.Constants;
+using BrameVan.BlindsAreUp.Features.Tourney.Views;
+using BrameVan.BlindsAreUp.Models;
+using BrameVan.BlindsAreUp.ViewModels;
+using BrameVan.BlindsAreUp.Views.Pages.PlayerTracking;
+using XPControls.Drawing.Resources;
+using XPoker;
+using XPoker.Types;
+
+namespace BrameVan.BlindsAreUp.Views.Pages.PlayerTracking;
+
+/// <summary>
+/// Uses all of TourneyStatusPage's behaviour unchanged, under its own type.
+/// </summary>
+public class TourneyStatusNumbersPage : TourneyStatusPage
+{
+    public TourneyStatusNumbersPage (XPageViewType pageViewType, XPagesViewModel controlsViewModel) : 
+        base (pageViewType, controlsViewModel)
+    { 
+    }
+}

@@ -1,0 +1,9 @@
+namespace XPokerRef.Models;
+
+/// <summary>
+/// Event arguments that carry one XNavEntry, set when the args are created.
+/// </summary>
+public class XNavEntryEventArgs(XNavEntry e) : EventArgs
+{
+    public XNavEntry NavEntry { get; private set; } = e;
+}

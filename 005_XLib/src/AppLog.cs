@@ -276,7 +276,7 @@ namespace XLib
                             {
                                 InternalWrite($"[{buffer.Category}] {buffer.Message}");
                             }
-                            else if (buffer.LogLevel >= XLogLevel.Warn)
+                            else if (buffer.LogLevel >= XLogLevel.Warning)
                             {
                                 InternalWrite($"[{buffer.LogLevel}] {buffer.Message}");
                             }
@@ -373,7 +373,7 @@ namespace XLib
                     var add_info = AdditionalInfoOnError?.Invoke();
                     if (!string.IsNullOrWhiteSpace(add_info))
                     {
-                        var add_alog_args = new XLogEventArgs(XLogLevel.Info, add_info);
+                        var add_alog_args = new XLogEventArgs(XLogLevel.Info, add_info, null);
                         _queue.Enqueue(add_alog_args);
                     }
                 }

@@ -183,8 +183,8 @@ namespace XLib
         /// </summary>
         public static Rectangle AlignContent(this Rectangle r, Rectangle cr, XContentAlignment a)
         {
-            XLog.Assert(a.HorizontalAlignment != XAlignment.NotSet, nameof(AlignContent), nameof(AlignContent));
-            XLog.Assert(a.VerticalAlignment != XAlignment.NotSet, nameof(AlignContent), nameof(AlignContent));
+            XLog.Assert(a.HorizontalAlignment != XAlignment.Default, nameof(AlignContent), nameof(AlignContent));
+            XLog.Assert(a.VerticalAlignment != XAlignment.Default, nameof(AlignContent), nameof(AlignContent));
 
             int nx, ny, nw, nh;
 

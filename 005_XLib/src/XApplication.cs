@@ -45,7 +45,7 @@ namespace XLib
         public readonly XObservable<bool> ShowTitleBarObservable = new XObservable<bool>(true);
         public readonly XObservable<bool> ShowMenuObservable = new XObservable<bool>(true);
 
-        public readonly XCollection<XCommand> MenuCommands = new XCollection<XCommand>(autoclear: false);
+        public readonly XCollection<XCommand> MenuCommands = new XCollection<XCommand>();
 
         //#############################################################################################
 

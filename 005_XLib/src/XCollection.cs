@@ -216,6 +216,8 @@ public class XCollection<T> : System.Collections.Generic.ICollection<T>
         get { return _list.Count; }
     }
 
+    public bool IsReadOnly => false;
+
     /// <summary>
     /// Returns the index of the specified item in the collection.
     /// </summary>

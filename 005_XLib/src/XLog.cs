@@ -406,7 +406,7 @@ namespace XLib
         /// If passed parameter is false, logs an internal error.
         /// </summary>
         /// <param name="value">Boolean value to check.</param>
-        public static bool Assert(bool value,
+        public static bool Assert(this bool value,
             [CallerMemberName] string callerMethodName = null,
             [CallerMemberName] string callerTopLevelMethodName = null)
         {
@@ -448,7 +448,7 @@ namespace XLib
             }
         }
 
-        public static bool AssertNotNull([NotNullWhen(true)] object value, string valueText,
+        public static bool AssertNotNull([NotNullWhen(true)] this object value, string valueText,
             [CallerMemberName] string callerTopLevelMethodName = null)
         {
             if (value == null)

@@ -756,7 +756,7 @@ namespace XLib
             {
                 _bindings = new XObjectBindings();
             }
-            _bindings.Bind(this, sourcePropertyName, targetObject, targetPropertyName, XObjectBindingType.TwoWay);
+            _bindings.Bind(this, sourcePropertyName, targetObject, targetPropertyName, XObjectBindingType.TwoWay, null);
         }
 
         /// <summary>
@@ -777,7 +777,7 @@ namespace XLib
             }
             // The action is not run at bind time. Later changes run it on the UI thread. A null
             // action is tolerated and does nothing.
-            _bindings.Bind(sourceObject, sourcePropertyName, (XObject o, string s) => action?.Invoke(), activateImmediately: false, raiseEventsOnUIThread: true);
+            _bindings.Bind(sourceObject, sourcePropertyName, (XObject o, string s) => action?.Invoke(), runOnceImmediately: false, runActionOnUIThread: true);
         }
         public void BindAndRunNow(string sourcePropertyName, Action action)
         {
@@ -791,7 +791,7 @@ namespace XLib
                 _bindings = new XObjectBindings();
             }
             // Same as Bind with an action, except that the action also runs once right away.
-            _bindings.Bind(sourceObject, sourcePropertyName, (XObject o, string s) => action?.Invoke(), activateImmediately: true, raiseEventsOnUIThread: true);
+            _bindings.Bind(sourceObject, sourcePropertyName, (XObject o, string s) => action?.Invoke(), runOnceImmediately: true, runActionOnUIThread: true);
         }
 
         /// <summary>

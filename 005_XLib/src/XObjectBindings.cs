@@ -53,9 +53,9 @@ namespace XLib
 				_bindings.Add(binding);
 			}
 
-			// Default is two-way: it listens on both objects, while each one-way type listens only
+			// Two-way listens on both objects, while each one-way type listens only
 			// on the side that drives the change.
-			if (bindingType == XObjectBindingType.Default || bindingType == XObjectBindingType.OneWayToTarget)
+			if (bindingType == XObjectBindingType.TwoWay || bindingType == XObjectBindingType.OneWayToTarget)
 			{
 				if (!_sourceObjectIds.Contains(sourceObject.ObjectId))
 				{
@@ -63,7 +63,7 @@ namespace XLib
 					sourceObject.PropertyChanged += sourceObject_PropertyChanged;
 				}
 			}
-			if (bindingType == XObjectBindingType.Default || bindingType == XObjectBindingType.OneWayToSource)
+			if (bindingType == XObjectBindingType.TwoWay || bindingType == XObjectBindingType.OneWayToSource)
 			{
 				if (!_targetObjectIds.Contains(targetObject.ObjectId))
 				{
@@ -269,7 +269,7 @@ namespace XLib
 				if (_bindingsInProgress.Contains(binding))
 					continue;
 
-				if (binding.BindingType == XObjectBindingType.Default ||
+				if (binding.BindingType == XObjectBindingType.TwoWay ||
 					binding.BindingType == XObjectBindingType.OneWayToTarget)
 				{
 					if (binding.SourceObject.ObjectId == sourceObject.ObjectId &&
@@ -329,7 +329,7 @@ namespace XLib
 				if (_bindingsInProgress.Contains(binding))
 					continue;
 
-				if (binding.BindingType == XObjectBindingType.Default ||
+				if (binding.BindingType == XObjectBindingType.TwoWay ||
 					binding.BindingType == XObjectBindingType.OneWayToSource)
 				{
 					// Action bindings have no target, so the null check keeps them out of the

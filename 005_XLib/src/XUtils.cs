@@ -586,7 +586,7 @@ namespace XLib
 		/// </summary>
 		/// <param name="color">Color</param>
 		/// <param name="amount">Amount by which to lighten (0.0 hue unaltered, 1.0 hue white)</param>
-		public static Color Lighten (Color color, double amount)
+		public static Color Lighten (this Color color, double amount)
 		{
 			return Interpolate (color, Color.White, amount);
 		}
@@ -596,7 +596,7 @@ namespace XLib
 		/// </summary>
 		/// <param name="color">Color</param>
 		/// <param name="amount">Amount by which to darken (0.0 hue unaltered, 1.0 hue black)</param>
-		public static Color Darken (Color color, double amount)
+		public static Color Darken (this Color color, double amount)
 		{
 			return Interpolate (color, Color.Black, amount);
 		}
@@ -608,7 +608,7 @@ namespace XLib
 		/// <param name="c1">The primary color.</param>
 		/// <param name="c2">The secondary color.</param>
 		/// <param name="amount">Amount by which to move from c1 towards c2.</param>
-		public static Color Interpolate (Color c1, Color c2, double amount)
+		public static Color Interpolate (this Color c1, Color c2, double amount)
 		{
 			var c1a = c1.A;
 			var c1r = c1.R;

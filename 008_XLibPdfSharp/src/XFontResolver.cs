@@ -9,14 +9,14 @@ namespace XLibPdfSharp
 
         public XFontResolver()
         {
-            InitFont("Arial", "OpenSans-Regular.ttf");
-            InitFont("Arial Bold", "OpenSans-SemiBold.ttf");
+            InitFont("Arial", "DejaVuSans.ttf");
+            InitFont("Arial Bold", "DejaVuSans-Bold.ttf");
         }
 
         public FontResolverInfo? ResolveTypeface(string familyName, bool bold, bool italic)
         {
             // Every family maps to one of two faces and italic is never simulated, so any
-            // requested font renders with the embedded OpenSans files.
+            // requested font renders with the embedded DejaVu Sans files.
             return new FontResolverInfo(bold ? "Arial Bold" : "Arial", false, false);
         }
 

@@ -385,7 +385,7 @@ namespace XLibAndroidInAppBilling3
                     XInAppBilling.IabSetupStarting();
 
                     _billingClient.StartConnection(new BillingClientStateListener(
-                        onSetupSucceeded: billingResult =>
+                        OnBillingSetupFinished: billingResult =>
                     {
                         if (billingResult.ResponseCode != BillingResponseCode.Ok)
                         {
@@ -397,7 +397,7 @@ namespace XLibAndroidInAppBilling3
                         XInAppBilling.IabSetupSucceeded();
                         onConnected?.Invoke();
                     },
-                    onConnectionLost: () =>
+                    OnBillingServiceDisconnected: () =>
                     {
                         _connected = false;
                         XInAppBilling.IabShutdown();

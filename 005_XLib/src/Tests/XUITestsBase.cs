@@ -1,7 +1,6 @@
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using XLib.Platform;
 using XLib.Services;
 using XLib.Services.DeviceOrientation;
 using System.Diagnostics;

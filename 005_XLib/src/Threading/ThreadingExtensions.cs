@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Microsoft.VisualStudio.Threading;
 
 namespace XLib.Threading;
 

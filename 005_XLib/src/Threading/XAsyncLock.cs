@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Microsoft.VisualStudio.Threading;
 
 namespace XLib.Threading;
 

@@ -140,8 +140,7 @@ namespace XLib.Views
 
 				_currentTextSize = XPlatform.MeasureText(
 					font,
-					text
-				, XContentAlignment.TopLeft, true);
+					text);
 
 				// The shadow is 1% of the text height, rounded up, so any shown text gets at least
 				// 1 px.

@@ -38,7 +38,17 @@ namespace XLib.Views
         /// <summary>
         /// Number with decimals
         /// </summary>
-        NumberWithDecimals
+        NumberWithDecimals,
+
+        /// <summary>
+        /// Text shown hidden
+        /// </summary>
+        Password,
+
+        /// <summary>
+        /// Text over several lines
+        /// </summary>
+        Multiline
     }
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using XLib.Interfaces;
 using XLib.Native.Views;
 
 namespace XLib.Views;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Drawing;
-using XPlatform.XData;
 using XLib.Drawing;
 
 
@@ -36,7 +35,7 @@ public class XNumericUpDownDecimal<T> : XTableLayoutView where T : IDecimalParam
             _editValue = new XTextEditView(Name+"Value", "[Value]");
             // With zero decimal places an integer keyboard is requested, otherwise a decimal one.
             _editValue.InputType = XDecimal<T>.Params.Places == 0 ?
-                XTextEditInputType.Number : XTextEditInputType.Decimal;
+                XTextEditInputType.Number : XTextEditInputType.NumberWithDecimals;
             _editValue.SingleLine = true;
             _editValue.TextChanged += _txtValue_TextChanged;
             // When focus leaves the editor, the text is re-synced with Value. Text kept as typed

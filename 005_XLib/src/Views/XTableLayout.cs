@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Linq;
-using XLib.XTable;
 
 namespace XLib.Views
 {

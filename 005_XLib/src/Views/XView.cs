@@ -514,6 +514,16 @@ public abstract class XView : XObject, IComparable<XView> {
     return _childViews != null && _childViews.Contains(child);
   }
 
+  /// <summary>
+  /// True when view is this view or one of its descendants.
+  /// </summary>
+  public bool ViewHierachyContains(XView view) {
+    for (XView v = view; v != null; v = v.Parent) {
+      if (v == this) return true;
+    }
+    return false;
+  }
+
   public int ChildViewIndex(XView view) {
     if (view == null || _childViews == null) return -1;
     for (int i = 0; i < _childViews.Count; i++) {

@@ -112,7 +112,7 @@ namespace XLib.Views
       public void ScrollToElement(string id)
       {
          var nativeWebView = NativeView as INativeWebView;
-         if (!XLog.AssertNotNull(nativeWebView))
+         if (!XLog.AssertNotNull(nativeWebView, nameof(nativeWebView)))
             return;
 
          try
@@ -129,7 +129,7 @@ namespace XLib.Views
       public void ScrollToY(int scrollY)
       {
          var nativeWebView = NativeView as INativeWebView;
-         if (!XLog.AssertNotNull(nativeWebView))
+         if (!XLog.AssertNotNull(nativeWebView, nameof(nativeWebView)))
             return;
 
          try

@@ -84,7 +84,7 @@ public class QRCode : AbstractQRCode, IDisposable
          {
             RectangleF destRect = new RectangleF(x, y, iconWidth, iconHeight);
 
-            graphics.DrawImage(icon, destRect.ToRectangle(AwayFromZero: true));
+            graphics.DrawImage(icon, destRect.ToRectangle(stay_inside: true));
          }
       }
 
@@ -94,6 +94,6 @@ public class QRCode : AbstractQRCode, IDisposable
    internal XGraphicsPath CreateRoundedRectanglePath(RectangleF r, int d)
    {
       return XGraphicsPath.RoundedRectanglePath(
-         r.ToRectangle(AwayFromZero: true), d);
+         r.ToRectangle(stay_inside: true), d);
    }
 }

@@ -23,6 +23,14 @@ public class QRCodeData : IDisposable
       }
    }
 
+   /// <summary>
+   /// Takes the module grid that the QRCoder package's generator made.
+   /// </summary>
+   public QRCodeData(global::QRCoder.QRCodeData data)
+   {
+      ModuleMatrix = data.ModuleMatrix;
+   }
+
    int Version
    {
       set => _version = value;

@@ -1,4 +1,5 @@
 using System.Drawing;
+using QRCoder;
 using XLib.Drawing.QRCoder.Exceptions;
 
 namespace XLib.Drawing.QRCoder
@@ -20,7 +21,7 @@ namespace XLib.Drawing.QRCoder
             {
                 using (var qrCodeData = qrGenerator.CreateQrCode(plainText, eccLevel, forceUtf8, utf8BOM, eciMode, requestedVersion))
                 {
-                    using (var qrCode = new QRCode(qrCodeData))
+                    using (var qrCode = new QRCode(new QRCodeData(qrCodeData)))
                     {
                         return qrCode.GetGraphic(pixelsPerModule, darkColor, lightColor, icon, iconSizePercent, iconBorderWidth, drawQuietZones);
                     }

@@ -83,3 +83,30 @@ namespace XLib.Native.Views
 		void FocusCustomButton (int index);
 	}
 }
+
+namespace XLib.Native.Views
+{
+	public interface INativeTextView : INativeView
+	{
+	}
+
+	public interface INativeButtonView : INativeView
+	{
+	}
+
+	public interface INativeCheckboxView : INativeView
+	{
+	}
+
+	public interface INativeRadioButtonView : INativeView
+	{
+	}
+
+	public interface INativeDatePickerView : INativeView
+	{
+	}
+
+	public interface INativeCustomView : INativeView
+	{
+	}
+}

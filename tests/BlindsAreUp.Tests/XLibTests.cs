@@ -1,0 +1,46 @@
+using XLib;
+using XLib.Services;
+using Xunit;
+
+namespace BlindsAreUp.Tests;
+
+public class XLibTests
+{
+    [Fact]
+    public void XDecimalMoneyKeepsTwoPlacesAndRoundsHalfAwayFromZero()
+    {
+        XDecimal<DecimalParams2> buyIn = 10.005;
+        XDecimal<DecimalParams2> total = buyIn + 0.1 + 0.2;
+
+        Assert.Equal(10.31, total.Value);
+        Assert.True(total > 10.3);
+        Assert.Equal(new XDecimal<DecimalParams2>(-0.01), XDecimal<DecimalParams2>.From(-0.005));
+    }
+
+    [Fact]
+    public void XDecimalListFromInvariantStringKeepsOneEntryPerPart()
+    {
+        var values = XDecimal<DecimalParams1>.ListFromInvariantString("1.5,,bad,2");
+
+        Assert.Equal(new double[] { 1.5, 0, 0, 2 }, values.Select(v => v.Value));
+        Assert.Empty(XDecimal<DecimalParams1>.ListFromInvariantString(" "));
+        Assert.Null(XDecimal<DecimalParams1>.ListFromInvariantString(null));
+    }
+
+    interface IGreeting { }
+    class Greeting : IGreeting { }
+
+    [Fact]
+    public void XServicesCreatesOneInstancePerRegisteredServiceUntilCleared()
+    {
+        Assert.Null(XServices.Get<IGreeting>());
+
+        XServices.Register<IGreeting, Greeting>();
+        var first = XServices.Get<IGreeting>();
+        Assert.IsType<Greeting>(first);
+        Assert.Same(first, XServices.GetRequired<IGreeting>());
+
+        XServices.ClearInstances(true);
+        Assert.NotSame(first, XServices.Get<IGreeting>());
+    }
+}

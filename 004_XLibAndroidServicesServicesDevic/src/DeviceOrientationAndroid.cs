@@ -19,7 +19,7 @@ namespace XLibAndroidServices.Services.DeviceOrientation
         /// orientation, reports Portrait.
         /// </summary>
         public XOrientation CurrentOrientation =>
-            (Android.App.Application.Context.Resources?.Configuration?.Orientation == Orientation.Landscape) ? XOrientation.Landscape : XOrientation.Portrait;
+            (Android.App.Application.Context.Resources?.Configuration?.Orientation == Orientation.Landscape) ? XOrientation.Horizontal : XOrientation.Vertical;
 
         public void ChangeOrientation(XOrientation orientation)
         {
@@ -34,7 +34,7 @@ namespace XLibAndroidServices.Services.DeviceOrientation
                 }
 
                 // Any value other than Landscape locks to Portrait.
-                if (orientation == XOrientation.Landscape)
+                if (orientation == XOrientation.Horizontal)
                 {
                     activity.RequestedOrientation = Android.Content.PM.ScreenOrientation.Landscape;
                 }

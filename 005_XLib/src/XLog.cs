@@ -448,7 +448,7 @@ namespace XLib
             }
         }
 
-        public static bool AssertNotNull([NotNullWhen(true)] this object value, string valueText,
+        public static bool AssertNotNull([NotNullWhen(true)] this object value, [CallerArgumentExpression(nameof(value))] string valueText = null,
             [CallerMemberName] string callerTopLevelMethodName = null)
         {
             if (value == null)
@@ -462,7 +462,19 @@ namespace XLib
             return true;
         }
 
-        public static bool AssertArgumentNotNull([NotNullWhen(true)] object value, string valueText,
+        /// <summary>
+        /// Logs an internal error for a value that a switch or check did not expect.
+        /// </summary>
+        public static void AssertUnhandledValue(object value,
+            [CallerMemberName] string callerTopLevelMethodName = null)
+        {
+            XLog.Log(XLogLevel.InternalError,
+               $"AssertionFailure in {callerTopLevelMethodName}: " +
+               $"UnhandledValue: '{value}'" + GetStackTraceLines()
+           );
+        }
+
+        public static bool AssertArgumentNotNull([NotNullWhen(true)] object value, [CallerArgumentExpression(nameof(value))] string valueText = null,
             [CallerMemberName] string callerTopLevelMethodName = null)
         {
             if (value == null)

@@ -132,10 +132,10 @@ namespace BrameVan.BlindsAreUp
 			XLog.Cats(XInAppBilling.Cat, XLog.CatAdverts);
 			switch (XInAppBilling.IabStatus)
 			{
-				case XInAppBillingStatus.Success:
+				case XInAppBillingStatus.Initialised:
 					// Removing ads is only offered while ads may be shown at all.
 					XAdsConsent.CanRemoveAds.Value = XAdsConsent.CanShowAds.Value;
-					if (XInAppBilling.PurchasedItemsStatus == XInAppBillingStatus.Success)
+					if (XInAppBilling.PurchasedItemsStatus == XInAppBillingStatus.Initialised)
 					{
 						bool purchasedRemoveAds = PurchasedRemoveAds;
 
@@ -182,11 +182,11 @@ namespace BrameVan.BlindsAreUp
 						return;
 					}
 					break;
-				case XInAppBillingStatus.Pending:
+				case XInAppBillingStatus.Initialising:
 					return;
 				// Without billing services nothing can be verified, so the tier drops to None with
 				// ads on, but the cache is kept for a later run.
-				case XInAppBillingStatus.NoPlayServicesAvailable:
+				case XInAppBillingStatus.Failed:
 					XAdsConsent.CanRemoveAds.Value = false;
 					XAdsConsent.ShowAds.Value = true;
 					SubscriptionLevel.Value = AppSubscriptionLevel.None;
@@ -205,7 +205,7 @@ namespace BrameVan.BlindsAreUp
 				// needless settings writes on every refresh.
 				if (XAdsConsent.ShowAds.Value != savedCanShowAds) settings.SetBoolean("Cached2", XAdsConsent.ShowAds.Value);
 				if (XAdsConsent.CanRemoveAds.Value != savedCanRemoveAds) settings.SetBoolean("Cached3", XAdsConsent.CanRemoveAds.Value);
-				var savedConsent = (AdsConsentStatus)settings.GetInt("Cached4", (int)AdsConsentStatus.Unknown);
+				var savedConsent = (AdsConsentStatus)settings.GetInt("Cached4", (int)AdsConsentStatus.Unconfirmed);
 				if (XAdsConsent.AdsConsent != savedConsent) XAdsConsent.SaveAdsConsent(XAdsConsent.AdsConsent, false);
 
 				if (settings.GetInt("Cached6", (int)AppSubscriptionLevel.None) != (int)SubscriptionLevel.Value) { settings.SetInt("Cached6", (int)SubscriptionLevel.Value); }

@@ -38,12 +38,12 @@ public static class RalleDexAdsConsentForm
 		var c = new XAdsConsentView();
 		c.CaptionText = CaptionText;
 		c.PrivacyPolicyUrl = "http://www.product-site.example/privacy-policy/";
-		c.SetUserSelectionInfo(AppConfig.AdsConsent, AppConfig.AdsConsentDate);
+		c.SetUserSelectionInfo((AdsConsent)XAdsConsent.AdsConsent, XAdsConsent.AdsConsentDate);
 
 		c.PayButtonMainText = "Pay for ad-free version";
 		c.PayButtonExtraText = "";
 		c.PayButtonGoneWhenNotVisible = false;
-		c.PayButtonVisible = AppConfig.CanRemoveAds.Value;
+		c.PayButtonVisible = XAdsConsent.CanRemoveAds.Value;
 		c.CloseButtonVisible = showCloseButton;
 		
 		c.AgreeButtonClicked += AdsConsentView_AgreeButtonClicked;
@@ -64,11 +64,11 @@ public static class RalleDexAdsConsentForm
 		{
 			// Without a close button the user could not leave the dialog, so it closes itself once
 			// ads are switched off entirely.
-			AppConfig.ShowAds.Changed += ShowAds_Changed;
+			XAdsConsent.ShowAds.Changed += ShowAds_Changed;
 		}
 
 		// hide pay button when CanRemoveAds is false
-		AppConfig.CanRemoveAds.Changed += CanRemoveAds_Changed;
+		XAdsConsent.CanRemoveAds.Changed += CanRemoveAds_Changed;
 
 		await _msgBox.ShowAsync();
 	}
@@ -79,7 +79,7 @@ public static class RalleDexAdsConsentForm
 	{
 		if (_msgBox != null)
 		{
-			if (!AppConfig.ShowAds.Value)
+			if (!XAdsConsent.ShowAds.Value)
 			{
 				CloseMessageBox();
 			}
@@ -91,7 +91,7 @@ public static class RalleDexAdsConsentForm
 		var c = _msgBox?.DialogView as XAdsConsentView;
 		if (c != null)
 		{
-			c.PayButtonVisible = AppConfig.CanRemoveAds.Value;
+			c.PayButtonVisible = XAdsConsent.CanRemoveAds.Value;
 		}
 	}
 
@@ -101,7 +101,7 @@ public static class RalleDexAdsConsentForm
 	{
 		try
 		{
-			AppConfig.SaveAdsConsent(AdsConsent.Agree);
+			XAdsConsent.SaveAdsConsent(AdsConsentStatus.ConfirmedAgreed);
 			CloseMessageBox();
 		}
 		catch (Exception ex)
@@ -114,7 +114,7 @@ public static class RalleDexAdsConsentForm
 	{
 		try
 		{
-			AppConfig.SaveAdsConsent(AdsConsent.Reject);
+			XAdsConsent.SaveAdsConsent(AdsConsentStatus.ConfirmedRejected);
 			CloseMessageBox();
 		}
 		catch (Exception ex)
@@ -162,8 +162,8 @@ public static class RalleDexAdsConsentForm
 				_msgBox.Close(false);
 				_msgBox = null;
 				
-				AppConfig.ShowAds.Changed -= ShowAds_Changed;
-				AppConfig.CanRemoveAds.Changed -= CanRemoveAds_Changed;
+				XAdsConsent.ShowAds.Changed -= ShowAds_Changed;
+				XAdsConsent.CanRemoveAds.Changed -= CanRemoveAds_Changed;
 			}
 		}
 		catch (Exception ex)

@@ -14,7 +14,7 @@ namespace BrameVan.BlindsAreUp
         private bool _restoringState;
         private static bool _hadExistingSettings = false;
         public static bool ShowActionBarInDebugMode = true;
-        private static string _key = XLib.XUtils.XorBase64String("<in-app-billing-key>", 9);
+        private static string _key = "<in-app-billing-key>"; // placeholder, not base64: kept as is, nothing to decode
 
         static RalleDexApp()
         {
@@ -860,9 +860,9 @@ Version 5.6.7
                 }
                 else
                 {
-                    if (XAdsConsent.AdsConsent == XLib.Extras.Ads.AdsConsentStatus.Limited)
+                    if (XAdsConsent.AdsConsent == XLib.Extras.Ads.AdsConsentStatus.ConfirmedRejected)
                         AdsView.PersonalisedAdsConsentGiven = false;
-                    else if (XAdsConsent.AdsConsent == XLib.Extras.Ads.AdsConsentStatus.Personalised) // XAdsConsent.ShowAds state is determined by PersonalisedAdsConsentGiven as it gets the UMP consent flags rather than if ads will be shown.
+                    else if (XAdsConsent.AdsConsent == XLib.Extras.Ads.AdsConsentStatus.ConfirmedAgreed) // XAdsConsent.ShowAds state is determined by PersonalisedAdsConsentGiven as it gets the UMP consent flags rather than if ads will be shown.
                         AdsView.PersonalisedAdsConsentGiven = true;
                 }
             }

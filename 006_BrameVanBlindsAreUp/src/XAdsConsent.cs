@@ -21,7 +21,7 @@ namespace BrameVan.BlindsAreUp
             CanBeginLoadingAds  = new XObservable<bool>(false);
         }
 
-        private static AdsConsentStatus _adsConsent = AdsConsentStatus.Unknown;
+        private static AdsConsentStatus _adsConsent = AdsConsentStatus.Unconfirmed;
         public static DateTime _adsConsentDate = DateTime.MinValue;
 
         static public event Action AdsConsentChanged;
@@ -64,14 +64,14 @@ namespace BrameVan.BlindsAreUp
         }
 
         /// <summary>
-        /// Stored values are read with Unknown and MinValue as defaults; a known cached answer lets
+        /// Stored values are read with Unconfirmed and MinValue as defaults; a known cached answer lets
         /// ads begin loading before the prompt is shown again.
         /// </summary>
         static public void LoadAdsConsentCachedValues(XLib.ISettings settings)
         {
-            AdsConsent = (AdsConsentStatus)settings.GetInt("Cached4", (int)AdsConsentStatus.Unknown);
+            AdsConsent = (AdsConsentStatus)settings.GetInt("Cached4", (int)AdsConsentStatus.Unconfirmed);
             AdsConsentDate = settings.GetDate("Cached5", DateTime.MinValue);
-            if (AdsConsent != AdsConsentStatus.Unknown)
+            if (AdsConsent != AdsConsentStatus.Unconfirmed)
             {
                 SetCanBeginLoadingAds();
             }
@@ -133,13 +133,13 @@ namespace BrameVan.BlindsAreUp
                 asked = await adsConsent.ShowAsync();
             }
 
-            // An Unknown status is never saved, so the cached answer stays as it was.
-            if (adsConsent.AdsConsentStatus != AdsConsentStatus.Unknown)
+            // An Unconfirmed status is never saved, so the cached answer stays as it was.
+            if (adsConsent.AdsConsentStatus != AdsConsentStatus.Unconfirmed)
             {
                 SaveAdsConsent(adsConsent.AdsConsentStatus, asked);
             }
 
-            // Ads may start loading after this even if consent is still Unknown.
+            // Ads may start loading after this even if consent is still Unconfirmed.
             SetCanBeginLoadingAds();
         }
 
@@ -154,7 +154,7 @@ namespace BrameVan.BlindsAreUp
                 return false;
 
             var asked = await adsConsent.ShowAsync();
-            if (adsConsent.AdsConsentStatus != AdsConsentStatus.Unknown)
+            if (adsConsent.AdsConsentStatus != AdsConsentStatus.Unconfirmed)
             {
                 SaveAdsConsent(adsConsent.AdsConsentStatus, asked);
             }

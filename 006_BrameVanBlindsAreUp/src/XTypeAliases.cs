@@ -11,3 +11,5 @@ global using XDecimalPercent4 = XLib.XDecimal<XLib.DecimalParams4>;
 global using MoneyInt = XLib.XDecimal<XLib.DecimalParams2>;
 // A parameterless handler; Theme.ColorsChanged (an Action) takes it, so it is Action.
 global using XVoidMethod = System.Action;
+// The payout model under the shorter name some views use.
+global using PayoutCalculatorModel = BrameVan.BlindsAreUp.Models.XPayoutCalculatorModel;

@@ -206,7 +206,7 @@ namespace XPokerRef
         protected void SaveDeviceScreenshot(string basename)
         {
             // Store images are saved at the device's exact resolution.
-            SaveScreenshot(basename, saveExactDeviceResolution: true);
+            SaveScreenshot(basename, usePlatformAppScreenshot: true);
         }
     }
 }

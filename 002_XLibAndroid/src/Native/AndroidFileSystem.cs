@@ -1,5 +1,4 @@
 using Android.Content;
-using Java.Util;
 using System;
 using XLib;
 using XLib.Native;
@@ -63,7 +62,7 @@ namespace XLibAndroid.Native
                                 // and is skipped.
                                 if(parts.Length >= 3 && parts[2].Length == 9 && parts[2][4] == '-')
                                 {
-                                    bool apiAtLeast21 = Utils.ApiAtLeast(AndroidVersion.LOLLIPOP);
+                                    bool apiAtLeast21 = Utils.ApiAtLeast(AndroidVersion.Android_5_Api_21_Lollipop);
 
                                     _publicAppStoragePath = path;
 

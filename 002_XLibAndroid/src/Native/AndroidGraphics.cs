@@ -267,7 +267,7 @@ namespace XLibAndroid.Native
 			_textPaint.AntiAlias = true;
 
 			Android.Text.Layout.Alignment txtalignment;
-			if (ca.HorizontalAlignment == XAlignment.Far) {
+			if (ca.HorizontalAlignment == XAlignment.End) {
 				txtalignment = Android.Text.Layout.Alignment.AlignOpposite;
 			} else if (ca.HorizontalAlignment == XAlignment.Center) {
 				txtalignment = Android.Text.Layout.Alignment.AlignCenter;
@@ -278,7 +278,7 @@ namespace XLibAndroid.Native
             // StaticLayout.Builder is used only from API level 23 on. Older devices use the
             // constructor that newer versions deprecate. Both build the same layout: spacing
             // multiplier 1, extra spacing 0, padding included.
-            if (Utils.ApiAtLeast(XLib.Native.OSAndroid.AndroidVersion.Marshmallow))
+            if (Utils.ApiAtLeast(XLib.Native.OSAndroid.AndroidVersion.Android_6_Api_23_Marshmallow))
             {
 				// Lines wrap at r.Width. A zero or negative width cannot produce a layout.
 				StaticLayout.Builder builder = StaticLayout.Builder.Obtain (s, 0, s.Length, _textPaint, r.Width);
@@ -298,7 +298,7 @@ namespace XLibAndroid.Native
 			if (lyt.Height < r.Height) {
 				if (ca.VerticalAlignment == XAlignment.Center) {
 					y = r.Top + ((r.Height - lyt.Height) / 2);
-				} else if (ca.VerticalAlignment == XAlignment.Far) {
+				} else if (ca.VerticalAlignment == XAlignment.End) {
 					y = r.Bottom - lyt.Height;
 				}
 			}
@@ -424,7 +424,7 @@ namespace XLibAndroid.Native
 		public static Android.Graphics.Paint.Join NativeLineJoin (XLineJoin lineJoin) 
         {
 			switch (lineJoin) {
-			case XLineJoin.Miter:
+			case XLineJoin.Mitre:
 				return Android.Graphics.Paint.Join.Miter;
 			case XLineJoin.Bevel:
 				return Android.Graphics.Paint.Join.Bevel;

@@ -124,11 +124,11 @@ namespace XLibAndroid.Native
 
 			float x;
 			switch (ca.HorizontalAlignment) {
-			case XLib.XAlignment.Near:
+			case XLib.XAlignment.Start:
 				_textPaint.TextAlign = Android.Graphics.Paint.Align.Left;
 				x = bounds.Left;
 				break;
-			case XLib.XAlignment.Far:
+			case XLib.XAlignment.End:
 				_textPaint.TextAlign = Android.Graphics.Paint.Align.Right;
 				x = bounds.Right;
 				break;
@@ -180,11 +180,11 @@ namespace XLibAndroid.Native
 
 			float x;
 			switch (ca.HorizontalAlignment) {
-			case XLib.XAlignment.Near:
+			case XLib.XAlignment.Start:
 				_textPaint.TextAlign = Android.Graphics.Paint.Align.Left;
 				x = bounds.Left;
 				break;
-			case XLib.XAlignment.Far:
+			case XLib.XAlignment.End:
 				_textPaint.TextAlign = Android.Graphics.Paint.Align.Right;
 				x = bounds.Right;
 				break;

@@ -17,7 +17,6 @@ using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using Java.IO;
 using Java.Lang;
-using Java.Util;
 using System.Drawing;
 using XLib;
 using XLib.Drawing;
@@ -36,7 +35,6 @@ using XLibAndroid.Net;
 using XLibAndroid.Services;
 using XLibAndroid.Services.Casting;
 using XLibAndroid.Services.Notifications;
-using FontStyle = XLib.Drawing.FontStyle;
 using Math = System.Math;
 using Uri = Android.Net.Uri;
 
@@ -102,7 +100,7 @@ public class AndroidPlatform : NativePlatform
 	{
 		XServices.Register<ICastScreen, AndroidCastScreen>();
 		XServices.Register<NativeNotificationService, AndroidNotificationService>();
-		XServices.Register<IDeviceOrientation, AndroidDeviceOrientation>();
+		XServices.Register<XLib.Services.DeviceOrientation.IDeviceOrientation, XLibAndroidServices.Services.DeviceOrientation.DeviceOrientationAndroid>();
 	}
 
 	public static void OnDestroy()
@@ -120,6 +118,8 @@ public class AndroidPlatform : NativePlatform
 	}
 
 	public Context Context => _context;
+
+	public override object ApplicationContext => _context;
 
 	public static Context AppContext => (XPlatform.Native as AndroidPlatform)?.Context;
 
@@ -228,7 +228,7 @@ public class AndroidPlatform : NativePlatform
 		// break still yields its own line but no line ever wraps.
 		int fc = (@as ? y : 1610612733);
 		StaticLayout fd;
-		if (Utils.ApiAtLeast(AndroidVersion.ApiLevel23))
+		if (Utils.ApiAtLeast(AndroidVersion.Android_6_Api_23_Marshmallow))
 		{
 			Android.Text.StaticLayout.Builder fj = Android.Text.StaticLayout.Builder.Obtain(x, 0, x.Length, by, fc);
 			fj.SetAlignment(Layout.Alignment.AlignNormal);
@@ -313,23 +313,23 @@ public class AndroidPlatform : NativePlatform
 	{
 		switch (e)
 		{
-		case SystemDialog.Cast:
+		case SystemDialog.CastSettings:
 			// Opening the cast settings turns off background auto-connect before the activity is
 			// launched.
 			XPlatform.Tweaks.Android.CastAutoConnectWhenInBackground = false;
 			return DoActivityIntent(_castSettingsIntentNames, x);
-		case SystemDialog.Wifi:
+		case SystemDialog.WifiSettings:
 			return DoActivityIntent(_wifiSettingsIntentNames, x);
-		case SystemDialog.Sound:
+		case SystemDialog.SoundSettings:
 			return DoActivityIntent("android.settings.SOUND_SETTINGS", x);
-		case SystemDialog.DisplayOrBrightness:
+		case SystemDialog.DisplaySettings:
 			return DoActivityIntent("android.settings.DISPLAY_SETTINGS", x);
-		case SystemDialog.DeviceInfo:
+		case SystemDialog.AboutDevice:
 			return DoActivityIntent("android.settings.DEVICE_INFO_SETTINGS", x);
-		case SystemDialog.TTS:
+		case SystemDialog.TextToSpeechSettings:
 			return DoActivityIntent("com.android.settings.TTS_SETTINGS", x);
-		case SystemDialog.BatteryOptimizations:
-			if (!Utils.ApiAtLeast(AndroidVersion.ApiLevel23))
+		case SystemDialog.BatteryOptimisationSettings:
+			if (!Utils.ApiAtLeast(AndroidVersion.Android_6_Api_23_Marshmallow))
 			{
 				return false;
 			}
@@ -400,7 +400,7 @@ public class AndroidPlatform : NativePlatform
 		get
 		{
 			// Below API 11 there is no HasVibrator query, so vibration is assumed to be available.
-			if (Utils.ApiLessThan(AndroidVersion.ApiLevel11))
+			if (Utils.ApiLessThan(AndroidVersion.Android_3_Api_11_Honeycomb))
 			{
 				return true;
 			}
@@ -431,14 +431,14 @@ public class AndroidPlatform : NativePlatform
 			Vibrator vibrator = GetVibrator();
 			if (vibrator != null)
 			{
-				if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+				if (Utils.ApiAtLeast(AndroidVersion.Android_13_Api_33_T))
 				{
 					// On API 33 and later the waveform is sent with explicit vibration attributes.
 					// The -1 repeat index means the pattern plays once.
 					VibrationAttributes val = VibrationAttributes.CreateForUsage(17);
 					vibrator.Vibrate(VibrationEffect.CreateWaveform(e, -1), val);
 				}
-				else if (Utils.ApiAtLeast(AndroidVersion.ApiLevel26))
+				else if (Utils.ApiAtLeast(AndroidVersion.Android_8_Api_26_Oreo))
 				{
 					vibrator.Vibrate(VibrationEffect.CreateWaveform(e, -1));
 				}
@@ -459,7 +459,7 @@ public class AndroidPlatform : NativePlatform
 		Vibrator result = null;
 		try
 		{
-			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel31))
+			if (Utils.ApiAtLeast(AndroidVersion.Android_12_Api_31_S))
 			{
 				result = ((VibratorManager)Context.GetSystemService("vibrator_manager")).DefaultVibrator;
 			}
@@ -499,9 +499,9 @@ public class AndroidPlatform : NativePlatform
 		}
 	}
 
-	public override bool SupportsImmersiveFullScreen => true;
+	public override bool SupportsHideSystemBars => true;
 
-	public override bool ImmersiveFullScreen
+	public override bool HideSystemBars
 	{
 		set
 		{
@@ -528,7 +528,7 @@ public class AndroidPlatform : NativePlatform
 			}
 			if (_immersiveFullScreen)
 			{
-				if (Utils.ApiAtLeast(AndroidVersion.ApiLevel30))
+				if (Utils.ApiAtLeast(AndroidVersion.Android_11_Api_30_R))
 				{
 					window.SetDecorFitsSystemWindows(decorFitsSystemWindows: false);
 					if (window.InsetsController != null)
@@ -543,7 +543,7 @@ public class AndroidPlatform : NativePlatform
 				SystemUiFlags val = SystemUiFlags.LayoutStable | SystemUiFlags.LayoutHideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky;
 				decorView.SystemUiVisibility = (StatusBarVisibility)val;
 			}
-			else if (Utils.ApiAtLeast(AndroidVersion.ApiLevel30))
+			else if (Utils.ApiAtLeast(AndroidVersion.Android_11_Api_30_R))
 			{
 				window.SetDecorFitsSystemWindows(decorFitsSystemWindows: true);
 				if (window.InsetsController != null)
@@ -565,7 +565,7 @@ public class AndroidPlatform : NativePlatform
 	internal void RestoreImmersiveFullScreen()
 	{
 		_reapplyImmersiveFullScreen = true;
-		ImmersiveFullScreen = _immersiveFullScreen;
+		HideSystemBars = _immersiveFullScreen;
 	}
 
 	public override bool SupportsViewAppMarketPage
@@ -622,7 +622,7 @@ public class AndroidPlatform : NativePlatform
 		// NoHistory and MultipleTask keep the store page out of this app's back stack; the third
 		// flag depends on the API level.
 		ActivityFlags val = ActivityFlags.NoHistory | ActivityFlags.MultipleTask;
-		if (Utils.ApiAtLeast(AndroidVersion.ApiLevel21))
+		if (Utils.ApiAtLeast(AndroidVersion.Android_5_Api_21_Lollipop))
 		{
 			val |= ActivityFlags.NewDocument;
 		}
@@ -644,7 +644,7 @@ public class AndroidPlatform : NativePlatform
 		Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse("market://details?id=" + Context.PackageName));
 		bool flag = false;
 		IList<ResolveInfo> list;
-		if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+		if (Utils.ApiAtLeast(AndroidVersion.Android_13_Api_33_T))
 		{
 			// The value 65536 is passed as the resolve flag here, where the older branch uses
 			// MatchDefaultOnly.
@@ -703,7 +703,7 @@ public class AndroidPlatform : NativePlatform
 		return null;
 	}
 
-	public override void PlayAudio(string e)
+	public override void PlayAudioResource(string e, bool looped)
 	{
 		try
 		{
@@ -783,7 +783,7 @@ public class AndroidPlatform : NativePlatform
 		try
 		{
 			AudioManager audioManager = (AudioManager)Context.GetSystemService("audio");
-			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel26))
+			if (Utils.ApiAtLeast(AndroidVersion.Android_8_Api_26_Oreo))
 			{
 				AudioAttributes val = new AudioAttributes.Builder().SetUsage(AudioUsageKind.Media).SetContentType(AudioContentType.Speech)
 					.Build();
@@ -844,7 +844,7 @@ public class AndroidPlatform : NativePlatform
 		try
 		{
 			AudioManager audioManager = (AudioManager)Context.GetSystemService("audio");
-			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel26))
+			if (Utils.ApiAtLeast(AndroidVersion.Android_8_Api_26_Oreo))
 			{
 				audioManager.AbandonAudioFocusRequest(_audioFocusRequestClass);
 			}
@@ -946,7 +946,7 @@ public class AndroidPlatform : NativePlatform
 		return list;
 	}
 
-	public override bool PlaySystemSound(string e, int x)
+	public override bool PlaySystemSound(string e, int x, bool y = false)
 	{
 		string name = e;
 		int maxPlayTimeMillis = x;
@@ -1087,7 +1087,7 @@ public class AndroidPlatform : NativePlatform
 			Log.Warn("XLibLog", x);
 			break;
 		case XLogLevel.Error:
-		case XLogLevel.AssertionFailure:
+		case XLogLevel.InternalError:
 			Log.Error("XLibLog", x);
 			break;
 		default:
@@ -1218,31 +1218,31 @@ public class AndroidPlatform : NativePlatform
 	{
 		switch (e)
 		{
-		case XPermission.ExternalStorage:
-			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+		case XPermission.ReadExternalStorage:
+			if (Utils.ApiAtLeast(AndroidVersion.Android_13_Api_33_T))
 			{
 				XLog.InternalError("*** ReadExternalStorage permission is obsolete since API 33 ***");
 			}
 			return "android.permission.READ_EXTERNAL_STORAGE";
 		case XPermission.ReadMediaAudio:
-			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+			if (Utils.ApiAtLeast(AndroidVersion.Android_13_Api_33_T))
 			{
 				return "android.permission.READ_MEDIA_AUDIO";
 			}
 			return "android.permission.READ_EXTERNAL_STORAGE";
 		case XPermission.ReadMediaImages:
-			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+			if (Utils.ApiAtLeast(AndroidVersion.Android_13_Api_33_T))
 			{
 				return "android.permission.READ_MEDIA_IMAGES";
 			}
 			return "android.permission.READ_EXTERNAL_STORAGE";
-		case XPermission.ReadMediaVideos:
-			if (Utils.ApiAtLeast(AndroidVersion.ApiLevel33))
+		case XPermission.ReadMediaVideo:
+			if (Utils.ApiAtLeast(AndroidVersion.Android_13_Api_33_T))
 			{
 				return "android.permission.READ_MEDIA_VIDEO";
 			}
 			return "android.permission.READ_EXTERNAL_STORAGE";
-		case XPermission.PostNotifications:
+		case XPermission.Notifications:
 			return "android.permission.POST_NOTIFICATIONS";
 		default:
 			XLog.InternalError($"Unsupported permission: {e}");
@@ -1332,7 +1332,7 @@ public class AndroidPlatform : NativePlatform
 					{
 						System.IO.File.Delete(text2);
 					}
-					image.Save(text2, XImageFormat.PNG);
+					image.Save(text2, XImageFormat.Png);
 					// The authority is "<package>.provider", so the manifest must declare a
 					// FileProvider that covers the clipboard folder.
 					Uri uriForFile = FileProvider.GetUriForFile(Context, Context.ApplicationContext.PackageName + ".provider", new Java.IO.File(text2));
@@ -1362,7 +1362,7 @@ public class AndroidPlatform : NativePlatform
 		return await FilePickerImplementation.GetInstance(_context).PickFile(e);
 	}
 
-	public override async Task<XFileData> PickFileForSaving(string e, string x, string y = null)
+	public override async Task<XFileData> PickFileForSaving(string e, string x, string y = null, bool z = false)
 	{
 		string.IsNullOrEmpty(y);
 		return await FilePickerImplementation.GetInstance(_context).PickFileForSaving(e, x);

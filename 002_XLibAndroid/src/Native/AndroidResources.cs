@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Content.Res;
 using Java.IO;
+using File = Java.IO.File;
 using XLib;
 
 namespace XLibAndroid.Native

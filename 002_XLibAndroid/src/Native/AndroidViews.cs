@@ -133,9 +133,9 @@ namespace XLibAndroid.Native
 			{
 				if (_context.Resources.Configuration.Orientation == global::Android.Content.Res.Orientation.Landscape)
 				{
-					return XOrientation.Landscape;
+					return XOrientation.Horizontal;
 				}
-				return XOrientation.Portrait;
+				return XOrientation.Vertical;
 			}
 		}
 

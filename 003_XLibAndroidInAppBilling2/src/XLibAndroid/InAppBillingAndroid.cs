@@ -1,12 +1,10 @@
 using System;
 using Android.Content;
 using Android.App;
-using Android.Runtime;
 using Android.Util;
 using Android.Widget;
 using Java.IO;
 using Java.Lang;
-using Java.Security;
 using XLibAndroidInAppBilling3;
 using Object = Java.Lang.Object;
 

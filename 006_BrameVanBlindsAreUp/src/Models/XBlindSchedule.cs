@@ -7,7 +7,7 @@ using BrameVan.BlindsAreUp.Models.Chips;
 using XLib;
 
 namespace BrameVan.BlindsAreUp.Models {
-    public class XBlindSchedule : XObject {
+    public partial class XBlindSchedule : XObject {
         private int _id;
         private string _filename;
         private string _name;

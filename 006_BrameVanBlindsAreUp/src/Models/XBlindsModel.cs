@@ -13,7 +13,6 @@ using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.PublishLeague.Models;
 using BrameVan.BlindsAreUp.Features.Seating.Models;
-using BrameVan.BlindsAreUp.Features.TourneyServerConnection;
 using BrameVan.BlindsAreUp.Models.Chips;
 using BrameVan.BlindsAreUp.Models.Log;
 using BrameVan.BlindsAreUp.Models.Sidebar;
@@ -25,7 +24,7 @@ using System.Linq;
 
 namespace BrameVan.BlindsAreUp.Models
 {
-    public class XBlindsModel : XObject, IDisposable
+    public partial class XBlindsModel : XObject, IDisposable
     {
         // Track background game event and notifications
         public event EventHandler<XBlindEventArgs> BlindUpdatedEvent;

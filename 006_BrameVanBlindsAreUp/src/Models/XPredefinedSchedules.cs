@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using XLib;
-using XLib.Model;
-using XLib.XModel.Localization;
 using BrameVan.BlindsAreUp.Models.Chips;
 
 namespace BrameVan.BlindsAreUp.Models

@@ -1,3 +1,5 @@
+using XLib;
+
 namespace BrameVan.BlindsAreUp.Models;
 
 public class XStartingStackCalculatorValues : XObject {

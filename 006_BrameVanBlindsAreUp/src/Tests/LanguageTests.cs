@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 using BrameVan.BlindsAreUp;
-using BrameVan.BlindsAreUp.Models.Properties;
 using XLib;
 using XLib.Tests;
-using XLib.Security.Licensing;
 using System.Globalization;
-using Oakplay;
 
 
 

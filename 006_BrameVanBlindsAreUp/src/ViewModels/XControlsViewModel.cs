@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Chips;
 using XLib;
-using XLib.Extras.Analytics;
 
 namespace BrameVan.BlindsAreUp.ViewModels {
 	/// <summary>

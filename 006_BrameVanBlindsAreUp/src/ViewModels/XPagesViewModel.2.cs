@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using BrameVan.BlindsAreUp.AppCode;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Views.Dialogs;
 using BrameVan.BlindsAreUp.Features.QuickSetup.Views;
 using BrameVan.BlindsAreUp.Models;
-using BrameVan.BlindsAreUp.Models.PlayerTracking;
 using BrameVan.BlindsAreUp.Models.TourneyServer;
 using BrameVan.BlindsAreUp.ViewModels.BlindsDisplay;
 using BrameVan.BlindsAreUp.ViewModels.Pages;
@@ -17,9 +15,7 @@ using BrameVan.BlindsAreUp.Views.Help;
 using BrameVan.BlindsAreUp.Views.Main.NavBar;
 using BrameVan.BlindsAreUp.Views.Pages.Tools.Casting;
 using XLib;
-using XLib.Ads;
 using XLib.Views;
-using BlindsAreUpApp = BrameVan.BlindsAreUp.AppCode.App_Shared;
 
 namespace BrameVan.BlindsAreUp.ViewModels {
     public partial class XPagesViewModel: XObject {
@@ -28,30 +24,6 @@ namespace BrameVan.BlindsAreUp.ViewModels {
         /// can be updated from background callbacks.
         /// </summary>
         protected override bool NotifyPropertyChangesOnUIThread { get { return true; } }
-
-        /// <summary>
-        /// Order matters: the dictionaries must exist before ShowPage, and the tab binding is made
-        /// last so the initial ShowPage does not feed back through OnSelectedTabChanged.
-        /// </summary>
-        public XPagesViewModel(XBlindsModel blindsModel) {
-            _overrideNavigateBackTo = new Dictionary<XPageViewType, TabAndPageTypes>();
-            _currentTabPages = new Dictionary<AppNavBarTab, XPageViewType>();
-            BlindsModel = blindsModel;
-            BlindsDisplayViewModel = new XBlindsDisplayViewModel(blindsModel);
-            RunTourneyPageModel = new RunTourneyPageModel(blindsModel);
-            CastScreenPageModel = new CastScreenPageModel();
-            CastBlindsDisplay = new CastBlindsDisplay(this, "CastOptions.");
-
-            AppConfig.SubscriptionLevel.Changed += OnSubscriptionLevelChanged;
-            AppConfig.CanRemoveAds.Changed += OnSubscriptionLevelChanged;
-            // Called once here so the feature flags and upgrade button are correct before any
-            // subscription change event fires.
-            OnSubscriptionLevelChanged();
-
-            // The app always starts on the Home tab showing the run-tourney page.
-            ShowPage(AppNavBarTab.Home, XPageViewType.RunTourney);
-            Bind("SelectedTab", OnSelectedTabChanged, true);
-        }
 
         /// <summary>
         /// Created on first access only, so the players page model is never built unless something
@@ -68,47 +40,17 @@ namespace BrameVan.BlindsAreUp.ViewModels {
 
         #region Members
         public TourneyServerModel TourneyServerModel { get { return BlindsModel.TourneyServerModel; } }
-        #endregion Members
 
-        #region Bindings
-        public AppNavBarTab SelectedTab {
-            get { return Get<AppNavBarTab>(AppNavBarTab.None, "SelectedTab"); }
-            set { Set(value, "SelectedTab"); }
-        }
+#endregion Members
+#region Bindings
 
-        public XPageViewType CurrentPage {
-            get { return Get<XPageViewType>(XPageViewType.RunTourney, "CurrentPage"); }
-            set { Set(value, "CurrentPage"); }
-        }
-
-        public bool UserHasFeatureEarlyWarningAlarm {
-            get { return Get<bool>(false, "UserHasFeatureEarlyWarningAlarm"); }
-            set { Set(value, "UserHasFeatureEarlyWarningAlarm"); }
-        }
-
-        public bool UserHasFeatureAutoPrizeCalc {
-            set { Set(value, "UserHasFeatureAutoPrizeCalc"); }
-        }
-
-        public bool UserHasFeatureNotifications {
-            set { Set(value, "UserHasFeatureNotifications"); }
-        }
- 
-        public bool ShowUpgradeButton {
-            get { return Get<bool>(false, "ShowUpgradeButton"); }
-            set { Set(value, "ShowUpgradeButton"); }
-        }
-        #endregion Bindings
-
-        #region Methods
-        public void NavigateHome() {
-            BlindsModel.FullScreen = true;
-        }
+#endregion Bindings
+#region Methods
 
         private void OnSubscriptionLevelChanged() {
             // The upgrade button shows only when ads can be shown and the user is also able to
             // remove them.
-            ShowUpgradeButton = AppConfig.CanShowAds.Value && AppConfig.CanRemoveAds.Value;
+            ShowUpgradeButton = XAdsConsent.CanShowAds.Value && XAdsConsent.CanRemoveAds.Value;
             UserHasFeatureEarlyWarningAlarm = AppConfig.UserHasFeatureEarlyWarningAlarm;
             UserHasFeatureAutoPrizeCalc = AppConfig.UserHasFeatureAutoPrizeCount;
             UserHasFeatureNotifications = AppConfig.UserHasFeatureNotifications;
@@ -186,7 +128,7 @@ namespace BrameVan.BlindsAreUp.ViewModels {
             CurrentPage = pageType;
             _inShowPage = false;
         }
-        private class TabAndPageTypes: Tuple<AppNavBarTab, XPageViewType> {
+        private partial class TabAndPageTypes: Tuple<AppNavBarTab, XPageViewType> {
             public TabAndPageTypes(AppNavBarTab tab, XPageViewType page): base(tab, page) { }
             public AppNavBarTab Tab { get { return base.Item1; } }
             public XPageViewType Page { get { return base.Item2; } }
@@ -201,19 +143,6 @@ namespace BrameVan.BlindsAreUp.ViewModels {
             var viewType = pageView.GetProperty("_viewType");
             if (!XLog.Assert(viewType is XPageViewType)) return true;
             return !AppNavConfig.IsNavBarRootScreen(SelectedTab, (XPageViewType) viewType);
-        }
-
-        /// <summary>
-        /// Runs when the user changes tab directly: shows the page last used in that tab, or the
-        /// tab's root page the first time.
-        /// </summary>
-        private void OnSelectedTabChanged() {
-            if (_inShowPage) return;
-            XPageViewType pageType;
-            if (!_currentTabPages.TryGetValue(SelectedTab, out pageType)) {
-                pageType = AppNavConfig.GetRootPageTypeForTab(SelectedTab);
-            }
-            CurrentPage = pageType;
         }
         #endregion Methods
 
@@ -230,6 +159,8 @@ namespace BrameVan.BlindsAreUp.ViewModels {
         /// The dialog and its handler are made once and reused; the handler reads the flag stored
         /// on each call, so the latest navigateToPage is the one that applies.
         /// </summary>
+        bool _playerTrackingModeDialogNavigateToPage;
+
         public async Task ShowPlayerTrackingModeDialogAsync(bool navigateToPage) {
             if (_playerTrackingModeDialog == null) {
                 _playerTrackingModeDialog = new PlayerTrackingModeDialog(BlindsModel);
@@ -240,26 +171,12 @@ namespace BrameVan.BlindsAreUp.ViewModels {
                         // rather than to the page that opened the dialog.
                         NavigateTo(XPageViewType.TourneyPlayersPage, false);
                     } else {
-                        NavigateTo(XPageViewType.TourneyNumbersPage, false);
+                        NavigateTo(XPageViewType.TourneyStatusNumbersPage, false);
                     }
                 };
             }
             _playerTrackingModeDialogNavigateToPage = navigateToPage;
             await _playerTrackingModeDialog.ShowAsync();
-        }
-
-        /// <summary>
-        /// Reuses one help dialog and does not show it again if it is already up; the same instance
-        /// is always returned.
-        /// </summary>
-        public MainHelpDialog ShowMainHelpDialog() {
-            if (_mainHelpDialog == null) {
-                _mainHelpDialog = new MainHelpDialog();
-            }
-            if (!_mainHelpDialog.IsShowing) {
-                _mainHelpDialog.Show();
-            }
-            return _mainHelpDialog;
         }
 
         /// <summary>

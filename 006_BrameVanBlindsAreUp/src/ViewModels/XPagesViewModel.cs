@@ -31,7 +31,7 @@ namespace BrameVan.BlindsAreUp.ViewModels
     /// per-page back targets. It also keeps subscription feature flags and creates page models and
     /// dialogs on first use.
     /// </summary>
-    public class XPagesViewModel : XObject
+    public partial class XPagesViewModel : XObject
     {
         public XChip EditChip;
         public XChip EditChipOriginalColors;
@@ -65,8 +65,6 @@ namespace BrameVan.BlindsAreUp.ViewModels
         MainHelpDialog _mainHelpDialog;
         QuickSetupDialog _quickSetupDialog;
 
-        protected override bool NotifyPropertyChangesOnUIThread => true;
-
         /// <summary>
         /// Maps a page to the tab and page to return to on Navigate Back. A null entry means no
         /// override, so the parent page from AppNavConfig is used instead.
@@ -77,20 +75,13 @@ namespace BrameVan.BlindsAreUp.ViewModels
         /// </summary>
         readonly Dictionary<AppNavBarTab, XPageViewType> _currentTabPages = new();
 
-        private class TabAndPageTypes : Tuple<AppNavBarTab, XPageViewType>
-        {
-            public TabAndPageTypes(AppNavBarTab t, XPageViewType p) : base(t, p) { }
-            public AppNavBarTab Tab => Item1;
-            public XPageViewType Page => Item2;
-        }
-
         public XPagesViewModel(XBlindsModel blindsModel)
         {
             this.BlindsModel = blindsModel;
 
             BlindsDisplayViewModel = new XBlindsDisplayViewModel(blindsModel);
             RunTourneyPageModel = new RunTourneyPageModel(blindsModel);
-            DisplaySettingsPageModel = new DisplaySettingsPageModel(blindsModel);
+            DisplaySettingsPageModel = new DisplaySettingsPageModel();
 
             CastScreenPageModel = new CastScreenPageModel();
             CastBlindsDisplay = new CastBlindsDisplay(this, "CastOptions.");
@@ -112,8 +103,6 @@ namespace BrameVan.BlindsAreUp.ViewModels
         }
 
         public LeagueManager LeagueManager => BlindsModel.LeagueManager;
-
-        public TourneyPlayersPageModel TourneyPlayersPageModel => _tourneyPlayersPageModel ??= new TourneyPlayersPageModel(this);
 
         /// <summary>
         /// The league home page.
@@ -147,11 +136,6 @@ namespace BrameVan.BlindsAreUp.ViewModels
         public DealCalcModel DealCalcModel => _dealCalcModel ??= new DealCalcModel();
 
         public DealCalcViewModel DealCalcViewModel => _dealCalcViewModel ??= new DealCalcViewModel(DealCalcModel);
-
-        /// <summary>
-        /// The model representing the connection to the Tourney Server.
-        /// </summary>
-        public TourneyServerModel TourneyServerModel => BlindsModel.TourneyServerModel;
 
         /// <summary>
         /// The currently selected tab.
@@ -211,15 +195,6 @@ namespace BrameVan.BlindsAreUp.ViewModels
             BlindsModel.FullScreen = true;
         }
 
-        private void OnSubscriptionLevelChanged()
-        {
-            // The upgrade button shows only when ads can be shown and can also be removed.
-            ShowUpgradeButton = XAdsConsent.CanShowAds.Value && XAdsConsent.CanRemoveAds.Value;
-            UserHasFeatureEarlyWarningAlarm = AppConfig.UserHasFeatureEarlyWarningAlarm;
-            UserHasFeatureAutoPrizeCalc = AppConfig.UserHasFeatureAutoPrizeCount;
-            UserHasFeatureNotifications = AppConfig.UserHasFeatureNotifications;
-        }
-
         public void NavigateTo(XPageViewType page)
         {
             NavigateToInternal(page, true, null);
@@ -258,78 +233,6 @@ namespace BrameVan.BlindsAreUp.ViewModels
                 _overrideNavigateBackTo[page] = null;
 
             ShowPage(tab, page, pageParams);
-        }
-
-        /// <summary>
-        /// Navigate to the previous page. (Using specific overrides when necessary.)
-        /// </summary>
-        public bool NavigateBack()
-        {
-            // Clears the parameters first so a page reached by Back never sees stale ones.
-            PageParams = null;
-
-            // Leaving full screen uses up the Back press without changing the page.
-            if (BlindsModel.FullScreen)
-            {
-                BlindsModel.FullScreen = false;
-                return true;
-            }
-
-            if (CurrentView is XPageBaseView pageView)
-            {
-                try
-                {
-                    // Errors from the page's own handler are logged so that navigation still goes
-                    // ahead.
-                    pageView.OnNavigatingBack();
-                }
-                catch (Exception ex)
-                {
-                    XLog.Error(ex);
-                }
-            }
-
-            // Returning false at the root page lets the caller handle Back itself.
-            if (CurrentPage == XPageViewType.RunTourney)
-                return false;
-
-            var currentPage = CurrentPage;
-
-            // Get the override page after Navigate Back.
-            _overrideNavigateBackTo.TryGetValue(currentPage, out var priorPage);
-
-            if (priorPage is not null)
-            {
-                // Remove the override navigate back page.
-                _overrideNavigateBackTo[currentPage] = null;
-            }
-            else if (CurrentView is not null)
-            {
-                var pageType = AppNavConfig.GetParentPage(currentPage, XPageViewType.RunTourney);
-                var tab = AppNavConfig.GetDefaultTabForPage(pageType);
-                if (tab == AppNavBarTab.None) // Use current tab if this is a secondary page
-                    tab = SelectedTab;
-                priorPage = new(tab, pageType);
-            }
-
-            if (priorPage is null)
-            {
-                XLog.InternalError("");
-                return false;
-            }
-
-            var page = priorPage.Page;
-            // Page 0 in the target means no specific page, so the root page of the target tab is
-            // used.
-            if (page == 0)
-                page = AppNavConfig.GetRootPageTypeForTab(priorPage.Tab);
-
-            // Track each tab's current page.
-            _currentTabPages[priorPage.Tab] = page;
-
-            ShowPage(priorPage.Tab, page);
-
-            return true;
         }
 
         /// <summary>
@@ -460,16 +363,6 @@ namespace BrameVan.BlindsAreUp.ViewModels
                 _mainHelpDialog.Show();
 
             return _mainHelpDialog;
-        }
-
-        public QuickSetupDialog ShowQuickSetupDialog()
-        {
-            _quickSetupDialog ??= new QuickSetupDialog(this);
-
-            if (!_quickSetupDialog.IsShowing)
-                _quickSetupDialog.Show();
-
-            return _quickSetupDialog;
         }
     }
 }

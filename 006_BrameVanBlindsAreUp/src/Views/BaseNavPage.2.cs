@@ -6,7 +6,7 @@ namespace BrameVan.BlindsAreUp.Views
 	/// <summary>
 	/// Base for navigation pages; adds nothing to XPageBaseView.
 	/// </summary>
-	public abstract class BaseNavPage : XPageBaseView
+	public abstract partial class BaseNavPage : XPageBaseView
 	{
 		public BaseNavPage(string name, XPagesViewModel controlsViewModel)
 			: base(name, controlsViewModel)

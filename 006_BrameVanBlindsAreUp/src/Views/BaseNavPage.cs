@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Avalonia.Controls;
 
 using XLib;
 using BrameVan.BlindsAreUp.ViewModels;
@@ -10,7 +9,7 @@ namespace BrameVan.BlindsAreUp.Views;
 /// <summary>
 /// Common base for pages that take part in the navigation hierarchy.
 /// </summary>
-public abstract class BaseNavPage : XPageBaseView {
+public abstract partial class BaseNavPage : XPageBaseView {
 
 
     /// <summary>

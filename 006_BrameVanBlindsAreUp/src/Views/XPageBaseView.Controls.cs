@@ -3,11 +3,9 @@ using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Chips;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views.Chips;
-using BrameVan.BlindsAreUp.Views.Pages.Preferences;
 using BrameVan.BlindsAreUp.Views.Pages.Upgrades;
 using XLib;
 using XLib.Drawing;
-using XLib.DynamicModel;
 using XLib.Native;
 using XLib.Views;
 
@@ -16,23 +14,6 @@ namespace BrameVan.BlindsAreUp.Views
     public abstract partial class XPageBaseView : XTableLayoutView
     {
         #region Methods - Controls
-
-        /// <summary>
-        /// Builds the square quick-setup button; it passes None so no navigation handler is
-        /// attached and the click opens the quick-setup dialog instead.
-        /// </summary>
-        protected XCustomButton2 NewQuickSetupButton()
-        {
-            var btn = NewScreenButtonSlim(XPageViewType.None, "Quick\nSetup");
-            btn.Image = XBitmap.FromResource(GetType().Assembly, "Images.QuickSetup.png");
-            // Caps image and text at 30 percent of the button each, so both fit on the slim
-            // button.
-            btn.SetImageTextSizeRatios(30, 30);
-
-            btn.Click += delegate { ControlsViewModel.ShowQuickSetupDialog(); };
-
-            return btn;
-        }
 
         protected XCustomButton2 NewSystemShortcutButton(string text, SystemDialog systemDialog)
         {
@@ -158,33 +139,6 @@ namespace BrameVan.BlindsAreUp.Views
             });
 
             return btnUpgradeRequired;
-        }
-
-        /// <summary>
-        /// Text counterpart of the upgrade button: same click target and the same visibility rule
-        /// on the subscription level.
-        /// </summary>
-        protected XTextView NewUpgradeRequiredTextBox(AppSubscriptionLevel requiredSubscriptionLevel, string text)
-        {
-            var txtUpgrade = Theme2.Text(text);
-            txtUpgrade.TextAlign = XContentAlignment.MiddleCenter;
-            txtUpgrade.ForeColor = Color.Green;
-            txtUpgrade.BorderColor = Theme.LightBorderColor;
-            txtUpgrade.BordersAll = 1;
-
-            txtUpgrade.FontSize = txtUpgrade.FontSize * 0.9f;
-
-            txtUpgrade.Click += delegate
-            {
-                ControlsViewModel.NavigateTo(XPageViewType.Upgrades);
-            };
-
-            txtUpgrade.Bind(BlindsModel, nameof(BlindsModel.UserSubscriptionLevel), delegate
-            {
-                txtUpgrade.Visible = (BlindsModel.UserSubscriptionLevel < requiredSubscriptionLevel);
-            });
-
-            return txtUpgrade;
         }
 
         #endregion Methods - Controls

@@ -56,29 +56,6 @@ namespace BrameVan.BlindsAreUp.Views
 
         #region Methods
 
-        /// <summary>
-        /// Runs the background first-appearance work once per page. Async void: the caller cannot
-        /// await it and an exception thrown in the work is not returned to the caller.
-        /// </summary>
-        public async void CheckFirstAppearance()
-        {
-            if (IsFirstAppearance)
-            {
-                // Cleared before the await so a second call while the work runs does not start it
-                // again.
-                IsFirstAppearance = false;
-
-                XLog.AssertOnUIThread();
-
-                // The work runs off the UI thread; the page must use RunOnUIThreadAndWait helpers
-                // to touch views from it.
-                await Task.Run(OnFirstAppearanceBackgroundThread);
-
-                // Set only after the work completes; it stays false if the work throws.
-                IsFirstAppearanceFinished = true;
-            }
-        }
-
         #endregion Methods
     }
 }

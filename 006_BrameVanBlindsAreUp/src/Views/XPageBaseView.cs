@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using XLib;
-using XLib.Collections;
 using XLib.Drawing;
 using XLib.Views;
 using XLib.Native;
@@ -27,7 +26,7 @@ namespace BrameVan.BlindsAreUp.Views
     /// Subclasses set Title and ContentView and may override the button bar, first-appearance and
     /// click hooks.
     /// </summary>
-    public abstract class XPageBaseView : XTableLayoutView
+    public abstract partial class XPageBaseView : XTableLayoutView
     {
         public static readonly Color SelectedHighlightColor = XCustomButton.DefaultSelectedColor;
         
@@ -417,7 +416,7 @@ namespace BrameVan.BlindsAreUp.Views
                     // text is over 20 characters. For example, "A > B > " followed by a
                     // 25-character name puts that name on the second line.
                     if (index == 2
-                        && (XPlatform.DeviceOrientation == XOrientation.Portrait || (thisPageText ?? "").Length > 20))
+                        && (XPlatform.DeviceOrientation == XOrientation.Vertical || (thisPageText ?? "").Length > 20))
                     {
                         str.AppendLine();
                     }

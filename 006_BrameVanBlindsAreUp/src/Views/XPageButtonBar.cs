@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using XLib.Views.Animation;
-using XPokerClient.Resources;
-using XPokerClient.Views;
-using XPokerPokerGame.Game;
 
 namespace BrameVan.BlindsAreUp.Views;
 

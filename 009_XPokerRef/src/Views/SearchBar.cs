@@ -30,7 +30,7 @@ namespace XPokerRef.Views
             // We use a text edit as an interactive outlined container so we can use its 'empty message' capabilities
             _editSearchText = new XTextEditView();
             _editSearchText.SingleLine = true;
-            _editSearchText.InputType = XTextEditInputType.Default;
+            _editSearchText.InputType = XTextEditInputType.Text;
             // The edit box has no right border and the icon has no left border, so the two read as
             // one outlined box.
             _editSearchText.Borders = new XThickness(1, 1, 0, 1);

@@ -298,7 +298,7 @@ namespace XLibAndroid.Native.Views
 			{
 				GradientDrawable gradientDrawable = new GradientDrawable();
 				gradientDrawable.SetStroke(1, global::Android.Graphics.Color.Black);
-				if (Utils.ApiLessThan(XLib.Native.OSAndroid.AndroidVersion.JellyBean))
+				if (Utils.ApiLessThan(XLib.Native.OSAndroid.AndroidVersion.Android_4_1_Api_16_JellyBean))
 				{
 					SetBackgroundDrawable(gradientDrawable);
 				}
@@ -309,7 +309,7 @@ namespace XLibAndroid.Native.Views
 			}
 			else
 			{
-				if (Utils.ApiLessThan(XLib.Native.OSAndroid.AndroidVersion.JellyBean))
+				if (Utils.ApiLessThan(XLib.Native.OSAndroid.AndroidVersion.Android_4_1_Api_16_JellyBean))
 				{
 					SetBackgroundDrawable(null);
 				}
@@ -346,7 +346,7 @@ namespace XLibAndroid.Native.Views
 			{
 				if (!_lastMouseUp.IsEmpty)
 				{
-					_xView.NotifyFromNativeView(new XViewUIEventArgs(_xView, XViewUIEventType.CLICK, XMouseButton.Left, _lastMouseUp));
+					_xView.NotifyFromNativeView(new XViewUIEventArgs(_xView, XViewUIEventType.Click, XMouseButton.Left, _lastMouseUp));
 				}
 			}
 			catch (Exception ex)
@@ -363,7 +363,7 @@ namespace XLibAndroid.Native.Views
 				switch (e.Event.ActionMasked)
 				{
 				case MotionEventActions.Down:
-					xViewUIEventArgs = new XViewUIEventArgs(_xView, XViewUIEventType.MOUSE_DOWN, XMouseButton.Left, new global::System.Drawing.Point((int)e.Event.GetX(), (int)e.Event.GetY()));
+					xViewUIEventArgs = new XViewUIEventArgs(_xView, XViewUIEventType.MouseDown, XMouseButton.Left, new global::System.Drawing.Point((int)e.Event.GetX(), (int)e.Event.GetY()));
 					// Tapping a focusable, enabled control gives it focus.
 					if (sender is View view && view.Enabled && view.Focusable)
 					{
@@ -371,7 +371,7 @@ namespace XLibAndroid.Native.Views
 					}
 					break;
 				case MotionEventActions.Move:
-					xViewUIEventArgs = new XViewUIEventArgs(_xView, XViewUIEventType.MOUSE_MOVE, XMouseButton.Left, new global::System.Drawing.Point((int)e.Event.GetX(), (int)e.Event.GetY()));
+					xViewUIEventArgs = new XViewUIEventArgs(_xView, XViewUIEventType.MouseMove, XMouseButton.Left, new global::System.Drawing.Point((int)e.Event.GetX(), (int)e.Event.GetY()));
 					break;
 				case MotionEventActions.Up:
 				{
@@ -379,7 +379,7 @@ namespace XLibAndroid.Native.Views
 					// that follows is suppressed.
 					bool isDragging = XView.GlobalIsDragging;
 					_lastMouseUp = new global::System.Drawing.Point((int)e.Event.GetX(), (int)e.Event.GetY());
-					xViewUIEventArgs = new XViewUIEventArgs(_xView, XViewUIEventType.MOUSE_UP, XMouseButton.Left, _lastMouseUp);
+					xViewUIEventArgs = new XViewUIEventArgs(_xView, XViewUIEventType.MouseUp, XMouseButton.Left, _lastMouseUp);
 					if (isDragging)
 					{
 						_lastMouseUp = global::System.Drawing.Point.Empty;
@@ -387,7 +387,7 @@ namespace XLibAndroid.Native.Views
 					break;
 				}
 				case MotionEventActions.Cancel:
-					xViewUIEventArgs = new XViewUIEventArgs(_xView, XViewUIEventType.MOUSE_CANCEL);
+					xViewUIEventArgs = new XViewUIEventArgs(_xView, XViewUIEventType.Cancel);
 					break;
 				}
 				if (xViewUIEventArgs != null)

@@ -52,7 +52,7 @@ namespace XLibAndroid.Native.Views
 		{
 			// Keeps the button's mixed-case text on API levels that allow it unless the tweak asks
 			// for all caps.
-			if (!global::XLibAndroid.Utils.ApiLessThan(XLib.Native.OSAndroid.AndroidVersion.IceCreamSandwich) && !XPlatform.Tweaks.Android.ButtonAllCaps)
+			if (!global::XLibAndroid.Utils.ApiLessThan(XLib.Native.OSAndroid.AndroidVersion.Android_4_0_Api_14_IceCreamSandwich) && !XPlatform.Tweaks.Android.ButtonAllCaps)
 			{
 				_button.SetAllCaps(false);
 			}

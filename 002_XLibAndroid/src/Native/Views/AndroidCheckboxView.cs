@@ -98,7 +98,7 @@ namespace XLibAndroid.Native.Views
             }
             // Below JellyBeanMr1 extra left padding of half the spacing is added when there is
             // text.
-            if (global::XLibAndroid.Utils.ApiLessThan(XLib.Native.OSAndroid.AndroidVersion.JellyBeanMr1) && containsText)
+            if (global::XLibAndroid.Utils.ApiLessThan(XLib.Native.OSAndroid.AndroidVersion.Android_4_2_Api_17_JellyBean_MR1) && containsText)
             {
                 num += _textSpacing / 2;
             }

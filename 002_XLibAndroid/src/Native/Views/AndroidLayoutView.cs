@@ -1,5 +1,4 @@
 using Android.Content;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using System;

@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using System;
 using System.Collections.Generic;

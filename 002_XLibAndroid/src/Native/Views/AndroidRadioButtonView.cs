@@ -1,14 +1,12 @@
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
-using Android.Runtime;
 using Android.Text.Method;
 using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
 using XLib.Drawing;
-using XLib.Native.Fonts;
 using XLib.Native.Views;
 using XLib.Views;
 using XLib;

@@ -9,10 +9,8 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using XLib;
 using XLib.Drawing;
-using XLib.Native.RawViews;
 using XLib.Native.Views;
 using XLib.Views;
-using XLibAndroid.Activities;
 using XLibAndroid.Controls;
 
 namespace XLibAndroid.Native.Views
@@ -446,8 +444,8 @@ namespace XLibAndroid.Native.Views
 		{
 			// Not necessary if it's just one line
 			if (_xTextEditView.SingleLine ||
-				_xTextEditView.TextAlign.HorizontalAlignment == XAlignment.Near ||
-				_xTextEditView.TextAlign.HorizontalAlignment == XAlignment.Far)
+				_xTextEditView.TextAlign.HorizontalAlignment == XAlignment.Start ||
+				_xTextEditView.TextAlign.HorizontalAlignment == XAlignment.End)
 			{
 				return;
 			}
@@ -512,7 +510,7 @@ namespace XLibAndroid.Native.Views
 			// Key events raised by appended text are not passed on.
 			if (_appendingText) { return; }		// Otherwise, the send a '\r\n' getting unicode 13 and 10
 
-			XViewUIEventArgs ea = new XViewUIEventArgs(_xTextEditView, XViewUIEventType.KeyPress, e.Key);
+			XViewUIEventArgs ea = new XViewUIEventArgs(_xTextEditView, XViewUIEventType.KeyDown, e.Key);
 			ea.Handled = false;
 			_xTextEditView.NotifyFromNativeView(ea);
 
@@ -559,10 +557,10 @@ namespace XLibAndroid.Native.Views
 			_editText.ShowSoftInputOnFocus = !_xTextEditView.ReadOnly;
 
 			// Android has special support for making things easier for numbers
-			if (_xTextEditView.InputType == XTextEditInputType.Integer ||
-				_xTextEditView.InputType == XTextEditInputType.Decimal)
+			if (_xTextEditView.InputType == XTextEditInputType.Number ||
+				_xTextEditView.InputType == XTextEditInputType.NumberWithDecimals)
 			{
-				if (_xTextEditView.InputType == XTextEditInputType.Decimal)
+				if (_xTextEditView.InputType == XTextEditInputType.NumberWithDecimals)
 				{
 					_editText.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
 				}

@@ -4,12 +4,9 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using XLib;
-using XLib.Conversions;
 using XLib.Drawing;
-using XLib.Native.RawViews;
 using XLib.Native.Views;
 using XLib.Views;
-using XLibAndroid.Activities;
 using XLibAndroid.Controls;
 
 namespace XLibAndroid.Native.Views

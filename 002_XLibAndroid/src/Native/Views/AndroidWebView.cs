@@ -163,7 +163,7 @@ namespace XLibAndroid.Native.Views
 				else
 				{
 					int yPos = _webView.ScrollY;
-					_xWebView.OnHtmlEvent(new XWebView.HtmlEventArgs(XWebView.HtmlEventType.ViewScroll, yPos));
+					_xWebView.OnHtmlEvent(new XWebView.HtmlEventArgs(XWebView.HtmlEventType.Scroll, yPos));
 				}
 			}
 			catch (Exception ex)
@@ -209,7 +209,7 @@ namespace XLibAndroid.Native.Views
 				XObject.PostToBackgroundThread(() =>
 				{
 					XObject.Pause(100);
-					_xWebView.OnHtmlEvent(new XWebView.HtmlEventArgs(XWebView.HtmlEventType.Loaded));
+					_xWebView.OnHtmlEvent(new XWebView.HtmlEventArgs(XWebView.HtmlEventType.DocumentCompleted));
 				});
 				return;
 			}
@@ -238,7 +238,7 @@ namespace XLibAndroid.Native.Views
 
 			try
 			{
-				_xWebView.OnHtmlEvent(new XWebView.HtmlEventArgs(XWebView.HtmlEventType.AnchorTag, "", "", scrollToFragment));
+				_xWebView.OnHtmlEvent(new XWebView.HtmlEventArgs(XWebView.HtmlEventType.LinkClick, "", "", scrollToFragment));
 				// The scroll that follows the anchor jump is not reported as a user scroll.
 				_userScroll = false;
 			}

@@ -76,6 +76,14 @@ namespace XLibAndroid.Native.Views
 				XLog.Error(ex, "Failed to show HTML text.");
 			}
 		}
+
+		/// <summary>
+		/// Shows the view's HTML again.
+		/// </summary>
+		public void Refresh()
+		{
+			OnXViewTextChanged();
+		}
 		#endregion
 	}
 }

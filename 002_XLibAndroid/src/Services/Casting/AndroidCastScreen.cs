@@ -1,9 +1,7 @@
 using Android.App;
 using Android.Content;
 using Android.Hardware.Display;
-using Android.Runtime;
 using Android.Views;
-using AndroidX.Lifecycle;
 using System;
 using System.Collections.Generic;
 using XLib;

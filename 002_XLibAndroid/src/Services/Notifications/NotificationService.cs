@@ -5,7 +5,6 @@ using Android.Graphics.Drawables;
 using Android.OS;
 using System;
 using System.Threading;
-using XLib.Controls;
 using XLib.Native.OSAndroid;
 using XLib.Services;
 using XLibAndroid.Native;
@@ -180,7 +179,7 @@ namespace XLibAndroid.Services.Notifications
 
             // The O notifications demand a channel
 
-            if(Utils.ApiAtLeast(AndroidVersion.OREO))
+            if(Utils.ApiAtLeast(AndroidVersion.Android_8_Api_26_Oreo))
             {
                 // From Oreo a channel is required. _channelId comes from the start intent and must
                 // name a channel that already exists.
@@ -205,7 +204,7 @@ namespace XLibAndroid.Services.Notifications
 
             // A bitmap small icon needs the Icon API from Marshmallow. Otherwise the drawable
             // resource named "icon" in the app package is used.
-            if(bmpAppIcon != null && Utils.ApiAtLeast(AndroidVersion.MARSHMALLOW))
+            if(bmpAppIcon != null && Utils.ApiAtLeast(AndroidVersion.Android_6_Api_23_Marshmallow))
             {
                 var adaptIcon = Icon.CreateWithBitmap(bmpAppIcon);
                 notBuilder.SetSmallIcon(adaptIcon);
@@ -222,13 +221,13 @@ namespace XLibAndroid.Services.Notifications
                 notBuilder.SetLargeIcon(bmpContentIcon);
             }
 
-            if(Utils.ApiAtLeast(AndroidVersion.OREO))
+            if(Utils.ApiAtLeast(AndroidVersion.Android_8_Api_26_Oreo))
             {
                 notBuilder.SetBadgeIconType(NotificationBadgeIconType.None); // this means no badge done by default
             }
 
             // Color.Empty means no tint was chosen, so the system default is kept.
-            if(Utils.ApiAtLeast(AndroidVersion.LOLLIPOP) && OwnerNotificationService.IconColor != System.Drawing.Color.Empty)
+            if(Utils.ApiAtLeast(AndroidVersion.Android_5_Api_21_Lollipop) && OwnerNotificationService.IconColor != System.Drawing.Color.Empty)
             {
                 notBuilder.SetColor(OwnerNotificationService.IconColor.ToArgb());
             }
@@ -239,7 +238,7 @@ namespace XLibAndroid.Services.Notifications
             var stackBuilderIntent = new Intent(this, AndroidPlatform.BaseActivity.GetType());
             var piFlags = PendingIntentFlags.UpdateCurrent;
 
-            if(Utils.ApiAtLeast(AndroidVersion.MARSHMALLOW))
+            if(Utils.ApiAtLeast(AndroidVersion.Android_6_Api_23_Marshmallow))
             {
                 // Newer Android versions reject a PendingIntent without a mutability flag.
                 // Immutable is available from Marshmallow.

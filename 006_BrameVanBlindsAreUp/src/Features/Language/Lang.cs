@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using XLib;
-using XLib.Events;
-using XLib.XPlatform.Localization;
 
 namespace BrameVan.BlindsAreUp.Features.Language;
 
@@ -10,7 +8,7 @@ namespace BrameVan.BlindsAreUp.Features.Language;
 /// Base of every language: holds one string per LangStringId and, through static members, the
 /// current language and its fallback chain.
 /// </summary>
-public class Lang(LangInfo info)
+public partial class Lang(LangInfo info)
 {
     public readonly LangInfo Info = info;
 
@@ -46,6 +44,11 @@ public class Lang(LangInfo info)
     {
         return !TryGetString(id, out string? str) ? "" : str;
     }
+
+    /// <summary>
+    /// Settings keys of the language feature start with this name.
+    /// </summary>
+    public static readonly string SettingsBaseName = "Language";
 
     public static Lang Current { get; private set; } = null!;
 

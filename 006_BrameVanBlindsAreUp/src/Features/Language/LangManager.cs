@@ -12,7 +12,7 @@ public static class LangManager
 	static bool _loading;
 	static XDelayedTask _delayedSaveSettings;
 
-	static readonly XCollection<LangInfo> _languages = new (in_order: true);
+	static readonly XCollection<LangInfo> _languages = new ();
 	static string _currentLangEnglishName = null;
 
 	#region Init
@@ -142,7 +142,7 @@ public static class LangManager
 		if (_loading) return;
 
 		LangInfo currentLangInfo = Lang.Current.Info;
-		if (!XLog.AssertNotNull(currentLangInfo)) return;
+		if (!XLog.AssertNotNull(currentLangInfo, nameof(currentLangInfo))) return;
 
 		// Nothing is written when the language equals the one last loaded or saved.
 		if (_currentLangEnglishName == currentLangInfo.EnglishName)

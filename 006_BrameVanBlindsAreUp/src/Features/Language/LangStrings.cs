@@ -112,11 +112,11 @@ public partial class LangStrings : XObject
     protected override void OnPropertyChanged(string name)
     {
         base.OnPropertyChanged(name);
-        // The delayed task is created once on the first property change and reused; with minTime
-        // 100 and waitMaxTime, a burst of "ordinal_" changes ends in a single OrdinalsChanged call
-        // on the UI thread.
+        // The delayed task is created once on the first property change and reused; its 100 ms
+        // delay restarts on each change, so a burst of "ordinal_" changes ends in a single
+        // OrdinalsChanged call on the UI thread.
         _delayedOrdinalsChanged ??= new XDelayedTask(() => OrdinalsChanged?.Invoke(),
-            minTime: 100, waitMaxTime: true, callWithUIThread: true);
+            100, runOnUIThread: true);
 
         if (name.StartsWith("ordinal_"))
             _delayedOrdinalsChanged.Start();

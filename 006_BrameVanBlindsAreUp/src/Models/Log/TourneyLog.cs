@@ -1,5 +1,4 @@
 using System;
-using BrameVan.BlindsAreUp.Models.Timing;
 using XLib;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,11 +6,12 @@ using System.Collections.Specialized;
 
 using XLib;
 using XLib.Threading;
-using XLib.Licensing;
 using XLib.Views;
 using BrameVan.BlindsAreUp.Models;
+using BrameVan.BlindsAreUp.Features.Players.Models;
+using BrameVan.BlindsAreUp.Features.Seating.Models;
 
-namespace BrameVan.BlindsAreUp.Models.Players
+namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models
 {
 	/// <summary>
 	///  A model representing the data collected when tracking a game.
@@ -44,21 +45,14 @@ namespace BrameVan.BlindsAreUp.Models.Players
 			Bind(_blindsModel, "UserSubscriptionLevel", UpdateStatsDelayed);
 
 			TourneyPlayers.CollectionChanged += TourneyPlayers_CollectionChanged;
+			PlayerDatabase.Players.CollectionChanged += (s, e) => { if (!IsLoading) SyncPlayerStatusesWithDatabase(); };
 
 			// Computes stats once at startup even if no change event ever fires.
 			UpdateStatsDelayed();
 
-			// Only a database-backed game loads entries; otherwise the flags are computed straight
-			// away with nothing locked, so IsLoading is false.
-			if (App.EnablePlayersFeature)
-			{
-				if (_blindsModel.UsePlayerTrackingWithDatabase)
-					BeginLoad();
-				else
-					UpdateCanAddUndo();
-			}
-			else
-				UpdateCanAddUndo();
+			// The flags are computed straight away with nothing locked, so IsLoading is false; the
+			// entries are loaded by BeginLoad once the player database is restored (XBlindsModel).
+			UpdateCanAddUndo();
 		}
 
 		//----------------------------------------------------------------------------
@@ -68,6 +62,105 @@ namespace BrameVan.BlindsAreUp.Models.Players
 		public readonly PlayerDatabase PlayerDatabase;
 		public readonly XPayoutCalculatorModel PayCalc;
 
+		/// <summary>
+		/// One status per player of the database, with the players' entries gathered in
+		/// PlayerEntries for the lists and the status views.
+		/// </summary>
+		public readonly XCollection<PlayerStatus> PlayerStatuses = new XCollection<PlayerStatus>(true);
+		public readonly XCollection<PlayerEntry> PlayerEntries = new XCollection<PlayerEntry>(true, PlayerEntry.SortTourneyOrder);
+
+		public event Action FinishedPlayersChanged;
+
+		//----------------------------------------------------------------------------
+		public XChipStackSizes StackSizes => _stackSizes;
+		public SeatingModel Seating => _blindsModel.Seating;
+		public bool TournamentStarted => _blindsModel.TournamentStarted;
+		public bool PlayerTrackingUsesDatabase => _blindsModel.PlayerTrackingUsesDatabase;
+		public bool RebuysAddKnockouts => _stackSizes.RebuysAvailable && PayCalc.RebuysAddKnockouts;
+
+		public bool ShowRebuys { get { return GetBool(false); } private set { Set(value); } }
+		public bool ShowAddOns { get { return GetBool(false); } private set { Set(value); } }
+		public bool ShowBounties { get { return GetBool(false); } private set { Set(value); } }
+		public bool ShowEarlyBirds { get { return GetBool(false); } private set { Set(value); } }
+		public bool ShowExtras { get { return GetBool(false); } private set { Set(value); } }
+
+		public bool HasAnyPlayerStatusCounts => PlayerStatuses.SafeCopy().Any(ps => ps.HasAnyCounts);
+		public bool HasWinner => PlayerEntries.SafeCopy().Any(e => e.FinishPosition == 1);
+		public bool IsTourneyInTheMoney => PayCalc.Players > 0 && PlayersRemaining <= PayCalc.PrizeCount;
+
+		//----------------------------------------------------------------------------
+		public PlayerStatus GetPlayerStatus(Player player)
+		{
+			if (player == null)
+				return null;
+			var playerStatus = PlayerStatuses.SafeCopy().FirstOrDefault(ps => ps.PlayerId == player.PlayerId);
+			if (playerStatus == null)
+			{
+				playerStatus = new PlayerStatus(player, this);
+				PlayerStatuses.Add(playerStatus);
+				SyncPlayerEntries();
+			}
+			return playerStatus;
+		}
+
+		public PlayerStatus GetPlayerStatus(int playerId)
+		{
+			return PlayerStatuses.SafeCopy().FirstOrDefault(ps => ps.PlayerId == playerId);
+		}
+
+		public List<Player> GetPlayersRemainingInTournament()
+		{
+			return PlayerStatuses.SafeCopy().Where(ps => ps.IsInTournament && ps.Player != null).Select(ps => ps.Player).ToList();
+		}
+
+		public List<Player> GetAllPlayersWhoEnteredTournament()
+		{
+			return PlayerStatuses.SafeCopy().Where(ps => ps.TotalEntryCount > 0 && ps.Player != null).Select(ps => ps.Player).ToList();
+		}
+
+		public PlayerEntry GetFinishedPlayerEntry(int finishPosition)
+		{
+			return PlayerEntries.SafeCopy().FirstOrDefault(e => e.FinishPosition == finishPosition);
+		}
+
+		//----------------------------------------------------------------------------
+		/// <summary>
+		/// Numbers-only tracking: counts the op on the payout calculator.
+		/// </summary>
+		public bool DoAction(PlayerTrackingOp op)
+		{
+			bool done = op.Action.DoNumbersOnlyAction(op.IsAdd, this);
+			UpdateCanAddUndo();
+			return done;
+		}
+
+		/// <summary>
+		/// Player-database tracking: applies the op to the player and counts it.
+		/// </summary>
+		public bool DoAction(PlayerTrackingOp op, PlayerStatus playerStatus)
+		{
+			return DoAction(op, playerStatus, DateTime.UtcNow);
+		}
+		public bool DoAction(PlayerTrackingOp op, PlayerStatus playerStatus, DateTime eventTime)
+		{
+			bool done = op.Action.DoPlayerAction(op.IsAdd, this, playerStatus, eventTime);
+			if (done)
+			{
+				SyncPlayerEntries();
+				UpdateFinishPositions();
+				SaveGamePlayersDelayed();
+			}
+			UpdateCanAddUndo();
+			return done;
+		}
+
+		//----------------------------------------------------------------------------
+		public async Task SaveGameStatusAsync()
+		{
+			_delayedSavePlayerEntries.Cancel();
+			await Task.Run(() => SaveGamePlayers());
+		}
+
 		//----------------------------------------------------------------------------
 		public bool CanAddPlayers
 		{
@@ -76,22 +169,27 @@ namespace BrameVan.BlindsAreUp.Models.Players
 		}
 		public bool CanAddRebuys
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
 		public bool CanAddAddOns
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
-		public bool CanAddBountiesUserOrLinked
+		public bool CanAddBountiesUser
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
 		public bool CanAddEarlyBirds
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
 		public bool CanAddExtras
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
 		public bool CanAddKnockouts
@@ -106,22 +204,27 @@ namespace BrameVan.BlindsAreUp.Models.Players
 		}
 		public bool CanUndoRebuys
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
 		public bool CanUndoAddOns
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
-		public bool CanUndoBountiesUserOrLinked
+		public bool CanUndoBountiesUser
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
 		public bool CanUndoEarlyBirds
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
 		public bool CanUndoExtras
 		{
+			get { return GetBool(false); }
 			set { Set(value); }
 		}
 		public bool CanUndoKnockouts
@@ -131,18 +234,22 @@ namespace BrameVan.BlindsAreUp.Models.Players
 		}
 		public long TotalChipsInPlay
 		{
+			get { return GetLong(0); }
 			set { Set(value); }
 		}
 		public long PlayersRemaining
 		{
+			get { return GetLong(0); }
 			set { Set(value);  }
 		}
 		public long AverageChipStack
 		{
+			get { return GetLong(0); }
 			set { Set(value); }
 		}
 		public string TotalChipsInPlayString
 		{
+			get { return GetString(""); }
 			set { Set(value); }
 		}
 		public string PlayersRemainingString
@@ -175,11 +282,10 @@ namespace BrameVan.BlindsAreUp.Models.Players
 			{
 				// Detaches each player from its entry before the collection is cleared; a copy is
 				// iterated because the collection changes.
-				foreach (var player in TourneyPlayers.SafeCopy())
-					player.PlayerEntry = null;
-
 				TourneyPlayers.Clear();
 				_playerEntries.Clear();
+				PlayerStatuses.Clear();
+				SyncPlayerStatusesWithDatabase();
 			}
 			catch (Exception e)
 			{
@@ -196,7 +302,7 @@ namespace BrameVan.BlindsAreUp.Models.Players
 		}
 
 		//----------------------------------------------------------------------------
-		internal void PlayerEntryUpdated(PlayerEntry playerEntry)
+		internal void PlayerStatusUpdated(PlayerStatus playerStatus, string propertyName)
 		{
 			// Changes made while entries are being loaded from file are not saved back, which
 			// would rewrite the file mid-load.
@@ -217,7 +323,7 @@ namespace BrameVan.BlindsAreUp.Models.Players
 		private readonly XDelayedTask _delayedUpdateStats;
 		private readonly XDelayedTask _delayedUpdateCanAddUndo;
 		private readonly XDelayedTask _delayedSavePlayerEntries;
-		private List<PlayerEntry> _playerEntries = new List<PlayerEntry>(); // SYNCHRONIZE via lock()
+		private List<PlayerStatus> _playerEntries = new List<PlayerStatus>(); // SYNCHRONIZE via lock()
 
 		private XAsyncLock _asyncLockSaving = new XAsyncLock();
 
@@ -238,7 +344,7 @@ namespace BrameVan.BlindsAreUp.Models.Players
 
 			// The loading block applies only with database tracking; without it IsLoading does not
 			// disable the buttons.
-			var loading = _blindsModel.UsePlayerTrackingWithDatabase && IsLoading;
+			var loading = _blindsModel.PlayerTrackingUsesDatabase && IsLoading;
 			var currentPlayerCount = PayCalc.Players;
 			var maxPlayers = PayCalc.MaxPlayers;
 			var playersAdded = currentPlayerCount > 0;
@@ -260,8 +366,8 @@ namespace BrameVan.BlindsAreUp.Models.Players
 
 			//----------------------------------------------------------------------------
 			// Bounties
-			CanAddBountiesUserOrLinked = !loading && playersAdded && PayCalc.BountiesUserOrLinked < PayCalc.MaxTotalBounties;
-			CanUndoBountiesUserOrLinked = !loading && PayCalc.BountiesUserOrLinked > 0;
+			CanAddBountiesUser = !loading && playersAdded && PayCalc.BountiesUserOrLinked < PayCalc.MaxTotalBounties;
+			CanUndoBountiesUser = !loading && PayCalc.BountiesUserOrLinked > 0;
 
 			//----------------------------------------------------------------------------
 			// Early Birds
@@ -277,10 +383,18 @@ namespace BrameVan.BlindsAreUp.Models.Players
 			// Knockouts
 			CanAddKnockouts = !loading && playersAdded;
 			CanUndoKnockouts = !loading && PayCalc.Knockouts > 0;
+
+			//----------------------------------------------------------------------------
+			// Which actions the game uses
+			ShowRebuys = _stackSizes.RebuysAvailable;
+			ShowAddOns = _stackSizes.AddOnsAvailable;
+			ShowBounties = PayCalc.ShowBounties;
+			ShowEarlyBirds = _stackSizes.EarlyBirdsAvailable && AppConfig.UserHasFeatureEarlyBirds;
+			ShowExtras = PayCalc.ShowExtras;
 		}
 
 		//----------------------------------------------------------------------------
-		private void BeginLoad()
+		public void BeginLoad()
 		{
 			// A second concurrent load is refused; the assert logs it.
 			if (!XLog.Assert(_asyncLockLoading.TryLock(), "BeginLoad TryLock()"))
@@ -297,9 +411,8 @@ namespace BrameVan.BlindsAreUp.Models.Players
 					// The player database must finish loading first, since loaded entries refer to
 					// its Player objects.
 					await PlayerDatabase.WaitForLoadToFinishAsync();
-					PlayerDatabase.ClearPlayerEntries();
 
-					List<PlayerEntry> playerEntriesLoaded = GameStatusFile.Load(this);
+					GameStatusFile.Load(this, out List<PlayerStatus> playerEntriesLoaded);
 
 					//----
 					int entryChipCount = 0;
@@ -315,12 +428,8 @@ namespace BrameVan.BlindsAreUp.Models.Players
 					lock (_playerEntries)
 					{
 						_playerEntries.Clear();
-						foreach (PlayerEntry playerEntry in playerEntriesLoaded)
+						foreach (PlayerStatus playerEntry in playerEntriesLoaded)
 						{
-							// Relinks player to entry; each loaded entry's Player points back to
-							// it.
-							playerEntry.Player.PlayerEntry = playerEntry;
-
 							_playerEntries.Add(playerEntry);
 							players.Add(playerEntry.Player);
 
@@ -338,6 +447,8 @@ namespace BrameVan.BlindsAreUp.Models.Players
 
 					//----
 					TourneyPlayers.ReplaceAll(players);
+					PlayerStatuses.ReplaceAll(playerEntriesLoaded);
+					SyncPlayerStatusesWithDatabase();
 
 					//----
 					PayCalc.Players = entryChipCount;
@@ -363,7 +474,7 @@ namespace BrameVan.BlindsAreUp.Models.Players
 		}
 
 		//----------------------------------------------------------------------------
-		private Task WaitForLoadToFinishAsync()
+		public Task WaitForLoadToFinishAsync()
 		{
 			return _asyncLockLoading.WaitForUnlockAsync();
 		}
@@ -383,15 +494,15 @@ namespace BrameVan.BlindsAreUp.Models.Players
 			if (e.OldItems != null)
 			{
 				foreach (Player lithiumPlayer in e.OldItems)
-					_playerEntries.Remove(lithiumPlayer.PlayerEntry);
+					_playerEntries.Remove(GetPlayerStatus(lithiumPlayer));
 			}
 			if (e.NewItems != null)
 			{
 				foreach (Player lithiumPlayer in e.NewItems)
 				{
 					// Guards against a duplicate entry when the same player is re-added.
-					if (!_playerEntries.Contains(lithiumPlayer.PlayerEntry))
-						_playerEntries.Add(lithiumPlayer.PlayerEntry);
+					if (!_playerEntries.Contains(GetPlayerStatus(lithiumPlayer)))
+						_playerEntries.Add(GetPlayerStatus(lithiumPlayer));
 				}
 			}
 
@@ -420,7 +531,10 @@ namespace BrameVan.BlindsAreUp.Models.Players
 					// Locked so the entries list cannot change while being written.
 					lock (_playerEntries) // _playerEntries is kept in sync with TourneyPlayers and is protected to assure integrity.
 					{
-						GameStatusFile.Write(_playerEntries);
+						// Entries go in entry order, so each player's first row written is its
+						// first entry (see GameStatusFile.Write).
+						var statuses = PlayerStatuses.SafeCopy().OrderBy(ps => ps, Comparer<PlayerStatus>.Create(PlayerStatus.SortEntryTimeOrder));
+						GameStatusFile.Write(PlayerEntry.GetPlayerEntryList(statuses, false).AsReadOnly());
 					}
 				});
 			}
@@ -432,6 +546,67 @@ namespace BrameVan.BlindsAreUp.Models.Players
 			{
 				_asyncLockSaving.Unlock();
 			}
+		}
+
+		//----------------------------------------------------------------------------
+		/// <summary>
+		/// Gives every player of the database a status, so each can be picked in the lists; a
+		/// removed player's status goes unless it holds counts.
+		/// </summary>
+		private void SyncPlayerStatusesWithDatabase()
+		{
+			var players = PlayerDatabase.Players.SafeCopy();
+			var statuses = PlayerStatuses.SafeCopy();
+			foreach (var player in players)
+				if (!statuses.Any(ps => ps.PlayerId == player.PlayerId))
+					PlayerStatuses.Add(new PlayerStatus(player, this));
+			foreach (var playerStatus in statuses)
+				if (!playerStatus.HasAnyCounts && !players.Any(p => p.PlayerId == playerStatus.PlayerId))
+					PlayerStatuses.Remove(playerStatus);
+			SyncPlayerEntries();
+		}
+
+		private void SyncPlayerEntries()
+		{
+			var entries = PlayerEntry.GetPlayerEntryList(PlayerStatuses.SafeCopy(), true);
+			var current = PlayerEntries.SafeCopy();
+			if (entries.Count != current.Count || entries.Except(current).Any())
+				PlayerEntries.ReplaceAll(entries);
+		}
+
+		/// <summary>
+		/// An entry knocked out gets the place below the entries still playing; an undone
+		/// knockout clears it. The last entry playing, once others are out, is the winner.
+		/// </summary>
+		private void UpdateFinishPositions()
+		{
+			bool changed = false;
+			var entries = PlayerEntries.SafeCopy().Where(e => e.HasEnteredTournament).ToList();
+			int playing = entries.Count(e => e.IsInTournament);
+			foreach (var entry in entries)
+			{
+				if (entry.IsKnockedOut && entry.FinishPosition == 0)
+				{
+					entry.FinishPosition = playing + 1 + entries.Count(e => e.IsKnockedOut && e.FinishPosition == 0 && e != entry) ;
+					changed = true;
+				}
+				else if (!entry.IsKnockedOut && entry.FinishPosition > 0 && !(playing == 1 && entry.FinishPosition == 1))
+				{
+					entry.FinishPosition = 0;
+					changed = true;
+				}
+			}
+			if (playing == 1 && entries.Count > 1)
+			{
+				var winner = entries.First(e => e.IsInTournament);
+				if (winner.FinishPosition != 1)
+				{
+					winner.FinishPosition = 1;
+					changed = true;
+				}
+			}
+			if (changed)
+				FinishedPlayersChanged?.Invoke();
 		}
 
 		//----------------------------------------------------------------------------
@@ -451,7 +626,7 @@ namespace BrameVan.BlindsAreUp.Models.Players
 				addOnChipCount = _stackSizes.AddOnStackSize * PayCalc.AddOns;
 			long earlyBirdChipCount = 0;
 			if (_stackSizes.EarlyBirdsAvailable &&
-				App.UserHasFeatureEarlyBirds)
+				AppConfig.UserHasFeatureEarlyBirds)
 				earlyBirdChipCount = _stackSizes.EarlyBirdChips * PayCalc.EarlyBirds;
 			var totalChipsInPlay = startingStackChipCount + rebuyChipCount + addOnChipCount + earlyBirdChipCount;
 

@@ -1,4 +1,4 @@
-namespace BrameVan.BlindsAreUp.Models.Players
+namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models
 {
 	/// <summary>
 	/// Values are indices into PlayerTrackingAction.Actions, so their order must match that list.
@@ -19,20 +19,27 @@ namespace BrameVan.BlindsAreUp.Models.Players
 	/// </summary>
 	public struct PlayerTrackingOp
 	{
-		public readonly bool Add;
-		public readonly PlayerTrackingValue PlayerTrackingValue;
+		public readonly bool IsAdd;
+		public readonly PlayerTrackingType PlayerTrackingType;
 
-		public PlayerTrackingOp(bool add, PlayerTrackingValue playerTrackingValue)
+		public PlayerTrackingOp(bool add, PlayerTrackingType playerTrackingType)
 		{
-			this.Add = add;
-			this.PlayerTrackingValue = playerTrackingValue;
+			this.IsAdd = add;
+			this.PlayerTrackingType = playerTrackingType;
 		}
+
+		public bool IsUndo => !IsAdd;
+		public bool IsAddPlayer => IsAdd && PlayerTrackingType == PlayerTrackingType.Player;
+		public bool IsUndoPlayer => IsUndo && PlayerTrackingType == PlayerTrackingType.Player;
+		public bool IsAddKnockout => IsAdd && PlayerTrackingType == PlayerTrackingType.Knockout;
+		public bool IsUndoKnockout => IsUndo && PlayerTrackingType == PlayerTrackingType.Knockout;
+		public bool IsAddRebuy => IsAdd && PlayerTrackingType == PlayerTrackingType.Rebuy;
 
 		public PlayerTrackingAction Action
 		{
 			get
 			{
-				return PlayerTrackingAction.Actions[(int)this.PlayerTrackingValue];
+				return PlayerTrackingAction.Actions[(int)this.PlayerTrackingType];
 			}
 		}
 	}

@@ -1,6 +1,5 @@
 using XLib;
 using XLib.Drawing;
-using XForms;
 
 namespace BrameVan.BlindsAreUp.Models.Prizes
 {

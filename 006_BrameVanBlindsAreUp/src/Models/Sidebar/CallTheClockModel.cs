@@ -1,4 +1,5 @@
 using System.Drawing;
+using XLib;
 
 using System.Timers;
 using BrameVan.BlindsAreUp.Features.Language;

@@ -1,4 +1,5 @@
 using BrameVan.BlindsAreUp.Features.Players.Models;
+using XLib;
 
 namespace BrameVan.BlindsAreUp.Models.Sidebar;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using BrameVan.BlindsAreUp.TourneyServer;
-using BrameVan.BlindsAreUp.TourneyServer.Protocols;
 using XLib;
 using XLib.Net;
 using static BrameVan.BlindsAreUp.Models.TourneyClient.ServerConnection;

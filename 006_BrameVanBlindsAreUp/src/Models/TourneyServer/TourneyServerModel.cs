@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using XLib;
 using XLib.Drawing;
 using XLib.Drawing.QRCoder;
+using QRCodeGenerator = QRCoder.QRCodeGenerator;
 using XLib.Net;
 using XLib.Net.NetCoreServer;
 

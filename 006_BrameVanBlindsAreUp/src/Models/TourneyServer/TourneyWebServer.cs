@@ -9,7 +9,7 @@ namespace BrameVan.BlindsAreUp.Models.TourneyServer
     /// <summary>
     /// Manages the web server that serves up current tourney state
     /// </summary>
-	public class TourneyWebServer : XObject
+	public partial class TourneyWebServer : XObject
     {
         XBlindsModel _blindsModel;
         SimpleWebServer _simpleWebServer;

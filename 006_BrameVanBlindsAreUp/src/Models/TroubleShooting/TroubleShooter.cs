@@ -1,3 +1,5 @@
+using XLib;
+
 namespace BrameVan.BlindsAreUp.Models.TroubleShooting;
 
 public abstract class TroubleShooter : XObject {

@@ -203,7 +203,7 @@ namespace BrameVan.BlindsAreUp.ViewModels.BlindsDisplay
                 // Seating turned off, display set to nothing, or nobody seated all clear the list
                 // and leave full screen off.
                 if (!Seating.SeatingEnabled
-                    || Seating.SeatDisplaySetting == SeatDisplaySetting.Nothing
+                    || Seating.SeatDisplaySetting == SeatDisplaySetting.Off
                     || Seating.SeatedPlayers.Count == 0)
                 {
                     DisplaySeats.Clear();

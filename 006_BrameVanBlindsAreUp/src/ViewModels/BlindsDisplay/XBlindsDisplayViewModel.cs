@@ -1,9 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using BrameVan.BlindsAreUp.Features.Players.GUI;
-using BrameVan.BlindsAreUp.Features.Seating.GUI;
-using BrameVan.BlindsAreUp.Features.Tournaments.GUI;
 using BrameVan.BlindsAreUp.Models;
 using XLib;
 
@@ -12,7 +9,7 @@ namespace BrameVan.BlindsAreUp.ViewModels.BlindsDisplay
     /// <summary>
     /// Holds the title and timer text for the main display and owns the seating display model.
     /// </summary>
-    public class XBlindsDisplayViewModel : XObject
+    public partial class XBlindsDisplayViewModel : XObject
     {
         #region Private fields
 
@@ -58,26 +55,11 @@ namespace BrameVan.BlindsAreUp.ViewModels.BlindsDisplay
             set => Set(value);
         }
 
-        public string TimerText
-        {
-            get => GetString();
-            set => Set(value);
-        }
-
         public XBlindsModel BlindsModel => this._blindsModel;
         public readonly SeatingDisplayViewModel SeatingDisplayViewModel;
 
-        #endregion // Public properties
-
-        #region Events
-
-        private void _blindsModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
-        {
-            // "#BlindSchedule" is a custom property name raised by the model, not a real property
-            // name.
-            if (e.PropertyName == "#BlindSchedule" || e.PropertyName == nameof(BlindsModel.ShowMainTitle))
-                UpdateTourneyTitleText();
-        }
+#endregion // Public properties
+#region Events
 
         private void _blindsModel_CurrentTimeTextChanged()
         {

@@ -5,6 +5,8 @@ namespace BrameVan.BlindsAreUp.ViewModels.Pages
 {
     public class CastScreenPageModel : BasePageModel
     {
+        public static CastScreenPageModel DebugInstance;
+
         public CastScreenPageModel()
         {
             if (XLib.XLog.IsDebug || XLib.XLog.DEBUGCAT)

@@ -4,6 +4,8 @@ namespace BrameVan.BlindsAreUp.ViewModels.Pages
 {
     public class ChipStacksPageModel : BasePageModel
     {
+        public static ChipStacksPageModel DebugInstance;
+
         public ChipStacksPageModel() 
         {
             if (XLib.XLog.IsDebug || XLib.XLog.DEBUGCAT)

@@ -4,6 +4,8 @@ namespace BrameVan.BlindsAreUp.ViewModels.Pages
 {
     public class DisplaySettingsPageModel : BasePageModel
     {
+        public static DisplaySettingsPageModel DebugInstance;
+
         public DisplaySettingsPageModel() 
         {
             if (XLib.XLog.IsDebug || XLib.XLog.DEBUGCAT)

@@ -3,12 +3,9 @@ using BrameVan.BlindsAreUp.Models;
 
 namespace BrameVan.BlindsAreUp.ViewModels.Pages;
 
-public class RunTourneyPageModel : BasePageModel
+public partial class RunTourneyPageModel : BasePageModel
 {
 	private readonly XBlindsModel _blindsModel;
-
-	public bool ShowUpgradeButton { get => GetBool(false); set => Set(value); }
-	public bool ShowQuickSetupButton { get => GetBool(false); set => Set(value); }
 	public bool ShowSeatingButton { get => GetBool(false); set => Set(value); }
 
 
@@ -38,19 +35,5 @@ public class RunTourneyPageModel : BasePageModel
 		// Load comes before binding Save, so the loaded value is not written straight back.
 		Load();
 		Bind(nameof(ShowQuickSetupButton), Save);
-	}
-
-
-	private void Load()
-	{
-		var settings = XPlatform.AppSettings(unique: true);
-		// The quick setup button is shown by default when no saved value exists.
-		ShowQuickSetupButton = settings.GetBoolean("RunTourneyPage.ShowQuickSetupButton", (true));
-	}
-
-	private void Save()
-	{
-		var settings = XPlatform.AppSettings(unique: true);
-		settings.SetBoolean("RunTourneyPage.ShowQuickSetupButton", ShowQuickSetupButton);
 	}
 }

@@ -103,7 +103,7 @@ public class SeatingPageModel : BasePageModel
 		{
 			TrackingModeButtonImage = XBitmap.FromResource(GetType().Assembly, "Images.PlayersInTourney.png");
 		}
-		else if (_blindsModel.PlayerTrackingMode == PlayerTrackingMode.PlayerNumbers)
+		else if (_blindsModel.PlayerTrackingMode == PlayerTrackingMode.NumbersOnly)
 		{
 			TrackingModeButtonImage = XBitmap.FromResource(GetType().Assembly, "Images.PlayerNumbers.png");
 		}

@@ -1,11 +1,8 @@
 using BrameVan.BlindsAreUp.Features.Language;
-using BrameVan.BlindsAreUp.Features.XPokerTourney;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.BlindsDisplay;
 using BrameVan.BlindsAreUp.Views.BlindsDisplay.MainDisplay;
-using BrameVan.BlindsAreUp.Views.Menus;
-using BrameVan.BlindsAreUp.Views.Menus.SeatsMenu;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
@@ -628,7 +625,7 @@ public class MainDisplayView : XTableLayoutView
         {
             // Landscape gets single-line blinds. This is set before base.ViewRect so the new size
             // is laid out with the right line mode.
-            bool single = XPlatform.DeviceOrientation == XOrientation.Landscape;
+            bool single = XPlatform.DeviceOrientation == XOrientation.Horizontal;
             _mainBlindsView.SingleLine = single;
             _prevBlindsView.SingleLine = single;
             _nextBlindsView.SingleLine = single;

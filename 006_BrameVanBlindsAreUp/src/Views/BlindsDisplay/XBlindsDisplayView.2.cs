@@ -4,11 +4,9 @@ using System.Drawing;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using XLib.XRelationalPoker;
 
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Sidebar;
-using BrameVan.BlindsAreUp.Models.XRelationalPoker;
 using BrameVan.BlindsAreUp.Resources;
 using BrameVan.BlindsAreUp.ViewModels.BlindsDisplay;
 using BrameVan.BlindsAreUp.ViewModels;
@@ -36,6 +34,20 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
     /// </summary>
     public partial class XBlindsDisplayView : XTableLayoutView
     {
+        private XTextView2 _txtTitle;
+        private XTextView2 _txtTimer;
+        private XTextView2 _txtMessage;
+        private XBlindsView _currentBlindsView;
+        private XTableLayoutView _layoutPrevNextBlinds;
+        private XTextView2 _txtPrevBlindsLabel;
+        private XBlindsView _prevBlindsView;
+        private XTextView2 _txtNextBlindsLabel;
+        private XBlindsView _nextBlindsView;
+        private XTableLayoutView _layoutBlindsDisplay;
+        private XBlindsDisplayViewModel _viewModel;
+        private bool _showingBackgroundImage;
+        private readonly XThickness LeftRightPadding;
+
         public XBlindsDisplayView(XBlindsDisplayViewModel viewModel, XPagesViewModel controlsViewModel) : base("#BlindsDisplayView")
         {
             //
@@ -175,54 +187,6 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             OnBlindsModelSidebarsChanged();
         }
 
-        private void OnThemeColorsChanged()
-        {
-            BackColor = Theme.BlindsDisplayBackColor;
-
-            // Over a background image the title is transparent so that the image shows through.
-            _txtTitle.BackColor = _showingBackgroundImage ? Color.Transparent : Theme.TitleBackColor;
-            _txtTitle.ForeColor = Theme.TitleTextColor;
-
-            _txtMessage.ForeColor = Theme.BlindsDisplayLabelColor;
-            // The message background colour comes from the theme, so the message is rebuilt here
-            // as well.
-            UpdateMessageText();
-
-            _txtTimer.ForeColor = Theme.BlindsDisplayTextColor;
-
-            _currentBlindsView.OnThemeColorsChanged();
-            _prevBlindsView.OnThemeColorsChanged();
-            _nextBlindsView.OnThemeColorsChanged();
-
-            _txtPrevBlindsLabel.ForeColor = Theme.BlindsDisplayLabelColor;
-            _txtNextBlindsLabel.ForeColor = Theme.BlindsDisplayLabelColor;
-
-            UpdateStyles();
-        }
-
-        /// <summary>
-        /// Single-line blinds and the sidebar weights depend on orientation, so they are set before
-        /// the base rectangle is applied and the layout uses them.
-        /// </summary>
-        public override Rectangle ViewRect
-        {
-            get
-            {
-                return base.ViewRect;
-            }
-            set
-            {
-                bool narrow = XPlatform.DeviceOrientation == XOrientation.Landscape;
-                _currentBlindsView.SingleLine = narrow;
-                _prevBlindsView.SingleLine = narrow;
-                _nextBlindsView.SingleLine = narrow;
-
-                OnBlindsModelSidebarsChanged();
-
-                base.ViewRect = value;
-            }
-        }
-
         private int SetRow(XTableLayoutView table, int row, XView view, float rowWeight)
         {
             table.SetCellView(row, 0, view);
@@ -321,19 +285,12 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             }
         }
 
-        private void XBlindsDisplayView_Click(object sender, EventArgs e)
-        {
-            // Taps not handled by a child toggle full screen. The null check covers a tap before a
-            // model is set.
-            _blindsModel?.ToggleFullScreen();
-        }
-
         private XTextView2 NewTitleTextView()
         {
             var textView = new XTextView2("", false)
             {
                 AutoSize = true,
-                PaddingPctHorizontal = 20
+                PaddingPct = new XThickness(20, 0)
             };
 
             return textView;
@@ -345,8 +302,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             {
                 AutoSize = true,
                 BoldFont = true,
-                PaddingPctHorizontal = 20,
-                PaddingPctVertical = 10,
+                PaddingPct = new XThickness(20, 10),
                 OmitTopSpace = true,
                 OmitDescentSpace = true
             };
@@ -359,7 +315,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             var textView = new XTextView2("", false)
             {
                 AutoSize = true,
-                PaddingPctHorizontal = 20
+                PaddingPct = new XThickness(20, 0)
             };
 
             return textView;
@@ -370,7 +326,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             var textView = new XTextView2(text, false)
             {
                 AutoSize = true,
-                PaddingPctHorizontal = 20,
+                PaddingPct = new XThickness(20, 0),
                 TextAlign = XContentAlignment.BottomCenter
             };
 
@@ -419,95 +375,6 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             }
         }
 
-        private void _blindsModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            // An assert guards against events arriving while no blinds model is set.
-            if (!XLog.AssertNotNull(_blindsModel, "BlindsModel"))
-            {
-                return;
-            }
-            
-            switch (e.PropertyName)
-            {
-                case "ShowMainTitle":
-                {
-                    OnBlindsModelShowMainTitleChanged();
-                    break;
-                }
-                case "ShowCurrentLevelNumber":
-                {
-                    OnBlindsModelShowCurrentLevelNumberChanged();
-                    break;
-                }
-                case "ShowPrevNextBlinds":
-                {
-                    OnBlindsModelShowPrevNextBlindsChanged();
-                    break;
-                }
-                case "ShowUpcomingBreaks":
-                {
-                    OnBlindsModelShowUpcomingBreaksChanged();
-                    break;
-                }
-                case "LeftSidebarWidth":
-                case "RightSidebarWidth":
-                {
-                    OnBlindsModelSidebarsChanged();
-                    break;
-                }
-                case "ShadowsOnText":
-                {
-                    OnBlindsModelShadowsOnTextChanged();
-                    break;
-                }
-                case "OutlineText":
-                case "OutlineColor":
-                {
-                    OnBlindsModelOutlinedTextChanged();
-                    break;
-                }
-                // This property name carries a leading '#' and must match exactly as the model
-                // raises it.
-                case "#BlindSchedule":
-                {
-                    OnBlindsModelBlindScheduleChanged();
-                    break;
-                }
-                case "MainMessageText":
-                {
-                    OnBlindsModelMessageTextChanged();
-                    break;
-                }
-                case "CurrentLevel":
-                {
-                    OnBlindsModelCurrentLevelChanged();
-                    break;
-                }
-                case "IsOnBreak":
-                {
-                    OnBlindsModelIsOnBreakChanged();
-                    break;
-                }
-                case "UseLevelLengthsFromSchedule":
-                case "LevelMinutes":
-                {
-                    UpdateBlindsViews();
-                    break;
-                }
-                case "BackgroundImageSource":
-                case "BackgroundImageName":
-                {
-                    OnBlindsModelBackgroundImageChanged();
-                    break;
-                }
-            }
-        }
-
-        private void _sidebarModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            OnBlindsModelSidebarsChanged();
-        }
-
         private void BlindSchedule_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (!XLog.AssertNotNull(_blindsModel, "BlindsModel"))
@@ -524,36 +391,6 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
                     break;
                 }
             }
-        }
-
-        /// <summary>
-        /// Called only with a non-null model, since it reads _sidebarModel and _blindsModel
-        /// directly. Sidebars are restored from app settings before the handlers below run, so the
-        /// column weights use the restored visibility. Layout stays suspended so the dozen updates
-        /// cause one relayout.
-        /// </summary>
-        private void OnBlindsModelAllChanged()
-        {
-            SuspendLayout(null);
-
-            _sidebarModel.RestoreSidebars(XPlatform.AppSettings(true));
-            
-            _sidebarManager.UpdateNow();
-
-            OnBlindsModelShowMainTitleChanged();
-            OnBlindsModelShowCurrentLevelNumberChanged();
-            OnBlindsModelShowPrevNextBlindsChanged();
-            OnBlindsModelShowUpcomingBreaksChanged();
-            OnBlindsModelSidebarsChanged();
-            OnBlindsModelShadowsOnTextChanged();
-            OnBlindsModelMessageTextChanged();
-            OnBlindsModelBlindScheduleChanged();
-            OnBlindsModelCurrentLevelChanged();
-            OnBlindsModelIsOnBreakChanged();
-            OnBlindsModelBackgroundImageChanged();
-            OnFormatBlindChipValuesChanged();
-
-            ResumeLayout(null);
         }
 
         private void OnBlindsModelShowMainTitleChanged()
@@ -577,71 +414,6 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
         private void OnBlindsModelShowUpcomingBreaksChanged()
         {
             UpdateBlindsViews();
-        }
-
-        private void OnBlindsModelSidebarsChanged()
-        {
-            bool leftSidebar = _leftSidebarView.Visible;
-            bool rightSidebar = _rightSidebarView.Visible;
-
-            float GetSidebarWeight(bool showSidebar, Models.Sidebar.SidebarWidthType sidebarWidthType)
-            {
-                if (!showSidebar)
-                {
-                    return 0;
-                }
-                else if (XPlatform.DeviceOrientation == XOrientation.Landscape)
-                {
-                    int sidebarSelection = (int)sidebarWidthType;
-
-                    // The width enum value is used as an index into the weight table. An
-                    // out-of-range value logs an assert and collapses that sidebar to 0 rather
-                    // than throwing.
-                    if (!XLog.Assert(sidebarSelection >= 0 && sidebarSelection < SidebarDisplayWeightsHorizontal.Length, "Invalid SidebarWidth"))
-                    {
-                        return 0;
-                    }
-
-                    return SidebarDisplayWeightsHorizontal[sidebarSelection];
-                }
-                else 
-                {
-                    int sidebarSelection = (int)sidebarWidthType;
-
-                    if (!XLog.Assert(sidebarSelection >= 0 && sidebarSelection < SidebarDisplayWeightsVertical.Length, "Invalid SidebarWidth"))
-                    {
-                        return 0;
-                    }
-
-                    return SidebarDisplayWeightsVertical[sidebarSelection];
-                }
-            }
-
-            float leftSidebarWeight = GetSidebarWeight(leftSidebar, _blindsModel.LeftSidebarWidth);
-            float rightSidebarWeight = GetSidebarWeight(rightSidebar, _blindsModel.RightSidebarWidth);
-
-            // Each sidebar weight w becomes w / (w + 3), so it stays below 1 and grows more slowly
-            // as w grows. For example, with both sidebars at 0.75 in landscape, each gets 0.75 /
-            // 3.75 = 0.2 and the main display gets 1 - 0.2 - 0.2 = 0.6. At 2.25 in portrait a
-            // sidebar gets 2.25 / 5.25, about 0.43. A hidden sidebar gets 0.
-            float finalLeftSidebarWeight = leftSidebarWeight / (leftSidebarWeight + 3);
-            float finalRightSidebarWeight = rightSidebarWeight / (rightSidebarWeight + 3);
-            // The main display takes whatever the sidebars leave, so the three column weights
-            // always add up to 1.
-            float finalMainDisplayWeight = 1.0f - finalLeftSidebarWeight - finalRightSidebarWeight;
-
-            // Column widths are applied on the UI thread because this handler can be reached from
-            // model and sidebar events as well as from layout.
-            RunOnUIThread(() =>
-            {
-                SuspendLayout(null);
-
-                SetColumnWidth(0, finalLeftSidebarWeight);
-                SetColumnWidth(1, finalMainDisplayWeight);
-                SetColumnWidth(2, finalRightSidebarWeight);
-
-                ResumeLayout(null);
-            });
         }
 
         private void OnBlindsModelShadowsOnTextChanged()
@@ -679,74 +451,6 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             UpdateBlindsViews();
         }
 
-        XDelayedTask _delayedUpdateBackgroundImage;
-
-        /// <summary>
-        /// Both the image source and the image name route here. The work runs through a single
-        /// reused delayed task with a 50 ms delay instead of loading the image inline.
-        /// </summary>
-        private void OnBlindsModelBackgroundImageChanged()
-        {
-            if (_delayedUpdateBackgroundImage == null)
-            {
-                _delayedUpdateBackgroundImage = new XDelayedTask(UpdateBackgroundImage, 50);
-            }
-            
-            _delayedUpdateBackgroundImage.Start();
-        }
-
-        /// <summary>
-        /// Loads the new image, swaps it in on the UI thread and only then disposes the old one, so
-        /// the view never holds a disposed image. A source other than Image leaves backgroundImage
-        /// null, which removes the background.
-        /// </summary>
-        private void UpdateBackgroundImage()
-        {
-            XBackgroundImage backgroundImage = null;
-            if (_blindsModel.BackgroundImageSource == XBackgroundImageSource.Image)
-            {
-                RunOnUIThreadAndWait(() =>
-                {
-                    backgroundImage = XResources.LoadBackgroundImage(_blindsModel.BackgroundImageName);
-                });
-            }
-
-            XBackgroundImage prevBackgroundImage = null;
-            RunOnUIThreadAndWait(() =>
-            {
-                prevBackgroundImage = BackgroundImage;
-
-                BackgroundImage = backgroundImage;
-                BackgroundImageStretch = XContentStretch.Fill;
-                // Must be set before OnThemeColorsChanged and UpdateStyles, which read it to make
-                // the title transparent and to bold the smaller labels over an image.
-                _showingBackgroundImage = (backgroundImage != null);
-
-                OnThemeColorsChanged();
-
-                if (Parent == null)
-                {
-                    NativeView.Invalidate();
-                }
-            });
-
-            // A failure while disposing the old image is only logged, so the new image stays in
-            // place.
-            if (prevBackgroundImage != null)
-            {
-                try
-                {
-                    prevBackgroundImage.Dispose();
-                }
-                catch (Exception ex)
-                {
-                    XLog.Error(ex);
-                }
-            }
-
-            UpdateStyles();
-        }
-
         /// <summary>
         /// Re-renders the chip amounts with the current currency or hundredths formatting, without
         /// changing which blinds are shown.
@@ -756,16 +460,6 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             _currentBlindsView.Update();
             _prevBlindsView.Update();
             _nextBlindsView.Update();
-        }
-
-        /// <summary>
-        /// Adding, removing or editing a blind can change the current, previous and next blinds and
-        /// the sidebar contents, so both are refreshed.
-        /// </summary>
-        private void _blindsModel_BlindsChanged(object sender, XBlindEventArgs e)
-        {
-            UpdateBlindsViews();
-            OnBlindsModelSidebarsChanged();
         }
 
         private void _viewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -945,39 +639,5 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             blindsView.OutlineColor = _blindsModel.OutlineColor;
         }
 
-        protected override void OnUIEvent(XViewUIEventArgs e)
-        {
-            // Swipe direction follows orientation: right and left enter and leave full screen in
-            // landscape, and down and up do so otherwise. Any drag is marked handled while swiping
-            // is enabled, even one that changes nothing.
-            if (_blindsModel != null && (e.EventType == XViewUIEventType.Drag) && _blindsModel.SwipeForFullScreen)
-            {
-                XDirection4Way dir = e.DragDirection4Way;
-
-                if (XPlatform.DeviceOrientation == XOrientation.Landscape)
-                {
-                    if (_blindsModel.FullScreen && (dir == XDirection4Way.Left))
-                    {
-                        _blindsModel.FullScreen = false;
-                    }
-                    else if (!_blindsModel.FullScreen && (dir == XDirection4Way.Right))
-                    {
-                        _blindsModel.FullScreen = true;
-                    }
-                }
-                else if (_blindsModel.FullScreen && (dir == XDirection4Way.Up))
-                {
-                    _blindsModel.FullScreen = false;
-                }
-                else if (!_blindsModel.FullScreen && (dir == XDirection4Way.Down))
-                {
-                    _blindsModel.FullScreen = true;
-                }
-
-                e.Handled = true;
-            }
-
-            base.OnUIEvent(e);
-        }
     }
 }

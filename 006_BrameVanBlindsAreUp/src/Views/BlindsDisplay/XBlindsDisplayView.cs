@@ -8,7 +8,6 @@ using XLib.Drawing;
 
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Sidebar;
-using BrameVan.BlindsAreUp.Models.LeagueMembers;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars;
 using BrameVan.BlindsAreUp.Resources;
@@ -20,10 +19,10 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
     /// One row of three columns: left sidebar, main display, right sidebar. The column weights come
     /// from the sidebar visibility, the width setting and the orientation.
     /// </summary>
-    public class XBlindsDisplayView : XTableLayoutView
+    public partial class XBlindsDisplayView : XTableLayoutView
     {
-        private readonly XBlindsModel _blindsModel;
-        private readonly SidebarModel _sidebarModel;
+        private XBlindsModel _blindsModel;
+        private SidebarModel _sidebarModel;
 
         private SidebarManager _sidebarManager;
         private SidebarView _leftSidebarView;
@@ -222,7 +221,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             {
                 // Runs off the UI thread so the image can load from resources without blocking the
                 // UI; rapid changes collapse into one load.
-                _delayedUpdateBackgroundImage = new XDelayedTask(UpdateBackgroundImage, delayMillisecs: 50, runOnUIThread: false);
+                _delayedUpdateBackgroundImage = new XDelayedTask(UpdateBackgroundImage, delay: 50, runOnUIThread: false);
             }
             _delayedUpdateBackgroundImage.Start();
         }
@@ -245,7 +244,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             {
                 prevBackgroundImage = BackgroundImage;
                 BackgroundImage = backgroundImage;
-                BackgroundImageStretch = XContentStretch.FullUniform;
+                BackgroundImageStretch = XContentStretch.Fill;
 
                 _mainDisplayView.ShowingBackgroundImage = (backgroundImage != null);
 
@@ -294,7 +293,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
         /// </summary>
         protected override void OnUIEvent(XViewUIEventArgs e)
         {
-            if ((_blindsModel != null) && (e.EventType == XViewUIEventType.Drag) && _blindsModel.SwipeForFullScreen)
+            if ((_blindsModel != null) && e.IsDragEvent && _blindsModel.SwipeForFullScreen)
             {
                 var direction = e.DragDirection4Way;
                 if (XPlatform.DeviceOrientation == XOrientation.Horizontal)

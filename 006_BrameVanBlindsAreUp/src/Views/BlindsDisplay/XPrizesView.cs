@@ -4,8 +4,6 @@ using System.Drawing;
 
 using XLib;
 using XLib.Drawing;
-using XLib.Model;
-using XLib.Reflection;
 using XLib.Views;
 
 using BrameVan.BlindsAreUp.Models;

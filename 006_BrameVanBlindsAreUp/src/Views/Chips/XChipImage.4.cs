@@ -13,7 +13,7 @@ namespace BrameVan.BlindsAreUp.Views.Chips
 	public partial class XChipImage : XCustomView
 	{
 		public XChipImage()
-			: this(null)
+			: this((XChip)null)
 		{
 		}
 
@@ -26,59 +26,6 @@ namespace BrameVan.BlindsAreUp.Views.Chips
 			_chipSize = XFont.DefaultFont.Height * 2;
 
 			Chip = chip;
-		}
-
-		public XChip Chip
-		{
-			get { return _chip; }
-			set
-			{
-				if (value == _chip)
-					return;
-
-				// The handler is detached from the old chip first, so a replaced chip no longer
-				// redraws this view.
-				if (_chip != null)
-					_chip.PropertyChanged -= _chipPropertyChangedEventHandler;
-
-				_chip = value;
-
-				if (_chip != null)
-					_chip.PropertyChanged += _chipPropertyChangedEventHandler;
-
-				Invalidate();
-			}
-		}
-
-		public int ChipSize
-		{
-			get { return _chipSize; }
-			set
-			{
-				_chipSize = value;
-				RequiresLayout();
-			}
-		}
-
-		void _chip_PropertyChanged(object sender, PropertyChangedEventArgs e)
-		{
-			Invalidate();
-		}
-
-		protected override Size LayoutContent(Rectangle layoutRect, bool measureOnly)
-		{
-			// The measure pass asks for a square of ChipSize, while the arrange pass takes
-			// whatever space it is given.
-			if (measureOnly)
-				return new Size(ChipSize, ChipSize);
-
-			return layoutRect.Size;
-		}
-
-		public override void OnDraw(XGraphics graphics)
-		{
-			base.OnDraw(graphics);
-			DrawChip(graphics, ContentRect, Chip);
 		}
 
 		public static void DrawChip(XGraphics graphics, Rectangle rect, XChip chip)
@@ -104,7 +51,7 @@ namespace BrameVan.BlindsAreUp.Views.Chips
 			if (!rect.IsSquare())
 			{
 				int smaller = Math.Min(rect.Width, rect.Height);
-				rect = XUtils.CenterRectangle(rect, new Size(smaller, smaller));
+				rect = rect.CenterRectangle(new Size(smaller, smaller));
 			}
 
 			Color darkColor = XUtils.Darken(chipColor, 0.1);

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using XLib;
 using XLib.Views;
 using XLib.Drawing;
-using XLib.Reflection;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Chips;
 using BrameVan.BlindsAreUp.ViewModels;
@@ -15,7 +14,7 @@ namespace BrameVan.BlindsAreUp.Views.Chips
    /// <summary>
    /// Draws one chip. It redraws whenever the chip raises PropertyChanged.
    /// </summary>
-   public class XChipImage : XCustomView
+   public partial class XChipImage : XCustomView
    {
       /// <summary>
       /// A single shared font whose Size is changed on every draw, so text sizing works only while

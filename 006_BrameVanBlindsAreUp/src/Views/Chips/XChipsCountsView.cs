@@ -97,7 +97,7 @@ namespace BrameVan.BlindsAreUp.Views.Chips
 			for (var x = 0; x < chips.Count; x++)
 			{
 				var chip = chips[x];
-				var chipImage = new XChipImage(_schedule, chip) { ChipSize = (int)(Font.Height * 2f), Margins = new XThickness(left:3, top:6, right:3) };
+				var chipImage = new XChipImage(_schedule, chip) { ChipSize = (int)(Font.Height * 2f), Margins = new XThickness(left:3, top:6, right:3, bottom:0) };
 				var chipLabel = new XTextView { WidthFillParent = true, TextAlign = XContentAlignment.TopCenter };
 
 				chipLabel.FontSize *= 0.9f;

@@ -13,7 +13,7 @@ namespace BrameVan.BlindsAreUp.Views.Chips
 
 		public XChipsDisplaySummaryView()
 		{
-			Margins = new XThickness(horizontal:9);
+			Margins = new XThickness(9, 0);
 			MaxChipSize = (int)(XFont.DefaultFont.Height * 1.8f);
 			// Caps the view at two rows of full-size chips.
 			MaximumViewHeight = MaxChipSize * 2;

@@ -30,7 +30,7 @@ namespace BrameVan.BlindsAreUp.Views.Chips
 			Orientation = XOrientation.Horizontal;
 			WrapContents = true;
 			ChipCount = 0;
-			Padding = new XThickness(vertical:6);
+			Padding = new XThickness(0, 6);
 		}
 
 		public XBlindSchedule BlindSchedule

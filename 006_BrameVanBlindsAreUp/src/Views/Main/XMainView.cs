@@ -16,7 +16,7 @@ namespace BrameVan.BlindsAreUp.Views.Main
     /// Root view: in full screen only the blinds display fills the view; otherwise the display, the
     /// current page and the nav bar are laid out by orientation.
     /// </summary>
-    public class XMainView : XTableLayoutView
+    public partial class XMainView : XTableLayoutView
     {
         private XBlindsModel _blindsModel;
         private XPagesViewModel _pagesViewModel;
@@ -161,7 +161,7 @@ namespace BrameVan.BlindsAreUp.Views.Main
             SuspendLayout();
             int row, col;
 
-            if (_orientation == XOrientation.Portrait)
+            if (_orientation == XOrientation.Vertical)
             {
                 int rowlength = ViewCache.GetPortaitWeight(controlsViewType);
                 SetLayoutPortrait(isNewView, rowlength, out row, out col);
@@ -243,7 +243,7 @@ namespace BrameVan.BlindsAreUp.Views.Main
                 RowCount = 3;
                 ColumnCount = 1;
                 // A portrait screen puts the nav bar in a horizontal row along the bottom.
-                AppNavBar.Orientation = XOrientation.Landscape;
+                AppNavBar.Orientation = XOrientation.Horizontal;
 
                 SetCellView(0, 0, _blindsDisplayView);
                 SetCellView(1, 0, null);  // This changes depending on the menu control displayed.
@@ -278,7 +278,7 @@ namespace BrameVan.BlindsAreUp.Views.Main
                 RowCount = 1;
                 ColumnCount = 3;
                 // In landscape the nav bar runs vertically in the right column.
-                AppNavBar.Orientation = XOrientation.Portrait;
+                AppNavBar.Orientation = XOrientation.Vertical;
 
                 SetCellView(0, 0, _blindsDisplayView);
                 SetCellView(0, 1, null);  // This changes depending on the menu control displayed.

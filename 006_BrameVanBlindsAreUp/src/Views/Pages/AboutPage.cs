@@ -12,6 +12,10 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 	/// </summary>
 	public partial class AboutPage : BaseNavPage
 	{
+		private readonly float _fontSizeSmaller;
+		private readonly XLinearLayoutView _pageLayout;
+		private XCustomButton _btnAdsConsent;
+
 		public AboutPage (XPagesViewModel controlsViewModel) : base ("AboutNavPage", controlsViewModel)
 		{
 			this.Title = "About - Blinds Are Up!";
@@ -63,19 +67,19 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 			appInfo.Add (this.NewTextView ("Developed by Sam Rivers", this._fontSizeSmaller));
 			appInfo.Add (this.NewTextView (XPlatform.AppCopyright, this._fontSizeSmaller));
 
-			var btnUpgrades = this.NewScreenButton (XPageViewType.Upgrades, null, andCreate: true);
+			var btnUpgrades = this.NewScreenButton (XPageViewType.Upgrades, null, navigate: true);
 			btnUpgrades.WidthFillParent = false;
 			btnUpgrades.Margins = new XThickness (0,0, 0,0);
 			// This button's visibility depends on a user entitlement, so it can change after this page is created.
-			this.Bind (this.ControlsViewModel, "ShowUpgradeButton", () => {
-				btnUpgrades.Visible = this.ControlsViewModel.ShowUpgradeButton;} , setInitialValue: true);
+			this.BindAndRunNow (this.ControlsViewModel, "ShowUpgradeButton", () => {
+				btnUpgrades.Visible = this.ControlsViewModel.ShowUpgradeButton;});
 
 			var btnWhatsNew = this.NewScreenButton ("What's New");
 			btnWhatsNew.Image = XBitmap.FromResource (this.GetType().Assembly, "Bullhorn.png");
 			btnWhatsNew.WidthFillParent = false;
 			btnWhatsNew.Margins = btnWhatsNew.Margins.WithLeftSetTo (18);
 			btnWhatsNew.Click += delegate {
-				RalleDexApp.ShowWhatsNew(true);
+				_ = RalleDexApp.ShowWhatsNewAsync(true);
 			};
 
 			var table = new XTableLayoutView();
@@ -117,12 +121,12 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 			this._pageLayout.Add (Theme2.HeadingDivider ("Privacy"));
 
 			this._btnAdsConsent = new XCustomButton ("Privacy and Data Protection", () => {
-				RalleDexAdsConsentForm.ShowConsentForm (andReshowAfterDecision: true);});
+				_ = RalleDexAdsConsentForm.ShowConsentFormWithCloseButtonAsync();});
 			this._btnAdsConsent.Margins = new XThickness (Theme2.ButtonIndent);
 			this._btnAdsConsent.FontSize = this._fontSizeSmaller;
 			// The button must exist before this handler is attached, because the handler sets its
 			// visibility; the direct call below sets the initial state.
-			AppConfig.ShowAds.Changed += this.UpdateAdsConsentButton;
+			XAdsConsent.ShowAds.Changed += this.UpdateAdsConsentButton;
 			this.UpdateAdsConsentButton();
 
 			var linkPrivacy = Theme2.LinkLabel ("Privacy Policy on BlindsAreUp.example", "http://blindsareup.example/privacy-policy/", 18);
@@ -176,7 +180,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 		{
 			// The consent button shows only while ads are on, and only on Android or in debug
 			// builds.
-			this._btnAdsConsent.Visible = (XPlatform.IsAndroid || XPlatform.IsDebugBuild) && AppConfig.ShowAds.Value;
+			this._btnAdsConsent.Visible = (XPlatform.IsAndroid || XPlatform.IsDebugBuild) && XAdsConsent.ShowAds.Value;
 		}
 	}
 }

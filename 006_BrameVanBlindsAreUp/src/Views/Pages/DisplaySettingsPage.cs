@@ -6,7 +6,6 @@ using System.Drawing;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using XLib.Views.Pages;
 
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Sidebar;
@@ -17,7 +16,7 @@ using BrameVan.BlindsAreUp.ViewModels.Pages;
 
 namespace BrameVan.BlindsAreUp.Views.Pages
 {
-  public class DisplaySettingsPage : BaseNavPage
+  public partial class DisplaySettingsPage : BaseNavPage
   {
     public static readonly string CaptionColours = XLang.COLORS + " and Background";
 
@@ -212,7 +211,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
     {
       // The custom text page reads which component to edit from the "SidebarComponentType" entry.
       ControlsViewModel.NavigateTo(
-        XPageViewType.SidebarCustomText,
+        XPageViewType.EditSidebarComponent,
         new Dictionary<string, object> { { "SidebarComponentType", component } });
     }
 
@@ -251,7 +250,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
         BackColor = Color.White,
       };
 
-      var imageOption = new XRadioButtonView("None"),
+      XRadioButtonView imageOption = new XRadioButtonView("None"),
         imageFromGalleryOption = new XRadioButtonView("Image:");
 
       var imageTable = new XTableLayoutView();
@@ -281,7 +280,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
         ControlsViewModel.NavigateTo(XPageViewType.BackgroundImage);
       };
 
-      optionsGroup.BindToSource(nameof(XRadioButtonGroup.CheckedIndexEnum), BlindsModel, nameof(XModel.BackgroundImageSource));
+      optionsGroup.BindToSource(nameof(XRadioButtonGroup.CheckedIndexEnum), BlindsModel, nameof(XBlindsModel.BackgroundImageSource));
 
       async void UpdateThumbnailDisplay()
       {
@@ -460,44 +459,11 @@ namespace BrameVan.BlindsAreUp.Views.Pages
       }
     }
 
-    void _customBackColorTable_Click(object sender, XViewUIEventArgs e)
-    {
-      // Both page fields are set before the page changes, so the colours page opens in background
-      // mode with the colour to start from.
-      if (e.OriginatingView is XCustomButton) // Edit button
-      {
-        DisplaySettings.BlindsDisplayColoursPage.ChooseBackgroundColour = true;
-        DisplaySettings.BlindsDisplayColoursPage.OriginalColor = Theme.BlindsDisplayBackColor;
-        ControlsViewModel.CurrentPage = XPageViewType.BlindsDisplayColours;
-      }
-      else if (e.OriginatingView is XTextView) // ColorSquare
-      {
-        var c = e.OriginatingView.BackColor;
-        Theme.BlindsDisplayBackColor = c;
-      }
-    }
-
     void _textColorTable_Click(object sender, XViewUIEventArgs e)
     {
       // Swatches are the only children of this table, and each one's BackColor is the colour it
       // applies.
       if (e.OriginatingView is XTextView) // ColorSquare
-      {
-        var c = e.OriginatingView.BackColor;
-        Theme.BlindsDisplayTextColor = c;
-      }
-    }
-
-    void _customTextColorTable_Click(object sender, XViewUIEventArgs e)
-    {
-      // Same as the background edit, but in text mode.
-      if (e.OriginatingView is XCustomButton) // Edit button
-      {
-        DisplaySettings.BlindsDisplayColoursPage.ChooseBackgroundColour = false;
-        DisplaySettings.BlindsDisplayColoursPage.OriginalColor = Theme.BlindsDisplayTextColor;
-        ControlsViewModel.CurrentPage = XPageViewType.BlindsDisplayColours;
-      }
-      else if (e.OriginatingView is XTextView) // ColorSquare
       {
         var c = e.OriginatingView.BackColor;
         Theme.BlindsDisplayTextColor = c;
@@ -567,24 +533,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages
       SetColorSquareSelected(_customTextColorSquare, customTextselected);
 
       ResumeLayout();
-    }
-
-    /// <summary>
-    /// Margin plus border is 5 in both states (0+5 selected, 4+1 not), so the swatch keeps its size
-    /// and the table does not shift when the selection changes.
-    /// </summary>
-    void SetColorSquareSelected(XView v, bool value)
-    {
-      if (value)
-      {
-        v.MarginsAll = 0;
-        v.BordersAll = 5;
-      }
-      else
-      {
-        v.MarginsAll = 4;
-        v.BordersAll = 1;
-      }
     }
 
     internal static XView NewSidebarComponentText(string text, int hMargin = 6)

@@ -6,8 +6,6 @@ using System.Collections.Concurrent;
 using XLib;
 using XLib.Views;
 using XLib.Drawing;
-using XLib.Graphics;
-using XLib.ObservableModel;
 
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.Players.Views;
@@ -22,7 +20,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
     /// Page for viewing and editing the player database; adding and deleting depend on the user's
     /// subscription feature flags.
     /// </summary>
-    public class PlayerDatabasePage : BaseNavPage
+    public partial class PlayerDatabasePage : BaseNavPage
     {
         private PlayerDatabase _playerDatabase;
         private PlayerListView _playerListView;

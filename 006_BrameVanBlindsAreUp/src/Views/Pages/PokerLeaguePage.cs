@@ -4,7 +4,6 @@ using System;
 
 using XLib;
 using XLib.Drawing;
-using XLib.Graphics;
 using XLib.Views;
 
 
@@ -16,7 +15,6 @@ using BrameVan.BlindsAreUp.Features.Seating.Views;
 
 using BrameVan.BlindsAreUp.Features.League.Views.Parts;
 using BrameVan.BlindsAreUp.Features.League.Views.PageViews;
-using BrameVan.BlindsAreUp.DataModels;
 using BrameVan.BlindsAreUp.Features.League.Views.Dialogs;
 
 namespace BrameVan.BlindsAreUp.Views.Pages

@@ -4,7 +4,6 @@ using System;
 using XLib;
 using XLib.Views;
 using XLib.Drawing;
-using XLib.Graphics;
 
 
 using BrameVan.BlindsAreUp.ViewModels;
@@ -22,9 +21,8 @@ namespace BrameVan.BlindsAreUp.Views.Pages
     /// Main tournament screen with player controls, timer, and a bottom row of navigation and
     /// status buttons.
     /// </summary>
-    public class RunTourneyPage : BaseNavPage
+    public partial class RunTourneyPage : BaseNavPage
     {
-        private RunTourneyPageModel _runTourneyPageModel;
         private TourneyControlPanel _tourneyControlPanel;
 
         private GameStatusModel  _gameStatus;
@@ -47,13 +45,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages
             Bind(_runTourneyPageModel, nameof(_runTourneyPageModel.ShowUpgradeButton), () => UpdateUpgradeButton());
             // Runs now so the title shows the player count from the start.
             BindAndRunNow(_gameStatus, nameof(_gameStatus.PlayersRemaining), OnPlayersRemainingChanged);
-        }
-
-        public override void OnAppearing()
-        {
-            base.OnAppearing();
-
-            RequiresLayout();
         }
 
         /// <summary>
@@ -130,7 +121,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 
             // The upgrade slot shows the cast icon while connected, so it is also refreshed when
             // the cast connection changes.
-            BindAndRunNow(ControlsViewModel.CastBlindsDisplay, nameof(CastBlindsDisplayModel.IsConnected), UpdateUpgradeButton);
+            BindAndRunNow(ControlsViewModel.CastBlindsDisplay, nameof(Tools.Casting.CastBlindsDisplay.IsConnected), UpdateUpgradeButton);
 
             var btnQuickSetup = default(XView);
             var btnSeating    = default(XView);

@@ -202,20 +202,20 @@ public class ToolsPage : BaseNavPage
 		// Only the shortcuts the platform reports it can open are listed, so the list can be
 		// empty.
 		var buttons = new List<XView> ();
-		if (XPlatform.Native.SupportsOpenSystemDialog (Native.SystemDialog.DisplaySettings))
-			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Display Settings", Native.SystemDialog.DisplaySettings, pagesViewModel));
-		if (XPlatform.Native.SupportsOpenSystemDialog (Native.SystemDialog.WifiSettings))
-			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Wi-Fi Settings", Native.SystemDialog.WifiSettings, pagesViewModel));
-		if (XPlatform.Native.SupportsOpenSystemDialog (Native.SystemDialog.SoundSettings))
-			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Sound Settings", Native.SystemDialog.SoundSettings, pagesViewModel));
-		if (XPlatform.Native.SupportsOpenSystemDialog (Native.SystemDialog.CastSettings))
-			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Cast Settings", Native.SystemDialog.CastSettings, pagesViewModel));
-		if (XPlatform.Native.SupportsOpenSystemDialog (Native.SystemDialog.SpeechSettings))
-			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Speech Settings", Native.SystemDialog.SpeechSettings, pagesViewModel));
-		if (XPlatform.Native.SupportsOpenSystemDialog (Native.SystemDialog.BatterySettings))
-			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Battery Settings", Native.SystemDialog.BatterySettings, pagesViewModel));
-		if (XPlatform.Native.SupportsOpenSystemDialog (Native.SystemDialog.DeviceInfo))
-			buttons.Add (XPageBaseView.NewSystemShortcutButton ("About Device", Native.SystemDialog.DeviceInfo, pagesViewModel));
+		if (XPlatform.Native.SupportsOpenSystemDialog (XLib.Native.SystemDialog.DisplaySettings))
+			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Display Settings", XLib.Native.SystemDialog.DisplaySettings, pagesViewModel));
+		if (XPlatform.Native.SupportsOpenSystemDialog (XLib.Native.SystemDialog.WifiSettings))
+			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Wi-Fi Settings", XLib.Native.SystemDialog.WifiSettings, pagesViewModel));
+		if (XPlatform.Native.SupportsOpenSystemDialog (XLib.Native.SystemDialog.SoundSettings))
+			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Sound Settings", XLib.Native.SystemDialog.SoundSettings, pagesViewModel));
+		if (XPlatform.Native.SupportsOpenSystemDialog (XLib.Native.SystemDialog.CastSettings))
+			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Cast Settings", XLib.Native.SystemDialog.CastSettings, pagesViewModel));
+		if (XPlatform.Native.SupportsOpenSystemDialog (XLib.Native.SystemDialog.TextToSpeechSettings))
+			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Speech Settings", XLib.Native.SystemDialog.TextToSpeechSettings, pagesViewModel));
+		if (XPlatform.Native.SupportsOpenSystemDialog (XLib.Native.SystemDialog.BatteryOptimisationSettings))
+			buttons.Add (XPageBaseView.NewSystemShortcutButton ("Battery Settings", XLib.Native.SystemDialog.BatteryOptimisationSettings, pagesViewModel));
+		if (XPlatform.Native.SupportsOpenSystemDialog (XLib.Native.SystemDialog.AboutDevice))
+			buttons.Add (XPageBaseView.NewSystemShortcutButton ("About Device", XLib.Native.SystemDialog.AboutDevice, pagesViewModel));
 
 		// When no system dialog is supported the whole section is left out rather than shown with
 		// nothing in it.

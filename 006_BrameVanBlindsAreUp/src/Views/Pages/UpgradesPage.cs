@@ -11,7 +11,7 @@ using BrameVan.BlindsAreUp.ViewModels;
 
 namespace BrameVan.BlindsAreUp.Views.Pages
 {
-    public class UpgradesPage : XPageBaseView
+    public partial class UpgradesPage : XPageBaseView
     {
         XLinearLayoutView? _pageLayout;
         XTextView? _txtCaption;
@@ -426,24 +426,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages
             }
 
             ShowOrderInfo(billingItem, purchase);
-        }
-
-        void ShowOrderInfo(XInAppBillingItem item, XInAppBillingPurchase purchase)
-        {
-            string text = "";
-            text += "Order Id:\n  " + purchase.OrderId;
-            text += "\nStatus:  " + (purchase.IsPending ? "Pending" : "Purchased");
-            // DateTime.MinValue marks an unknown purchase time, so that date is left out rather
-            // than shown as year 1.
-            if (purchase.PurchaseTimeUtc != DateTime.MinValue)
-            {
-                var purchaseTime = purchase.PurchaseTimeUtc.ToLocalTime();
-
-                text += "\nPurchase Date:  " + purchaseTime.ToShortDateString();
-                text += "\nPurchase Time:  " + purchaseTime.ToLongTimeString();
-            }
-
-            new XMessageBox() { Caption = "Order Info: " + item.Title, Text = text, Buttons = XMessageBoxButtons.OK }.Show();
         }
 
         public override bool CanCancelUIEvent

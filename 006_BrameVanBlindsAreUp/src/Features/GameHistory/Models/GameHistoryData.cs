@@ -1,5 +1,3 @@
-using OPLib.DiskIO;
-using OPLib.ExCollections;
 
 using System;
 using System.Collections.Generic;
@@ -15,7 +13,6 @@ using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Models;
 using XLib;
 using XLib.IO;
-using XLib.XControls.Grid;
 
 namespace BrameVan.BlindsAreUp.Features.GameHistory.Models
 {

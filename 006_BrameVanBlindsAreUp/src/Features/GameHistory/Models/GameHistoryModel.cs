@@ -42,7 +42,7 @@ public class GameHistoryModel : XObject
 		ErrorMessage = "";
 		ErrorException = null;
 
-		_delayedUpdateNow = new XDelayedTask(UpdateNow, 500, isMultipleCallsOK:false, delayBeforeFirstCall:true);
+		_delayedUpdateNow = new XDelayedTask(UpdateNow, 500, restartTimerOnStart: false);
 		_blindsModel.PropertyChanged += _blindsModel_PropertyChanged;
 	}
 

@@ -86,7 +86,7 @@ public class GameHistoryListView : XListView
     private void UpdateIconImage(GameHistoryFile gameFile, XImageView icon)
     {
         // Any mode other than ByPlayerNumbers gets the players-in-tourney icon.
-        if (gameFile.TrackingMode == TrackingMode.ByPlayerNumbers)
+        if (gameFile.TrackingMode == PlayerTrackingMode.NumbersOnly)
             icon.Image = XBitmap.FromResource(this.GetType().Assembly, "Images.PlayerNumbers.png")!;
         else 
             icon.Image = XBitmap.FromResource(this.GetType().Assembly, "Images.PlayersInTourney.png")!;
@@ -97,7 +97,7 @@ public class GameHistoryListView : XListView
     /// </summary>
     XView CreateFullGameInfoItem(GameHistoryFile gameFile)
     {
-        var txtDateTime = new XTextView(gameFile.TournamentStartDateTime.ToLongDateStringWithDayOfWeek(), isHeading:true);
+        var txtDateTime = new XTextView(gameFile.TournamentStartDateTime.ToLongDateStringWithDayOfWeek(), true);
         txtDateTime.TextAlign = XContentAlignment.MiddleCenter;
 
         // If this GameFile is known to be in the active season then note that its results were added

@@ -14,7 +14,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Data {
 
     public readonly int LeagueId;
 
-    public readonly XCollection<SeasonData> Seasons = new XCollection<SeasonData>(readOnly: true);
+    public readonly XCollection<SeasonData> Seasons = new XCollection<SeasonData>(true);
 
     public LeagueData(LeagueManager inLeagueManager, int inLeagueId) {
       LeagueManager = inLeagueManager;
@@ -83,7 +83,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Data {
         XLog.Error("League has no seasons!");
         // Recovers from an empty league by adding a default first season so callers always get a
         // non-null result.
-        var firstSeason = new SeasonData(this, GetNextSeasonId(), isDefaultInit: true);
+        var firstSeason = new SeasonData(this, GetNextSeasonId(), addDefaultPublishData: true);
         Seasons.Add(firstSeason);
         return firstSeason;
       }

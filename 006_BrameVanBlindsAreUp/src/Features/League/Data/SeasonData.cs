@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using BrameVan.BlindsAreUp.Features.GameHistory.Models;
-using BrameVan.BlindsAreUp.Features.League.Publishing.Data;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using XLib;
@@ -23,9 +22,9 @@ public class SeasonData : XObject
     public readonly LeagueData ParentLeague;
     public readonly PointsSystemData PointsSystem;
 
-    public readonly XCollection<PublishSeasonData> PublishSeasonDataList = new XCollection<PublishSeasonData>(sync: true);
+    public readonly XCollection<PublishSeasonData> PublishSeasonDataList = new XCollection<PublishSeasonData>(true);
     public readonly XCollection<LeagueStanding> LeagueStandings = new XCollection<LeagueStanding>(true, LeagueStanding.SortByPositionThenTiebreakerThenPlayerName, true );
-    public readonly XCollection<GameHistoryData> Games = new XCollection<GameHistoryData>(sync: true);
+    public readonly XCollection<GameHistoryData> Games = new XCollection<GameHistoryData>(true);
 
     public string SeasonName { get => GetString("",  "SeasonName");  set => Set( value, "SeasonName" );  }
 
@@ -611,7 +610,7 @@ public class SeasonData : XObject
             {
                 // Default publish data and entries with file type None are never written, so they
                 // are not kept on save.
-                if ( publishSeasonData.PublishSeasonFileType == PublishSeasonFile.None || publishSeasonData.IsDefaultData )
+                if ( publishSeasonData.PublishSeasonFileType == PublishSeasonFileType.None || publishSeasonData.IsDefaultData )
                     continue;
                 writer.WriteLine( $"[Publish]" );
                 publishSeasonData.WriteCsvFields( writer );

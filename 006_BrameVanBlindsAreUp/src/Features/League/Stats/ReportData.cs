@@ -72,9 +72,9 @@ public class ReportData
 		}
 	}
 
-	public void AddStatsRowValues(ref int r, string col0, string col01, string col1, List<string> cols)
+	public void AddStatsRowValues(ref int r, string col0, string average, string sum, List<string> values)
 	{
-		AddStatsRowValues(ref r, col0, [col01, col1], cols);
+		AddStatsRowValues(ref r, col0, [average, sum], values);
 	}
 
 	public void AddStatsRowValues(ref int r, string col0, string[]? col01, List<string> cols)
@@ -96,9 +96,9 @@ public class ReportData
 		++r;
 	}
 
-	public void AddStatsRowValuesIfNotEmpty(ref int r, string col0, string col01, string col1, List<string> cols)
+	public void AddStatsRowValuesIfNotEmpty(ref int r, string col0, string average, string sum, List<string> values)
 	{
-		AddStatsRowValuesIfNotEmpty(ref r, col0, [col01, col1], cols);
+		AddStatsRowValuesIfNotEmpty(ref r, col0, [average, sum], values);
 	}
 
 	/// <summary>

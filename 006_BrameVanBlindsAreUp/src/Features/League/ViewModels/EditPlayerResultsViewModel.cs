@@ -218,7 +218,7 @@ public class EditPlayerResultsViewModel : XObject
 		playerEntry.AppendEntryNumIfNeeded(ref screenName);
 		PlayerTitle = screenName;
 		PlayerEntryType entryType = playerEntry!.EntryType;
-		if ((entryType == PlayerEntryType.Rebuy) || (entryType == PlayerEntryType.Reentry))
+		if ((entryType == PlayerEntryType.Rebuy) || (entryType == PlayerEntryType.ReEntry))
 		{
 			PlayerSubTitle = playerEntry.EntryTypeDisplayString;
 		}

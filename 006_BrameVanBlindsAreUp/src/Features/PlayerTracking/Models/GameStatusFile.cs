@@ -6,7 +6,7 @@ using System.Linq;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using XLib;
 using XLib.IO;
-using XLib.XPlatform;
+using static XLib.XPlatform;
 
 namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models
 {

@@ -203,7 +203,7 @@ public class TourneyPlayerViewModel : XObject
 	/// </summary>
 	public bool HasSeatingRelatedAction()
 		=> SelectedActions.Any(op
-			=> op.PlayerTrackingType == PlayerTrackingType.Players
+			=> op.PlayerTrackingType == PlayerTrackingType.Player
 			|| op.PlayerTrackingType == PlayerTrackingType.Knockout
 			|| op.PlayerTrackingType == PlayerTrackingType.Rebuy);
 
@@ -315,7 +315,7 @@ public class TourneyPlayerViewModel : XObject
 		
 		// DateTime.MinValue marks an unset entry time. A null SelectedPlayerEntry also falls back
 		// to MinValue here, so the EntryType read is only reached when an entry exists.
-		if(entryTimeUtc == DateTime.MinValue || SelectedPlayerEntry.EntryType == PlayerEntryType.NotInTournament)
+		if(entryTimeUtc == DateTime.MinValue || SelectedPlayerEntry.EntryType == PlayerEntryType.None)
 		{
 			ShowEntryAndSeatTimes = false;
 			EntryAndSeatTimesText = string.Empty;
@@ -385,7 +385,7 @@ public class TourneyPlayerViewModel : XObject
 
 		// Players and Rebuys are mutually exclusive, and only the row that was just ticked clears
 		// the other. Unticking a row changes nothing else.
-		if( d.TrackingType == PlayerTrackingType.Players && _rowPlayers.AddOptionChecked )
+		if( d.TrackingType == PlayerTrackingType.Player && _rowPlayers.AddOptionChecked )
 			_rowRebuys.AddOptionChecked = false;
 
 		if( d.TrackingType == PlayerTrackingType.Rebuy && _rowRebuys.AddOptionChecked )
@@ -817,7 +817,7 @@ public class TourneyPlayerViewModel : XObject
 
 		string msg;
 
-		if( type == PlayerEntryType.NotInTournament )
+		if( type == PlayerEntryType.None )
 		{
 			msg = "Not in Tournament";
 		}

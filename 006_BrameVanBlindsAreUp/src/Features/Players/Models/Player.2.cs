@@ -1,120 +1,13 @@
 using System;
 using System.Collections.Generic;
 using XLib;
-using XLib.Json;
 
 namespace BrameVan.BlindsAreUp.Features.Players.Models
 {
     public partial class Player : XObject, IComparable
     {
-        /// <summary>
-        /// True while the constructor runs, so initial property sets neither rebuild the display
-        /// name nor report an edit.
-        /// </summary>
-        private bool _loading;
-        /// <summary>
-        /// Cached CSV row, cleared whenever a saved field changes and rebuilt on next read.
-        /// </summary>
-        private List<string> _csvLine;
-
-        private static List<string> _csvHeaders;
-
-        /// <summary>
-        /// Column indexes are cached per header list instance, so a file's rows reuse one lookup; a
-        /// different list triggers a fresh lookup.
-        /// </summary>
-        private static List<string> _loadCsvHeaders = null;
-        private static int _loadCsvIndexPlayerId = -1;
-        private static int _loadCsvIndexNickname = -1;
-        private static int _loadCsvIndexFirstName = -1;
-        private static int _loadCsvIndexLastName = -1;
-        private static int _loadCsvIndexNotes = -1;
 
         private static readonly char[] _newlines = new char[] { '\n', '\r' };
-
-        public Player(PlayerDatabase playerDatabase, int playerId)
-        {
-            // Set before the properties so OnPropertyChanged skips the edit notification during
-            // construction.
-            _loading = true;
-
-            PlayerDatabase = playerDatabase;
-            PlayerId       = playerId;
-            IsEditing      = false;
-            IsDeleted      = false;
-            // Default name, e.g. id 7 gives "Player7", used until a real name is set.
-            DisplayName    = Name = "Player" + playerId.ToString();
-
-            _loading = false;
-        }
-
-        public bool IsEditing
-        {
-            get { return Get(false); }
-            set { Set(value); }
-        }
-        public bool IsDeleted
-        {
-            set { Set(value); }
-        }
-        public string Nickname
-        {
-            get { return GetString(); }
-            set { Set(value); }
-        }
-        public string FirstName
-        {
-            get { return GetString(); }
-            set { Set(value); }
-        }
-        public string LastName
-        {
-            get { return GetString(); }
-            set { Set(value); }
-        }
-        public string Notes
-        {
-            get { return GetString(); }
-            set { Set(value); }
-        }
-
-        public string DisplayName
-        {
-            get { return GetString(); }
-            private set { Set(value); }
-        }
-        /// <summary>
-        /// Name fields rebuild DisplayName and the CSV cache; the database is told of an edit only
-        /// for saved fields, outside construction, while IsEditing is true.
-        /// </summary>
-        protected override void OnPropertyChanged(string propertyName)
-        {
-            bool playerChanged = false;
-            switch (propertyName)
-            {
-                case "Nickname":
-                case "FirstName":
-                case "LastName":
-                    // During construction DisplayName is set directly, so recomputing it here is
-                    // skipped.
-                    if (!_loading)
-                    {
-                        UpdateDisplayName();
-                    }
-                    UpdateCsvLine();
-                    playerChanged = true;
-                    break;
-                case "Notes":
-                    UpdateCsvLine();
-                    playerChanged = true;
-                    break;
-            }
-            base.OnPropertyChanged(propertyName);
-            if(!_loading && playerChanged && IsEditing)
-            {
-                 PlayerDatabase.OnPlayerDetailsEdited(this);
-            }
-        }
 
 
 
@@ -136,55 +29,6 @@ namespace BrameVan.BlindsAreUp.Features.Players.Models
                 return LastName;
             }
             return DisplayName;
-        }
-
-
-
-        public static List<string> CsvHeaders
-        {
-            get
-            {
-                if (_csvHeaders == null)
-                {
-                    _csvHeaders = new List<string>
-                    {
-                        "PlayerId",
-                        "Nickname",
-                        "FirstName",
-                        "LastName",
-                        "Notes"
-                    };
-                }
-                return _csvHeaders;
-            }
-        }
-
-        /// <summary>
-        /// Order matches CsvHeaders; the same list is returned until a field changes.
-        /// </summary>
-        public List<string> CsvLine
-        {
-            get
-            {
-                if (_csvLine == null)
-                {
-                    var line = new List<string>();
-
-                    line.Add(PlayerId.ToString());
-                    line.Add(Nickname);
-                    line.Add(FirstName);
-                    line.Add(LastName);
-                    line.Add(Notes);
-
-                    _csvLine = line;
-                }
-                return _csvLine;
-            }
-        }
-
-        private void UpdateCsvLine()
-        {
-            _csvLine = null; // update lazily
         }
 
 
@@ -392,20 +236,6 @@ namespace BrameVan.BlindsAreUp.Features.Players.Models
                         return firstName;
                     }
             }
-        }
-
-        public static int OrderByPlayerId(Player a, Player b)
-        {
-            return a.PlayerId.CompareTo(b.PlayerId);
-        }
-
-        /// <summary>
-        /// Sorts case-insensitively by display name; non-players sort before this player.
-        /// </summary>
-        public int CompareTo(object obj)
-        {
-            if (!(obj is Player other)) { return 1; }
-            return string.Compare(DisplayName, other.DisplayName, ignoreCase: true);
         }
     }
 }

@@ -8,11 +8,11 @@ namespace BrameVan.BlindsAreUp.Features.Players.Models
 	/// <summary>
 	/// A player record; sorting by CompareTo uses ScreenDisplayName, ignoring case.
 	/// </summary>
-	public class Player : XObject, IComparable
+	public partial class Player : XObject, IComparable
 	{
 		private readonly PlayerDatabase PlayerDatabase;
 		public readonly int PlayerId;
-		public readonly XCollection<int> Flags = new XCollection<int>(ignoreIfAlreadyContains: true);
+		public readonly XCollection<int> Flags = new XCollection<int>();
 		private static List<string> _csvHeaders;
 		private List<string> _csvLine;
 		private string _searchableNameText;
@@ -329,41 +329,6 @@ namespace BrameVan.BlindsAreUp.Features.Players.Models
 			return player;
 		}
 
-		private static char[] _newlines = new char[] { '\n', '\r' };
-
-		private static string SanitiseSingleLineText(string text, int maxLength)
-		{
-			if (text == null) {
-				return "";
-			}
-
-			// Newlines become spaces, one pass collapses double spaces, then the result is trimmed
-			// and cut to maxLength.
-			if (text.IndexOfAny(_newlines) != -1) {	// Don't do unless we need to
-				text = text.Replace("\n", " ");
-				text = text.Replace("\r", " ");
-				text = text.Replace("  ", " ");
-			}
-			text = text.Trim();
-			if (text.Length > maxLength) {
-				text = text.Substring(0, maxLength);
-			}
-			return text;
-		}
-
-		private static string SanitiseMultiLineText(string text, int maxLength)
-		{
-			if (text == null) {
-				return "";
-			}
-
-			// Newlines are kept; only the length is limited.
-			if (text.Length > maxLength) {
-				text = text.Substring(0, maxLength);
-			}
-			return text;
-		}
-
 		private void UpdateDisplayNames()
 		{
 			string name1, name2;
@@ -382,11 +347,6 @@ namespace BrameVan.BlindsAreUp.Features.Players.Models
 			}
 			// Trimmed so a missing second line leaves no trailing newline.
 			return (name1 + "\n" + name2).Trim();
-		}
-
-		public string GetDisplayName(PlayerNameFormat format)
-		{
-			return PlayerNameUtils.FormatSingleLineName(format, this.Nickname, this.FirstName, this.LastName);
 		}
 
 		public bool NamesOrNotesContain(string search, bool andInPlayerNotes = true)

@@ -1,5 +1,4 @@
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers;
-using Shared.Features.Players.Views.TourneyPlayers;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using XLib.Drawing;
 using XLib.Views;

@@ -1,6 +1,5 @@
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers;
 using BrameVan.BlindsAreUp.Features.Players.Models;
-using Shared.Features.Players.Views;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;

@@ -7,14 +7,6 @@ namespace BrameVan.BlindsAreUp.Features.Players.Views
 {
     public partial class PlayerListItem : XTableLayoutView
     {
-        public PlayerListItem(Player player)
-        {
-            // Name is fixed when the item is created. It does not follow later DisplayName
-            // changes, although the label does.
-            Name = "#" + player.DisplayName;
-            Player = player;
-            InitView();
-        }
 
         void InitView()
         {

@@ -1,4 +1,3 @@
-using XLib.Absolute.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using XLib.Drawing;
 using XLib.Views;
@@ -8,7 +7,7 @@ namespace BrameVan.BlindsAreUp.Features.Players.Views;
 /// <summary>
 /// One list row: the flag indicator above the player's name. The row's Text mirrors the name view.
 /// </summary>
-public class PlayerListItem : XTableLayoutView, IDisposable
+public partial class PlayerListItem : XTableLayoutView, IDisposable
 {
     public readonly Player Player;
 

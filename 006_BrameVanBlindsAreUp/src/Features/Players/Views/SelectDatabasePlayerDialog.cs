@@ -20,7 +20,7 @@ namespace BrameVan.BlindsAreUp.Features.Players.Views
 			_dlg.Caption = "Select a Player";
 			_dlg.DialogView = CreateDialogView();
 			_dlg.DialogView.FillParent = true;
-			_dlg.Buttons = XMessageBoxButtons.OK;
+			_dlg.Buttons = XMessageBoxButtons.Ok;
 		}
 
 		private XView CreateDialogView()

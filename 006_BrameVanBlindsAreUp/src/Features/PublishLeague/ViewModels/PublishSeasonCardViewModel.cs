@@ -184,8 +184,8 @@ public class PublishSeasonCardViewModel : XObject
 
         if (e == null || e.PropertyName == "DestinationFileName" || e.PropertyName == "PublishSeasonFileType")
         {
-            // Preview needs a file name that is not blank and a file type other than Blank.
-            PreviewButtonEnabled = !string.IsNullOrWhiteSpace(_psd!.DestinationFileName) && _psd!.PublishSeasonFileType != PublishSeasonFileType.Blank;
+            // Preview needs a file name that is not blank and a file type other than None.
+            PreviewButtonEnabled = !string.IsNullOrWhiteSpace(_psd!.DestinationFileName) && _psd!.PublishSeasonFileType != PublishSeasonFileType.None;
 
             OpenButtonVisible = true;      // << Never want to re-layout when toggling the visibility...
         }

@@ -7,27 +7,8 @@ namespace BrameVan.BlindsAreUp.Features.QuickSetup.Models
 	/// </summary>
 	public partial class QuickSetupModel
 	{
-		#region Static Data
 
-		/// <summary>
-		/// Parallel to GameTypeValues by index. The "\n" splits a label over two lines.
-		/// </summary>
-		public static readonly string[]			GameTypeStrings =
-		{
-			"Normal",
-			"Turbo",
-			"Deep\nStack",
-			"Cash",
-			"Micro\nStakes"
-		};
-		public static readonly GameType[]		GameTypeValues =
-		{
-			GameType.Normal,
-			GameType.Turbo,
-			GameType.DeepStack,
-			GameType.Cash,
-			GameType.MicroStakes
-		};
+		#region Static Data
 
 		/// <summary>
 		/// Each entry is a {min, max} pair, in ascending order. UpdateNumberOfPlayersRange relies
@@ -40,19 +21,6 @@ namespace BrameVan.BlindsAreUp.Features.QuickSetup.Models
 			new[] { 8, 11 },
 			new[] { 12, 15 },
 			new[] { 16, 18 },
-		};
-		public static readonly string[]			NumberOfPlayersStrings;
-
-		/// <summary>
-		/// Each value falls inside the range at the same index of NumberOfPlayersRanges.
-		/// </summary>
-		public static readonly int[]			NumberOfPlayersValues =
-		{
-			3,
-			6,
-			10,
-			15,
-			18,
 		};
 
 		/// <summary>
@@ -101,48 +69,12 @@ namespace BrameVan.BlindsAreUp.Features.QuickSetup.Models
 			50,
 			100,
 		};
-		/// <summary>
-		/// Each preset list holds three ascending sizes: index 0 is turbo, 1 is normal, cash and
-		/// micro stakes, and 2 is deep stack. CalcNumberOfChipValuesToUse requires at least three.
-		/// </summary>
-		public static readonly int[]			StartingStackSizes1		= { 100, 200, 400 };
-		public static readonly int[]			StartingStackSizes5		= { 500, 1000, 2000 };
-		public static readonly int[]			StartingStackSizes10	= { 1000, 2000, 4000 };
-		public static readonly int[]			StartingStackSizes25	= { 3000, 5000, 10000 };
-		public static readonly int[]			StartingStackSizes50	= { 5000, 10000, 20000 };
-		public static readonly int[]			StartingStackSizes100	= { 10000, 20000, 40000 };
-		/// <summary>
-		/// Each chip set starts with its smallest chip, which matches its key in ChipSetArray.
-		/// </summary>
-		public static readonly int[]			ChipSet1				= { 1, 5, 10, 25, 100 };
-		public static readonly int[]			ChipSet5				= { 5, 10, 25, 100, 500 };
-		public static readonly int[]			ChipSet10				= { 10, 20, 50, 100, 500 };
-		public static readonly int[]			ChipSet25				= { 25, 100, 500, 1000, 5000 };
-		public static readonly int[]			ChipSet50				= { 50, 100, 500, 1000, 5000 };
-		public static readonly int[]			ChipSet100				= { 100, 500, 1000, 5000, 10000 };
-
-		/// <summary>
-		/// Parallel to AnteValues by index.
-		/// </summary>
-		public static readonly string[]			AnteStrings =
-		{
-			"None",
-			"Normal",
-			"Big Blind",
-		};
 		public static readonly AnteType[]		AnteValues =
 		{
 			AnteType.None,
 			AnteType.Normal,
 			AnteType.BigBlind,
 		};
-
-		public static readonly Dictionary<int, int[]>
-												StartingStackSizesArray;
-		public static readonly int[]			StartingStackAllSizes;
-
-		public static readonly Dictionary<int, int[]>
-												ChipSetArray;
 
 		#endregion
 

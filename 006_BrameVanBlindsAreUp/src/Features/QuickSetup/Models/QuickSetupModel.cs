@@ -10,63 +10,8 @@ using XLib.Views;
 namespace BrameVan.BlindsAreUp.Features.QuickSetup.Models;
 
 //======================================================================================================================
-public class QuickSetupModel : XObject
+public partial class QuickSetupModel : XObject
 {
-	/// <summary>
-	/// Static fields initialise in order before this body runs, so the arrays used here are already
-	/// filled.
-	/// </summary>
-	static QuickSetupModel()
-	{
-		NumberOfPlayersStrings = new string[NumberOfPlayersRanges.Length];
-		int index = 0;
-		foreach (int[] range in NumberOfPlayersRanges)
-		{
-			// A range whose ends are equal gets a single number as its label; otherwise it is
-			// shown as "low-high".
-			if (range[0] == range[1])
-				NumberOfPlayersStrings[index] = range[0].ToString("N");
-			else
-				NumberOfPlayersStrings[index] = $"{range[0]}-{range[1]}";
-			index++;
-		}
-
-		StartingStackSizesArray = new()
-		{
-			[1] = StartingStackSizes1,
-			[5] = StartingStackSizes5,
-			[10] = StartingStackSizes10,
-			[25] = StartingStackSizes25,
-			[50] = StartingStackSizes50,
-			[100] = StartingStackSizes100,
-		};
-
-		List<int> allSizes = new();
-		foreach (int smallestChip in SmallestChipValues)
-		{
-			// Every entry of SmallestChipValues needs a key here, or the lookup throws while the
-			// type initialises.
-			foreach (int size in StartingStackSizesArray[smallestChip])
-			{
-				if (!allSizes.Contains(size))
-					allSizes.Add(size);
-			}
-		}
-		// Merges the per-chip sizes without duplicates, e.g. 1000 and 2000 appear in both the 5
-		// and 10 lists but only once here.
-		allSizes.Sort();
-		StartingStackAllSizes = allSizes.ToArray();
-
-		ChipSetArray = new()
-		{
-			[1] = ChipSet1,
-			[5] = ChipSet5,
-			[10] = ChipSet10,
-			[25] = ChipSet25,
-			[50] = ChipSet50,
-			[100] = ChipSet100,
-		};
-	}
 
 	public QuickSetupModel(XPagesViewModel pages)
 	{
@@ -96,10 +41,8 @@ public class QuickSetupModel : XObject
 		
 		// Created last, so IsLoading stays true through loading and the bindings above, and none
 		// of that starts a save.
-		_delayedSave = new(Save, 500, dispatcherPriority: true, periodic: false);
+		_delayedSave = new(Save, 500, runOnUIThread: true);
 	}
-
-	private bool IsLoading => _delayedSave == null;
 
 	//------------------------------------------------------------------------------------------------------------------
 	// Game options
@@ -113,14 +56,6 @@ public class QuickSetupModel : XObject
 		GameType.Normal, GameType.Turbo, GameType.DeepStack, GameType.Cash, GameType.MicroStakes
 	];
 	public static readonly string[] NumberOfPlayersStrings;
-	public static readonly int[][] NumberOfPlayersRanges =
-	[
-		[2, 4], 
-		[5, 7],
-		[8, 11],
-		[12, 15],
-		[16, 18],
-	];
 	/// <summary>
 	/// Each value is the player count a range choice stores, and it lies inside the matching entry
 	/// of NumberOfPlayersRanges.
@@ -129,68 +64,6 @@ public class QuickSetupModel : XObject
 	[
 		3, 6, 10, 15, 18,
 	];
-	public static readonly string[] GameLengthStrings =
-	[
-		"90 Mins", "3 Hours", "4 Hours", "5 Hours"
-	];
-	public static readonly int[] GameLengthValues =
-	[
-		90, 180, 240, 300
-	];
-	public static readonly string[] LevelLengthStrings =
-	[
-		"10 Mins", "15 Mins", "20 Mins", "30 Mins"
-	];
-	public static readonly int[] LevelLengthValues =
-	[
-		10, 15, 20, 30
-	];
-	public static readonly int[] SmallestChipValues =
-	[
-		1, 5, 10, 25, 50, 100
-	];
-	
-	public GameType GameType
-	{
-		get => Get(GameType.Normal);
-		set => Set(value);
-	}
-
-	public int NumberOfPlayers
-	{
-		get => GetInt(0);
-		set => Set(value);
-	}
-
-	public int GameLengthMins
-	{
-		get => GetInt(0);
-		set => Set(value);
-	}
-
-	public int LevelLengthMins
-	{
-		get => GetInt(0);
-		set => Set(value);
-	}
-
-	public int SmallestChip
-	{
-		get => GetInt(0);
-		set => Set(value);
-	}
-
-	public int StartingStack
-	{
-		get => GetInt(0);
-		set => Set(value);
-	}
-
-	public AnteType AnteType
-	{
-		get => Get(AnteType.None);
-		set => Set(value);
-	}
 
 	public static readonly int[] StartingStackSizes1 = [100, 200, 400];
 	public static readonly int[] StartingStackSizes5 = [500, 1000, 2000];
@@ -199,25 +72,8 @@ public class QuickSetupModel : XObject
 	public static readonly int[] StartingStackSizes50 = [5000, 10000, 20000];
 	public static readonly int[] StartingStackSizes100 = [10000, 20000, 40000];
 	public static readonly Dictionary<int, int[]> StartingStackSizesArray;
-	public int[] StartingStackSizes
-	{
-		get => Get<int[]>(null);
-		set => Set(value);
-	}
 	
 	public static readonly int[] StartingStackAllSizes;
-	
-	public bool FormatChipValuesAsCurrency
-	{
-		get => GetBool(false);
-		set => Set(value);
-	}
-	
-	public bool FormatChipValuesAs100ths
-	{
-		get => GetBool(false);
-		set => Set(value);
-	}
 	
 	public static readonly int[] ChipSet1 = [1, 5, 10, 25, 100];
 	public static readonly int[] ChipSet5 = [5, 10, 25, 100, 500];
@@ -226,14 +82,9 @@ public class QuickSetupModel : XObject
 	public static readonly int[] ChipSet50 = [50, 100, 500, 1000, 5000];
 	public static readonly int[] ChipSet100 = [100, 500, 1000, 5000, 10000];
 	public static readonly Dictionary<int, int[]> ChipSetArray;
-
-	public readonly XChipList ChipList = new(false);
 	
 	public static readonly string[] AnteStrings = [
 		"None", "Per Player", "Big Blind"
-	];
-	public static readonly AnteType[] AnteValues = [
-		AnteType.None, AnteType.Normal, AnteType.BigBlind
 	];
 	
 	//------------------------------------------------------------------------------------------------------------------
@@ -345,21 +196,6 @@ public class QuickSetupModel : XObject
 			return;
 		ChipList.AddMissingAndSelect(chipSet);
 	}
-	
-	public static int[] CalcStartingStackChipCounts(int startingStack, int[] chipValues)
-	{
-		XStartingStackCalculatorModel calc = new(null, false)
-		{
-			StartingStackSize = startingStack,
-			NumberOfChipValuesToUse = CalcNumberOfChipValuesToUse(startingStack, chipValues[0]),
-			ChipCountWeight = 2,
-			EarlyBirdBonusChips = 0,
-			AutoCalcStartingStack = true,
-		};
-		// The counts start as zeros and are then filled in by the calculator.
-		calc.SetChipValuesAndCounts(chipValues, new int[chipValues.Length], true);
-		return calc.StartingStackChipCounts;
-	}
 
 	/// <summary>
 	/// Uses 5 chip values for stacks above the middle size offered for the smallest chip, e.g.
@@ -385,21 +221,6 @@ public class QuickSetupModel : XObject
 
 		return numberOfChipValuesToUse;
 	}
-
-	public string FormatChipValue(long val)
-	{
-		return XBlindSchedule.FormatChipValue(val, FormatChipValuesAsCurrency, FormatChipValuesAs100ths);
-	}
-	
-	//------------------------------------------------------------------------
-	// Persistence
-	
-	protected override void OnPropertyChanged(string propertyName)
-	{
-		base.OnPropertyChanged(propertyName);
-		if (!IsLoading)
-			DelayedSave();
-	}
 	
 	private void DelayedSave()
 	{
@@ -416,58 +237,6 @@ public class QuickSetupModel : XObject
 	{
 		ISettings settings = XPlatform.AppSettings(true);
 		SaveInstanceState(settings, "QuickSetup");
-	}
-	
-
-	//------------------------------------------------------------------------
-	// Event handlers
-	
-	private void OnGameTypeChanged()
-	{
-		// Skips the start-up run, so saved game length, level length and stack are not
-		// overwritten.
-		if (IsLoading)
-			return;
-			
-		int gameLengthMins = GameLengthMins;
-		// Leaving Turbo resets its 90-minute length to 4 hours; other lengths are kept.
-		if (gameLengthMins == 90)
-			gameLengthMins = 240;
-
-		// Level length is raised to at least 20 minutes, except Turbo, which always sets 10.
-		int smallLevelLengthMins = Math.Max(LevelLengthMins, 20);
-		bool formatAsCurrency = false;
-		bool formatAs100ths = false;
-
-		switch (GameType)
-		{
-			case GameType.Normal:
-				_selectedStartingStackIndex = 1;
-				break;
-			case GameType.Turbo:
-				gameLengthMins = 90;
-				smallLevelLengthMins = 10;
-				_selectedStartingStackIndex = 0;
-				break;
-			case GameType.DeepStack:
-				_selectedStartingStackIndex = 2;
-				break;
-			case GameType.Cash:
-				_selectedStartingStackIndex = 1;
-				formatAsCurrency = true;
-				break;
-			case GameType.MicroStakes:
-				_selectedStartingStackIndex = 1;
-				formatAsCurrency = true;
-				formatAs100ths = true;
-				break;
-		}
-		
-		GameLengthMins = gameLengthMins;
-		LevelLengthMins = smallLevelLengthMins;
-		FormatChipValuesAsCurrency = formatAsCurrency;
-		FormatChipValuesAs100ths = formatAs100ths;
-		UpdateStartingStacks();
 	}
 	
 	private void UpdateNumberOfPlayersRange()

@@ -19,7 +19,7 @@ public class QuickSetupDialog : XDialogBox
 		QuickSetupModel = new(pages);
 		Caption = "Quick Setup";
 		DialogView = CreateDialogView();
-		Buttons = XMessageBoxButtons.OK;
+		Buttons = XMessageBoxButtons.Ok;
 	}
 
 	public readonly QuickSetupModel QuickSetupModel;
@@ -322,7 +322,7 @@ public class QuickSetupDialog : XDialogBox
 		// plus one extra second.
 		base.OnOkClicked();
 		
-		using XProgressDialogBox progressDialog = new("Quick Setup", "Configuring...", showCancelButton: true);
+		using XProgressDialogBox progressDialog = new("Quick Setup", "Configuring...");
 		await QuickSetupModel.DoQuickSetup();
 		await Task.Delay(1000);
 	}

@@ -60,8 +60,8 @@ namespace BrameVan.BlindsAreUp.Features.Seating.Dialogs
             // Applies the suggestions computed when the dialog opened. They are not recomputed
             // after confirmation.
             await _seating.MovePlayers(_breakTableSuggestions,
-                movePlayerAction: $"Break Table {table.TableIndex}",
-                tableToBreak: table);
+                workingMessageCaption: $"Break Table {table.TableIndex}",
+                deactivateTable: table);
 
             return confirmed;
         }

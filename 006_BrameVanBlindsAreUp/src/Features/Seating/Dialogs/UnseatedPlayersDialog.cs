@@ -35,7 +35,7 @@ namespace BrameVan.BlindsAreUp.Features.Seating.Dialogs
             // a cancel.
             if (_seating.UnseatedPlayers.Count == 0)
             {
-                await XMessageBox.ShowMessageAsync("No unseated players to seat!", "Unseated Players");
+                await XMessageBox.ShowMessageAsync("No unseated players to seat!", "Unseated Players", XMessageBoxButtons.Ok);
                 return false;
             }
 

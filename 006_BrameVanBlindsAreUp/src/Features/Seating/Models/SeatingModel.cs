@@ -1150,7 +1150,7 @@ public class SeatingModel : XObject
 
 	#region DoSelectPlayerSeat()
 
-	public async Task<bool> DoSelectPlayerSeatAsync(PlayerStatus playerStatus, SeatStatus currentSeatStatus, bool moveNow, bool selectNoSeat, bool selectRandomSeat, bool canSelectCurrentSeat)
+	public async Task<bool> DoSelectPlayerSeatAsync(PlayerStatus playerStatus, SeatStatus currentSeatStatus, bool moveNow, bool selectNoSeat = false, bool selectRandomSeat = false, bool canSelectCurrentSeat = false)
 	{
 		try
 		{
@@ -1442,7 +1442,7 @@ public class SeatingModel : XObject
 		var seatDisplaySetting = settings.GetString(KeyPath("Seating", nameof(SeatDisplaySetting)));
 		SeatDisplaySetting = Enum.TryParse(seatDisplaySetting, true, out SeatDisplaySetting seatDisplaySettingEnum)
 			? seatDisplaySettingEnum
-			: SeatDisplaySetting.Replace;
+			: SeatDisplaySetting.Off;
 
 		SeatDisplayRecentMinutes = settings.GetInt(KeyPath("Seating", nameof(SeatDisplayRecentMinutes)), 5);
 		SeatDisplayFullScreenBeforeStartOfGame = settings.GetBoolean(KeyPath("Seating", nameof(SeatDisplayFullScreenBeforeStartOfGame)));
@@ -1526,7 +1526,7 @@ public class SeatingModel : XObject
 			SyncSeatsFromTables();
 
 			// re-deactivate inactive tables
-			var inactiveTableNums = settings.GetIntList(KeyPath("Seating", nameof(SeatingSettings.InactiveTableNums)));
+			var inactiveTableNums = settings.GetIntList(KeyPath("Seating", "InactiveTableNums"));
 			if (inactiveTableNums.Count > 0)
 			{
 				foreach (var table in Tables)
@@ -1589,7 +1589,7 @@ public class SeatingModel : XObject
 		// Active tables map to 0 and are filtered out, leaving only inactive table numbers, which
 		// are 1-based.
 		var inactiveTableNums = Tables.Select(t => t.IsActive ? 0 : t.TableNum).Where(n => n > 0).ToList();
-		settings.SetIntList(KeyPath("Seating", nameof(SeatingSettings.InactiveTableNums)), inactiveTableNums);
+		settings.SetIntList(KeyPath("Seating", "InactiveTableNums"), inactiveTableNums);
 
 		// Exactly 25 name slots are saved and loaded, matching the 25-table limit in DoAddTable.
 		for (int n = 1; n <= 25; n++)
@@ -1873,7 +1873,7 @@ public class SeatingModel : XObject
 			.Select(s => s.Seat)
 			.Order());
 
-		InitialReservedSeats = new XList<TableSeat>(reservedSeats);
+		InitialReservedSeats = new List<TableSeat>(reservedSeats);
 	}
 
 	#endregion
@@ -1889,7 +1889,7 @@ public class SeatingModel : XObject
 			.Select(s => s.Seat)
 			.Order());
 
-		CurrentReservedSeats = new XList<TableSeat>(reservedSeats);
+		CurrentReservedSeats = new List<TableSeat>(reservedSeats);
 	}
 
 	#endregion
@@ -2090,7 +2090,7 @@ public class SeatingModel : XObject
 		try
 		{
 			// async
-			using (var progressBox = new XProgressDialogBox(workingMessageCaption, "Moving players...", showProgressBar: true))
+			using (var progressBox = new XProgressDialogBox(workingMessageCaption, "Moving players..."))
 			{
 				await Task.Delay(1000);
 
@@ -2228,7 +2228,7 @@ public class SeatingModel : XObject
 		try
 		{
 			// async
-			using (var progressBox = new XProgressDialogBox($"Final Table - Table {finalTable.TableIndex}", "", showProgressBar: true))
+			using (var progressBox = new XProgressDialogBox($"Final Table - Table {finalTable.TableIndex}", ""))
 			{
 				var seatTimeUtc = XUtils.RoundToSeconds(DateTime.UtcNow);
 

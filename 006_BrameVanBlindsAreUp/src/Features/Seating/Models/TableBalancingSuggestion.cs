@@ -4,10 +4,8 @@ namespace BrameVan.BlindsAreUp.Features.Seating.Models
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using BrameVan.BlindsAreUp.Features.Players.ViewModels;
     using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
     using XLib;
-    using XPoker.ViewModels;
 
     /// <summary>
     /// Builds the list of balancing suggestions for the current seating and runs the chosen one.

@@ -20,7 +20,7 @@ namespace BrameVan.BlindsAreUp.Features.Seating.Models
 
         public readonly int TableNum;
 
-        public readonly XCollection<SeatStatus> Seats = new XCollection<SeatStatus>(isDynamic: true, SeatStatus.SortOrderById, true);
+        public readonly XCollection<SeatStatus> Seats = new XCollection<SeatStatus>(true, SeatStatus.SortOrderById, true);
 
 
         // CONSTRUCTOR

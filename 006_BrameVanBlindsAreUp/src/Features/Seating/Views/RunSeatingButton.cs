@@ -1,8 +1,6 @@
 using BrameVan.BlindsAreUp.Features.Seating.Models;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views;
-using XForms;
-using XForms.Views;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;

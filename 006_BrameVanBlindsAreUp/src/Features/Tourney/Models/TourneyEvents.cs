@@ -3,6 +3,7 @@ using System.ComponentModel;
 using XLib;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Features.Players.Models;
+using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 
 namespace BrameVan.BlindsAreUp.Features.Tourney.Models
 {
@@ -20,6 +21,9 @@ namespace BrameVan.BlindsAreUp.Features.Tourney.Models
 	public partial class TourneyEvents
 	{
 		public event Action<TourneyEvent> EventRaised;
+
+		private readonly XBlindsModel _blindsModel;
+		private readonly GameStatusModel _gameStatus;
 
 		/// <summary>
 		/// Subscribes to the model's property changes so running state changes raise timer events

@@ -2,6 +2,7 @@ namespace BrameVan.BlindsAreUp.Tools.DealCalc.Models;
 
 using BrameVan.BlindsAreUp.Models;
 using XLib;
+using XDecimal = XLib.XDecimal<XLib.DecimalParams2>;
 
 
 public class DealCalcModel : XObject

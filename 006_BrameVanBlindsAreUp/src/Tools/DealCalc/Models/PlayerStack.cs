@@ -1,6 +1,7 @@
 namespace BrameVan.BlindsAreUp.Tools.DealCalc.Models;
 
 using XLib;
+using XDecimal = XLib.XDecimal<XLib.DecimalParams2>;
 /// <summary>
 /// One player's row: editable name and chips plus the three payout results written by the deal
 /// calculation.

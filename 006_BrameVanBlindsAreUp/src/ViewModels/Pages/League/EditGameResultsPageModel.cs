@@ -5,7 +5,6 @@ using BrameVan.BlindsAreUp.Features.GameHistory.Models;
 using BrameVan.BlindsAreUp.Features.League.ViewModels;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
-using BrameVan.BlindsAreUp.Features.Standings.Models;
 using XLib;
 using XLib.Views;
 using XPokerRef.Models;

@@ -44,7 +44,7 @@ public abstract class PublishCommonPageModel : BasePageModel
 
 	public Task OnNavigateToDetailsPage(PublishSeasonData publishSeasonData)
 	{
-		PagesViewModel.NavigateTo(XPageViewType.LeaguePublishDetails, new Dictionary<string, object>
+		PagesViewModel.NavigateTo(XPageViewType.PublishDetails, new Dictionary<string, object>
 		{
 			{ "publishSeasonData", publishSeasonData }
 		});
@@ -54,7 +54,7 @@ public abstract class PublishCommonPageModel : BasePageModel
 
 	public Task OnPreview(PublishSeasonData publishSeasonData)
 	{
-		PagesViewModel.NavigateTo(XPageViewType.LeaguePublishPreview, new Dictionary<string, object>
+		PagesViewModel.NavigateTo(XPageViewType.PublishPreview, new Dictionary<string, object>
 		{
 			{ "publishSeasonData", publishSeasonData }
 		});

@@ -4,9 +4,7 @@ using BrameVan.BlindsAreUp.Features.League.Data;
 using BrameVan.BlindsAreUp.Features.League.Models;
 using BrameVan.BlindsAreUp.ViewModels.Pages;
 using BrameVan.BlindsAreUp.Features.Seating.Models;
-using BrameVan.BlindsAreUp.Features.Tournaments.Models;
 using BrameVan.BlindsAreUp.Models;
-using BrameVan.BlindsAreUp.Services.Net.Schedules;
 using XLib;
 
 namespace BrameVan.BlindsAreUp.ViewModels.Pages.League

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Drawing;
 using System.Collections.Specialized;
 using XLib;
-using Gartario.BlindsClock;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.Seating.Models;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
@@ -12,11 +11,8 @@ using BrameVan.BlindsAreUp.Features.PlayerTracking.ViewModels;
 
 namespace BrameVan.BlindsAreUp.ViewModels.Pages.PlayerTracking
 {
-    public class TourneyPlayersPageModel : XObject // PUBLIC
+    public partial class TourneyPlayersPageModel : XObject // PUBLIC
     {
-        //////// PROPERTIES
-
-        public string PageTitle { get { return GetString(); } private set { Set(value); } }
 
         public bool MultiSelectEnabled { get { return GetBool(); } private set { Set(value); } }
 
@@ -108,38 +104,6 @@ namespace BrameVan.BlindsAreUp.ViewModels.Pages.PlayerTracking
         {
             NeedConfigure = true;
             RequestConfigureForTrackingOp = new PlayerTrackingOp(false, trackingType);
-        }
-
-        public void DoConfiguration()
-        {
-            ConfiguredTrackingOp = RequestConfigureForTrackingOp;
-            NeedConfigure = false;
-
-            if (IsConfiguredForSingleTrackingOp)
-            {
-                bool isAdd = ConfiguredTrackingOp.Value.IsAdd;
-                var action = ConfiguredTrackingOp.Value.Action;
-                PageTitle = isAdd ? action.PageTitleForAdd : action.PageTitleForUndo;
-                SetMultiSelect(isAdd ? action.EnableMultiSelectForAdd : action.EnableMultiSelectForUndo);
-                // With no player selected yet, the button state is computed from a null player and
-                // zero checked players.
-                action.ActionButtonProperties(isAdd, null, 0, // no selection
-                    out var text, out var enabled);
-                UpdateActionButton(enabled, text, action.ActionTextColor);
-            } else {
-                PageTitle = "Tournament Players";
-                SetMultiSelect(false);
-                UpdateActionButtonForAnyAction();
-            }
-
-            TourneyPlayerViewModel.ConfigureForTrackingOp(ConfiguredTrackingOp);
-            return;
-
-            void SetMultiSelect(bool isMulti)
-            {
-                MultiSelectEnabled = isMulti;
-                TourneyPlayerViewModel.UpdateNoSelectionMessage(isMulti);
-            }
         }
 
         public void OnPlayerSelectionChanged(PlayerEntry playerEntry, IReadOnlyList<PlayerStatus> checkedPlayerStatuses)

@@ -1,6 +1,5 @@
 using BrameVan.BlindsAreUp.Features.Seating.Models;
 using BrameVan.BlindsAreUp.Features.Language;
-using BrameVan.BlindsAreUp.Features.Settings;
 using BrameVan.BlindsAreUp.ViewModels.BlindsDisplay;
 using XLib.Views;
 using System;
@@ -43,6 +42,28 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.MainDisplay
 		/// _content under the lock, so the animator never holds a path that is being rebuilt.
 		/// </summary>
 		XGraphicsPath _contentBuild;
+
+		public SeatingDisplayView(SeatingDisplayViewModel seatingDisplayViewModel, XView parentBlindsDisplayView)
+		{
+			_seatingDisplayViewModel = seatingDisplayViewModel;
+			_parentBlindsDisplayView = parentBlindsDisplayView;
+			_lockBuildContent = new object();
+			_content = XPlatform.NewGraphicsPath();
+			_contentBuild = XPlatform.NewGraphicsPath();
+			_delayedBuildContent = new XLib.XDelayedTask(BuildContent, 100, runOnUIThread: true);
+			_delayedRequiresLayout = new XLib.XDelayedTask(RequiresLayout, 100, runOnUIThread: true);
+			_pathAnimator = new PathAnimator();
+			Content = _pathAnimator;
+
+			foreach (SeatStatus seatStatus in DisplaySeatsOwnSafeCopy()) seatStatus.PropertyChanged += SeatStatus_PropertyChanged;
+			_seatingDisplayViewModel.DisplaySeats.CollectionChanged += DisplaySeats_CollectionChanged;
+			_seatingDisplayViewModel.PropertyChanged += OnPropertyChangedRequiresLayout;
+			Bind(_seatingDisplayViewModel, nameof(SeatingDisplayViewModel.SeatDisplayAnimationInterval), OnSeatDisplayAnimationIntervalChanged);
+			Bind(_seatingDisplayViewModel, nameof(SeatingDisplayViewModel.SeatDisplayScrollSpeed), OnSeatDisplayScrollSpeedChanged);
+			Bind(_seatingDisplayViewModel, nameof(SeatingDisplayViewModel.SeatDisplayTextSize), OnSeatDisplayTextSizeChanged);
+			Bind(_seatingDisplayViewModel, nameof(SeatingDisplayViewModel.SeatDisplayOutlineText), OnSeatDisplayOutlineTextChanged);
+			OnSeatDisplayAnimationIntervalChanged();
+		}
 
 		List<SeatStatus> DisplaySeatsOwnSafeCopy() => _seatingDisplayViewModel.DisplaySeats.OwnSafeCopy();
 		void RequiresLayoutDelayed() => _delayedRequiresLayout.Start();

@@ -11,7 +11,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.MainDisplay
     /// separate ante row in two-line mode) and optional bottom message row. Row heights are
     /// relative weights, not pixels.
     /// </summary>
-    public class XBlindsView : XTableLayoutView
+    public partial class XBlindsView : XTableLayoutView
     {
         readonly bool _isSmallView;
         XTextView2 _txtTitle;

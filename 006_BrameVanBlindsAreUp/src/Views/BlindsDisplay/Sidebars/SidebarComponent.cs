@@ -3,13 +3,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 
 using XLib;
-using XLib.Platform;
 using XLib.Drawing;
 using XLib.Views;
 
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Sidebar;
-using BrameVan.BlindsAreUp.Models.LeagueMembers;
 using BrameVan.BlindsAreUp.ViewModels;
 
 
@@ -112,7 +110,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars
         {
             if (_delayedUpdate == null)
             {
-                _delayedUpdate = new XDelayedTask(action: Update, delayMillisecs: 50, runOnUIThread: true);
+                _delayedUpdate = new XDelayedTask(action: Update, delay: 50, runOnUIThread: true);
             }
             _delayedUpdate.Start();
         }

@@ -5,19 +5,14 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using XLib;
 using XLib.Drawing;
-using XLib.Platform;
 using XLib.Views;
 
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Sidebar;
-using BrameVan.BlindsAreUp.Models.LeagueMembers;
-using BrameVan.BlindsAreUp.Models.HandRankings;
-using BrameVan.BlindsAreUp.Models.Cards;
 using BrameVan.BlindsAreUp.Resources;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views.BlindsDisplay;
 
-using XPoker.Cards;
 using BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars.Components;
 
 
@@ -66,7 +61,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars
 
             // Position changes are batched over 500 ms so a burst of setting changes moves
             // components once.
-            _delayedOnComponentPositionChanged = new XDelayedTask(action: OnComponentPositionChanged, delayMillisecs: 500, runOnUIThread: true);
+            _delayedOnComponentPositionChanged = new XDelayedTask(action: OnComponentPositionChanged, delay: 500, runOnUIThread: true);
         }
         
 
@@ -99,7 +94,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars
         {
             // Drops any pending delayed run and applies the positions at once, so the first layout
             // sees them.
-            _delayedOnComponentPositionChanged.RunNow(discardStartedTask: true);
+            _delayedOnComponentPositionChanged.RunNow();
         }
         
         private void Register ([DynamicallyAccessedMembers(DynamicallyAccessedMemberTypes.PublicConstructors)] Type typeofSideComp, SidebarComponentType sideCompType)

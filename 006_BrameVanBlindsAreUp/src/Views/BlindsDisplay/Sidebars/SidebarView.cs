@@ -6,7 +6,6 @@ using BrameVan.BlindsAreUp.Models.Sidebar;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using XLib.XPlatform;
 
 namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars
 {
@@ -14,7 +13,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars
   /// Stacks SidebarComponent rows in one column and splits the height among them in proportion to
   /// each one's LineCount.
   /// </summary>
-  public class SidebarView : XTableLayoutView
+  public partial class SidebarView : XTableLayoutView
   {
     public readonly SidebarPosition SidebarPosition;
     private XDelayedTask _delayedUpdateSidebarComponents;
@@ -247,34 +246,6 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars
       ResumeLayout();
     }
 
-
-    protected override XSize LayoutContent(XRect boundsThisView, bool updateThisView)
-    {
-      // Set Side Padding to about ~2% of the total window width:
-      if (!XObject.IsUnconstrained(boundsThisView.Width))
-      {
-        try
-        {
-          // One fiftieth of the width, converted from device pixels; for example, 1000 px at 2x
-          // scaling gives 10 padding.
-          int sidePadding = (int)((boundsThisView.Width / 50) / XPlatform.NativeViews.DevicePixelScaling);
-
-          var thickness = new XThickness(sidePadding, 0);
-          // The foreach cast throws on a non-SidebarComponent child; the catch logs it and layout
-          // still runs.
-          foreach (SidebarComponent v in ChildViews)
-          {
-            v.Padding = thickness;
-          }
-        }
-        catch (Exception ex)
-        {
-          XLog.Error(ex);
-        }
-      }
-
-      return base.LayoutContent(boundsThisView, updateThisView);
-    }
 
   } // end class
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
-using BrameVan.BlindsAreUp.Views.Main.Sidebar;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
@@ -17,7 +16,7 @@ namespace BrameVan.BlindsAreUp.Views.Main.NavBar
     {
         public XOrientation Orientation
         {
-            get => Get(XOrientation.Landscape, nameof(Orientation));
+            get => Get(XOrientation.Horizontal, nameof(Orientation));
             set => Set(value, nameof(Orientation));
         }
 
@@ -112,7 +111,7 @@ namespace BrameVan.BlindsAreUp.Views.Main.NavBar
             var buttonPadding = new XThickness(10, 6);
 
             Clear();
-            if (Orientation == XOrientation.Landscape)
+            if (Orientation == XOrientation.Horizontal)
             {
                 // On phones with more than 7 buttons, narrower side padding helps the row fit.
                 if (XPlatform.UserInterfaceIdiom == XUserInterfaceIdiom.Phone

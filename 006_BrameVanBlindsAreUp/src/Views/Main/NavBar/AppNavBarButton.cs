@@ -2,9 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using XLib;
-using XLib.Binding;
 using XLib.Drawing;
-using XLib.Reflection;
 using XLib.Views;
 using BrameVan.BlindsAreUp.ViewModels;
 

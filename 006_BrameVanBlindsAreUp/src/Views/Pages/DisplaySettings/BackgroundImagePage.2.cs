@@ -16,32 +16,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.DisplaySettings
 {
     public partial class BackgroundImagePage : XPageBaseView
     {
-        /// <summary>
-        /// Builds a scrolling three-column grid of background thumbnails grouped under category
-        /// headers, and keeps the selected item's border and the import/remove buttons in step with
-        /// the model and subscription level.
-        /// </summary>
-        public BackgroundImagePage(XPagesViewModel controlsViewModel)
-            : base("BackgroundImagePage", controlsViewModel)
-        {
-            Title = "Select Background Image";
-
-            _imageList = new XTableLayoutView();
-            _imageList.VerticalScrolling = true;
-            _imageList.DefaultCellAlignment = XContentAlignment.MiddleCenter;
-            ContentView = _imageList;
-
-            // The binding runs before the list is filled, so any first call finds no items; the
-            // list refresh calls the same handler again once items exist.
-            Bind(BlindsModel, "BackgroundImageName", OnBackgroundImageNameChanged);
-
-            AppConfig.SubscriptionLevel.Changed += OnSubsLevelChanged;
-            // Called once here so the button visibility matches the current subscription before
-            // the user can act; this needs the button bar buttons to exist already.
-            OnSubsLevelChanged();
-
-            RefreshBackgroundImageList();
-        }
 
         protected override void InitButtonBarButtons()
         {
@@ -122,15 +96,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.DisplaySettings
             ResumeLayout();
         }
 
-        private XView NewCategoryHeader(string category)
-        {
-            XTextView textView = new XTextView(category);
-            textView.WidthFillParent = true;
-            textView.TextAlign = XContentAlignment.MiddleCenter;
-            textView.BoldFont = true;
-            return textView;
-        }
-
         private XView NewBackgroundImageItem(XResourceItem resourceItem)
         {
             XBitmap bitmap = XResources.LoadBackgroundImageThumbnail(resourceItem.Filename);
@@ -166,62 +131,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.DisplaySettings
             itemPanel.PaddingAll = 3;
             itemPanel.Click += (s, e) => { BlindsModel.BackgroundImageName = resourceItem.Filename; };
             return itemPanel;
-        }
-
-        private void OnBackgroundImageNameChanged()
-        {
-            string selectedFilename = BlindsModel.BackgroundImageName;
-
-            bool existImportedFile = false;
-            bool selectedImageIsImported = false;
-            
-            // The children are copied to a list before iterating, keeping the loop independent of
-            // changes to the table's child collection while it runs.
-            foreach (XView listItem in _imageList.ChildViews.ToList()) // YES: .ToList()
-            {
-                XResourceItem resourceItem = listItem.GetProperty<XResourceItem>("ResourceItem", null);
-                string itemFilename = resourceItem?.Filename;
-
-                // Headers and the "Importing..." placeholder carry no resource item, so they are
-                // passed over here.
-                if(!String.IsNullOrEmpty(itemFilename))
-                {
-                    Color borderColor = Color.Transparent;
-                    bool isImportedFile = XResources.IsImportedFile(resourceItem);
-                    if(isImportedFile)
-                    {
-                        existImportedFile = true;
-                    }
-                    if(itemFilename == selectedFilename)
-                    {
-                        borderColor = Color.Gray;
-                        if(isImportedFile)
-                        {
-                            selectedImageIsImported = true;
-                        }
-                    }
-
-                    // The border is only changed when it differs, which avoids posting needless UI
-                    // updates.
-                    if(listItem.BorderColor != borderColor)
-                    {
-                        XObject.RunOnUIThread(() => { listItem.BorderColor = borderColor; });
-                    }
-                }
-            }
-
-            if(_btnRemoveImage.Enabled != selectedImageIsImported)
-            {
-                XObject.RunOnUIThread(() => { _btnRemoveImage.Enabled = selectedImageIsImported; });
-            }
-
-            // Remove stays visible while imported files exist even if the subscription no longer
-            // includes importing, so those files can still be removed.
-            bool showRemoveImageButton = AppConfig.UserHasFeatureImportBackgroundImages || existImportedFile;
-            if(_btnRemoveImage.Visible != showRemoveImageButton)
-            {
-                XObject.RunOnUIThread(() => { _btnRemoveImage.Visible = showRemoveImageButton; });
-            }
         }
 
         private async void OnImportImageClicked()

@@ -16,7 +16,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.DisplaySettings;
 /// Grid of background image thumbnails grouped by category; tapping one selects it, and import and
 /// remove controls depend on the subscription level.
 /// </summary>
-public class BackgroundImagePage : XPageBaseView
+public partial class BackgroundImagePage : XPageBaseView
 {
     private XTableLayoutView _imageList;
     private XView _btnAddImage;
@@ -37,20 +37,6 @@ public class BackgroundImagePage : XPageBaseView
         OnSubsLevelChanged();
         // Fire-and-forget; the list fills in when the thumbnails have loaded.
         _ = RefreshBackgroundImageListAsync();
-    }
-
-    protected override void InitButtonBarButtons()
-    {
-        _btnAddImage = ButtonBar.AddButton("Import\nImage", OnImportImageClicked);
-        _btnRemoveImage = ButtonBar.AddButton("Remove\nImage", OnRemoveImageClicked);
-        ButtonBar.AddEmptyButtonSpace();
-    }
-
-    private void OnSubsLevelChanged()
-    {
-        _btnAddImage.Visible = AppConfig.UserHasFeatureImportBackgroundImages;
-        _btnRemoveImage.Visible = AppConfig.UserHasFeatureImportBackgroundImages;
-        OnBackgroundImageNameChanged();
     }
 
     private async Task RefreshBackgroundImageListAsync()
@@ -229,34 +215,6 @@ public class BackgroundImagePage : XPageBaseView
             {
                 _btnRemoveImage.Visible = showRemoveImageButton;
             });
-        }
-    }
-
-    private async void OnImportImageClicked()
-    {
-        var fd = await XPlatform.Native.PickImageFile();
-        if (fd == null)
-            return;
-        // Shows an "Importing..." header while the image is copied; the refresh then rebuilds the
-        // list.
-        _imageList.Clear();
-        _imageList.Add(NewCategoryHeader("Importing..."));
-        var useImage = await XResources.AddImportedBackgroundImage(fd);
-        await RefreshBackgroundImageListAsync();
-        if (useImage)
-        {
-            BlindsModel.BackgroundImageName = XResources.BackgroundImagesImportedSubPathAndFilename(fd.FileName);
-        }
-    }
-
-    private async void OnRemoveImageClicked()
-    {
-        if (await XResources.RemoveImportedBackgroundImage(BlindsModel.BackgroundImageName))
-        {
-            // After removing the selected image, selection falls back to a built-in image before
-            // the list is rebuilt.
-            BlindsModel.BackgroundImageName = "clock01.jpg";
-            await RefreshBackgroundImageListAsync();
         }
     }
 }

@@ -18,25 +18,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.DisplaySettings
             ChooseBackgroundColour = true;
         }
 
-        public BlindsDisplayColoursPage(XPagesViewModel controlsViewModel)
-            : base("BlindsDisplayColoursPage", controlsViewModel)
-        {
-            // The flag holds off the change handler while the constructor sets up the picker, so
-            // loading the current colour does not write it back into the theme.
-            _loading = true;
-
-            Title = "Custom Blinds Display Background/Text " + XLang.COLORS;
-            
-            _colorPicker = new XColorPickerTablesView();
-            _colorPicker.ShowColorSample = false;
-
-            ContentView = _colorPicker;
-
-            _colorPicker.SelectedColorChanged += _colorPicker_SelectedColorChanged;
-            OnThemeColorsChanged();
-            _loading = false;
-        }
-
         protected override void InitButtonBarButtons()
         {
             ButtonBar.AddEmptyButtonSpace();

@@ -1,12 +1,10 @@
 using System.Drawing;
 using BrameVan.BlindsAreUp.Models;
-using BrameVan.BlindsAreUp.Models.DisplaySettings;
 using BrameVan.BlindsAreUp.ViewModels;
 using XLib;
 using XLib.Dialogs.Parts;
 using XLib.Drawing;
 using XLib.Views;
-using XPoker.Tools;
 
 
 namespace BrameVan.BlindsAreUp.Views.Pages.DisplaySettings;
@@ -15,7 +13,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.DisplaySettings;
 /// Edits either the custom background colour or the custom text colour, chosen by the static
 /// ChooseBackgroundColour flag.
 /// </summary>
-public class BlindsDisplayColoursPage : XPageBaseView
+public partial class BlindsDisplayColoursPage : XPageBaseView
 {
     private XColorPickerTablesView _colorPicker;
     /// <summary>
@@ -43,55 +41,5 @@ public class BlindsDisplayColoursPage : XPageBaseView
         OnThemeColorsChanged();
 
         _loading = false;
-    }
-
-    protected override void InitButtonBarButtons()
-    {
-        ButtonBar.AddEmptyButtonSpace();
-        ButtonBar.AddEmptyButtonSpace();
-        ButtonBar.AddSmallButton("Revert", () => { _colorPicker.SelectedColor = OriginalColor; });
-    }
-    /// <summary>
-    /// The mode flag can change between visits, so the title and the shown colour are refreshed on
-    /// every focus.
-    /// </summary>
-    public override void Focus()
-    {
-        base.Focus();
-
-        if (ChooseBackgroundColour)
-            Title = "Custom Background " + XLang.COLOR;
-        else
-            Title = "Custom Text " + XLang.COLOR;
-        ShowColour();
-    }
-    private void _colorPicker_SelectedColorChanged()
-    {
-        if (_loading)
-            return;
-
-        // Sets both the custom colour and the active display colour, so the change shows at once.
-        if (ChooseBackgroundColour)
-        {
-            Theme.CustomBlindsDisplayBackColor = _colorPicker.SelectedColor;
-            Theme.BlindsDisplayBackColor = _colorPicker.SelectedColor;
-        }
-        else
-        {
-            Theme.CustomBlindsDisplayTextColor = _colorPicker.SelectedColor;
-            Theme.BlindsDisplayTextColor = _colorPicker.SelectedColor;
-        }
-    }
-
-    void ShowColour()
-    {
-        if (ChooseBackgroundColour)
-        {
-            _colorPicker.SelectedColor = Theme.BlindsDisplayBackColor;
-        }
-        else
-        {
-            _colorPicker.SelectedColor = Theme.BlindsDisplayTextColor;
-        }
     }
 }

@@ -1,11 +1,9 @@
-using BrameVan.BlindsAreUp.Models.League;
 using BrameVan.BlindsAreUp.Models.Sidebar;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views.Pages.DisplaySettings.EditSidebarComponents;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using XPoker.Controllers;
 
 
 namespace BrameVan.BlindsAreUp.Views.Pages.DisplaySettings;

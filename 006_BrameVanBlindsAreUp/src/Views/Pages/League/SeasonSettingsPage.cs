@@ -1,6 +1,5 @@
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages.League;
-using BrameVan.BlindsAreUp.Features.League.Misc;
 using BrameVan.BlindsAreUp.Features.League.Views.PointsSystem;
 using XLib.Views;
 

@@ -1,6 +1,5 @@
 using System;
 using BrameVan.BlindsAreUp.Features.League.Stats;
-using BrameVan.BlindsAreUp.Models.League;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages.League;
 using XLib;
@@ -8,8 +7,6 @@ using XLib.Drawing;
 using XLib.Dialogs;
 using XLib.Net;
 using XLib.Views;
-using XLib.Views.Buttons;
-using XPoker.Controllers;
 
 
 namespace BrameVan.BlindsAreUp.Views.Pages.League;

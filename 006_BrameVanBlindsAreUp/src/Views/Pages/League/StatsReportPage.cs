@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using BrameVan.BlindsAreUp.Features.League.Stats;
 using BrameVan.BlindsAreUp.Features.League.Views.Stats;
-using BrameVan.BlindsAreUp.Models.League;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages.League;
 using XLib;
@@ -12,8 +11,6 @@ using XLib.Dialogs;
 using XLib.IO;
 using XLib.Net;
 using XLib.Views;
-using XLib.Views.Buttons;
-using XPoker.Controllers;
 
 
 namespace BrameVan.BlindsAreUp.Views.Pages.League;

@@ -4,12 +4,10 @@ using System.Threading.Tasks;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using BrameVan.BlindsAreUp.Features.PlayerTracking.Controls;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.ViewModels;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers;
 using BrameVan.BlindsAreUp.Features.Seating.Views;
-using BrameVan.BlindsAreUp.Features.Tourney.Views;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages.PlayerTracking;
@@ -21,7 +19,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.PlayerTracking;
 /// Player tracking page: entry list on the left (40%), details of the selected player on the right
 /// (60%), and an action button whose text, colour and enabled state come from the page model.
 /// </summary>
-public class TourneyPlayersPage : XPageBaseView
+public partial class TourneyPlayersPage : XPageBaseView
 {
     #region Fields
 
@@ -60,7 +58,7 @@ public class TourneyPlayersPage : XPageBaseView
         _playerEntryListView.BindToSource           (nameof (_playerEntryListView.MultiSelectEnabled), _tourneyPlayersPageModel, nameof (_tourneyPlayersPageModel.MultiSelectEnabled));
         _playerEntryListView.ItemCheckedChanged     += (p, c) => _tourneyPlayersPageModel.OnPlayerCheckedChanged (p, c);
 
-        _tourneyPlayerView = new TPs.TourneyPlayerView (controlsViewModel);
+        _tourneyPlayerView = new TPs.TourneyPlayerView (_tourneyPlayersPageModel.TourneyPlayerViewModel);
 
         var layout = new XTableLayoutView();
         layout.SetCellView                          (0, 0, _playerEntryListView);
@@ -322,7 +320,7 @@ public class TourneyPlayersPage : XPageBaseView
             var needWarning     = false;
             foreach (var op in selectedActions)
             {
-                if (op.IsAdd && op.PlayerTrackingType == PlayerTrackingType.Buyin)
+                if (op.IsAdd && op.PlayerTrackingType == PlayerTrackingType.Player)
                 {
                     needWarning = true;
                     break;
@@ -338,26 +336,6 @@ public class TourneyPlayersPage : XPageBaseView
         }
 
         return true;
-    }
-
-    private async Task<bool> WarnOnAddingPlayerWhenInTheMoney()
-    {
-        var result  = await XMessageBox.ShowMessageAsync (
-            "Tournament is in-the-money.\n\nAdding an entry will change the current prize allocations.",
-            "Warning", XMessageBoxButtons.OKCancel);
-
-        // Only an explicit OK counts; Cancel or a closed box gives false.
-        return result == true;
-    }
-
-    // Player Tournament
-    private void _tourneyPlayerViewModel_GotoLatestEntryRequested()
-    {
-        var playerStatus    = _tourneyPlayerViewModel?.SelectedPlayerEntry?.PlayerStatus;
-        if (!XLog.AssertNotNull (playerStatus, "Selected PlayerStatus", nameof (_tourneyPlayerViewModel_GotoLatestEntryRequested)))
-            return;
-
-        _playerEntryListView.SelectedPlayerEntry    = playerStatus.LatestEntry;
     }
 
     #endregion

@@ -1,16 +1,9 @@
 using XLib;
 using XLib.Drawing;
-using XLib.Types;
-using XLib.Views.Layouts;
 using BrameVan.BlindsAreUp.Features.Seating.Views;
-using BrameVan.BlindsAreUp.Features.Tourney.Constants;
-using BrameVan.BlindsAreUp.Features.Tourney.Views;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views.Pages.PlayerTracking;
-using XPControls.Drawing.Resources;
-using XPoker;
-using XPoker.Types;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.PlayerTracking;
 

@@ -1,10 +1,6 @@
-using Lorvolor;
-using static BrameVan.BlindsAreUp.Util.LocalizationManager;
 using XLib.Views;
 using BrameVan.BlindsAreUp.ViewModels;
-using BrameVan.BlindsAreUp.Game.Models;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Views.Status;
-using static Lorvolor.XPlayerSummaryView.PlayerState;
 using XLib;
 using XLib.Drawing;
 

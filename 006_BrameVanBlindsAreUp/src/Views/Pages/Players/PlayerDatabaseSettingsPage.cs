@@ -1,15 +1,13 @@
 using XLib.Views;
 using XLib.Drawing;
-using static Lorvolor.Theme;
 using BrameVan.BlindsAreUp.ViewModels;
-using BrameVan.BlindsAreUp.Game.Models;
+using static BrameVan.BlindsAreUp.Theme;
 using System;
 using XLib;
 using System.Drawing;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.Players.Views;
 using System.Threading.Tasks;
-using static BrameVan.BlindsAreUp.Util.LocalizationManager;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.Players;
 
@@ -181,7 +179,7 @@ public class PlayerDatabaseSettingsPage : XPageBaseView
         _searchExpandableView.BindToSource("Expanded", BlindsModel, nameof(BlindsModel.DatabaseSettingsSearchSectionExpanded));
 
         // Search includes notes
-        XCheckboxView chk = Theme.Checkbox("Include Notes when Searching", BlindsModel.PlayerDatabase, nameof(PlayerDatabaseModel.SearchIncludesNotes));
+        XCheckboxView chk = Theme.Checkbox("Include Notes when Searching", BlindsModel.PlayerDatabase, nameof(PlayerDatabase.SearchIncludesNotes));
         chk.Margins = chk.Margins.WithTopSetTo(12);
         chk.Margins = chk.Margins.WithBottomSetTo(24);
         expandableContentView.Add(chk);

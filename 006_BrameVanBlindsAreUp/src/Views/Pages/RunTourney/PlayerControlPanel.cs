@@ -2,9 +2,7 @@ using System;
 
 using XLib;
 using XLib.Views;
-using BrameVan.BlindsAreUp.Models.Players;
 using BrameVan.BlindsAreUp.ViewModels;
-using BrameVan.BlindsAreUp.Views.Pages.RunTourney.SubPages;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.RunTourney
 {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Linq;
 using BrameVan.BlindsAreUp.Models;
-using BrameVan.BlindsAreUp.Models.Players;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;

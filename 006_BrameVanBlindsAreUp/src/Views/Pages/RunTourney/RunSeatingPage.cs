@@ -2,20 +2,16 @@ using System;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Views;
 using BrameVan.BlindsAreUp.Features.Seating.Models;
-using BrameVan.BlindsAreUp.Features.Seating.Models.Browser;
 using BrameVan.BlindsAreUp.Features.Seating.Views.Browser;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BrameVan.XPokerRef;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
 
-using static BrameVan.BlindsAreUp.ViewModels.ControlsViewModel;
-using static BrameVan.XPokerRef.MessageBoxes_XView;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.RunTourney
 {

@@ -3,7 +3,6 @@ using BrameVan.BlindsAreUp.Features.Seating.Models;
 using BrameVan.BlindsAreUp.Features.Seating.Views.Page;
 using BrameVan.BlindsAreUp.Resources;
 using BrameVan.BlindsAreUp.ViewModels;
-using BrameVan.BlindsAreUp.ViewModels.Dialogs;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;

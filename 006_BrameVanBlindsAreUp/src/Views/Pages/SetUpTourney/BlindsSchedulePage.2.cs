@@ -9,55 +9,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
 {
 	public partial class BlindsSchedulePage : XPageBaseView
 	{
-        public BlindsSchedulePage(XPagesViewModel controlsViewModel)
-            : base("BlindsSchedulePage", controlsViewModel)
-        {
-            Title = "Blinds Schedule";
-
-            BlindsModel.BlindUpdatedEvent += BlindsModel_BlindUpdatedEvent;
-            BlindsModel.BlindAddedRemovedEvent += BlindsModel_BlindAddedRemovedEvent;
-            // The list re-syncs when the level-length source changes, because displayed lengths
-            // depend on it; before the list exists the null check skips this.
-            Bind(BlindsModel, "UseLevelLengthsFromSchedule",
-                () =>
-                {
-                    _blindListView?.SyncBlindsList();
-                });
-
-            //
-            // Main view
-            //
-            _mainLayout = new XTableLayoutView("MainLayout", 1, 2);
-            // Placeholders fill both cells until the real views are built on first appearance; the
-            // list takes the narrower 2:3 column.
-            _mainLayout.SetCellView(0, 0, Theme2.LoadingMessage());
-            _mainLayout.SetCellView(0, 1, Theme2.LoadingMessage());
-            _mainLayout.SetColumnWidths(2f, 3f);
-
-            //
-            // Buttons bar items
-            //
-            _btnDeleteBlindLevel = ButtonBar.NewSmallImageButton(
-                "Delete",
-                "TrashAlt.png",
-                () => _btnDeleteBlindLevel_Click());
-
-            _btnAddBlindLevel = ButtonBar.NewImageButton(
-                "#Add",
-                "Level",
-                true,
-                () => _btnAddBlindLevel_Click(),
-                "ic_add_black_36dp.png");
-
-            _btnAddBreak = ButtonBar.NewImageButton(
-                "#AddBreak",
-                "Break",
-                true,
-                () => _btnAddBreak_Click(),
-                "ic_add_black_36dp.png");
-
-            ContentView = _mainLayout;
-        }
 
         protected override void InitButtonBarButtons()
         {
@@ -93,27 +44,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
                 ShowSelectedSchedule();
                 EnsureBlindSelected();
             }
-        }
-
-        /// <summary>
-        /// Order matters: the list view must exist before Pause and the item views are created, and
-        /// the final show/select is posted so it runs once both sets of views exist on the UI
-        /// thread.
-        /// </summary>
-        protected override void OnFirstAppearanceBackgroundThread()
-        {
-            XObject.RunOnUIThreadAndWait(CreateBlindsListView);
-
-            Pause();
-
-            XObject.RunOnUIThreadAndWait(CreateItemViews);
-
-            XObject.PostToUIThread(
-                () =>
-                {
-                    ShowSelectedSchedule();
-                    EnsureBlindSelected();
-                });
         }
 
         void CreateBlindsListView()
@@ -171,50 +101,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             ShowSelectedItemView();
         }
 
-        void BlindsModel_BlindUpdatedEvent(object sender, XBlindEventArgs e)
-        {
-            if (! XLog.AssertNotNull(_blindListView, nameof(_blindListView)))
-                return;
-
-            if (_schedule == null)
-                return;
-
-            // Break changes alter list rows, so they take the full resync-and-reselect path
-            // instead of a plain resync.
-            if (e.BreakAddedRemoved)
-            {
-                OnBreakAddedRemoved(e.Level);
-                return;
-            }
-
-            _blindListView.SyncBlindsList();
-        }
-
-        void BlindsModel_BlindAddedRemovedEvent(object sender, XBlindEventArgs e)
-        {
-            if (! XLog.AssertNotNull(_schedule, nameof(_schedule)))
-                return;
-
-            OnBreakAddedRemoved(e.Level);
-        }
-
-        /// <summary>
-        /// Resyncs the list and reselects the given level with layout suspended, so the rebuild and
-        /// reselect appear as one update.
-        /// </summary>
-        void OnBreakAddedRemoved(int selectLevel)
-        {
-            if (_blindListView == null)
-                return;
-
-            SuspendLayout();
-            _blindListView.SyncBlindsList();
-            _blindListView.SelectBlindLevel(selectLevel, true);
-            UpdateButtonState();
-
-            ResumeLayout();
-        }
-
         void _btnAddBlindLevel_Click()
         {
             if (_blindListView == null)
@@ -246,87 +132,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             BlindsModel.UpdateBlindBreak(blind.Level, hasBreak: true, blind.BreakLength);
         }
 
-        void _btnDeleteBlindLevel_Click()
-        {
-            if (_blindListView == null)
-                return;
-
-            if (! XLog.AssertNotNull(_schedule, nameof(_schedule)))
-                return;
-            
-            // The last remaining level may never be deleted; the delete button is also disabled in
-            // that case, so reaching here signals a state mismatch.
-            if (_blindListView.SelectedBlindsItemType == BlindsItemType.Level)
-            {
-                if (! XLog.Assert(_schedule.BlindsCount > 1))
-                {
-                    // Cannot delete only remaining level
-                    return;
-                }
-            }
-
-            var blind = _blindListView.SelectedBlind;
-
-            if (blind == null)
-                return;
-
-            SuspendLayout();
-
-            if (_blindListView.SelectedBlindsItemType == BlindsItemType.Level)
-            {
-                // The first level has no predecessor, so it is deleted with breakAdded false and
-                // selection stays on level 1, which the following level moves into.
-                if (blind.Level == 1)
-                {
-                    var hasBreak = false;
-                    BlindsModel.DeleteBlind(blind.Level, breakAdded: hasBreak);
-                    _blindListView.SelectBlindLevel(1, false);
-                }
-                else
-                {
-                    // Deleting a level other than the first passes breakAdded as true only when
-                    // the previous level has no break, so the level before the deleted one gains a
-                    // break if it lacked one.
-                    var hasBreak = ! BlindsModel.BlindSchedule.GetBlind(blind.Level - 1).HasBreak;
-                    BlindsModel.DeleteBlind(blind.Level, breakAdded: hasBreak);
-                    _blindListView.SelectBlindLevel(blind.Level - 1, false);
-                }
-            }
-            else if (_blindListView.SelectedBlindsItemType == BlindsItemType.Break)
-            {
-                // Removing a break leaves the level, so selection stays on that same level.
-                BlindsModel.UpdateBlindBreak(blind.Level, hasBreak: false, blind.BreakLength);
-                _blindListView.SelectBlindLevel(blind.Level, false);
-            }
-
-            ResumeLayout();
-        }
-
-        void _editBreakView_RequestMoveBreakUp()
-        {
-            SuspendLayout();
-
-            var selectedBreak = _blindListView.SelectedBlind;
-            BlindsModel.MoveBreakToPreviousLevel(selectedBreak);
-            // Selection follows the moved break to the level it is now attached to; this assumes a
-            // break is selected and a previous level exists.
-            _blindListView.SelectBlindLevel(selectedBreak.Level - 1, true);
-
-            ResumeLayout();
-        }
-
-        void _editBreakView_RequestMoveBreakDown()
-        {
-            SuspendLayout();
-
-            var selectedBreak = _blindListView.SelectedBlind;
-            BlindsModel.MoveBreakToNextLevel(selectedBreak);
-            // Selection follows the break to the next level.
-            _blindListView.SelectBlindLevel(selectedBreak.Level + 1, true);
-
-            ResumeLayout();
-        }
-
         #region Events
 
         protected override void OnOkClicked()
@@ -352,71 +157,8 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
         bool InEditMode
             => _schedule != null && ! _schedule.IsInternalSchedule;
 
-        #endregion
-
-        #region Implementation
-
-        void ShowSelectedSchedule()
-        {
-            if (_blindListView == null)
-                return;
-
-            _schedule = BlindsModel.BlindSchedule;
-            SuspendLayout();
-
-            _blindListView.Schedule = _schedule;
-            // Built-in schedules are read-only, so selection is turned off and the info view is
-            // shown instead of an editor.
-            _blindListView.EnableItemSelection = ! InViewMode;
-            _blindListView.DefaultLevelLength = BlindsModel.LevelMinutes;
-
-            // The button bar and detail pane depend on the item views, so they are set up only
-            // once CreateItemViews has run.
-            if (_scheduleInfoView != null)
-            {
-                InitButtonBar();
-                ShowSelectedItemView();
-                _scheduleInfoView.Schedule = _schedule;
-            }
-
-            ResumeLayout();
-        }
-
-        void ShowSelectedItemView()
-        {
-            if (_blindListView == null || _editBlindView == null || _editBreakView == null)
-                return;
-
-            SuspendLayout();
-
-            XView view;
-
-            if (InViewMode)
-            {
-                view = _scheduleInfoView;
-            }
-            else if (_blindListView.SelectedBlindsItemType == BlindsItemType.Level)
-            {
-                _editBlindView.ShowBlind(_schedule, _blindListView.SelectedBlind);
-                view = _editBlindView;
-            }
-            else if (_blindListView.SelectedBlindsItemType == BlindsItemType.Break)
-            {
-                _editBreakView.ShowBreak(_blindListView.SelectedBlind);
-                view = _editBreakView;
-            }
-            else
-            {
-                view = null;
-            }
-
-            // A null view clears the detail pane when nothing selectable is selected.
-            _mainLayout.SetCellView(0, 1, view);
-
-            UpdateButtonState();
-
-            ResumeLayout();
-        }
+#endregion
+#region Implementation
 
         void UpdateButtonState()
         {

@@ -4,7 +4,6 @@ using BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.EditSchedule;
 using BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Schedule;
 using XLib;
 using XLib.Services;
-using XLib.Text;
 using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
@@ -13,7 +12,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
    /// Page that shows the blinds schedule; internal schedules are view-only, others can have levels
    /// and breaks added, deleted and moved.
    /// </summary>
-   public class BlindsSchedulePage : XPageBaseView
+   public partial class BlindsSchedulePage : XPageBaseView
    {
       private XBlindSchedule _schedule = null;
       private XBlindListView _blindListView = null;
@@ -53,40 +52,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
          ContentView = _mainLayout;
       }
 
-      protected override void InitButtonBarButtons()
-      {
-         // Button spaces are added in view mode too, so the bar keeps the same layout.
-         if( InViewMode )
-         {
-            ButtonBar.AddEmptyButtonSpace();
-            ButtonBar.AddEmptyButtonSpace();
-            ButtonBar.AddEmptyButtonSpace();
-         }
-         else
-         {
-            ButtonBar.AddEmptySpace();
-            ButtonBar.AddButton(_btnDeleteBlindLevel, -1f);
-            ButtonBar.AddEmptySpace();
-            ButtonBar.AddEmptySpace();
-            ButtonBar.AddButton(_btnAddBlindLevel, 1f);
-            ButtonBar.AddButton(_btnAddBreak, 1f);
-         }
-      }
-
-      // Called when this page becomes visible
-      public override void OnAppearing()
-      {
-         base.OnAppearing();
-
-         // The first appearance is handled by OnFirstAppearanceBackgroundThread, after the views
-         // are built.
-         if( !IsFirstAppearance )
-         {
-            ShowSelectedSchedule();
-            EnsureBlindSelected();
-         }
-      }
-
       protected override void OnFirstAppearanceBackgroundThread()
       {
          // Create the blind list view on the main thread
@@ -106,54 +71,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             ShowSelectedSchedule();
             EnsureBlindSelected();
          } );
-      }
-
-      private void CreateBlindsListView()
-      {
-         _blindListView = new XBlindListView( "_blindListView" );
-         _blindListView.SelectedBlindsItemChanged += _blindListView_SelectedBlindsItemChanged;
-
-         _blindListView.BindToSource( nameof(XBlindListView.UseScheduleLevelLengths), BlindsModel, nameof(BlindsModel.UseLevelLengthsFromSchedule) );
-
-         // At this point the item views do not exist yet, so only the list gets the schedule; the
-         // item pane fills in later.
-         ShowSelectedSchedule();
-         EnsureBlindSelected();
-
-         _mainLayout.SetCellView( 0, 0, _blindListView );
-      }
-
-      private void CreateItemViews()
-      {
-         // Create the blind item views
-         // Use view mode button for blind options
-         XView timerOptionsButton = NewScreenButtonSlim( XPageViewType.TimerOptions, "Timer Options", true );
-         _editBlindView = new XEditBlindView( BlindsModel, timerOptionsButton );
-         _editBreakView = new XEditBreakView( BlindsModel );
-         _editBreakView.RequestMoveBreakUp += _editBreakView_RequestMoveBreakUp;
-         _editBreakView.RequestMoveBreakDown += _editBreakView_RequestMoveBreakDown;
-
-         _scheduleInfoView = new XScheduleInfoView();
-      }
-
-      private void EnsureBlindSelected()
-      {
-         if( _blindListView == null ) return;
-
-         // In edit mode, ensure first item is selected
-         if( InEditMode && _blindListView.SelectedItem == null )
-         {
-            _blindListView.SelectFirstBlindLevel();
-         }
-      }
-
-      // Called when the selected blinds item (blind or break) was changed from the UI
-      private void _blindListView_SelectedBlindsItemChanged()
-      {
-         // Only occurs when not in view mode
-         if( !InEditMode ) return;
-
-         ShowSelectedItemView();
       }
 
       // Called when a blind was changed from the UI or internally
@@ -199,32 +116,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
          UpdateButtonState();
 
          ResumeLayout();
-      }
-
-      private void _btnAddBlindLevel_Click()
-      {
-         if( _blindListView == null ) return;
-
-         XBlind selectedBlind = _blindListView.SelectedBlind;
-         if( selectedBlind != null )
-         {
-            // Adds after a selected level; with a break selected, the new level goes before the
-            // selected blind.
-            bool after = (_blindListView.SelectedBlindsItemType == BlindsItemType.Level);
-
-            XBlind newBlind = BlindsModel.AddBlind( selectedBlind.Level, after );
-            _blindListView.SelectBlindLevel( newBlind.Level, false );
-         }
-      }
-
-      private void _btnAddBreak_Click()
-      {
-         if( _blindListView == null ) return;
-
-         if( !XLog.AssertNotNull( _blindListView.SelectedBlind, "_blindListView.SelectedBlind", "_btnAddBreak_Click" ) ) return;
-
-         XBlind selectedBlind = _blindListView.SelectedBlind;
-         BlindsModel.UpdateBlindBreak( selectedBlind.Level, true, selectedBlind.BreakLength );
       }
 
       private void _btnDeleteBlindLevel_Click()
@@ -279,13 +170,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
          // Saves on leaving so edits made on this page are not lost.
          BlindsModel.SaveCurrentScheduleImmediately( false );
       }
-
-      /// <summary>
-      /// View and edit mode are both false until a schedule is loaded.
-      /// </summary>
-      private bool InViewMode => _schedule != null && _schedule.IsInternalSchedule;
-
-      private bool InEditMode => _schedule != null && !_schedule.IsInternalSchedule;
 
       private void ShowSelectedSchedule()
       {
@@ -351,35 +235,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
 
          // Finished modifying the UI 
          ResumeLayout();
-      }
-
-      private void UpdateButtonState()
-      {
-         if( _schedule == null ) return;
-
-         if( _blindListView.SelectedBlindsItemType == BlindsItemType.Break )
-         {
-            _btnDeleteBlindLevel.Text = "Delete\nBreak";
-            _btnDeleteBlindLevel.Enabled = true;
-            _btnAddBlindLevel.Enabled = true;
-            _btnAddBreak.Enabled = false;
-         }
-         else if( _blindListView.SelectedBlindsItemType == BlindsItemType.Level )
-         {
-            _btnDeleteBlindLevel.Text = "Delete\nLevel";
-            // Delete is disabled for the last level, matching the check in the delete handler.
-            _btnDeleteBlindLevel.Enabled = _schedule.BlindsCount > 1;
-            _btnAddBlindLevel.Enabled = true;
-            // A level can hold only one break.
-            _btnAddBreak.Enabled = _blindListView.SelectedBlind != null && !_blindListView.SelectedBlind.HasBreak;
-         }
-         else  // No item selected or in view mode
-         {
-            _btnDeleteBlindLevel.Text = "Delete";
-            _btnDeleteBlindLevel.Enabled = false;
-            _btnAddBlindLevel.Enabled = false;
-            _btnAddBreak.Enabled = false;
-         }
       }
 
       #region Event handlers for UI actions

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using BrameVan.BlindsAreUp.Views.Dialogs.Core;
 using BrameVan.BlindsAreUp.Features.Language;
 using static BrameVan.BlindsAreUp.Features.Language.LangStrings;
 using BrameVan.BlindsAreUp.Features.Seating.Models;

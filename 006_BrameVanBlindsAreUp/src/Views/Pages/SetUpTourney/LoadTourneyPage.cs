@@ -39,7 +39,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             var showDefaultSettings = XPlatform.AppSettings().GetBoolean("LoadTourney.ShowDefaultSettings", true);
             // The stored setting is "show", while the list view takes "hide", so the value is
             // negated here and negated back when the list reports a change.
-            _scheduleListView = new ScheduleListView(BlindsModel.ScheduleManager, !showDefaultSettings);
+            _scheduleListView = new ScheduleListView(BlindsModel.ScheduleManager, !showDefaultSettings, true);
             _scheduleListView.PropertyChanged += _scheduleListView_PropertyChanged;
 
             // Create tourney info (right) side of layout

@@ -1,21 +1,14 @@
 #pragma warning disable
 using XLib;
 using XLib.Views;
-using XLib.Fonts;
 using XLib.Drawing;
-using XLib.Adapters;
 using XPokerRef;
-using BrameVan.XPokerLib  ;
-using BrameVan.XPokerLib.Ring  ;
-using BrameVan.XPokerLib.TourneyObj  ;
+using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Prizes;
 using BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts;
 using BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes;
-using BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes.Money;
-using BrameVan.BlindsAreUp.Services;
-using BrameVan.BlindsAreUp.Extensions;
 using System;
 using System.Drawing;
 using System.Linq;
@@ -23,7 +16,7 @@ using System.Text;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
 {
-    public class MoneyAndPrizesPage : XPageBaseView
+    public partial class MoneyAndPrizesPage : XPageBaseView
     {
 
         // Fields ========================================
@@ -72,14 +65,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
 		public static readonly float Header1FontSize = NormalFontSize * 1.5f;
 		public static readonly float Header2FontSize = NormalFontSize * 1.2f;
 
-        static MoneyAndPrizesPage()
-        {
-            // Padding follows the default font size. For example, a font size of 14 gives 14 left
-            // and right and 7 top and bottom, since the cast to int drops any fraction.
-            PaddingLeftRight = (int) NormalFontSize;
-            PaddingTopBottom = (int) (NormalFontSize / 2f);
-        }
-
         public MoneyAndPrizesPage(XPageViewType pageType, XPagesViewModel model) : base(pageType, model)
         {
             _viewModel = new MoneyAndPrizesPageModel();
@@ -120,28 +105,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
         public override void Focus()
         {
             base.Focus();
-        }
-
-
-        // Use this opportunity to load data for the page
-        // NOTE - this CB is run in a BACKGROUND thread
-        protected override void OnFirstAppearanceBackgroundThread()
-        {
-            // add page in layoutsections
-            AddSection(_pageLayout, CreatePrizePoolTournament);
-            AddSection(_pageLayout, CreatePrizePoolSimple);
-			AddSection(_pageLayout, CreatePrizesSection);
-            AddSection(_pageLayout, CreateAutoPrizeCountSection);
-            AddSection(_pageLayout, CreateSettingsSection);
-
-            // Remove LoadingMsg from last section added
-            RemoveLoadingMessage(_pageLayout);
-
-            // Reset simple / tournament Views because some of their size / visdibility might have gotten messed up
-            RunOnUIThreadAndWait(() => 
-            { 
-                ShowSimpleOrTournamentView(); 
-            });
         }
 
         // - the views for this page
@@ -247,47 +210,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             _prizePoolSimpleView.SimplePrizePoolIncrement = _payoutCalculatorModel.PrizePoolInc;
         }
 
-        private void CreatePrizesSection()
-        {
-            _prizesExpandablePanelView = NewExpandablePanelView("Prizes", out var layout);
-            _prizesExpandablePanelView.BindToSource("Expanded", _viewModel, nameof(_viewModel.PrizesSectionExpanded));
-
-            AddNumPrizesSetting(layout);
-            AddPrizeTable(layout);
-            AddPrizePercentagesPresetsTable(layout);
-
-            UpdatePrizesSectionHeaderSummary();
-            _pageLayout.Add(_prizesExpandablePanelView);
-        }
-
-        private void AddNumPrizesSetting(XLayoutView layoutView)
-        {
-            var table = CreateLabelNumericTable("PrizeCountTable", -2, -1);
-            layoutView.Add(table);
-
-            var headingTxt = new XTextView("Number of prizes: ");
-            headingTxt.BoldFont = true;
-            table.Add(headingTxt);      // 0
-            // The number of prizes is limited to 1 to 15.
-            _numericPrizeCount = AddSettingRow(table, "SettingPrizeCount", 1, 15, _payoutCalculatorModel.PrizeCount, null);
-            _numericPrizeCount.ValueChanged += _numericPrizeCount_ValueChanged;
-            table.SetColumnWidths(-1, -1, -2);
-
-            // add some padding / marging to look nice
-            table.Padding = new XThickness(PaddingLeftRight, 0, PaddingLeftRight, PaddingTopBottom);
-            table.Margins = new XThickness(0, PaddingTopBottom, 0, PaddingTopBottom);
-            table.Borders = new XThickness(0, 0, 0, 1);
-            table.BorderColor = Color.LightGray;
-
-        }
-
-        private void AddPrizeTable(XLayoutView layoutView)
-        {
-            _prizePercentagesEditorView = new PrizePercentagesEditorView(_payoutCalculatorModel);
-            _prizePercentagesEditorView.Padding = new XThickness(12, 6, 12, 6);
-            layoutView.Add(_prizePercentagesEditorView);
-        }
-
         private void UpdatePrizesSectionHeaderSummary()
         {
             if (_prizesExpandablePanelView == null) return;
@@ -320,50 +242,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             }
 
             _prizesExpandablePanelView.SummaryText = str.ToString();
-        }
-
-        private void AddPrizePercentagesPresetsTable(XLayoutView layoutView)
-        {
-            _presetsHeading = Theme2.HeadingDivider("Presets");
-            _presetsHeading.Padding = new XThickness(3 + PaddingLeftRight, 0);
-            layoutView.Add(_presetsHeading);
-            _presetsTable = NewPanelTable(false, true);
-            _presetsTable.WidthFillParent = false;
-            _presetsTable.Padding = _presetsTable.Padding.WithTopSetTo(0);
-
-            // create rows
-            _presetTableLabels = new XTextView[4];
-            _presetTablePercentages = new XTextView[4];
-            _presetTableButtons = new XCustomButton[4];
-
-            float buttonFontSize = FontSize * 0.8f;
-            _presetPercentagesFontSizeNormal = FontSize;
-            _presetPercentagesFontSizeSmall = FontSize * 0.9f;
-
-            for (int i = 0; i < 4; i++)
-            {
-                _presetTableLabels[i] = new XTextView("[Label]");
-                _presetTablePercentages[i] = new XTextView("[Percentages]") { Margins = new XThickness(9, 3), FontSize = _presetPercentagesFontSizeNormal, TextAlign = XContentAlignment.MiddleCenter};
-                _presetTableButtons[i] = new XCustomButton("Apply") { FontSize = buttonFontSize };
-                _presetTableButtons[i].Click += (s, e) => OnPresetApplyClicked(s as XCustomButton);
-                _presetsTable.SetCellView(i, 0, _presetTableLabels[i], XContentAlignment.MiddleRight);
-                _presetsTable.SetCellView(i, 1, _presetTablePercentages[i], XContentAlignment.MiddleCenter);
-                _presetsTable.SetCellView(i, 2, _presetTableButtons[i], XContentAlignment.MiddleLeft);
-            }
-
-            _presetsTable.SetColumnWidths(-1, -2, -1);
-            _presetsTable.SetAllRowHeights(-1);
-            _presetsTable.WidthFillParent = true;
-            layoutView.Add(_presetsTable);
-
-            // this will be hit when data changes, but we might want to ignore that
-            _delayedUpdatePrizePercentagesPresetsTable = new XDelayedTask(UpdatePrizePercentagesPresetsTable, 100, true, true);
-
-            Bind(_payoutCalculatorModel, nameof(_payoutCalculatorModel.PrizeCount), _delayedUpdatePrizePercentagesPresetsTable.Start);
-            Bind(_payoutCalculatorModel, nameof(_payoutCalculatorModel.Percentages), _delayedUpdatePrizePercentagesPresetsTable.Start);
-
-            // do it as soon as possible
-            UpdatePrizePercentagesPresetsTable();
         }
 
         private XTextView _presetsHeading;
@@ -438,25 +316,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             ResumeLayout();
         }
 
-        private void OnPresetApplyClicked(XCustomButton? btn)
-        {
-            if (!XLog.AssertArgumentNotNull(btn, nameof(btn), nameof(OnPresetApplyClicked))) return;
-            var percentages = btn.GetProperty<XDecimal1[]?>("Percentages", null);
-            // Applying null or empty percentages would clear the prize split, so such a click is
-            // ignored.
-            if (!XLog.Assert((percentages != null) && (percentages.Length > 0), nameof(OnPresetApplyClicked), nameof(OnPresetApplyClicked))) return;
-            _payoutCalculatorModel.UserAppliesPresetPercentages(percentages);
-        }
-
-
-        private void CreateSettingsSection()
-        {
-            var expandablePanel = NewExpandablePanelView("Settings", out var layout);
-            expandablePanel.BindToSource("Expanded", _viewModel, nameof(_viewModel.SettingsSectionExpanded));
-            AddSettingsTable(layout);
-            _pageLayout.Add(expandablePanel);
-        }
-
         private void AddSettingsTable(XLayoutView layoutView)
         {
             // money heading
@@ -519,18 +378,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
                     table.SetColSpan(row, 0, 2);
                 }
             }
-        }
-
-        private XNumericUpDown AddSettingRow(XTableLayoutView table, string name, int minValue, int maxValue, int defaultValue, long[] valueList)
-        {
-            var numeric = new XCustomNumericUpDown(name) { WidthFillParent = true, MinValue = minValue, MaxValue = maxValue, Increment = 1, Value = defaultValue };
-            numeric.ValueList = valueList;
-            numeric.ValueTextAlign = XContentAlignment.MiddleCenter;
-            // The "%" suffix depends only on whether the control name contains "percent", ignoring
-            // case.
-            if (name.ToLower().Contains("percent")) numeric.ValueSuffix = "%";
-            table.Add(numeric);
-            return numeric;
         }
 
         private XNumericUpDownDecimal2 AddSettingRowMoneyInt(XTableLayoutView table, string name, MoneyInt minValue, MoneyInt maxValue, MoneyInt defaultValue, MoneyInt[] valueList)
@@ -661,13 +508,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             ResumeLayout();
         }
 
-        private void _numericRoundToNearest_ValueChanged(object? sender, EventArgs e)
-        {
-            SuspendLayout();
-            _payoutCalculatorModel.RoundToNearest = _numericRoundToNearest.Value;
-            ResumeLayout();
-        }
-
         private void _numericPrizePoolIncrements_ValueChanged(object? sender, EventArgs e)
         {
             SuspendLayout();
@@ -702,21 +542,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
 
             // The base class still handles the click after the mode change.
             base.OnButtonBarClicked(btn);
-        }
-
-        // Helper Functions ========================================
-
-        // Create a new LabelNumericTable
-        private XTableLayoutView CreateLabelNumericTable(string name, float labelColumnWidth, float valueColumnWidth)
-        {
-            var table = new XTableLayoutView(name);
-            table.WidthFillParent = true;
-            table.ColumnCount = 2;
-            table.DefaultCellAlignment = XContentAlignment.MiddleLeft;
-            table.Padding = new XThickness(PaddingLeftRight, 0);
-            table.SetColumnWidth(0, labelColumnWidth);
-            table.SetColumnWidth(1, valueColumnWidth);
-            return table;
         }
 
         // helper: inits the list of valid prize pool increments

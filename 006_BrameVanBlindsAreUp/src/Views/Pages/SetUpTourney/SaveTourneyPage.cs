@@ -2,7 +2,6 @@ using System.ComponentModel;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views.Chips;
-using BrameVan.BlindsAreUp.Views.Frames;
 using BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Schedule;
 using BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.SaveLoad;
 using XLib;

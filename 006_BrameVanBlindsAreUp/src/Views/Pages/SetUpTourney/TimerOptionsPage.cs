@@ -4,7 +4,6 @@ using XLib.Drawing;
 using XLib.Views;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
-using XLib.Util;
 using System.ComponentModel;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
@@ -14,7 +13,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
     /// holds the override and pause options. Both cells show a loading message until the first
     /// appearance builds their real views.
     /// </summary>
-    public class TimerOptionsPage : XPageBaseView
+    public partial class TimerOptionsPage : XPageBaseView
     {
         XTableLayoutView _pageLayout;
         XListView _listView;
@@ -121,24 +120,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
                 AddLevelLength(length);
 
             _pageLayout.SetCellView(0, 0, _listView);
-        }
-
-        //===========================================================================
-        private void _listView_ItemSelected(object sender, XViewUIEventArgs e)
-        {
-            // Ignores selections made by SelectLevelLength itself, which sets _loading while it
-            // selects an item.
-            if (_loading)
-                return;
-
-            if (XLog.AssertNotNull(e.View, "e.View", "_listView_ItemSelected") == false)
-                return;
-
-            float levelLength = e.View.FloatProperty("LevelLength", 0);
-            if (XLog.Assert(levelLength > 0, "_listView_ItemSelected", "_listView_ItemSelected") == false)
-                return;
-
-            BlindsModel.LevelMinutes = levelLength;
         }
 
         //===========================================================================

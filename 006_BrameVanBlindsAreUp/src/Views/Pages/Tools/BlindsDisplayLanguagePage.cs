@@ -4,7 +4,6 @@ using XLib;
 using XLib.Drawing;
 using XLib.Views;
 using BrameVan.BlindsAreUp.Features.Language;
-using BrameVan.BlindsAreUp.Features.Configuration;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages;
 

@@ -3,11 +3,9 @@ using System.Threading.Tasks;
 
 using XLib;
 using XLib.Drawing;
-using XLib.Formatting;
 using XLib.Native;
 using XLib.Views;
 using BrameVan.BlindsAreUp.Features;
-using BrameVan.BlindsAreUp.Features.Casting;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages;
 using BrameVan.BlindsAreUp.Views.Pages.Tools.Casting;
@@ -18,7 +16,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
     /// Page that helps connect the device to a remote display and, separately, cast only the blinds
     /// display.
     /// </summary>
-    public class CastBlindsDisplayPage : XPageBaseView
+    public partial class CastBlindsDisplayPage : XPageBaseView
     {
         private XLinearLayoutView _pageLayout;
         private CastScreenPageModel _viewModel;

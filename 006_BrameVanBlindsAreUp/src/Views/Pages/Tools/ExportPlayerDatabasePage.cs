@@ -5,7 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Threading.Tasks;
 using XLib;
-using XLib.Graphics;
 using XLib.IO;
 using XLib.Views;
 

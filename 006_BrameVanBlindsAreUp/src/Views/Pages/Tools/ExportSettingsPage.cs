@@ -6,7 +6,6 @@ using System.IO;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Views.Pages.Tools.ImportExport;
 using XLib;
-using XLib.Graphics;
 using XLib.IO;
 using XLib.Views;
 

@@ -7,7 +7,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using XLib;
-using XLib.Graphics;
 using XLib.IO;
 using XLib.Views;
 

@@ -8,7 +8,6 @@ using BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.SaveLoad;
 using XLib;
 using XLib.Drawing;
 using XLib.IO;
-using XLib.Reflection;
 using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.Tools

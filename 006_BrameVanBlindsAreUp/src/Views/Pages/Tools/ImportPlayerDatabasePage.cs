@@ -40,13 +40,13 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
         }
         private void AddStatusSection()
         {
-            this._txtImportStatus = this.Theme2.Text("Select 'Import...' to start.");
+            this._txtImportStatus = Theme2.Text("Select 'Import...' to start.");
 
             var row = this._pageLayout.RowCount;
             // A row height of -1 appears to size the row to its content, while the log row below
             // uses -2 so it takes the remaining space.
             this._pageLayout.SetRowHeight(row, -1);
-            this._pageLayout.SetCellView(row++, 0, this.Theme2.Heading("Import Status"));
+            this._pageLayout.SetCellView(row++, 0, Theme2.Heading("Import Status"));
 
             this._pageLayout.SetRowHeight(row, -1);
             this._pageLayout.SetCellView(row++, 0, this._txtImportStatus);
@@ -66,7 +66,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
         }
         private void SetImportStatus(string text)
         {
-            this.SetImportStatus(text, this.Theme.NormalTextColor);
+            this.SetImportStatus(text, Theme.NormalTextColor);
         }
         private void SetImportStatus(string text, Color color)
         {
@@ -90,7 +90,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
 
             // Any message containing "error", in any case, is coloured as an error, including
             // messages that only mention the word.
-            var color = message.ToLower().Contains("error") ? this.Theme.ErrorTextColor : this.Theme.NormalTextColor;
+            var color = message.ToLower().Contains("error") ? Theme.ErrorTextColor : Theme.NormalTextColor;
             this._txtProgress.AppendText(message + "\n", color);
         }
         private void ShowImportingDialog(string title)
@@ -195,7 +195,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
 
                 if (error != null)
                 {
-                    this.SetImportStatus("Import failed.", this.Theme.ErrorTextColor);
+                    this.SetImportStatus("Import failed.", Theme.ErrorTextColor);
                     return;
                 }
                 this.SetImportStatus("Import finished.");
@@ -203,7 +203,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
             catch (Exception e)
             {
                 XLog.Error(e);
-                this.SetImportStatus("Import failed.", this.Theme.ErrorTextColor);
+                this.SetImportStatus("Import failed.", Theme.ErrorTextColor);
                 this.AppendProgress("ERROR: "+e.Message);
             }
         }

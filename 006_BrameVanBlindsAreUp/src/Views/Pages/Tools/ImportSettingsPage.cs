@@ -87,12 +87,12 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
         }
         private void AddStatusSection()
         {
-            this._txtImportStatus = this.Theme2.Text(null);
-            this._txtFileErrors = this.Theme2.Text(null);
+            this._txtImportStatus = Theme2.Text(null);
+            this._txtFileErrors = Theme2.Text(null);
             this._txtFileErrors.ForeColor = Color.Firebrick;
             this.SetFileSelectionError(null);
    
-            this._pageLayout.Add(this.Theme2.Heading("Import Status"));
+            this._pageLayout.Add(Theme2.Heading("Import Status"));
             this._pageLayout.Add(this._txtImportStatus);
             this._pageLayout.Add(this._txtFileErrors);
         }

@@ -17,7 +17,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
 
             // The checkbox is bound directly to the app commands, so toggling it takes effect
             // without a save step.
-            var chkEnable = Theme2.Checkbox("Enable keyboard shortcuts", pageModel.AppCommands, nameof(XAppCommands.KeyboardShortcutsEnabled));
+            var chkEnable = Theme2.Checkbox("Enable keyboard shortcuts", pageModel.AppCommands, nameof(AppCommands.KeyboardShortcutsEnabled));
             chkEnable.Margins = new XThickness(9, 12, 0, 0);
 
             this._pageLayout.Add(chkEnable);

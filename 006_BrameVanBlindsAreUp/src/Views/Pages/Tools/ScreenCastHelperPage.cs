@@ -4,7 +4,6 @@ using BrameVan.BlindsAreUp.ViewModels;
 using XLib;
 using XLib.Drawing;
 using XLib.Native;
-using XLib.Platform.Native;
 using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.Tools;
@@ -38,7 +37,7 @@ public class ScreenCastHelperPage : XPageBaseView
 				ButtonBar.AddEmptySpace();
 				if (XPlatform.Native.SupportsOpenSystemDialog(SystemDialog.WifiSettings))
 				    ButtonBar.AddButton($"{XLang.OsName}\nWi-Fi Settings", OpenWifiSettings);
-				if (XPlatform.Native.SupportsOpenSystemDialog(SystemDialog.SystemCastSettings))
+				if (XPlatform.Native.SupportsOpenSystemDialog(SystemDialog.CastSettings))
 					ButtonBar.AddButton($"{XLang.OsName}\nCast Settings", OpenSystemCastSettings);
 			}
 			else
@@ -99,7 +98,7 @@ public class ScreenCastHelperPage : XPageBaseView
                 // Passing null as the action when the dialog is unsupported makes AddRow leave out
                 // the button and widen the text.
                 AddRow("1)", cs_002, "Wi-Fi Settings", XPlatform.Native.SupportsOpenSystemDialog(SystemDialog.WifiSettings) ? OpenWifiSettings : null);
-                AddRow("2)", cs_003, "Cast Settings", XPlatform.Native.SupportsOpenSystemDialog(SystemDialog.SystemCastSettings) ? OpenSystemCastSettings : null);
+                AddRow("2)", cs_003, "Cast Settings", XPlatform.Native.SupportsOpenSystemDialog(SystemDialog.CastSettings) ? OpenSystemCastSettings : null);
                 AddRow("3)", cs_004, null, null);
                 AddRow("4)", cs_005, null, null);
                 AddRow("5)", cs_006, null, null);
@@ -122,6 +121,6 @@ public class ScreenCastHelperPage : XPageBaseView
 
         private void OpenSystemCastSettings()
         {
-            XPlatform.Native.OpenSystemDialog(SystemDialog.SystemCastSettings);
+            XPlatform.Native.OpenSystemDialog(SystemDialog.CastSettings);
         }
     }

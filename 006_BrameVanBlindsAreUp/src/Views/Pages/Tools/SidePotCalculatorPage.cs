@@ -2,7 +2,6 @@ using System.Drawing;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages;
 using BrameVan.BlindsAreUp.Views.Pages.Tools.SidePotCalculator;
-using BrameVan.BlindsAreUp.Views.Theme2;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;

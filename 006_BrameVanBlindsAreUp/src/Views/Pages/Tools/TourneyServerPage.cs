@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using BrameVan.BlindsAreUp.Models.TourneyServer;
 using BrameVan.BlindsAreUp.ViewModels;
-using BrameVan.BlindsAreUp.Views.Theme2;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
@@ -13,7 +12,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
     /// Page showing the tournament server's state, address and QR code, plus player web page and
     /// remote control sections.
     /// </summary>
-    public class TourneyServerPage : XPageBaseView
+    public partial class TourneyServerPage : XPageBaseView
     {
         private readonly TourneyServerModel _serverModel;
         private readonly XLinearLayoutView _pageLayout;
@@ -94,11 +93,11 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
             // out as title/value rows.
             var expandableView = AddExpandableSection("Server", nameof(_serverModel.ServerSectionExpanded), out var panel);
 
-            var checkbox = Theme2.Theme2.CheckboxHeading("Enable Tournament Server");
+            var checkbox = Theme2.CheckboxHeading("Enable Tournament Server");
             checkbox.BindToSource("Checked", _serverModel, nameof(_serverModel.EnableTourneyServer));
             checkbox.BindToSource("Enabled", _serverModel, nameof(_serverModel.CanEnableTourneyServer));
 
-            var txtServerStatus = Theme2.Theme2.Text();
+            var txtServerStatus = Theme2.Text();
             txtServerStatus.BindToSource("Text", _serverModel, nameof(_serverModel.ServerStatusString));
 
             // Both strings feed the summary, so it is updated when either changes; the direct call
@@ -120,16 +119,16 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
                     : Theme.NormalTextColor;
             }
 
-            var txtErrorTitle = Theme2.Theme2.Text("ERROR:");
+            var txtErrorTitle = Theme2.Text("ERROR:");
             txtErrorTitle.ForeColor = Theme.ErrorTextColor;
             txtErrorTitle.BindToSource("Visible", _serverModel, nameof(_serverModel.HasError));
 
-            var txtErrorStatus = Theme2.Theme2.Text();
+            var txtErrorStatus = Theme2.Text();
             txtErrorStatus.ForeColor = Theme.ErrorTextColor;
             txtErrorStatus.BindToSource("Text", _serverModel, nameof(_serverModel.ErrorStatusString));
             txtErrorStatus.BindToSource("Visible", _serverModel, nameof(_serverModel.HasError));
 
-            var txtServerAddress = Theme2.Theme2.Text();
+            var txtServerAddress = Theme2.Text();
             txtServerAddress.Font = XFont.NewGenericMonospaceFont();
             txtServerAddress.BoldFont = true;
             txtServerAddress.WordWrap = true;
@@ -188,7 +187,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
 
             void add(string title, XView cellView)
             {
-                var titleView = Theme2.Theme2.Text(title);
+                var titleView = Theme2.Text(title);
                 titleView.TextAlign = XContentAlignment.TopRight;
                 addRow(titleView, cellView);
             }
@@ -233,25 +232,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
             };
 
             dialog.Show();
-        }
-
-        private void AddPlayerWebPageSection()
-        {
-            AddExpandableSection("Players", nameof(_serverModel.PlayersSectionExpanded), out var panel);
-
-            var cb = Theme2.Theme2.CheckboxHeading("Enable Tournament Status web page",
-                _serverModel, nameof(_serverModel.EnablePlayerWebPage));
-
-            // The web page option can only be toggled while the server is running.
-            cb.BindToSource("Enabled", _serverModel, nameof(_serverModel.IsRunning));
-
-            var viewInBrowserButton = new XCustomButton("View in Browser", _serverModel.OnViewInBrowser);
-            viewInBrowserButton.BindToSource("Enabled", _serverModel, nameof(_serverModel.EnableViewInBrowser));
-            viewInBrowserButton.FontSize *= 0.9f;
-            viewInBrowserButton.Margins = viewInBrowserButton.Margins.WithLeftSetTo(18);
-
-            panel.Add(cb);
-            panel.Add(viewInBrowserButton);
         }
 
         private void AddRemoteControlSection()

@@ -6,7 +6,7 @@ using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.Upgrades
 {
-	public abstract class UpgradeItemBaseView : XTableLayoutView
+	public abstract partial class UpgradeItemBaseView : XTableLayoutView
 	{
         public static readonly Color ButtonTextColorNormal = System.Drawing.Color.Black;
 		public static readonly Color ButtonTextColorProUpgrade = XUtils.Darken(Color.Goldenrod, 0.50);

@@ -6,7 +6,7 @@ using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.Upgrades
 {
-    public class UpgradeItemProView : UpgradeItemBaseView
+    public partial class UpgradeItemProView : UpgradeItemBaseView
     {
         #region Private fields
 
@@ -23,15 +23,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Upgrades
         XInAppBillingItem? _purchasedBillingItem;
         XInAppBillingPurchase? _purchased;
 
-        #endregion // Private fields
-
-        public UpgradeItemProView()
-        {
-            BackColor = Theme.ProUpgradeItemBackColor;
-            Padding = Padding.WithBottomSetTo(0);
-
-            Create();
-        }
+#endregion // Private fields
 
         void Create()
         {
@@ -122,19 +114,5 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Upgrades
 		}
 
 		public event Action<XInAppBillingItem, XInAppBillingPurchase>? RequestShowOrderInfo;
-
-        /// <summary>
-        /// Only the card body opens order info; its buttons are handled by the page.
-        /// </summary>
-        protected override void OnClick(XViewUIEventArgs e)
-        {
-            if (e.OriginatingView is XCustomButton)
-                return;
-
-            if (_purchased != null && _purchasedBillingItem != null)
-            {
-                RequestShowOrderInfo?.Invoke(_purchasedBillingItem, _purchased);
-            }
-        }
     }
 }

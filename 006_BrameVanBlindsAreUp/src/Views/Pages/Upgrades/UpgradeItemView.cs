@@ -12,7 +12,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Upgrades
     /// price, and either an action button or a purchase status. Content stays hidden until
     /// SetBillingData supplies a billing item.
     /// </summary>
-    public class UpgradeItemView : UpgradeItemBaseView
+    public partial class UpgradeItemView : UpgradeItemBaseView
     {
         XInAppBillingItem _billingItem = null;
         XInAppBillingPurchase _purchase = null;
@@ -52,7 +52,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Upgrades
 
         // UpgradeItemView
         //
-        public UpgradeItemView(AppSubscriptionLevel subscriptionLevel, String subscriptionPeriod)
+        public UpgradeItemView(AppSubscriptionLevel subscriptionLevel, String subscriptionPeriod = null)
         {
             _subscriptionLevel = subscriptionLevel;
             _subscriptionPeriod = subscriptionPeriod;

@@ -1,4 +1,3 @@
-using XLib.Xml;
 using XLib.IO;
 
 namespace BrameVan.BlindsAreUp.Features.League.Stats.Formats;

@@ -69,7 +69,7 @@ public class ReportFormatHtmlTable : ReportFormat
                         }
                         // A set default alignment wins over the cell's own left, center or right
                         // tag, since it is tested first in each branch.
-                        if (data.DefaultTextAlignment == XLib.XAlignment.Left || (cellCss != null && cellCss.Contains(" left ")))
+                        if (data.DefaultTextAlignment == XLib.XAlignment.Start || (cellCss != null && cellCss.Contains(" left ")))
                         {
                             cellCssStyle += "text-align:left;";
                         }
@@ -77,7 +77,7 @@ public class ReportFormatHtmlTable : ReportFormat
                         {
                             cellCssStyle += "text-align:center;";
                         }
-                        else if (data.DefaultTextAlignment == XLib.XAlignment.Right || (cellCss != null && cellCss.Contains(" right ")))
+                        else if (data.DefaultTextAlignment == XLib.XAlignment.End || (cellCss != null && cellCss.Contains(" right ")))
                         {
                             cellCssStyle += "text-align:right;";
                         }

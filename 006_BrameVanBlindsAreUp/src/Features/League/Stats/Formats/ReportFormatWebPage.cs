@@ -52,7 +52,7 @@ public class ReportFormatWebPage : ReportFormat
         // A grid line past the last column, e.g. line 8 for seven columns, makes the cell span the
         // whole row.
         css.AppendLine(@".fullwidth { grid-column-start: 1; grid-column-end: " + (data.Grid.ColumnCount + 1) + "; }");
-        if (data.DefaultTextAlignment == XLib.XAlignment.Left)
+        if (data.DefaultTextAlignment == XLib.XAlignment.Start)
         {
             css.AppendLine(@".grid-entry, .grid-header { text-align: left; }");
         }
@@ -60,7 +60,7 @@ public class ReportFormatWebPage : ReportFormat
         {
             css.AppendLine(@".grid-entry, .grid-header { text-align: center; }");
         }
-        else if (data.DefaultTextAlignment == XLib.XAlignment.Right)
+        else if (data.DefaultTextAlignment == XLib.XAlignment.End)
         {
             css.AppendLine(@".grid-entry, .grid-header { text-align: right; }");
         }

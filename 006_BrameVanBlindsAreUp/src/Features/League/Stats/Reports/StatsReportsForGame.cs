@@ -36,7 +36,7 @@ public static class StatsReportsForGame
 				return;
 
 			//Stats...
-			report.DefaultTextAlignment = XAlignment.Left;
+			report.DefaultTextAlignment = XAlignment.Start;
 			report.NumRowHeaders = 0;
 			report.NumColumnHeaders = 1;
 

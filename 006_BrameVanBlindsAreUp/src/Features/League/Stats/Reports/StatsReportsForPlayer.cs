@@ -5,13 +5,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 
-using BrameVan.BlindsAreUp.Features.Games.Models;
 using BrameVan.BlindsAreUp.Features.GameHistory.Models;
 using BrameVan.BlindsAreUp.Features.League.Data;
 
 using XLib;
 
-using XPokerService.Data;
 
 namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 {
@@ -39,7 +37,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 					|| !XLib.XLog.AssertNotNull(config.Season, "config.Season", "GetDataForPlayer")
 					|| !XLib.XLog.AssertNotNull(config.Player, "config.Player", "GetDataForPlayer")) return;
 
-				data.DefaultTextAlignment = XAlignment.Right;
+				data.DefaultTextAlignment = XAlignment.End;
 
 				data.NumRowHeaders = 1;
 				data.NumColumnHeaders = 1;

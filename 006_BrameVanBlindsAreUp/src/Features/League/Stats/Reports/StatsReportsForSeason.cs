@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using BrameVan.BlindsAreUp.Features.League.Data;
 using BrameVan.BlindsAreUp.Features.GameHistory.Models;
-using BrameVan.BlindsAreUp.Features.GameHistory.GameInfoTemplates;
 using XLib;
 
 namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
@@ -115,7 +114,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 			// and data is returned after the await completes.
 			await Task.Run(() =>
 			{
-				data.DefaultTextAlignment = XAlignment.TopLeft;
+				data.DefaultTextAlignment = XAlignment.Default;
 				data.NumRowHeaders = 1;
 				// Two column headers: the Position and Player columns stay in view when the table
 				// scrolls horizontally.
@@ -241,7 +240,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 						numPointsMax = pointsList.Count;
 				}
 
-				data.DefaultTextAlignment = XAlignment.Top;
+				data.DefaultTextAlignment = XAlignment.Default;
 				data.NumRowHeaders = 1;
 
 				// Under best-of scoring, only the counted results get rows. Players with fewer
@@ -315,7 +314,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 
 				bool addFinishPositions = season.PointsSystem.UsePlayersFirstKnockout;
 
-				data.DefaultTextAlignment = XAlignment.TopLeft;
+				data.DefaultTextAlignment = XAlignment.Default;
 				data.NumRowHeaders = 1;
 				data.NumColumnHeaders = 1;
 
@@ -519,7 +518,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 					return;
 				}
 
-				data.DefaultTextAlignment = XAlignment.TopLeft;
+				data.DefaultTextAlignment = XAlignment.Default;
 				data.NumRowHeaders = 1;
 				data.NumColumnHeaders = 1;
 

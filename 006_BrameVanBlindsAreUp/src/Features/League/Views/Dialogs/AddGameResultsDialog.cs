@@ -8,7 +8,6 @@ using BrameVan.BlindsAreUp.Features.League.Views.Parts;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views;
 using XLib;
-using XLib.Models;
 using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Features.League.Views.Dialogs

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Drawing;
 using System.Threading.Tasks;
 using XLib;
 using XLib.Drawing;
@@ -11,7 +12,6 @@ using BrameVan.BlindsAreUp.Features.PlayerTracking.Views.Status;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.Players.Views;
-using BrameVan.BlindsAreUp.Features.Players.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages.League;
 using BrameVan.BlindsAreUp.Features.League.Views.Parts;
 
@@ -86,7 +86,7 @@ public static class EditGameResultsCommon
 		};
 		// Minimum width is that of "-9,999", so amounts up to four digits with a sign and
 		// thousands separator keep columns aligned.
-		view.MinimumContentWidth = XPlatform.MeasureText(view.Font, "-9,999", TextFormatFlags.Bottom | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine, true).Width;
+		view.MinimumContentWidth = XPlatform.MeasureText(view.Font, "-9,999", multiline: false).Width;
 		return view;
 	}
 
@@ -136,12 +136,12 @@ public class EditGameResultsListItemView : XTableLayoutView, IDisposable
 		var lblPosition = new XTextView();
 		lblPosition.Padding = new(6, 6);
 		// Position is shown with a trailing parenthesis, e.g. 3 becomes "3)".
-		lblPosition.BindToSource(nameof(XTextDisplayView.Text), playerEntry, nameof(PlayerEntry.FinishPosition), obj => (string)$"{obj})");
+		lblPosition.BindToSource(nameof(XTextView.Text), playerEntry, nameof(PlayerEntry.FinishPosition), obj => (string)$"{obj})");
 
 		var playerId = playerEntry.PlayerStatus.PlayerId;
 		// Falls back from the database player to the status's player and then to the entry itself,
 		// so the name view always has a source object.
-		playerResult ??= playerEntry.PlayerStatus?.GetPlayerOrNull() ?? playerEntry;
+		playerResult ??= (XObject?)playerEntry.PlayerStatus?.GetPlayerOrNull() ?? playerEntry;
 		_playerNameView = new(playerResult, playerId, playerEntry.DisplayName, playerEntry);
 		_playerNameView.Padding = new(6, 6, 0, 3);
 		_playerNameView.BindAndRunNow(playerEntry, nameof(PlayerEntry.LeaguePoints), () =>

@@ -8,7 +8,6 @@ using BrameVan.BlindsAreUp.Views;
 
 using XLib;
 using XLib.Drawing;
-using XLib.Graphics;
 using XLib.Protocol;
 using XLib.Views;
 

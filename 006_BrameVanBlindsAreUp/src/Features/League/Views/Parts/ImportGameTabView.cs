@@ -13,7 +13,6 @@ using XLib;
 using XLib.Views;
 using XLib.Protocol;
 using XLib.Drawing;
-using XLib.Graphics;
 using System.IO;
 using XLib.IO;
 using BrameVan.BlindsAreUp.Views;

@@ -2,13 +2,10 @@ using System;
 
 using BrameVan.BlindsAreUp.Features.League.Data;
 using BrameVan.BlindsAreUp.Features.League.Models;
-using BrameVan.BlindsAreUp.Features.Players.Data;
 using BrameVan.BlindsAreUp.Features.Players.Views;
 
 using XLib;
 using XLib.Drawing;
-using XLib.Graphics;
-using XLib.Items;
 using XLib.Protocol;
 using XLib.Views;
 

@@ -1,10 +1,8 @@
 using BrameVan.BlindsAreUp.Features.League.Data;
-using BrameVan.BlindsAreUp.Features.Players.Data;
 using BrameVan.BlindsAreUp.Features.Players.Views;
 
 using XLib;
 using XLib.Drawing;
-using XLib.Items;
 using XLib.Protocol;
 using XLib.Views;
 

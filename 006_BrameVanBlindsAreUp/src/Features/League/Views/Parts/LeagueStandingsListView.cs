@@ -1,5 +1,4 @@
 using XLib;
-using XLib.Items;
 using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Features.League.Views.Parts

@@ -5,12 +5,9 @@ using System.Text;
 using BrameVan.BlindsAreUp.Features.League.Data;
 using BrameVan.BlindsAreUp.Features.League.Models;
 using BrameVan.BlindsAreUp.Features.GameHistory.Models;
-using BrameVan.BlindsAreUp.Features.PlayerTracking.Views.Tournament;
 using BrameVan.BlindsAreUp.Views;
 using XLib;
 using XLib.Drawing;
-using XLib.Graphics;
-using XLib.Items;
 using XLib.Protocol;
 using XLib.Views;
 

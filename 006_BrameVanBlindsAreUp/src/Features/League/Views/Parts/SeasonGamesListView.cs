@@ -1,7 +1,6 @@
 using System;
 
 using XLib;
-using XLib.Items;
 using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Features.League.Views.Parts

@@ -1,11 +1,11 @@
 using System;
+using System.Drawing;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
 using BrameVan.BlindsAreUp.Features.League.Data;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels.Pages.League;
-using BrameVan.BlindsAreUp.Features.Players.Views.ImportPlayers;
 
 namespace BrameVan.BlindsAreUp.Features.League.Views.Parts;
 

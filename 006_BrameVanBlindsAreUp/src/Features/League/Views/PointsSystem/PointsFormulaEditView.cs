@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using BrameVan.BlindsAreUp.Domain;
 using BrameVan.BlindsAreUp.Features.GameHistory.Models;
 using BrameVan.BlindsAreUp.Features.League.Views.Parts;
 using BrameVan.BlindsAreUp.Resources;
@@ -221,7 +220,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.PointsSystem
 			SeasonGamesListView seasonGamesListView = new SeasonGamesListView();
 			seasonGamesListView.VerticalScrolling = false;
 			seasonGamesListView.EnableItemSelection = true;
-			seasonGamesListView.Padding = new XThickness(0f, 3f);
+			seasonGamesListView.Padding = new XThickness(0, 3);
 			_gamesListViewAdapter = new XListViewAdapter<GameHistoryData>(_gamesCollection, seasonGamesListView, (GameHistoryData game) => new SeasonGamesItemView(true, game, null));
 			// Sorted newest first, by descending GameStarted.
 			_gamesListViewAdapter.ItemComparison = (GameHistoryData a, GameHistoryData b) => b.GameStarted.CompareTo(a.GameStarted);
@@ -331,7 +330,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.PointsSystem
 			if (xTextView == null)
 			{
 				xTextView = new XTextView();
-				xTextView.Margins = new XThickness(6f, 0f);
+				xTextView.Margins = new XThickness(6, 0);
 				xTextView.PaddingAll = 0;
 				xTextView.FontSize *= 0.9f;
 				xTextView.TextAlign = XContentAlignment.MiddleCenter;

@@ -44,7 +44,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.PointsSystem
 
 			// Sizes every points box to fit a value as wide as " 999,999.99 ", so the column width
 			// does not change as values are typed.
-			var minimumEditWidth = XPlatform.MeasureText(font, " 999,999.99 ", XTextMeasurementFlags.Single, true).Width;
+			var minimumEditWidth = XPlatform.MeasureText(font, " 999,999.99 ", multiline: false).Width;
 
 			for (int n = 0; n < MaximumFinishPosition; ++n)
 			{
@@ -55,7 +55,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.PointsSystem
 				var editPoints = new XTextEditView("") { Visible = false };
 				editPoints.MinimumContentWidth = minimumEditWidth;
 				editPoints.TextAlign = XContentAlignment.MiddleRight;
-				editPoints.InputType = XTextEditInputType.Numeric2;
+				editPoints.InputType = XTextEditInputType.NumberWithDecimals;
 				editPoints.BordersAll = 1;
 				editPoints.BackColor = System.Drawing.Color.White;
 				editPoints.Padding = new XThickness(6, 3);
@@ -191,7 +191,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.PointsSystem
 		void UpdatePointsTableDelayed()
 		{
 			if (_delayedUpdatePointsTable == null)
-				_delayedUpdatePointsTable = new XDelayedTask(UpdatePointsTable, millis: 200, onMainUI: true, unique: true);
+				_delayedUpdatePointsTable = new XDelayedTask(UpdatePointsTable, 200, runOnUIThread: true);
 			_delayedUpdatePointsTable.Start();
 		}
 
@@ -421,7 +421,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.PointsSystem
 			label.Padding = label.Padding.WithTopSetTo(0);
 			// Set before the picker is created so it starts inside its 1 to 99 range.
 			EditNumberOfPlayersBestResults = 1;
-			var numeric = Theme2.NumericUpDownInt(min: 1, max: 99, increment: 1, this, "EditNumberOfPlayersBestResults");
+			var numeric = Theme2.NumericUpDownInt(minValue: 1, maxValue: 99, increment: 1, this, "EditNumberOfPlayersBestResults");
 			numeric.ValueTextAlign = XContentAlignment.MiddleCenter;
 			numeric.Padding = numeric.Padding.WithTopSetTo(0);
 

@@ -1,6 +1,7 @@
 using System.Drawing;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using XLib;
+using BrameVan.BlindsAreUp.Models;
 
 
 namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
@@ -15,7 +16,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
         /// The property names passed here tie this action to its prize-pool total, its limit, its
         /// visibility flag and its per-player count.
         /// </summary>
-        public PlayerTrackingAction_AddOn() : base(PlayerTrackingType.AddOn, "Add-on", "Add-ons", Color.SeaGreen, nameof(GameStatusModel.AddOns), nameof(GameStatusModel.MaxTotalAddOns), nameof(GameStatusModel.ShowAddOns), nameof(PlayerStatus.AddOnCount))
+        public PlayerTrackingAction_AddOn() : base(PlayerTrackingType.AddOn, "Add-on", "Add-ons", Color.SeaGreen, nameof(XPayoutCalculatorModel.AddOns), nameof(XPayoutCalculatorModel.MaxTotalAddOns), nameof(GameStatusModel.ShowAddOns), nameof(PlayerStatus.AddOnCount))
         {
             PageTitleForAdd = "Give Add-ons";
             PageTitleForUndo = "Remove Add-ons";

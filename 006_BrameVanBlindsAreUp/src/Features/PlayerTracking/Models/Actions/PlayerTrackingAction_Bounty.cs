@@ -1,6 +1,7 @@
 using System.Drawing;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using XLib;
+using BrameVan.BlindsAreUp.Models;
 
 
 namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
@@ -11,7 +12,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
     /// </summary>
     public class PlayerTrackingAction_Bounty : PlayerTrackingAction
     {
-        public PlayerTrackingAction_Bounty() : base(PlayerTrackingType.Bounty, "Bounty", "Bounties", Color.DarkSlateBlue, nameof(GameStatusModel.BountiesUser), nameof(GameStatusModel.MaxTotalBounties), nameof(GameStatusModel.ShowBounties), nameof(PlayerStatus.BountyChipCount))
+        public PlayerTrackingAction_Bounty() : base(PlayerTrackingType.Bounty, "Bounty", "Bounties", Color.DarkSlateBlue, nameof(XPayoutCalculatorModel.BountiesUser), nameof(XPayoutCalculatorModel.MaxTotalBounties), nameof(GameStatusModel.ShowBounties), nameof(PlayerStatus.BountyChipCount))
         {
             PageTitleForAdd = "Give Bounty Chips";
             PageTitleForUndo = "Remove Bounty Chips";

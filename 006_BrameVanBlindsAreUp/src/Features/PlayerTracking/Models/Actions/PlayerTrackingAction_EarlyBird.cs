@@ -1,6 +1,7 @@
 using System.Drawing;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using XLib;
+using BrameVan.BlindsAreUp.Models;
 
 
 namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
@@ -14,7 +15,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
         /// <summary>
         /// MaxPlayers is the limit here because there can be no more early birds than players.
         /// </summary>
-        public PlayerTrackingAction_EarlyBird() : base(PlayerTrackingType.EarlyBird, "Early Bird", "Early Birds", Color.Green, nameof(GameStatusModel.EarlyBirds), nameof(GameStatusModel.MaxPlayers), nameof(GameStatusModel.ShowEarlyBirds), nameof(PlayerStatus.ReceivedEarlyBirdBonusChips))
+        public PlayerTrackingAction_EarlyBird() : base(PlayerTrackingType.EarlyBird, "Early Bird", "Early Birds", Color.Green, nameof(XPayoutCalculatorModel.EarlyBirds), nameof(XPayoutCalculatorModel.MaxPlayers), nameof(GameStatusModel.ShowEarlyBirds), nameof(PlayerStatus.ReceivedEarlyBirdBonusChips))
         {
             PageTitleForAdd = "Give Early Birds";
             PageTitleForUndo = "Remove Early Birds";

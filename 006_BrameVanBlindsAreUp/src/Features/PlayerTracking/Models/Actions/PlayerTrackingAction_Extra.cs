@@ -1,6 +1,7 @@
 using System.Drawing;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using XLib;
+using BrameVan.BlindsAreUp.Models;
 
 
 namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
@@ -11,7 +12,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
     /// </summary>
     public class PlayerTrackingAction_Extra : PlayerTrackingAction
     {
-        public PlayerTrackingAction_Extra() : base(PlayerTrackingType.Extra, "Extra", "Extras", Color.DarkGoldenrod, nameof(GameStatusModel.Extras), nameof(GameStatusModel.MaxExtras), nameof(GameStatusModel.ShowExtras), null)
+        public PlayerTrackingAction_Extra() : base(PlayerTrackingType.Extra, "Extra", "Extras", Color.DarkGoldenrod, nameof(XPayoutCalculatorModel.Extras), nameof(XPayoutCalculatorModel.MaxExtras), nameof(GameStatusModel.ShowExtras), null)
         {
         }
     }

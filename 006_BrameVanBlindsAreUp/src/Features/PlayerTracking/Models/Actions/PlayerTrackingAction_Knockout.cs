@@ -1,6 +1,7 @@
 using System.Drawing;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using XLib;
+using BrameVan.BlindsAreUp.Models;
 using XLib.Views;
 
 
@@ -14,7 +15,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
         /// <summary>
         /// TotalEntries is the limit because each entry can be knocked out at most once.
         /// </summary>
-        public PlayerTrackingAction_Knockout() : base(PlayerTrackingType.Knockout, "Player", "Knockouts", Color.DarkRed, nameof(GameStatusModel.Knockouts), nameof(GameStatusModel.TotalEntries), null, nameof(PlayerStatus.KnockoutCount))
+        public PlayerTrackingAction_Knockout() : base(PlayerTrackingType.Knockout, "Player", "Knockouts", Color.DarkRed, nameof(XPayoutCalculatorModel.Knockouts), nameof(XPayoutCalculatorModel.TotalEntries), null, nameof(PlayerStatus.KnockoutCount))
         {
             PageTitleForAdd = "Knock Out a Player from Tournament";
             PageTitleForUndo = "Undo a Knockout";

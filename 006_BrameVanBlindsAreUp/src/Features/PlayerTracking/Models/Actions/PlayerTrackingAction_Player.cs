@@ -1,7 +1,7 @@
-using Oak;
 using System.Drawing;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using XLib;
+using BrameVan.BlindsAreUp.Models;
 using XLib.Views;
 
 
@@ -12,7 +12,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
     /// </summary>
     public class PlayerTrackingAction_Player : PlayerTrackingAction
     {
-        public PlayerTrackingAction_Player() : base(PlayerTrackingType.Player, "Player", "Entries", Color.Green, nameof(GameStatusModel.Players), nameof(GameStatusModel.MaxPlayers), null, nameof(PlayerStatus.EntryCount))
+        public PlayerTrackingAction_Player() : base(PlayerTrackingType.Player, "Player", "Entries", Color.Green, nameof(XPayoutCalculatorModel.Players), nameof(XPayoutCalculatorModel.MaxPlayers), null, nameof(PlayerStatus.EntryCount))
         {
             PageTitleForAdd = "Add Players to Tournament";
             PageTitleForUndo = "Undo Player Entry";

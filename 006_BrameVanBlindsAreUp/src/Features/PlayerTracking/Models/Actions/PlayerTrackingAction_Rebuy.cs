@@ -1,8 +1,8 @@
 using System.Drawing;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using XLib;
+using BrameVan.BlindsAreUp.Models;
 using XLib.Views;
-using XPoker.Models;
 
 
 namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
@@ -13,7 +13,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
     /// </summary>
     public class PlayerTrackingAction_Rebuy : PlayerTrackingAction
     {
-        public PlayerTrackingAction_Rebuy() : base(PlayerTrackingType.Rebuy, "Rebuy", "Rebuys", Color.SeaGreen, nameof(GameStatusModel.Rebuys), nameof(GameStatusModel.MaxTotalRebuys), nameof(GameStatusModel.ShowRebuys), nameof(PlayerStatus.RebuyCount))
+        public PlayerTrackingAction_Rebuy() : base(PlayerTrackingType.Rebuy, "Rebuy", "Rebuys", Color.SeaGreen, nameof(XPayoutCalculatorModel.Rebuys), nameof(XPayoutCalculatorModel.MaxTotalRebuys), nameof(GameStatusModel.ShowRebuys), nameof(PlayerStatus.RebuyCount))
         {
             PageTitleForAdd = "Add a Player Rebuy";
             PageTitleForUndo = "Undo a Player Rebuy";

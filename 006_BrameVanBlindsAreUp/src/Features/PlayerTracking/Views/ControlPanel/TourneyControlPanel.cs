@@ -140,7 +140,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.ControlPanel {
 				if (isAdd && _payCalc.Players == 0 && tourneyControlTile.CurrentValue == 0 && _blindsModel.AskForPlayerTrackingMode) {
 					await _controlsViewModel.ShowPlayerTrackingModeDialogAsync();
 				}
-				if (_blindsModel.PlayerTrackingMode == XPlayerTrackingMode.PlayersOnly) {
+				if (_blindsModel.PlayerTrackingMode == PlayerTrackingMode.NumbersOnly) {
 					await _controlsViewModel.ShowSetNumberOfEntriesDialog();
 				} else {
 					// Passes false because the tracking-mode question has already been handled

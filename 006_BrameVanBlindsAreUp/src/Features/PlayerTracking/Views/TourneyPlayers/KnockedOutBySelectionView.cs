@@ -9,6 +9,7 @@ using XLib.Drawing;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Views.Dialogs;
+using BrameVan.BlindsAreUp.Features.Players.Views.Dialogs;
 
 namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers;
 

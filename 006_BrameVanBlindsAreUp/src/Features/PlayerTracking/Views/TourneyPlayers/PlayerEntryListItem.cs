@@ -122,7 +122,7 @@ public class PlayerEntryListItem : XTableLayoutView, IDisposable
         var chkboxLayout = new XTableLayoutView();
         chkboxLayout.Padding = new XThickness(6, 3, 0, 9);
         chkboxLayout.SetCellView(0, 0, chkSelect, XContentAlignment.MiddleCenter);
-        Bind(this, "ShowSelectionCheckbox", chkboxLayout, "Visible", XObjectBindingType.OneWay, null);
+        Bind(this, "ShowSelectionCheckbox", chkboxLayout, "Visible", XObjectBindingType.OneWayToTarget, null);
         // When selection is unsupported, the hidden checkbox also gives up its space; when
         // supported, hiding it keeps the space so names stay aligned.
         BindAndRunNow("SupportSelectionCheckbox", () =>

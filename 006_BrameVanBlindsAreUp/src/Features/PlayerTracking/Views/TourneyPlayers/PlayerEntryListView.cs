@@ -21,7 +21,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers
         private bool _inUpdateTableNames;
 
         public event Action<PlayerStatus, bool> ItemCheckedChanged;
-        public readonly XCollection<PlayerStatus> MultiSelectedPlayers = new XCollection<PlayerStatus>(trackChanges: true);
+        public readonly XCollection<PlayerStatus> MultiSelectedPlayers = new XCollection<PlayerStatus>();
 
         private object _lock = new();
 
@@ -356,7 +356,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers
         {
             if (_delayedSortListView == null)
             {
-                _delayedSortListView = new XDelayedTask(SortListView, 100, autostart: true);
+                _delayedSortListView = new XDelayedTask(SortListView, 100);
             }
 
             _delayedSortListView.Start();

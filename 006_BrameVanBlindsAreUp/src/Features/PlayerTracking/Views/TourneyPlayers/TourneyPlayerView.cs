@@ -108,7 +108,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers
                 var labelTextView = new XTextView($"{rowData.LabelText}:");
                 labelTextView.WidthFillParent = true;
                 labelTextView.TextAlign = XContentAlignment.MiddleRight;
-                labelTextView.ForeColor = rowData.TrackingAction.ActionTextColor;
+                labelTextView.ForeColor = rowData.RowTrackingAction.ActionTextColor;
                 // Label and value share the same visibility and Gone bindings, so a row's label
                 // never shows without its value.
                 labelTextView.BindToSource(nameof(labelTextView.Visible), rowData, nameof(TourneyPlayerViewRowData.LabelAndValueVisible));

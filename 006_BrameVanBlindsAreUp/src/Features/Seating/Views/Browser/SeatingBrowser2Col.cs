@@ -8,7 +8,6 @@ using BrameVan.BlindsAreUp.Features.Seating.Models;
 using BrameVan.BlindsAreUp.Features.Seating.Views.Browser.ItemList;
 using BrameVan.BlindsAreUp.Features.Seating.Views.Browser.SelectionDetails;
 using XLib;
-using XLib.Data;
 using XLib.Drawing;
 using XLib.Views;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using BrameVan.BlindsAreUp.Features.Language;
-using BrameVan.BlindsAreUp.Features.Theming;
 using BrameVan.BlindsAreUp.Models.Sidebar;
 using BrameVan.BlindsAreUp.ViewModels;
 using XLib;

@@ -10,7 +10,7 @@ public class HandRankingsSideComp : TextSideComp
 {
     [Preserve]
     public HandRankingsSideComp(XPagesViewModel controlsViewModel)
-    : base(SidebarComponentType.HandRankings, controlsViewModel)
+    : base(SidebarComponentType.HandRankings, controlsViewModel, "")
     {
         BorderAbove = true;
 

@@ -13,6 +13,17 @@ public class ImageSideComp : SidebarComponent
 	XImageView _imageView;
     XAutoSizeTextView _textView;
 
+    [Preserve]
+    public ImageSideComp(SidebarComponentType sidebarComponentType, XPagesViewModel controlsViewModel, string imageResourceName, string text, int lineCount)
+    : base(sidebarComponentType, controlsViewModel)
+    {
+        LineCount = lineCount;
+        ImageResourceName = imageResourceName;
+        Text = text;
+        Bind(nameof(ImageResourceName), OnImageResourceNameChanged);
+        OnImageResourceNameChanged();
+    }
+
     public string ImageResourceName
     {
 		get => GetString("", nameof(ImageResourceName));

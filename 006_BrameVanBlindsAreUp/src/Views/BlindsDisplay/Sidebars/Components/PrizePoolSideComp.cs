@@ -6,7 +6,6 @@ using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Sidebar;
 using BrameVan.BlindsAreUp.ViewModels;
 
-using static BrameVan.BlindsAreUp.Views.BlindsDisplay.BlindsDisplaySettingsModel;
 
 namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars.Components;
 

@@ -5,8 +5,6 @@ using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Sidebar;
-using BrameVan.BlindsAreUp.Models.Trackables;
-using BrameVan.BlindsAreUp.Services.Networking.Serializing;
 using BrameVan.BlindsAreUp.ViewModels;
 using XLib;
 using XLib.Drawing;

@@ -2,8 +2,6 @@ using System.ComponentModel;
 using BrameVan.BlindsAreUp.Features.Language;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.Sidebar;
-using BrameVan.BlindsAreUp.Models.Trackables;
-using BrameVan.BlindsAreUp.Services.Networking.Serializing;
 using BrameVan.BlindsAreUp.ViewModels;
 using XLib;
 using XLib.Drawing;

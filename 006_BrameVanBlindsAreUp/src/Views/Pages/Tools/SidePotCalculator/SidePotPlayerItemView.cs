@@ -1,7 +1,6 @@
 using System.Drawing;
 
 using XLib;
-using XLib.DataStore;
 using XLib.Drawing;
 using XLib.Views;
 
@@ -29,7 +28,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools.SidePotCalculator
             _editPlayerName.TextAlign = XContentAlignment.MiddleLeft;
             _editPlayerName.WordWrap = false;
             _editPlayerName.MaxTextLength = 20;
-            _editPlayerName.InputType = XTextEditInputType.Default;
+            _editPlayerName.InputType = XTextEditInputType.Text;
             _editPlayerName.Margins = new XThickness(10, 5, 5, 5);
             _editPlayerName.BordersAll = 1;
             _editPlayerName.PaddingAll = 5;
@@ -41,7 +40,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools.SidePotCalculator
             _editBetSize.WordWrap = false;
             // Up to 7 characters, so a bet entered here is at most 9999999.
             _editBetSize.MaxTextLength = 7;
-            _editBetSize.InputType = XTextEditInputType.Numbers;
+            _editBetSize.InputType = XTextEditInputType.Number;
             _editBetSize.Margins = new XThickness(10, 5, 5, 5);
             _editBetSize.BordersAll = 1;
             _editBetSize.PaddingAll = 5;

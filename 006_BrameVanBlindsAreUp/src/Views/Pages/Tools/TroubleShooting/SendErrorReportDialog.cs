@@ -5,7 +5,6 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
 using XLib;
-using XLib.DataStore;
 using XLib.Drawing;
 using XLib.Services;
 using XLib.Services.Email;

@@ -3,6 +3,7 @@ using System.Drawing;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
+using static XLib.XPlatform;
 using BrameVan.BlindsAreUp.Features.Seating.Models;
 using BrameVan.BlindsAreUp.Features.Players.Models;
 

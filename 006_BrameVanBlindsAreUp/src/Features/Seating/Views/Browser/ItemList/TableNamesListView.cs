@@ -4,9 +4,7 @@ using XLib.Drawing;
 using XLib.Views;
 using XLib;
 using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
-using BrameVan.BlindsAreUp.Features.Tournaments.Models;
 using BrameVan.BlindsAreUp.Features.Seating.Models;
-using BrameVan.BlindsAreUp.Common.Models;
 using System.Drawing;
 
 namespace BrameVan.BlindsAreUp.Features.Seating.Views.Browser.ItemList;

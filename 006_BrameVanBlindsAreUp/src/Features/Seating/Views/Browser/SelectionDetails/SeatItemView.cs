@@ -8,7 +8,7 @@ using BrameVan.BlindsAreUp.Features.Seating.Models;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using XLib.XPlatform;
+using static XLib.XPlatform;
 
 namespace BrameVan.BlindsAreUp.Features.Seating.Views.Browser.SelectionDetails
 {

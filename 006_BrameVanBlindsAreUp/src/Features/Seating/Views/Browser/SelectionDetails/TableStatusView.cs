@@ -8,7 +8,7 @@ using BrameVan.BlindsAreUp.Features.Seating.Models;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using XLib.XPlatform;
+using static XLib.XPlatform;
 
 namespace BrameVan.BlindsAreUp.Features.Seating.Views.Browser.SelectionDetails
 {
@@ -190,7 +190,7 @@ namespace BrameVan.BlindsAreUp.Features.Seating.Views.Browser.SelectionDetails
             if (_delayedSyncSeatList == null)
             {
                 _delayedSyncSeatList = new XDelayedTask(SyncSeatListNow, 100,
-                    postToUIThread: true, useTimer: true);
+                    runOnUIThread: true);
             }
             _delayedSyncSeatList.Start();
         }

@@ -6,6 +6,7 @@ using BrameVan.BlindsAreUp.Features.PlayerTracking.Models;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
+using static XLib.XPlatform;
 
 namespace BrameVan.BlindsAreUp.Features.Seating.Views.Browser.SelectionDetails 
 {

@@ -9,7 +9,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.EditSchedule;
 /// Edit panel for one blinds level; each control writes straight to XBlindsModel, and the model's
 /// BlindUpdatedEvent redraws the panel.
 /// </summary>
-public class XEditBlindView : XLinearLayoutView
+public partial class XEditBlindView : XLinearLayoutView
 {
 	XBlindsModel _blindsModel = null!;
 	XBlindSchedule? _schedule;
@@ -43,16 +43,6 @@ public class XEditBlindView : XLinearLayoutView
 	LevelInfoView _levelInfoView = null!;
 
 	XView _btnTimerOptions;
-
-	/// <summary>
-	/// Stored as a bindable property, so the "Override all Level Lengths" checkbox and the binding
-	/// in the constructor stay in sync with it.
-	/// </summary>
-	bool OverrideScheduleLevelLength
-	{
-		get => GetBool (false);
-		set => Set (value);
-	}
 
 	public XEditBlindView (XBlindsModel blindsModel, XView btnTimerOptions) : base ("EditBlindView")
 	{
@@ -294,21 +284,6 @@ public class XEditBlindView : XLinearLayoutView
 			// From on(+) to off (Allow to reflect BBA as well)
 			_blindsModel.UpdateBlind (_blind!.Level, _blind.SmallBlind, _blind.BigBlind, -1);
 		}
-	}
-
-	void _chkBigBlindAnte_CheckedChanged (object? sender, EventArgs e)
-	{
-		// No change?
-		if (_loading) return;
-
-		if (_chkBigBlindAnte.Checked)
-			_blind!.Ante = -2;
-		else
-			_blind!.Ante = _blind.AnteAmount;
-
-		// Manually create the events - so that everything updates
-		_blindsModel.NotifyBlindUpdatedEvent (_blind.Level, false, false);
-		_blindsModel.SaveCurrentSchedule ();
 	}
 
 	void _numericAnte_ValueChanged (object? sender, EventArgs e)

@@ -7,21 +7,14 @@ using XLib;
 using XLib.Drawing;
 using XLib.Views;
 
-using static BrameVan.XPokerRef.MessageBoxes_XView;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.EditSchedule
 {
     /// <summary>
     /// Edit Break UI presented in EditSchedulePage.
     /// </summary>
-    public class XEditBreakView : XLinearLayoutView
+    public partial class XEditBreakView : XLinearLayoutView
     {
-        /// <summary>
-        /// Raised by the up-arrow button; the owner performs the move, and this view only re-reads
-        /// state when the model reports the blind updated.
-        /// </summary>
-        public event Action RequestMoveBreakUp;
-        public event Action RequestMoveBreakDown;
 
         XBlindsModel _blindsModel;
         XBlind _blind;
@@ -143,7 +136,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.EditSchedule
             this.Add(_editBreakMessageView);
 
             // Blind Info View
-            _levelInfoView = new LevelInfoView(_blindsModel, forBreak: true);
+            _levelInfoView = new LevelInfoView(_blindsModel, showForBreak: true);
             Add(Theme2.DarkDivider());
             Add(_levelInfoView);
 

@@ -9,7 +9,6 @@ using XLib;
 using XLib.Drawing;
 using XLib.Views;
 
-using static BrameVan.XPokerRef.MessageBoxes_XView;
 
 
 namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.EditSchedule

@@ -10,7 +10,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 /// a custom threshold list, a 15-row entries-to-prizes table, and an example prize list for the
 /// highlighted row.
 /// </summary>
-public class AutoPrizeCountView : XLib.Views.XLinearLayoutView
+public partial class AutoPrizeCountView : XLib.Views.XLinearLayoutView
 {
     BrameVan.BlindsAreUp.Models.XBlindsModel _blindsModel;
     BrameVan.BlindsAreUp.ViewModels.Pages.MoneyAndPrizesPageModel _moneyAndPrizesPageModel;

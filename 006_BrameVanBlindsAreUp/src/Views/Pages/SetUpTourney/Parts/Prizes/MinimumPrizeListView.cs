@@ -7,7 +7,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 /// A worked example for the highlighted prize count: how the pool is made up, the pool total, and
 /// each place's prize and percentage.
 /// </summary>
-public class MinimumPrizeListView : XLib.Views.XTableLayoutView
+public partial class MinimumPrizeListView : XLib.Views.XTableLayoutView
 {
     BrameVan.BlindsAreUp.Models.XBlindsModel _blindsModel;
 
@@ -63,50 +63,6 @@ public class MinimumPrizeListView : XLib.Views.XTableLayoutView
     {
         get { return Get(false); }
         set { Set(value); }
-    }
-
-    void AddExamplesTable()
-    {
-        _examplesTable = new XLib.Views.XTableLayoutView();
-        _examplesTable.Borders = new XLib.Drawing.XThickness(1, 1, 0, 0); // Left + top only
-
-        int row = 0;
-        _examplesTable.SetCellView(row, 0, CreateExampleCell("Example", true));
-        _examplesTable.SetColSpan(row, 0, 2);
-        row++;
-
-        _examplesTable.SetCellView(row, 0, _txtCalculation = CreateExampleCell());
-        _examplesTable.SetColSpan(row, 0, 2);
-        row++;
-
-        _examplesTable.SetCellView(row, 0, _txtPrizePool = CreateExampleCell());
-        _examplesTable.SetColSpan(row, 0, 2);
-        row++;
-
-        // Rows after this one hold places 1 to 15, with the prize in column 0 and the percentage
-        // in column 1.
-        _rowMinPrizes = row;
-        _examplesTable.SetCellView(row, 0, _txtMinPrizesHeader = CreateExampleCell("Prizes"));
-        _examplesTable.SetColSpan(row, 0, 2);
-        _txtMinPrizesHeader.BoldFont = true;
-
-        for (int i = 1; i <= 15; i++)
-        {
-            _examplesTable.SetCellView(_rowMinPrizes + i, 0, CreateExampleCell());
-            _examplesTable.SetCellView(_rowMinPrizes + i, 1, CreateExampleCell());
-        }
-
-        Add(_examplesTable);
-
-        var chkActualPcts = new XLib.Views.XCheckboxView("Show exact percentages for example prizes");
-        chkActualPcts.BindCheckedTo(this, "UseActualPercentages");
-        chkActualPcts.Margins = new XLib.Drawing.XThickness(0, 10);
-        Add(chkActualPcts);
-    }
-
-    void UpdateTableDelayed()
-    {
-        _delayedUpdateTable.Start();
     }
 
     void UpdateTable()

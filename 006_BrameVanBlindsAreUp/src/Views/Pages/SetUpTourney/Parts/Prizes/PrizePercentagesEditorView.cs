@@ -14,13 +14,9 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
     /// Grid of up to ten paid places, one row each: ordinal label, prize amount, and a read-only
     /// percentage spinner.
     /// </summary>
-    public class PrizePercentagesEditorView : XTableLayoutView
+    public partial class PrizePercentagesEditorView : XTableLayoutView
     {
         const int MaxPrizePositions = 10;
-
-        static float NormalFontSize;
-        static float MoneyFontSize;
-        static int PaddingLeftRight;
 
         /// <summary>
         /// Filled by AddPrizeRow at construction; every slot is non-null afterwards, so
@@ -202,47 +198,8 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
             ResumeLayout();
         }
 
-
-        void UpdateIncText()
-        {
-            SuspendLayout();
-
-            for (int i = 0; i < MaxPrizePositions; ++i)
-            {
-                _numericViews[i].Increment = _payoutCalculatorModel.PrizePercentInc;
-            }
-
-            ResumeLayout();
-        }
-
-        #endregion
-
-        #region Event Handlers
-
-
-        /// <summary>
-        /// Sends a user's percentage change to the model, which then adjusts the places after it.
-        /// </summary>
-        void prizePercentage_ValueChanged(object sender, EventArgs e)
-        {
-            // Ignores values pushed in by UpdatePrizeRows and re-entrant calls triggered by the
-            // model update below.
-            if (_loading) return;
-            _loading = true;
-
-            var numericUpDown = (XNumericUpDown)sender;
-            if (!XLog.AssertNotNull(numericUpDown, "numericUpDown")) return;
-
-            int prizeRow = numericUpDown.IntProperty("PrizeRow", -1);
-            // Rows beyond the current PrizeCount are hidden, so an index outside that range is
-            // rejected.
-            if (!XLog.Assert(prizeRow >= 0 && prizeRow < _payoutCalculatorModel.PrizeCount)) return;
-
-            // Do what the user sets first. this call will adjust all the ones after.
-            _payoutCalculatorModel.UserSetsPercentageTo(prizeRow, (int)numericUpDown.Value);
-        
-            _loading = false;
-        }
+#endregion
+#region Event Handlers
 
 
         #endregion

@@ -293,39 +293,6 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 		}
 
 
-		/// <param name="sourceObject">Source object for data binding.  E.g. _stackSizes or _payoutCalculatorModel</param>
-		/// <param name="propertyName">Source property name for data binding.  E.g. AddOnsAvailable</param>
-		XCheckboxView AddCheckboxHeader(XLinearLayoutView layout, string labelText, XObject sourceObject, string propertyName)
-		{
-			var ck = Theme2.CheckboxHeadingDivider(labelText, sourceObject, propertyName);
-			ck.Margins = ck.Margins.WithTopSetTo(0);
-			layout.Add(ck);
-			return ck;
-		}
-
-
-		XTextView AddLabel(XTableLayoutView table, int row, int col, string labelText, bool bold = false)
-		{
-			var lbl = bold ? Theme2.BoldText(labelText) : Theme2.Text(labelText);
-			table.SetCellView(row, col, lbl);
-			// Count and total headers are centred over their columns, and the amount column stays
-			// left aligned.
-			if (col == 1 || col == 2)
-			{
-				lbl.TextAlign = XContentAlignment.TopCenter;
-			}
-			return lbl;
-		}
-
-
-		XNumericUpDownInt AddNumericUpDownMoneyAmount(XTableLayoutView table, int row, int col, string valuePropertyName)
-		{
-			var num = Theme2.NumericUpDownInt(XPayoutCalculatorModel.MoneyAmounts, _payoutCalculatorModel, valuePropertyName);
-			table.SetCellView(row, col, num);
-			return num;
-		}
-
-
 		/// <summary>
 		/// Count text in the row.
 		/// Bound to property of backing object

@@ -6,7 +6,7 @@ using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes;
 
-public class XPrizePoolTournamentView2 : XLinearLayoutView
+public partial class XPrizePoolTournamentView2 : XLinearLayoutView
 {
 
     /// <summary>
@@ -35,61 +35,13 @@ public class XPrizePoolTournamentView2 : XLinearLayoutView
     private XChipStackSizes _stackSizes;
     private XPayoutCalculatorModel _payoutCalculatorModel;
 
+#region Constructors
 
+#endregion
+#region Buy-ins
 
-    #region Constructors
-
-    /// <summary>
-    /// The section order here is the top-to-bottom order on screen. Each Add method appends its
-    /// views to this layout as it runs.
-    /// </summary>
-    public XPrizePoolTournamentView2(XBlindsModel model) : base(nameof(XPrizePoolTournamentView2))
-    {
-        _blindsModel = model;
-        _stackSizes = model.BlindSchedule.ChipStacks;
-        _payoutCalculatorModel = model.PayoutCalculatorModel;
-        WidthFillParent = true;
-        PaddingAll = 0;
-        AddBuyinAmountSection();
-        AddRebuysSection();
-        AddAddOnsSection();
-        AddBountiesSection();
-        AddExtrasSection();
-        AddTableFeesSection();
-        AddPrizePoolGuaranteedSection();
-        AddTotalPrizePoolSection();
-    }
-
-    #endregion
-
-    #region Buy-ins
-
-    private void AddBuyinAmountSection()
-    {
-        var table = AddSectionTable(this);
-        table.Margins = table.Margins.WithTopSetTo(9);
-        AddLabel(table, 0, 0, "Amount\nBuy-ins", true);
-        AddLabel(table, 0, 1, "Count", true);
-        AddLabel(table, 0, 2, "Total", true);
-        AddNumericUpDownMoneyAmount(table, 1, 0, nameof(XPayoutCalculatorModel.BuyinAmount));
-        AddCountText(table, 1, 1, nameof(XPayoutCalculatorModel.Players));
-        AddMoneyText(table, 1, 2, nameof(XPayoutCalculatorModel.TotalBuyinsString));
-    }
-
-    #endregion
-
-    #region Rebuys
-
-    private void AddRebuysSection()
-    {
-        AddCheckboxHeader(this, "Rebuys", _stackSizes, nameof(XChipStackSizes.RebuysAvailable));
-        var table = AddSectionTable(this);
-        AddNumericUpDownMoneyAmount(table, 2, 0, nameof(XPayoutCalculatorModel.RebuyAmount));
-        AddCountText(table, 2, 1, nameof(XPayoutCalculatorModel.Rebuys));
-        AddMoneyText(table, 2, 2, nameof(XPayoutCalculatorModel.TotalRebuysString));
-        Bind(_stackSizes, nameof(XChipStackSizes.RebuysAvailable), table, nameof(Visible));
-        AddSubSection_RebuysAddKnockouts();
-    }
+#endregion
+#region Rebuys
 
     private void AddSubSection_RebuysAddKnockouts()
     {
@@ -150,79 +102,11 @@ public class XPrizePoolTournamentView2 : XLinearLayoutView
         }
     }
 
-    #endregion
+#endregion
+#region Add-ons
 
-    #region Add-ons
-
-    private void AddAddOnsSection()
-    {
-        AddCheckboxHeader(this, "Add-ons", _stackSizes, nameof(XChipStackSizes.AddOnsAvailable));
-        var table = AddSectionTable(this);
-        AddNumericUpDownMoneyAmount(table, 2, 0, nameof(XPayoutCalculatorModel.AddOnAmount));
-        AddCountText(table, 2, 1, nameof(XPayoutCalculatorModel.AddOns));
-        AddMoneyText(table, 2, 2, nameof(XPayoutCalculatorModel.TotalAddOnsString));
-        Bind(_stackSizes, nameof(XChipStackSizes.AddOnsAvailable), table, nameof(Visible));
-    }
-
-    #endregion
-
-    #region Bounties
-
-    private void AddBountiesSection()
-    {
-        AddCheckboxHeader(this, "Bounties", _payoutCalculatorModel, nameof(XPayoutCalculatorModel.ShowBounties));
-        XTableLayoutView sectionTable = AddSectionTable(this);
-        AddNumericUpDownMoneyAmount(sectionTable, 2, 0, nameof(XPayoutCalculatorModel.BountyAmount));
-        AddCountText(sectionTable, 2, 1, nameof(XPayoutCalculatorModel.BountiesUser));
-        var totalBountiesText = AddMoneyText(sectionTable, 2, 2, nameof(XPayoutCalculatorModel.TotalBountiesString));
-        Bind(_payoutCalculatorModel, nameof(XPayoutCalculatorModel.TotalBountiesBackColor), totalBountiesText, nameof(BackColor));
-        XLinearLayoutView bountiesLinkedToLayout = AddSectionHorizontalLayout(this);
-        bountiesLinkedToLayout.Margins = bountiesLinkedToLayout.Margins.WithTopSetTo(6);
-        XTextView txt = Theme2.Text("Link to: ");
-        txt.HeightFillParent = true;
-        txt.TextAlign = XContentAlignment.MiddleLeft;
-        var chkEntries = Theme2.Checkbox("Entries");
-        chkEntries.Margins = chkEntries.Margins.WithLeftSetTo(0);
-        chkEntries.BindToSource(nameof(chkEntries.Checked), _payoutCalculatorModel, nameof(XPayoutCalculatorModel.BountiesLinkToBuyIns));
-        var chkRebuys = Theme2.Checkbox("Rebuys");
-        // Copies the margins of chkEntries with the left margin set to zero, so all three link
-        // checkboxes share one spacing.
-        chkRebuys.Margins = chkEntries.Margins.WithLeftSetTo(0);
-        // Rebuy and add-on links can be toggled only while that entry type is enabled, but their
-        // checked state is kept whether or not the box is enabled.
-        chkRebuys.BindToSource(nameof(chkRebuys.Enabled), _stackSizes, nameof(XChipStackSizes.RebuysAvailable));
-        chkRebuys.BindToSource(nameof(chkRebuys.Checked), _payoutCalculatorModel, nameof(XPayoutCalculatorModel.BountiesLinkToRebuys));
-        var chkAddOns = Theme2.Checkbox("Add-ons");
-        chkAddOns.Margins = chkEntries.Margins.WithLeftSetTo(0);
-        chkAddOns.BindToSource(nameof(chkAddOns.Enabled), _stackSizes, nameof(XChipStackSizes.AddOnsAvailable));
-        chkAddOns.BindToSource(nameof(chkAddOns.Checked), _payoutCalculatorModel, nameof(XPayoutCalculatorModel.BountiesLinkToAddOns));
-        bountiesLinkedToLayout.Add(txt);
-        bountiesLinkedToLayout.Add(chkEntries);
-        bountiesLinkedToLayout.Add(chkRebuys);
-        bountiesLinkedToLayout.Add(chkAddOns);
-        // The click has already been applied through the binding, so the warning only informs and
-        // does not undo the change.
-        chkEntries.Click += (s, e) => ShowOptionsChangedMessageIfNecessary();
-        chkRebuys.Click += (s, e) => ShowOptionsChangedMessageIfNecessary();
-        chkAddOns.Click += (s, e) => ShowOptionsChangedMessageIfNecessary();
-
-        XLinearLayoutView subtractBountiesLayout = AddSectionHorizontalLayout(this);
-        subtractBountiesLayout.Margins = subtractBountiesLayout.Margins.WithBottomSetTo(9);
-        var chkSubtractBounties = Theme2.Checkbox("Subtract from Buy-ins, Rebuys, Add-ons", _payoutCalculatorModel, nameof(XPayoutCalculatorModel.SubtractBounties));
-        chkSubtractBounties.Margins = chkSubtractBounties.Margins.WithLeftSetTo(9);
-        subtractBountiesLayout.Add(chkSubtractBounties);
-
-        // Runs now and on every change, so the three bounty rows start out matching ShowBounties.
-        // Suspending layout around the three Visible changes lets the panel relayout only once.
-        BindAndRunNow(_payoutCalculatorModel, nameof(XPayoutCalculatorModel.ShowBounties), () =>
-        {
-            SuspendLayout();
-            sectionTable.Visible = _payoutCalculatorModel.ShowBounties;
-            bountiesLinkedToLayout.Visible = _payoutCalculatorModel.ShowBounties;
-            subtractBountiesLayout.Visible = _payoutCalculatorModel.ShowBounties;
-            ResumeLayout();
-        });
-    }
+#endregion
+#region Bounties
 
     /// <summary>
     /// The warning appears only when players are tracked in the database and at least one player
@@ -236,19 +120,8 @@ public class XPrizePoolTournamentView2 : XLinearLayoutView
         }
     }
 
-    #endregion
-
-    #region Extras
-
-    private void AddExtrasSection()
-    {
-        AddCheckboxHeader(this, "Extras", _payoutCalculatorModel, nameof(XPayoutCalculatorModel.ShowExtras));
-        var table = AddSectionTable(this);
-        AddNumericUpDownMoneyAmount(table, 2, 0, nameof(XPayoutCalculatorModel.ExtraAmount));
-        AddCountText(table, 2, 1, nameof(XPayoutCalculatorModel.Extras));
-        AddMoneyText(table, 2, 2, nameof(XPayoutCalculatorModel.TotalExtrasString));
-        Bind(_payoutCalculatorModel, nameof(XPayoutCalculatorModel.ShowExtras), table, nameof(Visible));
-    }
+#endregion
+#region Extras
 
     #endregion
 
@@ -519,31 +392,8 @@ public class XPrizePoolTournamentView2 : XLinearLayoutView
         ShowPrizePoolTotalString();
     }
 
-    #endregion
-
-    #region UI
-
-    /// <summary>
-    /// Every section table uses 5:3:3 columns, so amounts, counts and totals line up down the whole
-    /// panel.
-    /// </summary>
-    private XTableLayoutView AddSectionTable(XLinearLayoutView parent)
-    {
-        XTableLayoutView sectionTable = new XTableLayoutView();
-        sectionTable.Margins = new XThickness(0, 0, 9, 9);
-        sectionTable.WidthFillParent = true;
-        sectionTable.SetColumnWidths(5, 3, 3);
-        parent.Add(sectionTable);
-        return sectionTable;
-    }
-
-    private XLinearLayoutView AddSectionHorizontalLayout(XLinearLayoutView parent)
-    {
-        XLinearLayoutView pageView = new XLinearLayoutView(XOrientation.Horizontal);
-        pageView.Margins = new XThickness(9, 0, 9, 0);
-        parent.Add(pageView);
-        return pageView;
-    }
+#endregion
+#region UI
 
     private XCheckboxView AddCheckboxHeader(XLinearLayoutView target, string text, XObject source, string sourceProperty)
     {
@@ -571,24 +421,6 @@ public class XPrizePoolTournamentView2 : XLinearLayoutView
         var numAmount = Theme2.NumericUpDownMoneyInt(XPayoutCalculatorModel.MoneyAmounts, _payoutCalculatorModel, sourceProperty);
         table.SetCellView(row, col, numAmount);
         return numAmount;
-    }
-
-    private XView AddCountText(XTableLayoutView table, int row, int col, string valuePropertyName)
-    {
-        var txtCount = Theme2.Text();
-        txtCount.TextAlign = XContentAlignment.MiddleCenter;
-        void SetValueOnTextSource(XTextView txt, string valuePropertyName)
-        {
-            // The value is read by name and formatted with N0, which gives grouped whole numbers:
-            // 1234 shows as 1,234.
-            var value = _payoutCalculatorModel.GetProperty(valuePropertyName);
-            txt.Text = $"{value:N0}";
-        }
-        // Runs now and on each change, so the count is filled in before any model update.
-        txtCount.BindAndRunNow(_payoutCalculatorModel, valuePropertyName, () => SetValueOnTextSource(txtCount, valuePropertyName));
-        table.SetCellView(row, col, txtCount);
-
-        return txtCount;
     }
 
     private XView AddMoneyText(XTableLayoutView table, int row, int col, string propertyName, Func<object, object> converter = null)

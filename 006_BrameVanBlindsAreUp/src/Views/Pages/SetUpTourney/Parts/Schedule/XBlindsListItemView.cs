@@ -3,7 +3,6 @@ using BrameVan.BlindsAreUp.Models;
 using XLib;
 using XLib.Drawing;
 using XLib.Views;
-using XLib.Util;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Schedule
 {

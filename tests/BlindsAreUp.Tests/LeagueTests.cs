@@ -1,0 +1,100 @@
+using System.Net;
+using BrameVan.BlindsAreUp.Features.GameHistory.Models;
+using BrameVan.BlindsAreUp.Features.League.Data;
+using BrameVan.BlindsAreUp.Features.Players.Models;
+using BrameVan.BlindsAreUp.Models;
+using BrameVan.BlindsAreUp.Models.TourneyClient;
+using BrameVan.BlindsAreUp.Models.TourneyServer;
+using XLib.Net;
+using Xunit;
+
+namespace BlindsAreUp.Tests;
+
+public class LeagueTests
+{
+    static GameHistoryData GameWithTwelveEntriesAtTwenty()
+    {
+        var game = new GameHistoryData();
+        game.ReadGameData(new List<List<string>>
+        {
+            new() { "BuyinAmount", "20" },
+            new() { "EntryCount", "12" },
+            new() { "PrizePool", "240" },
+        }, new List<Player>());
+        return game;
+    }
+
+    [Fact]
+    public void PointsFormulaAwardsPointsFromGameValues()
+    {
+        var game = GameWithTwelveEntriesAtTwenty();
+        var points = new PointsSystemData(null!)
+        {
+            PointsSystemType = PointsSystemType.PointsFormula,
+            // te = 20 * 12; e is the player's entry count (0 here), not Euler's number.
+            PointsFormula = "if(f <= 3, te / (f + 1), 0) + e",
+        };
+
+        Assert.Equal(120f, points.GetPoints(game, 1));
+        Assert.Equal(80f, points.GetPoints(game, 2));
+        Assert.Equal(60f, points.GetPoints(game, 3));
+        Assert.Equal(0f, points.GetPoints(game, 4));
+
+        // ROUND is the app's MyRoundFunction (halves away from zero), then the season's decimal
+        // places apply: 12 / 24 * 5 = 2.5 -> 3, and 240 / 7 = 34.2857... -> 34.3.
+        points.PointsFormula = "round(ne / 24 * 5, 0) + tz / 7";
+        points.PointsDecimalPlaces = 1;
+        Assert.Equal(37.3f, points.GetPoints(game, 1));
+    }
+
+    [Fact]
+    public void PointsFormulaCheckListsVariablesAndReportsMistakes()
+    {
+        var points = new PointsSystemData(null!);
+        var messages = new List<string>();
+        var args = new List<string>();
+
+        Assert.True(points.CheckPointsFormula("max(110 - f * 10, 0) + k * 5", messages, args));
+        Assert.Empty(messages);
+        Assert.Equal(new[] { "f", "k" }, args);
+
+        Assert.False(points.CheckPointsFormula("110 - (f * 10", messages));
+        Assert.NotEmpty(messages);
+
+        Assert.False(points.CheckPointsFormula("nosuchfunction(f)", messages));
+        Assert.NotEmpty(messages);
+    }
+
+    [Fact]
+    public async Task TourneyServerRemoteControlAnswersClientOverLoopback()
+    {
+        // The server's /rc service behind XLib's web server on ServerConnection's port (8080),
+        // reached only on 127.0.0.1.
+        XNetSettings.LocalAddress = IPAddress.Loopback;
+        var webServer = new SimpleWebServer(8080);
+        var remoteControl = new ServiceRemoteControl(null!);
+        // ServerConnection posts to the absolute URL "http://127.0.0.1:8080/rc".
+        webServer.RequestHandler = (session, request) =>
+            request.Url.EndsWith("/rc") ? remoteControl.ProcessRequest(session, request) : null;
+        webServer.Start();
+        try
+        {
+            Assert.Equal(SimpleWebServer.ServerState.Running, webServer.State);
+            Assert.Equal("http://127.0.0.1:8080", SimpleWebServer.GetServerAddress(8080));
+
+            var server = new ServerConnection(IPAddress.Loopback) { CanConnect = true };
+            bool connected = await server.Connect(TourneyServerConnectionType.RemoteControl);
+
+            // Remote control is a paid server feature; billing answers unpaid.
+            Assert.False(connected);
+            Assert.StartsWith("Error: Remote control is not available", server.ErrorString);
+            Assert.Null(server.SessionKey);
+            Assert.True(server.CanConnect);
+        }
+        finally
+        {
+            webServer.Stop();
+        }
+        Assert.Equal(SimpleWebServer.ServerState.Stopped, webServer.State);
+    }
+}

@@ -9,7 +9,6 @@ using XLib;
 using XLib.Extras.InAppBilling;
 using XLibAndroid;
 using XLibAndroid.Extras.Ads;
-using XLibAndroid.InAppBillingAndroid;
 using XLibAndroid.Native;
 
 namespace BlindsAreUp.Android
@@ -76,12 +75,12 @@ namespace BlindsAreUp.Android
         /// </summary>
         protected override void OnResume()
         {
-            // Billing is retried only while its status is still NONE, so an initialisation already
+            // Billing is retried only while its status is still Uninitialised, so an initialisation already
             // under way or finished from OnCreate is not repeated.
             base.OnResume();
 
             // initialise in-app billing if not already done
-            if (XInAppBilling.IabStatus == XInAppBillingStatus.NONE)
+            if (XInAppBilling.IabStatus == XInAppBillingStatus.Uninitialised)
                 InAppBillingAndroid.Initialise(this);
         }
 

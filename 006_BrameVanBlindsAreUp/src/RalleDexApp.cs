@@ -404,7 +404,7 @@ Version 5.6.7
         {
             await RalleDexApp.ShowWhatsNewAsync(false);
 
-            if (AppConfig.SubscriptionLevel.Value == BrameVan.BlindsAreUp.Features.Promotions.SubscriptionLevel.Free)
+            if (AppConfig.SubscriptionLevel.Value == AppSubscriptionLevel.None)
                await XAdsConsent.ShowIfNeededAsync();
         }
 

@@ -46,6 +46,26 @@ namespace BrameVan.BlindsAreUp
 			settings.SetInt("Theme.CustomTextColor", CustomBlindsDisplayTextColor.ToArgb());
 		}
 
+		public static void LoadTheme()
+		{
+			var settings = XPlatform.AppSettings();
+			if (!XLog.AssertNotNull(settings, "settings", "LoadTheme")) { return; }
+
+			_loading = true;
+			try
+			{
+				BlindsDisplayBackColor = Color.FromArgb(settings.GetInt("Theme.BackgroundColor", BlindsDisplayBackColor.ToArgb()));
+				BlindsDisplayTextColor = Color.FromArgb(settings.GetInt("Theme.TextColor", BlindsDisplayTextColor.ToArgb()));
+				CustomBlindsDisplayBackColor = Color.FromArgb(settings.GetInt("Theme.CustomBackgroundColor", CustomBlindsDisplayBackColor.ToArgb()));
+				CustomBlindsDisplayTextColor = Color.FromArgb(settings.GetInt("Theme.CustomTextColor", CustomBlindsDisplayTextColor.ToArgb()));
+				BlindsDisplayColorUpdated();
+			}
+			finally
+			{
+				_loading = false;
+			}
+		}
+
 		private static Color _blindsDisplayBackColor = Color.Green;
 		/// <summary>
 		/// Setting the same colour again does nothing. A real change recalculates the derived

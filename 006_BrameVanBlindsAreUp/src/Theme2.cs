@@ -395,7 +395,7 @@ namespace BrameVan.BlindsAreUp
             return xNumericUpDownInt;
         }
 
-        static public XNumericUpDownInt NumericUpDownInt(int minValue, int maxValue, int increment, int[] valueList = null)
+        static public XNumericUpDownInt NumericUpDownInt(int minValue, int maxValue, int increment = 1, int[] valueList = null)
         {
             return NumericUpDownInt(minValue, maxValue, increment, valueList, null, null);
         }

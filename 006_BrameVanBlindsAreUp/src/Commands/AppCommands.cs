@@ -231,7 +231,7 @@ public class AppCommands : XObject
     CommandParam = CommandType.TourneyControl,
     Text = "Call the Clock\nwhen shown on sidebar",
     CanExecuteAction = p => Instance.CanExecute(p) &&
-                            BlindsModel.SidebarModel.CallTheClockPosition != XSidebarCallTheClockPosition.None,
+                            BlindsModel.SidebarModel.CallTheClockPosition != Models.Sidebar.SidebarPosition.None,
     ExecuteAction = p => BlindsModel.SidebarModel.CallTheClockModel.StartStopClock(),
     ShortcutKeys = XKeys.Combine(XKeys.Control, (int)'C'),
   };

@@ -10,7 +10,7 @@ public static class PrizeMoneyUtils
     {
         // Filled on first call and then reused. The same array is returned each time, so changing
         // it changes what later callers see.
-        return _roundToNearestArray ??= [0.01M, 0.05M, 0.10M, 0.20M, 0.25M, 0.50M, 1M, 2M, 5M, 10M, 20M, 25M, 50M, 100M];
+        return _roundToNearestArray ??= new XDecimal<DecimalParams2>[] { 0.01, 0.05, 0.10, 0.20, 0.25, 0.50, 1, 2, 5, 10, 20, 25, 50, 100 };
     }
     public static readonly XDecimal<DecimalParams2> MinRoundToNearest = 0.01;
 

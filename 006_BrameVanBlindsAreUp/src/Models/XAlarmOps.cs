@@ -236,7 +236,7 @@ namespace BrameVan.BlindsAreUp.Models
             // A name is valid when it is a built-in sound, a platform system sound or an imported
             // file, the same order PlayAlarmSound checks.
             return Array.IndexOf<string>(InternalAlarmSoundDisplayNames, soundDisplayName) != -1
-                || XPlatform.Native.GetSystemSoundType(soundDisplayName) != XSystemSoundType.None
+                || XPlatform.Native.GetSystemSoundType(soundDisplayName) != XSystemSoundType.Unknown
                 || XResources.IsImportedSoundFile(soundDisplayName);
         }
 
@@ -253,7 +253,7 @@ namespace BrameVan.BlindsAreUp.Models
 
                 XPlatform.Native.PlayAudioResource(soundResourceName, playLocally);
             }
-            else if (XPlatform.Native.GetSystemSoundType(soundDisplayName) != XSystemSoundType.None)
+            else if (XPlatform.Native.GetSystemSoundType(soundDisplayName) != XSystemSoundType.Unknown)
             {
                 // System notification sound
                 XPlatform.Native.PlaySystemSound(soundDisplayName, maxAlarmLength * 1000, playLocally);

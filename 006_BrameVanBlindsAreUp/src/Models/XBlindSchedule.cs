@@ -146,7 +146,7 @@ namespace BrameVan.BlindsAreUp.Models {
 
         public void InitChipList() {
             if (this._chipList == null) {
-                this._chipList = new XChipList(isInitForCurrentSchedule: this.IsCurrentSchedule);
+                this._chipList = new XChipList(saveAndRestoreChanges: this.IsCurrentSchedule);
             }
         }
 

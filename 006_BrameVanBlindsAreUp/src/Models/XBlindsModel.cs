@@ -484,7 +484,7 @@ namespace BrameVan.BlindsAreUp.Models
         {
             if (_delayedSaveTimeState == null)
             {
-                _delayedSaveTimeState = new XDelayedTask(() => SaveTimeState(XPlatform.AppSettings(true), "BlindsModel"), delayMs: 50);
+                _delayedSaveTimeState = new XDelayedTask(() => SaveTimeState(XPlatform.AppSettings(true), "BlindsModel"), delay: 50);
             }
             _delayedSaveTimeState.Start();
         }
@@ -1289,13 +1289,13 @@ namespace BrameVan.BlindsAreUp.Models
         void SaveCurrentScheduleInternal(bool immediate = false, bool updateNeedToSave = true)
         {
             if (_delayedSaveCurrentSchedule == null)
-                _delayedSaveCurrentSchedule = new XDelayedTask(() => ScheduleManager.SaveCurrentSchedule(this), delayMs: 1000);
+                _delayedSaveCurrentSchedule = new XDelayedTask(() => ScheduleManager.SaveCurrentSchedule(this), delay: 1000);
 
             if (updateNeedToSave)
                 BlindSchedule.SetNeedToSave(true);
 
             if (immediate)
-                _delayedSaveCurrentSchedule.RunNow(andResetTimer: false);
+                _delayedSaveCurrentSchedule.RunNow();
             else
                 _delayedSaveCurrentSchedule.Start();
         }

@@ -269,7 +269,7 @@ namespace BrameVan.BlindsAreUp.Resources
 					}
 					using (Stream s = new MemoryStream(fileData.DataArray))
 					{
-						using (var image = XBitmap.FromStream(s, XBitmap.ImageFormatFromFilename(fileData.FileName), autodispose: true))
+						using (var image = XBitmap.FromStream(s, XBitmap.ImageFormatFromFilename(fileData.FileName), closeStream: true))
 						{
 							// The data is decoded and saved again, not copied byte for byte, so
 							// data that cannot be read as an image fails here and reaches the

@@ -60,7 +60,7 @@ namespace BrameVan.BlindsAreUp.Views
 
             XView upgradeButton = null;
 
-            if (requiredSubscriptionLevel.HasValue && (requiredSubscriptionLevel != AppSubscriptionLevel.Free))
+            if (requiredSubscriptionLevel.HasValue && (requiredSubscriptionLevel != AppSubscriptionLevel.None))
             {
                 upgradeButton = NewUpgradeRequiredButton(requiredSubscriptionLevel.Value);
                 // The handler is never removed here, so the panel stays subscribed to subscription
@@ -106,16 +106,16 @@ namespace BrameVan.BlindsAreUp.Views
             {
                 // Free never needs an upgrade, so it is logged as unexpected and the button keeps
                 // no text.
-                case AppSubscriptionLevel.Free:
+                case AppSubscriptionLevel.None:
                     XLog.AssertUnhandledValue(requiredSubscriptionLevel);
                     break;
                 case AppSubscriptionLevel.NoAds:
                     btnUpgradeRequired.Text = "Upgrade Required";
                     btnUpgradeRequired.ButtonColor = UpgradeItemBaseView.ButtonColorUpgrade;
                     break;
-                // A trial and the full Pro level share the same Pro label and styling.
-                case AppSubscriptionLevel.ProTrial:
-                case AppSubscriptionLevel.Pro:
+                // Every Pro level shares the same Pro label and styling.
+                case AppSubscriptionLevel.Pro1:
+                case AppSubscriptionLevel.Pro2: case AppSubscriptionLevel.Pro3:
                     btnUpgradeRequired.Text = "Pro Upgrade Required";
                     btnUpgradeRequired.ButtonColor = UpgradeItemBaseView.ButtonColorUpgrade;
                     btnUpgradeRequired.ForeColor = UpgradeItemBaseView.ButtonTextColorProUpgrade;

@@ -911,7 +911,7 @@ namespace BrameVan.BlindsAreUp.Views
             XView upgradeButton = null;
             // An upgrade prompt is added only for a required level above Free. A null level or
             // null view model means the panel never shows one.
-            if (requiredSubscriptionLevel.HasValue && (requiredSubscriptionLevel.Value != AppSubscriptionLevel.Free) 
+            if (requiredSubscriptionLevel.HasValue && (requiredSubscriptionLevel.Value != AppSubscriptionLevel.None) 
                 && XLog.AssertNotNull(pagesViewModel, "pagesViewModel", "NewExpandablePanelView"))
             {
                 upgradeButton = NewUpgradeRequiredButton(requiredSubscriptionLevel.Value, pagesViewModel);
@@ -952,7 +952,7 @@ namespace BrameVan.BlindsAreUp.Views
                 btnUpgradeRequired.Text = (useLargeText) ? "Upgrade Required" : "Upgrade";
                 btnUpgradeRequired.ButtonColor = UpgradeItemBaseView.ButtonColorUpgrade;
             }
-            else if (requiredSubscriptionLevel >= AppSubscriptionLevel.Pro)
+            else if (requiredSubscriptionLevel >= AppSubscriptionLevel.Pro1)
             {
                 btnUpgradeRequired.Text = (useLargeText) ? "Pro Upgrade Required" : "Pro Upgrade";
                 btnUpgradeRequired.ButtonColor = UpgradeItemBaseView.ButtonColorUpgrade;

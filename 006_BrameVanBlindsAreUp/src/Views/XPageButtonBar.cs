@@ -137,7 +137,7 @@ public class XPageButtonBar : XButtonBar {
         bt.Margins = new(count == 0 ? 3 : 0, 0, 0, 6);
         bt.Click += (s, e) => OnTabButtonClicked(s as XCustomButton);
         bt.BoldFont = true;
-        SetButtonWidth(bt);
+        SetButtonWidth(bt, XSize.HeightOfContent);
         // Must be added before UpdateTabButton, which looks the button up in _tabButtons and
         // asserts if it is missing.
         _tabButtons.Add(bt);

@@ -63,11 +63,11 @@ public class XPokerTdaRulesView : XTableLayoutView
 
     /// <summary>
     /// Called when our WebView reports an HTML event.
-    /// LinkSelected may carry the URI scheme 'def:' for a TDA rule reference found elsewhere in the HTML document.
+    /// LinkClick may carry the URI scheme 'def:' for a TDA rule reference found elsewhere in the HTML document.
     /// </summary>
     void _webView_HtmlEvent(object sender, XWebView.HtmlEventArgs e)
     {
-        if (e.EventType == XWebView.HtmlEventType.LinkSelected)
+        if (e.EventType == XWebView.HtmlEventType.LinkClick)
         {
             e.Handled = true;
             var linkClicked = e.ElementHRef;
@@ -87,10 +87,10 @@ public class XPokerTdaRulesView : XTableLayoutView
             _webView.ScrollToElement(linkClicked);
         }
         // We save scroll position in order to restore when we come back to this view.
-        else if (e.EventType is XWebView.HtmlEventType.Scroll or XWebView.HtmlEventType.NonUserScroll)
+        else if (e.EventType is XWebView.HtmlEventType.Scroll)
         {
-            // Both user and non-user scrolls are saved, so a programmatic scroll also updates
-            // ScrollY.
+            // Every reported scroll is saved; with RaiseNonUserScrollEvents a programmatic scroll
+            // also updates ScrollY.
             ScrollY = e.ScrollY;
         }
     }

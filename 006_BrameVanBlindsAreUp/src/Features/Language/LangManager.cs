@@ -142,7 +142,7 @@ public static class LangManager
 		if (_loading) return;
 
 		LangInfo currentLangInfo = Lang.Current.Info;
-		if (!XLog.AssertNotNull(currentLangInfo, nameof(currentLangInfo))) return;
+		if (!XLog.AssertNotNull(currentLangInfo)) return;
 
 		// Nothing is written when the language equals the one last loaded or saved.
 		if (_currentLangEnglishName == currentLangInfo.EnglishName)

@@ -309,6 +309,12 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models
 			if (IsLoading)
 				return;
 
+			// A changed count can add or remove an entry, or knock one out.
+			if (propertyName == nameof(PlayerStatus.EntryCount) || propertyName == nameof(PlayerStatus.KnockoutCount) || propertyName == nameof(PlayerStatus.RebuyCount))
+			{
+				SyncPlayerEntries();
+				UpdateFinishPositions();
+			}
 			SaveGamePlayersDelayed();
 		}
 

@@ -59,6 +59,14 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models
 		public int BountyChipCount => PlayerStatus.BountyChipCount;
 
 		//----------------------------------------------------------------------------
+		protected override void OnPropertyChanged(string propertyName)
+		{
+			base.OnPropertyChanged(propertyName);
+			// The player's status line holds the first entry, so it is rebuilt and saved too.
+			PlayerStatus?.OnEntryUpdated(propertyName);
+		}
+
+		//----------------------------------------------------------------------------
 		public string EntryTypeDisplayString => GetEntryTypeDisplayString(EntryType);
 
 		public static string GetEntryTypeDisplayString(PlayerEntryType entryType)

@@ -331,6 +331,15 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models
 			PlayerStatusUpdated?.Invoke();
 		}
 
+		internal void OnEntryUpdated(string propertyName)
+		{
+			if (_loading)
+				return;
+			UpdateCsvLine();
+			GameStatus?.PlayerStatusUpdated(this, propertyName);
+			PlayerStatusUpdated?.Invoke();
+		}
+
 		//----------------------------------------------------------------------------
 		public int CompareTo(Object obj)
 		{

@@ -728,10 +728,10 @@ namespace BrameVan.BlindsAreUp.Models.SaveLoad
                     if (newFieldName != null)
                     {
                         // A legacy true flag becomes a right-sidebar position and false becomes
-                        // Off. It is stored straight into Sidebars.Values without setting
+                        // None. It is stored straight into Sidebars.Values without setting
                         // Sidebars.HasSettings, so the converted value is applied or summarised
                         // only once some other Sidebars field has been read.
-                        Sidebars.Values[newFieldName] = (bool)oValue ? SidebarPosition.RightSidebar : SidebarPosition.Off;
+                        Sidebars.Values[newFieldName] = (bool)oValue ? SidebarPosition.Right : SidebarPosition.None;
                     }
                 }
                 // Returns true even after an error, so the caller treats the line as recognised

@@ -1,3 +1,4 @@
+using System.Text;
 using XLib;
 
 namespace BrameVan.BlindsAreUp.Models.TroubleShooting;
@@ -41,7 +42,7 @@ public abstract class TroubleShooter : XObject {
         }
 
     public static async Task<string> SaveAllTextToTempFolder() {
-        string tempErrorReportsPath = Path.Combine(FileSystem.PrivateAppStoragePath, "Temp");
+        string tempErrorReportsPath = Path.Combine(XPlatform.FileSystem.PrivateAppStoragePath, "Temp");
         if( !Directory.Exists(tempErrorReportsPath) )
             Directory.CreateDirectory(tempErrorReportsPath);
         string tempErrorReportFile = Path.Combine(tempErrorReportsPath, "ErrorReport.txt");

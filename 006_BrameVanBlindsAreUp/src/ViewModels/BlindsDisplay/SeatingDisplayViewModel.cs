@@ -49,17 +49,17 @@ namespace BrameVan.BlindsAreUp.ViewModels.BlindsDisplay
 
             // Display options are copied one way from the models into local properties, so
             // UpdateDisplay reads its own copies.
-            BindOneWayToSource(nameof(FullScreen), i_BlindsModel);
+            BindOneWayToSource(nameof(FullScreen), i_BlindsModel, nameof(FullScreen));
 
-            BindOneWayToSource(nameof(SeatDisplayFullScreenBeforeStartOfGame), Seating);
-            BindOneWayToSource(nameof(SeatDisplayReplacePreviousNextBlinds), Seating);
-            BindOneWayToSource(nameof(SeatDisplayOrder), Seating);
-            BindOneWayToSource(nameof(SeatDisplayAnimationInterval), Seating);
-            BindOneWayToSource(nameof(SeatDisplayScrollSpeed), Seating);
-            BindOneWayToSource(nameof(SeatDisplayTextSize), Seating);
-            BindOneWayToSource(nameof(SeatDisplayOutlineText), Seating);
+            BindOneWayToSource(nameof(SeatDisplayFullScreenBeforeStartOfGame), Seating, nameof(SeatDisplayFullScreenBeforeStartOfGame));
+            BindOneWayToSource(nameof(SeatDisplayReplacePreviousNextBlinds), Seating, nameof(SeatDisplayReplacePreviousNextBlinds));
+            BindOneWayToSource(nameof(SeatDisplayOrder), Seating, nameof(SeatDisplayOrder));
+            BindOneWayToSource(nameof(SeatDisplayAnimationInterval), Seating, nameof(SeatDisplayAnimationInterval));
+            BindOneWayToSource(nameof(SeatDisplayScrollSpeed), Seating, nameof(SeatDisplayScrollSpeed));
+            BindOneWayToSource(nameof(SeatDisplayTextSize), Seating, nameof(SeatDisplayTextSize));
+            BindOneWayToSource(nameof(SeatDisplayOutlineText), Seating, nameof(SeatDisplayOutlineText));
 
-            BindOneWayToSource(nameof(PlayerNameFormat), i_BlindsModel.SidebarModel);
+            BindOneWayToSource(nameof(PlayerNameFormat), i_BlindsModel.SidebarModel, nameof(PlayerNameFormat));
 
             Bind(i_BlindsModel, nameof(XBlindsModel.TournamentStartUtc), UpdateDisplayDelayed);
 

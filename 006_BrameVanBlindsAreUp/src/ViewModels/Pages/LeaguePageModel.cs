@@ -264,8 +264,7 @@ public class LeaguePageModel : BasePageModel
 
 	public async Task OnAddGameAsync(GameHistoryData game)
 	{
-		// Added without the overcopy prompt.
-		await LeagueManager.AddGameToCurrentSeasonAsync(game, promptToPreventOvercopy: false);
+		await LeagueManager.AddGameToCurrentSeasonAsync(game);
 	}
 
 	public async Task OnAddBlankGameAsync()

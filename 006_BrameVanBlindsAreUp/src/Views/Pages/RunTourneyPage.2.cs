@@ -48,9 +48,9 @@ namespace BrameVan.BlindsAreUp.Views.Pages
             btnPlayers.ImagePadding = btnPlayers.ImagePadding.WithLeftSetTo(3).WithRightSetTo(3);
             btnPlayers.SetImageTextSizeRatios(30, 40); 
 
-            // The final true sets the image and label at once; they then follow the tracking mode.
+            // Runs at once to set the image and label; they then follow the tracking mode.
             // With the database the button says "Tourney Players", otherwise "Tourney Status".
-            Bind(BlindsModel, nameof(BlindsModel.PlayerTrackingMode), () =>
+            BindAndRunNow(BlindsModel, nameof(BlindsModel.PlayerTrackingMode), () =>
             {
                 if (BlindsModel.PlayerTrackingUsesDatabase)
                 {
@@ -63,7 +63,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
                     btnPlayers.Text = "Tourney\nStatus";
                 } // else..
 
-            }, true);
+            });
 
             btnPlayers.Click += (object s, XViewUIEventArgs e) =>
             {

@@ -298,7 +298,7 @@ public class ToolsPage : BaseNavPage
 					m.Text = "No errors!";
 				else
 					m.Text = XLog.RecentErrors;
-				m.Buttons = XMessageBoxButtons.OK;
+				m.Buttons = XMessageBoxButtons.Ok;
 				m.Show ();
 			}
 			ShowErrorLog ();

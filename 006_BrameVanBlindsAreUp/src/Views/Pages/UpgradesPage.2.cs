@@ -27,7 +27,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages {
             new XMessageBox {
                 Caption = "Order Info: " + billingItem.Title,
                 Text = text,
-                Buttons = XMessageBoxButtons.OK
+                Buttons = XMessageBoxButtons.Ok
             }.Show();
         }
     }

@@ -29,7 +29,7 @@ public class DealCalcViewModel : XObject
    /// </summary>
    private readonly char[] _digits = "1234567890".ToCharArray();
 
-   public XCollection<PlayerStack> PlayerStacks = new XCollection<PlayerStack>(trackChanges: true);
+   public XCollection<PlayerStack> PlayerStacks = new XCollection<PlayerStack>(maintainSafeCopy: true);
 
    //--------------------------------
    public bool IsCalculating
@@ -327,7 +327,7 @@ public class DealCalcViewModel : XObject
       }
       else
       {
-         if (!XDecimal<DecimalParams2>.TryParse(editString, ref dollars) || dollars < 0)
+         if (!XDecimal<DecimalParams2>.TryParse(editString, out dollars) || dollars < 0)
          {
             dollars = 0;
          }
@@ -392,8 +392,8 @@ public class DealCalcViewModel : XObject
          var allPlayerStacks = PlayerStacks.OwnSafeCopy();
 
          await DealCalc.Calc(
-            allPlayerStacks: allPlayerStacks,
-            allPrizes: allPrizes,
+            playerStacks: allPlayerStacks,
+            prizes: allPrizes,
             roundToNearest: RoundToNearest);
 
          OutputMessage = "";

@@ -39,7 +39,7 @@ public class DealCalcView : XTableLayoutView
 
       // A double tap anywhere except inside a text box dismisses the soft keyboard; taps on a text
       // box are left alone so editing can continue.
-      if (e.EventType == XViewUIEventType.DoubleTap && !(e.OriginatingView is XTextEditView))
+      if (e.EventType == XViewUIEventType.DoubleClick && !(e.OriginatingView is XTextEditView))
       {
          XPlatform.Native.HideSoftKeyboard();
       }
@@ -47,7 +47,7 @@ public class DealCalcView : XTableLayoutView
 
    private XOrientation Orientation
    {
-      get => Get(XOrientation.Portrait, nameof(Orientation));
+      get => Get(XOrientation.Vertical, nameof(Orientation));
       set => Set(value, nameof(Orientation));
    }
 
@@ -64,7 +64,7 @@ public class DealCalcView : XTableLayoutView
       // Layout is suspended so that removing the output view from one cell and adding it to
       // another happens as one relayout.
       SuspendLayout();
-      if (Orientation == XOrientation.Portrait)
+      if (Orientation == XOrientation.Vertical)
       {
          // The output view is cleared from its old cell first so it never sits in two cells at
          // once.
@@ -136,7 +136,7 @@ public class DealCalcView : XTableLayoutView
          int row = tableLayoutView.RowCount;
          var editName = NewEditBox(row);
          editName.MaxTextLength = 20;
-         editName.InputType = XTextEditInputType.SingleLine;
+         editName.InputType = XTextEditInputType.Text;
          editName.EmptyTextMessage = playerStack.DefaultName;
          editName.BindToSource(nameof(XTextEditView.Text), playerStack, nameof(PlayerStack.Name));
 

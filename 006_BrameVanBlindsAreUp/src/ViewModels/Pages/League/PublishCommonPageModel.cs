@@ -160,7 +160,7 @@ public abstract class PublishCommonPageModel : BasePageModel
 
 		var answer = await XMessageBox.ShowMessageAsync(
 			$"Remove the publish settings for '{publishSeasonData.DestinationFileName}'?\n\nThe published file will not be deleted.",
-			$"Remove '{publishSeasonData.DestinationFileName}'?", XMessageBoxButtons.OK | XMessageBoxButtons.Cancel);
+			$"Remove '{publishSeasonData.DestinationFileName}'?", XMessageBoxButtons.OkCancel);
 
 		if (!answer)
 			return false;

@@ -197,7 +197,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.MainDisplay
 							Rectangle playerNameRect = new Rectangle(playerNameXPos, yTopPos, playerNameWidth, _lineHeight);
 
 							var playerName = seatStatus.FormatPlayerName(_seatingDisplayViewModel.PlayerNameFormat);
-							var playerNameTextWidth = XPlatform.MeasureText(playerNameFont, playerName, TextDisplayFlags.NoClipping | TextDisplayFlags.SingleLine, true).Width;
+							var playerNameTextWidth = XPlatform.MeasureText(playerNameFont, playerName, multiline: false).Width;
 							// The name font is shrunk in proportion to fit the field. For example,
 							// a 150 px name in a 100 px field gets a font size times 0.667. The
 							// assert keeps the division from running with a zero or negative
@@ -257,7 +257,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.MainDisplay
 			_seatFont = seatFont;
 			_seatFontBold = new XFont(seatFont, true);
 
-			Size mSize = XPlatform.MeasureText(seatFont, "M", TextDisplayFlags.NoClipping | TextDisplayFlags.SingleLine, true);
+			Size mSize = XPlatform.MeasureText(seatFont, "M", multiline: false);
 			_mWidth = mSize.Width;
 			// Rounds up, so an odd M width of 9 gives a half width of 5.
 			_mHalfWidth = (_mWidth+1)/2;
@@ -289,7 +289,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.MainDisplay
 
 				XFont playerNameFont = _seatFont ?? Font;
 				// The seat number field is sized for a sample of the form "00-00".
-				seatNumFieldWidth = XPlatform.MeasureText(playerNameFont, "00-00", TextDisplayFlags.NoClipping | TextDisplayFlags.SingleLine, true).Width;
+				seatNumFieldWidth = XPlatform.MeasureText(playerNameFont, "00-00", multiline: false).Width;
 
 				// double size mWidth needed below for the MDash letter (printed double size so each side additionally half size) to not overlap:
 				int averagePlayerNameWidth = CalcAveragePlayerNameWidth(displaySeats, playerNameFont);
@@ -363,7 +363,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.MainDisplay
 		int CalcAveragePlayerNameWidth(IReadOnlyList<SeatStatus> displaySeats, XFont playerNameFont)
 		{
 			var char8 = new string('x', 8);
-			int minPlayerNameWidth = XPlatform.MeasureText(playerNameFont, char8, TextDisplayFlags.NoClipping | TextDisplayFlags.SingleLine, true).Width;
+			int minPlayerNameWidth = XPlatform.MeasureText(playerNameFont, char8, multiline: false).Width;
 			int playerNameCharCount=0;
 			int playerCount=0;
 			int longestPlayerNameCount = 0;
@@ -382,7 +382,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.MainDisplay
 				// The result is never narrower than 8 x characters.
 				int avarageCharCount = (int)((playerNameCharCount/playerCount+longestPlayerNameCount)*0.5f);
 				var charAv = new string('x',avarageCharCount);
-				int avaragePlayerNameWidth = XPlatform.MeasureText(playerNameFont, charAv, TextDisplayFlags.NoClipping | TextDisplayFlags.SingleLine, true).Width;
+				int avaragePlayerNameWidth = XPlatform.MeasureText(playerNameFont, charAv, multiline: false).Width;
 				if (avaragePlayerNameWidth > minPlayerNameWidth) minPlayerNameWidth = avaragePlayerNameWidth;
 			}
 			return minPlayerNameWidth;

@@ -131,7 +131,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars
       // 30 pixels.
       int maxLineHeight = width / maxItems;
 
-      float maxFontSize = XFont.FontSizeToFit("M", XStringFormat.SingleLine, maxLineHeight, XFont.DefaultFont);
+      float maxFontSize = XFont.FontSizeToFit("M", int.MaxValue, maxLineHeight, XFont.DefaultFont);
 
       try
       {

@@ -38,7 +38,7 @@ namespace BrameVan.BlindsAreUp.Views.Main.NavBar
          SelectedTextColor = Color.Black;
          // The two-line sample text makes ButtonHeight the height of two lines, so one-line and
          // two-line labels give buttons of equal height.
-         ButtonHeight = XPlatform.MeasureText(font, "line1" + "\n" + "line2", XTextFlags.MultiLine, true).Height;
+         ButtonHeight = XPlatform.MeasureText(font, "line1" + "\n" + "line2").Height;
       }
 
       public AppNavBarButton(AppNavBarButtonConfig buttonConfig, Action<AppNavBarButton> onClick)

@@ -219,7 +219,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.League
 				var date = game.GameStarted.ToLongDateStringWithDayOfWeek();
 				var name = game.GameTitle;
 				var msg = $"Delete this game from the Season:\n\n{date}\n'{name}'";
-				var deleteGame = await XMessageBox.ShowMessageAsync(msg, "Delete Game?", XMessageBoxButtons.YesButton);
+				var deleteGame = await XMessageBox.ShowMessageAsync(msg, "Delete Game?", XMessageBoxButtons.YesNo);
 				if (deleteGame)
 				{
 					await _pageModel.DeleteGameFromSeasonAsync();

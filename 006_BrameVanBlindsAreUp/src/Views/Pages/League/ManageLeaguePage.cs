@@ -155,7 +155,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.League
 				return;
 			}
 
-			if (await XMessageBox.ShowMessageAsync($"Are you sure you want to delete '{season.SeasonName}'?", "Delete Season", XMessageBoxButtons.YesButton))
+			if (await XMessageBox.ShowMessageAsync($"Are you sure you want to delete '{season.SeasonName}'?", "Delete Season", XMessageBoxButtons.YesNo))
 			{
 				_loading = true;
 				await _pageModel.DeleteSeasonAsync(season);

@@ -35,7 +35,7 @@ public class SeasonStatsPage : BaseNavPage
     /// </summary>
     protected override async void OnFirstAppearanceBackgroundThread()
     {
-        foreach (var report in Reports.StatsReportsForSeason.AllReports)
+        foreach (var report in Features.League.Stats.Reports.StatsReportsForSeason.AllReports)
         {
             await RunOnUIThreadAsync(() => AddStatsButton(report));
         }

@@ -38,7 +38,7 @@ public class DealCalculatorPage : XPageBaseView
     private async void OnCopyFromCurrentGame()
     {
         if (await XMessageBox.ShowMessageAsync("Update the Deal Calculator with Players and Prizes from the current game?", 
-            "Copy From Current Game", XMessageBoxButtons.OKCancel))
+            "Copy From Current Game", XMessageBoxButtons.OkCancel))
         {
             if (CopySettingsFromCurrentGame())
             {

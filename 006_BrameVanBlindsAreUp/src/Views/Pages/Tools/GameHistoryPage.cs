@@ -248,7 +248,7 @@ public class GameHistoryPage : XPageBaseView
                 $"Add results from this game to the following League/Season?\n" +
                 $"  {currentSeason.ParentLeague.LeagueName}\n" +
                 $"  {currentSeason.SeasonName}",
-                title, XMessageBoxButtons.OKCancel))
+                title, XMessageBoxButtons.OkCancel))
             {
                 return;
             }
@@ -326,7 +326,7 @@ public class GameHistoryPage : XPageBaseView
         // confirmation text is built from _gameData.
         if (!XLog.Assert(_gameData != null && _gameData.GameStarted == gameHistoryFile.TournamentStartDateTime, "DoDeleteGameAsync", "DoDeleteGameAsync")) { return; }
 
-        if (!await XMessageBox.ShowMessageAsync($"Delete game '{XUtils.ToLongDateStringWithDayOfWeek(_gameData.GameStarted)} {_gameData.GameStarted.ToShortTimeString()}'?", "Delete Game?", XMessageBoxButtons.OKCancel))
+        if (!await XMessageBox.ShowMessageAsync($"Delete game '{XUtils.ToLongDateStringWithDayOfWeek(_gameData.GameStarted)} {_gameData.GameStarted.ToShortTimeString()}'?", "Delete Game?", XMessageBoxButtons.OkCancel))
         {
             return;
         }

@@ -140,7 +140,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars.Components
         public override void OnSizeChanged()
         {
             // Re-layout the contents if displaying clock to reposition in cell
-            if (SidebarPosition != SidebarPosition.Top && _model.ShowClock)
+            if (SidebarPosition != SidebarPosition.None && _model.ShowClock)
                 UpdateClockLayout();
             base.OnSizeChanged();
         }

@@ -61,7 +61,7 @@ public class PlayersAvgStackSideComp : SidebarComponent
 
     public override void OnSizeChanged()
     {
-        if (SidebarPosition != SidebarPosition.Gone)
+        if (SidebarPosition != SidebarPosition.None)
         {
             // We may or may not be being displayed, so we'll update to be safe.
             Update();

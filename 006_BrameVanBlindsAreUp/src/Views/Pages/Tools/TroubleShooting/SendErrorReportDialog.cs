@@ -25,7 +25,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools.TroubleShooting
         {
             _dlg = new XDialogBox();
             _dlg.Caption = "Send Error Report";
-            _dlg.Buttons = XMessageBoxButtons.CancelOkButtonsOff;
+            _dlg.Buttons = XMessageBoxButtons.None;
             _dlg.DialogView = CreateDialogView();
         }
 

@@ -140,10 +140,10 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 			ckSubtractBounties.Margins = ckSubtractBounties.Margins.WithLeftSetTo(9);
 			subtractBountiesLayout.Add(ckSubtractBounties);
 
-			// The three bounty rows are shown and hidden together. execute: true applies the
+			// The three bounty rows are shown and hidden together. BindAndRunNow applies the
 			// current ShowBounties value at once, so the rows start in the right state before any
 			// change happens.
-			this.Bind(_payoutCalculatorModel, "ShowBounties", () =>
+			this.BindAndRunNow(_payoutCalculatorModel, "ShowBounties", () =>
 			{
 				// Suspend layout to avoid issues with layout being altered by
 				// change to layout.
@@ -154,7 +154,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 				subtractBountiesLayout.Visible = _payoutCalculatorModel.ShowBounties;
 
 				this.ResumeLayout();
-			}, execute: true);
+			});
 		}
 
 
@@ -192,7 +192,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 
 				this.ResumeLayout();
 			}
-			this.Bind(_stackSizes, "EarlyBirdsAvailable", UpdateVisibility, true);
+			this.BindAndRunNow(_stackSizes, "EarlyBirdsAvailable", UpdateVisibility);
 			// Subscription level changes are not bound through the model, so this separate handler
 			// re-runs the visibility check when the level changes.
 			AppConfig.SubscriptionLevel.Changed += UpdateVisibility;
@@ -243,7 +243,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 				numTableFeesAmount.Visible = _payoutCalculatorModel.ShowTableFees;
 				this.ResumeLayout();
 			}
-			this.Bind(_payoutCalculatorModel, "ShowTableFees", UpdateVisibility, execute: true);
+			this.BindAndRunNow(_payoutCalculatorModel, "ShowTableFees", UpdateVisibility);
 
 			var lblAndTxtTotalPrizePool = this.AddLabelAndMoneyText(table, 0, 1, "Total Prize Pool");
 			var _txtTotalPrizePool = lblAndTxtTotalPrizePool;
@@ -263,7 +263,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 			}
 			// This re-runs whenever the prize pool string changes, and it reads the numeric amount
 			// at the same time, so the colour and the text stay in step.
-			this.Bind(_payoutCalculatorModel, "TournamentPrizePoolAmountString", UpdateTotalPrizePool, execute: true);
+			this.BindAndRunNow(_payoutCalculatorModel, "TournamentPrizePoolAmountString", UpdateTotalPrizePool);
 		}
 
 
@@ -311,7 +311,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 				// 1234 shows as "1,234".
 				txt.Text = $"{val:N0}";
 			};
-			txtCount.Bind(_payoutCalculatorModel, valuePropertyName, () => UpdAmt(txtCount, valuePropertyName), execute: true);
+			txtCount.BindAndRunNow(_payoutCalculatorModel, valuePropertyName, () => UpdAmt(txtCount, valuePropertyName));
 
 			table.SetCellView(row, col, txtCount);
 			return txtCount;

@@ -54,10 +54,10 @@ public partial class XPrizePoolTournamentView2 : XLinearLayoutView
         // never writes that flag back.
         Bind(
             _stackSizes, nameof(XChipStackSizes.RebuysAvailable),
-            layout, nameof(Visible), XObjectBindingType.SourceToTarget);
+            layout, nameof(Visible), XObjectBindingType.OneWayToTarget);
         Bind(
             _payoutCalculatorModel, nameof(XPayoutCalculatorModel.RebuysAddKnockouts),
-            chkRebuysAddKnockouts, nameof(XCheckboxView.Checked), XObjectBindingType.SourceToTarget);
+            chkRebuysAddKnockouts, nameof(XCheckboxView.Checked), XObjectBindingType.OneWayToTarget);
 
         var miniHelp = Theme2.MiniHelpButton(ShowRebuyKnockoutHelp);
         miniHelp.HeightFillParent = true;

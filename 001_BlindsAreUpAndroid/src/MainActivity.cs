@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Runtime;
 using static XLibAndroidAdMob.Services.AdsConsent.AndroidAdsConsent;
 using Android.OS;
 using BrameVan.BlindsAreUp;
@@ -42,7 +41,7 @@ namespace BlindsAreUp.Android
         public MainActivity()
         {
             // apps are configured to ignore font scaling (this preserves layout as designed)
-            AndroidViews.FontScalingMode = AndroidViews.FontScalingModes.Ignore;
+            AndroidViews.FontScalingMode = AndroidViews.FontScalingModes.ScreenWidthOf25Lines;
         }
         #endregion
 

@@ -95,6 +95,10 @@ namespace BrameVan.BlindsAreUp
 		public static bool AdsOnly = false;
 		public static string AdUnitId = null;
 		public static string PRODUCTID_UPGRADE1 = "upgrade1";
+		public static readonly string PRODUCTID_SUBS_NOADS_1Y = "subs_noads_1y";
+		public static readonly string PRODUCTID_SUBS_PRO1_1M = "subs_pro1_1m";
+		public static readonly string PRODUCTID_SUBS_PRO2_1M = "subs_pro2_1m";
+		public static readonly string PRODUCTID_SUBS_PRO3_1M = "subs_pro3_1m";
 		public static readonly string[] InAppProductIds = { PRODUCTID_UPGRADE1, "inapp_pro3_beta_reward" };
 		public static readonly string[] SubsProductIds = { "subs_noads_1y", "subs_pro1_1m", "subs_pro2_1m", "subs_pro3_1m" };
 

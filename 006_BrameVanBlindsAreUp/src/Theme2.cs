@@ -17,6 +17,10 @@ namespace BrameVan.BlindsAreUp
         public static readonly int Width6Digits = XPlatform.MeasureText(XFont.DefaultFont, "999,999").Width;
         public static readonly int Width8Digits = XPlatform.MeasureText(XFont.DefaultFont, "99,999,999").Width;
         public static readonly int Width2Decimals = XPlatform.MeasureText(XFont.DefaultFont, ".99").Width;
+        /// <summary>
+        /// Left margin of buttons placed in text, the same as Text's left margin.
+        /// </summary>
+        public static readonly int ButtonIndent = 9;
 
         #region Text, labels, and dividers
 

@@ -2,6 +2,9 @@ using XLib;
 using XLib.Services;
 using Xunit;
 
+// The tests share XPlatform's static state and the Android stand-in's main looper: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BlindsAreUp.Tests;
 
 public class XLibTests

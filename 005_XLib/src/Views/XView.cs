@@ -144,6 +144,11 @@ public abstract class XView : XObject, IComparable<XView> {
     Bind(obj, property, this, "Visible", XObjectBindingType.OneWayToTarget, converter);
   }
 
+  public bool NativeBorder {
+    get { return Get<bool>(false, "NativeBorder"); }
+    set { Set(value, "NativeBorder"); }
+  }
+
   public bool GoneWhenNotVisible {
     get { return Get<bool>(true, "GoneWhenNotVisible"); }
     set { Set(value, "GoneWhenNotVisible"); }

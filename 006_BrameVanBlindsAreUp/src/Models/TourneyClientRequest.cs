@@ -8,6 +8,8 @@ public class TourneyClientRequest
 
     public string? ClientPublicKey;
 
+    public TourneyClientRequest() { }
+
     /// <summary>
     /// The connection type and client key are left unset and must be filled in before sending.
     /// </summary>

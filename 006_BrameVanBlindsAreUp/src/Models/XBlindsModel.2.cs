@@ -82,5 +82,23 @@ namespace BrameVan.BlindsAreUp.Models
 
 
 		#endregion
+
+		public void DumpState()
+		{
+			XLog.Info("XBlindsModel:");
+			XLog.Info("  _timerStarted  = {0}", _timerStarted);
+			XLog.Info("  _timeRemaining = {0}", _timeRemaining);
+			XLog.Info("  _ended = {0}", this._ended);
+			XLog.Info("  _endOfLevelAlarmSounded = {0}", this._endOfLevelAlarmSounded);
+			XLog.Info("  _earlyWarningAlarmSounded = {0}", this._earlyWarningAlarmSounded);
+			XLog.Info("  Running = {0}", this.Running);
+			XLog.Info("  CurrentLevel = {0}", this.CurrentLevel);
+			XLog.Info("  IsOnBreak = {0}", this.IsOnBreak);
+			XLog.Info("  CurrentTimeText = {0}", this.CurrentTimeText);
+			XLog.Info("  MainMessageText = {0}", this.MainMessageText);
+			XLog.Info("  LevelMinutes = {0}", this.LevelMinutes);
+			XLog.Info("  FullScreen = {0}", this.FullScreen);
+			XLog.Info("  EndOfLevelAlarmSoundName = {0}", this.EndOfLevelAlarmSoundName);
+		}
 	}
 }

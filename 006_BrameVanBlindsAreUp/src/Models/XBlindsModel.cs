@@ -2226,8 +2226,5 @@ namespace BrameVan.BlindsAreUp.Models
 
         public bool AutoTourneyEnd = true;
 
-        public void DumpState()
-        {
-        }
     }
 }

@@ -43,7 +43,11 @@ namespace BrameVan.BlindsAreUp.Models
 		{
 			_chipStacks = chipStacks;
 			_isCurrentSchedule = isCurrentSchedule;
+			// Nothing is saved while the model is built: the current schedule's values are read
+			// back by RestoreState.
+			_restoring = true;
 			PlayerTrackingMode = playerTrackingMode;
+			_restoring = false;
 
 			if (_chipStacks != null)
 				_chipStacks.PropertyChanged += (s, e) => RecalcAll();
@@ -98,7 +102,24 @@ namespace BrameVan.BlindsAreUp.Models
 		public bool AutoPrizeCountSelected { get => GetBool(false); set => Set(value); }
 		public bool AutoPrizeIncludeRebuys { get => GetBool(false); set => Set(value); }
 		public XPlacesPaid PlacesPaid { get => Get(XPlacesPaid.Top20pct); set => Set(value); }
-		public List<int> CustomPlacesPaid { get => Get(XPlacesPaidArrays.Default); set => Set(value); }
+		/// <summary>
+		/// XPlacesPaidArrays.UpdateCustomPlacesPaid edits this list in place, so the default list
+		/// is stored on first read.
+		/// </summary>
+		public List<int> CustomPlacesPaid
+		{
+			get
+			{
+				var customPlacesPaid = Get<List<int>>(null);
+				if (customPlacesPaid == null)
+				{
+					customPlacesPaid = XPlacesPaidArrays.Default;
+					SetPropertyWithoutNotify(nameof(CustomPlacesPaid), customPlacesPaid);
+				}
+				return customPlacesPaid;
+			}
+			set => Set(value);
+		}
 
 		/// <summary>
 		/// Number of prizes paid; Percentages holds one percentage per prize.
@@ -345,11 +366,13 @@ namespace BrameVan.BlindsAreUp.Models
 
 		private XDecimal1[] GetPrizePercentagesFor(int prizeCount)
 		{
+			// Copies, so the presets and stored lists are never changed through Percentages.
+			XDecimal1[] percentages;
 			if (_isCurrentSchedule)
-				return XPrizePercentages.GetPrizePercentages(XPlatform.AppSettings(true), prizeCount);
-			if (_customSchedulePrizePercentages.TryGetValue(prizeCount, out var percentages))
-				return (XDecimal1[])percentages.Clone();
-			return XPrizePercentages.GetPrizePercentagesPresetDefault(prizeCount);
+				percentages = XPrizePercentages.GetPrizePercentages(XPlatform.AppSettings(true), prizeCount);
+			else if (!_customSchedulePrizePercentages.TryGetValue(prizeCount, out percentages))
+				percentages = XPrizePercentages.GetPrizePercentagesPresetDefault(prizeCount);
+			return (XDecimal1[])percentages?.Clone();
 		}
 
 		public void UserChangesPrizeCountTo(int prizeCount)
@@ -633,7 +656,7 @@ namespace BrameVan.BlindsAreUp.Models
 
 				var prizeCount = settings.GetInt(p + nameof(PrizeCount), PrizeCount);
 				if (prizeCount < 1 || prizeCount > MaxConfigurablePlacesPaid) prizeCount = PrizeCount;
-				Percentages = XPrizePercentages.GetPrizePercentages(settings, prizeCount);
+				Percentages = GetPrizePercentagesFor(prizeCount);
 				PrizeCount = prizeCount;
 			}
 			finally

@@ -97,7 +97,7 @@ namespace BrameVan.BlindsAreUp.Models.Prizes
             }
         }
 
-        public static int[] GetPlacesPaidArray(XPlacesPaid placesPaidType, XPayoutCalculatorModel? payCalc)
+        public static int[] GetPlacesPaidArray(XPlacesPaid placesPaidType, XPayoutCalculatorModel? payCalc = null)
         {
             if (placesPaidType == XPlacesPaid.Custom)
             {

@@ -63,7 +63,14 @@ public class TroubleShooterErrorLog : TroubleShooter {
     public bool IsCurrentErrorLog => _index < 0;
 
     private async Task<string> GetLogFile() {
-        var files = await AppLog.GetDatedLogFiles();
+        List<string> files;
+        try {
+            files = await AppLog.GetDatedLogFiles();
+            }
+        catch (Exception ex) {
+            XLog.Error(ex);
+            return null;
+            }
         // Sorted oldest first, so the current log is the last one.
         int position = files.Count - 1 - (_index + 1);
         return position >= 0 && position < files.Count ? files[position] : null;

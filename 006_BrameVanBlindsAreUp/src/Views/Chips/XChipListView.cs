@@ -15,7 +15,7 @@ namespace BrameVan.BlindsAreUp.Views.Chips
    /// Lists a schedule's chips, one row each with a visibility checkbox and a chip image. Each row
    /// keeps its chip under the "Chip" property.
    /// </summary>
-   public class XChipListView : XListView
+   public partial class XChipListView : XListView
    {
       private XBlindSchedule _schedule;
       private XChipList _chipList;
@@ -272,7 +272,7 @@ namespace BrameVan.BlindsAreUp.Views.Chips
 
       protected override void OnUIEvent(XViewUIEventArgs e)
       {
-         if (e.EventType == XViewUIEventType.StateChanged)
+         if (e.EventType == XViewUIEventType.Click)
          {
             // Checkbox changes set ShowChip to the box's state. Its row is found two levels up,
             // from checkbox to wrapper to row.

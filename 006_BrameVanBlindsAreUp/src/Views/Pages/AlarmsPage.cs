@@ -73,7 +73,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 			// Must be done after the values are initialised (blinds level, casting subscriber)
 			XObject.PostToUIThread(UpdateAlarmState);
 
-			XPlatform.Native.GetSystemSoundNames(XSystemSoundType.NOTIFICATIONS, false);			
+			XPlatform.Native.GetSystemSoundNames(XSystemSoundType.Notification, false);			
 
 			// Runs once on first appearance so missing sounds are reported before any sound name
 			// changes.
@@ -233,7 +233,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 		{
 			// This panel requires the NoAds subscription level, matching the
 			// UserHasFeatureEarlyWarningAlarm checks used below.
-			_earlyWarningExpandableView = NewExpandablePanelView("Early Warning Alarm", out var contentTable, subscriptionLevelRequired: AppSubscriptionLevel.NoAds);
+			_earlyWarningExpandableView = NewExpandablePanelView("Early Warning Alarm", out var contentTable, AppSubscriptionLevel.NoAds);
 
 			_earlyWarningExpandableView.BindToSource(nameof(XExpandablePanelView.Expanded), BlindsModel, "EarlyWarningAlarmSectionExpanded");
 
@@ -278,7 +278,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 			valueComboBoxTime.BindToSource(nameof(XNumericUpDownInt.Value), BlindsModel, "EarlyWarningAlarmSeconds");
 			valueComboBoxTime.BindToSource(nameof(XView.Enabled), ControlsViewModel, "UserHasFeatureEarlyWarningAlarm");
 
-			var earlyWarningTimeTable = NewPanelTable(buildTableDir: true);
+			var earlyWarningTimeTable = NewPanelTable();
 			earlyWarningTimeTable.DefaultCellAlignment = XContentAlignment.MiddleLeft;
 			earlyWarningTimeTable.SetCellView(0, 0, Label("Seconds before\nend-of-level:"));
 			earlyWarningTimeTable.SetCellView(0, 1, valueComboBoxTime);
@@ -643,7 +643,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 
 		XTableLayoutView NewPanelTableWithCheckboxHeader(string heading, XObject model, string propertyEnabled = null, bool drawBottomBorder = true)
 		{
-			var panelTable = NewPanelTable(buildTableDir: true);
+			var panelTable = NewPanelTable();
 			if (!drawBottomBorder)
 				panelTable.Borders = panelTable.Borders.WithBottomSetTo(0);
 
@@ -749,7 +749,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 			valueComboBoxTime.ValueList = _callTheClockSecondsValues;
 			valueComboBoxTime.BindToSource(nameof(XNumericUpDownInt.Value), _callTheClockModel, "TimeAllowedSeconds");
 
-			var callTheClockTimeTable = NewPanelTable(buildTableDir: true);
+			var callTheClockTimeTable = NewPanelTable();
 			callTheClockTimeTable.DefaultCellAlignment = XContentAlignment.MiddleLeft;
 			callTheClockTimeTable.SetCellView(0, 0, Label("Time allowed:\n(seconds)"));
 			callTheClockTimeTable.SetCellView(0, 1, valueComboBoxTime);			

@@ -170,7 +170,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
             layout.SetCellView(0, col++, btnQuickSetup);
 
 
-            btnSeating = new RunSeatingButton(ControlsViewModel, addMargins: true);
+            btnSeating = new RunSeatingButton(ControlsViewModel, addClickHandler: true);
 
             layout.SetColumnWidth(col, -1);
             layout.SetCellView(0, col++, btnSeating);
@@ -331,12 +331,11 @@ namespace BrameVan.BlindsAreUp.Views.Pages
             void UpdateButton()
             {
 
-                // While running as server, the icon shows only when PlayerTourney is connected;
-                // the remote-control and remote-display modes always show it.
+                // The server, remote-control and remote-display modes always show the icon.
                 if (BlindsModel.IsServerRunning)
                 {
                     btnConnectionMode.Image = XBitmap.FromResource( GetType().Assembly, "TourneyServer.png");
-                    btnConnectionMode.Visible = BlindsModel.PlayerTourney.IsConnected;
+                    btnConnectionMode.Visible = true;
                 }
                 else
                 if (BlindsModel.IsConnectedAsRemoteControl)

@@ -67,12 +67,12 @@ namespace BrameVan.BlindsAreUp.Views.Pages
         protected override void InitButtonBarButtons()
         {
             // Saving the tournament
-            XView saveTourneyButton = NewScreenButtonSlim(XPageViewType.SaveTourney, slim: true);
+            XView saveTourneyButton = NewScreenButtonSlim(XPageViewType.SaveTourney);
             saveTourneyButton.MarginsAll = 0;
             saveTourneyButton.Padding = new XThickness(0, 0, 6, 0);
 
             // Loading
-            XView loadTourneyButton = NewScreenButtonSlim(XPageViewType.LoadTourney, slim: true);
+            XView loadTourneyButton = NewScreenButtonSlim(XPageViewType.LoadTourney);
             loadTourneyButton.Margins = new XThickness(0, 0, 3, 0);
             loadTourneyButton.Padding = new XThickness(0, 0, 6, 0);
 

@@ -278,7 +278,7 @@ public class ToolsPage : BaseNavPage
 		void RefreshBtnAdsConsentVisible ()
 		{
 			// Shown only while ads are on and consent has not been obtained.
-			btnAdsConsent.Visible = XAdsConsent.ShowAds.Value && XAdsConsent.AdsConsent != AdsConsentStatus.Obtained;
+			btnAdsConsent.Visible = XAdsConsent.ShowAds.Value && XAdsConsent.AdsConsent != AdsConsentStatus.ConfirmedAgreed;
 		}
 
 		// Handlers are added to static events, so these subscriptions keep the button referenced

@@ -170,7 +170,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
                 {
                     this.ShowCaption("Initialising...");
                 }
-                else if (XInAppBilling.IabStatus == XInAppBillingStatus.Exception)
+                else if (XInAppBilling.IabStatus == XInAppBillingStatus.Failed)
                 {
                     ShowErrorRetryInternet("There was a problem retrieving upgrades for this device.");
                 }
@@ -178,11 +178,11 @@ namespace BrameVan.BlindsAreUp.Views.Pages
                 {
                     this.ShowCaption("Retrieving upgrades...");
                 }
-                else if (XInAppBilling.AvailableItemsStatus == XInAppBillingStatus.Exception)
+                else if (XInAppBilling.AvailableItemsStatus == XInAppBillingStatus.Failed)
                 {
                     ShowErrorRetryInternet("There was a problem retrieving upgrades for this device.");
                 }
-                else if (XInAppBilling.AvailableItemsStatus == XInAppBillingStatus.Success)
+                else if (XInAppBilling.AvailableItemsStatus == XInAppBillingStatus.Initialised)
                 {
                     ShowInventory();
                 }
@@ -450,7 +450,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
                     }
                     else
                     {
-                        var productId = button.StringProperty(XProperty.ProductId);
+                        var productId = button.StringProperty("ProductId");
                         if (button != null && productId != null)
                         {
                             // Any button that carries a ProductId starts a purchase, which

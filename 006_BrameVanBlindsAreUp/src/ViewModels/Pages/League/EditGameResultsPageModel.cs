@@ -643,8 +643,8 @@ public class EditGameResultsPageModel : BasePageModel {
 			var oldFinishPos = playerEntry.FinishPosition;
 			var newFinishPos = PlayerResultsViewModel.FinishPosition;
 			var range = EditPlayerResultsViewModel.GetMinMaxFinishPositions(playerEntries, playerEntry!);
-			var minFinishPos = range.min;
-			var maxFinishPos = range.max;
+			var minFinishPos = range.Item1;
+			var maxFinishPos = range.Item2;
 			if(newFinishPos > maxFinishPos)
 				newFinishPos = maxFinishPos;
 			if(newFinishPos < minFinishPos)

@@ -65,7 +65,7 @@ public class ManageLeaguePageModel : BasePageModel
 
 	#region Seasons
 
-	public readonly XCollection<SeasonData> EditSeasons = new XCollection<SeasonData>(isObservable: true);
+	public readonly XCollection<SeasonData> EditSeasons = new XCollection<SeasonData>();
 
 	public SeasonData SelectedSeason
 	{

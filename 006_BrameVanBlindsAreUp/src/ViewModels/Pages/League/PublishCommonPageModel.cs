@@ -80,10 +80,10 @@ public abstract class PublishCommonPageModel : BasePageModel
 			XFileData fileData = null;
 			if (publishSeasonData.PublishSeasonFileType == PublishSeasonFileType.Pdf)
 			{
-				fileData = await XLib.XPlatform.Native.PickPdfFileForSaving(fileName, suggestionSuffix, restorePreviousFileName: true);
+				fileData = await XLib.XPlatform.Native.PickPdfFileForSaving(fileName, suggestionSuffix);
 			}
 			else if (publishSeasonData.PublishSeasonFileType == PublishSeasonFileType.WebPage)
-				fileData = await XLib.XPlatform.Native.PickHtmlFileForSaving(fileName, suggestionSuffix, restorePreviousFileName: true);
+				fileData = await XLib.XPlatform.Native.PickHtmlFileForSaving(fileName, suggestionSuffix);
 			else
 			{
 				// Unknown file types show a message; fileData stays null, so nothing is published.

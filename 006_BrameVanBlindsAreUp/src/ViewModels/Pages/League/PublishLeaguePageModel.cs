@@ -22,7 +22,7 @@ public class PublishLeaguePageModel : PublishCommonPageModel
 
 	#region Public Fields + Properties
 
-	public readonly XCollection<PublishSeasonCardViewModel> PublishSeasonCardViewModels = new XCollection<PublishSeasonCardViewModel>(isObservable: true);
+	public readonly XCollection<PublishSeasonCardViewModel> PublishSeasonCardViewModels = new XCollection<PublishSeasonCardViewModel>();
 	public readonly PublishDetailsPageModel PublishDetailsPageModel;
 
 	#endregion

@@ -368,7 +368,7 @@ namespace BrameVan.BlindsAreUp.ViewModels.Pages.PlayerTracking
             // The delayed task is created on first use and reused after that. Each call to Start
             // re-arms it.
             if (_delayedUpdateActionButton == null) {
-                _delayedUpdateActionButton = new XDelayedTask(UpdateActionButtonNow, 100, runOnUIThread: true, owningThreadOnly: true);
+                _delayedUpdateActionButton = new XDelayedTask(UpdateActionButtonNow, 100, runOnUIThread: true);
             }
             _delayedUpdateActionButton.Start();
         }

@@ -107,7 +107,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Alarms
             // empty or null lists are skipped, so system sections may be absent on some platforms.
             AddSoundNames(mainStackView, "Blinds Are Up! Media Sounds", _blindsModel.AlarmOps.InternalAlarmSoundDisplayNames.ToList());
             AddImportSoundSection(mainStackView);
-            AddSoundNames(mainStackView, "Alarm Sounds", XPlatform.Native.GetSystemSoundNames(XSystemSoundType.AlarmSound, true));
+            AddSoundNames(mainStackView, "Alarm Sounds", XPlatform.Native.GetSystemSoundNames(XSystemSoundType.Alarm, true));
             AddSoundNames(mainStackView, XPlatform.IsWindows ? "System Sounds" : "Notification Sounds", XPlatform.Native.GetSystemSoundNames(XSystemSoundType.Notification, false));
             AddSoundNames(mainStackView, "Ringtones", XPlatform.Native.GetSystemSoundNames(XSystemSoundType.Ringtone, false));
 

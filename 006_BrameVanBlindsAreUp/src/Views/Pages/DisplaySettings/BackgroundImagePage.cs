@@ -7,6 +7,7 @@ using BrameVan.BlindsAreUp.Resources;
 using BrameVan.BlindsAreUp.ViewModels;
 using XLib;
 using XLib.Drawing;
+using XLib.IO;
 using XLib.Views;
 
 
@@ -214,6 +215,65 @@ public partial class BackgroundImagePage : XPageBaseView
             RunOnUIThread(() =>
             {
                 _btnRemoveImage.Visible = showRemoveImageButton;
+            });
+        }
+    }
+
+    protected override void InitButtonBarButtons()
+    {
+        _btnAddImage = ButtonBar.AddButton("Import\nImage", OnImportImageClicked);
+        _btnRemoveImage = ButtonBar.AddButton("Remove\nImage", OnRemoveImageClicked);
+        ButtonBar.AddEmptyButtonSpace();
+    }
+
+    private void OnSubsLevelChanged()
+    {
+        _btnAddImage.Visible = AppConfig.UserHasFeatureImportBackgroundImages;
+        _btnRemoveImage.Visible = AppConfig.UserHasFeatureImportBackgroundImages;
+
+        OnBackgroundImageNameChanged();
+    }
+
+    private async void OnImportImageClicked()
+    {
+        XFileData fileData = await XPlatform.Native.PickImageFile();
+        if (fileData == null)
+        {
+            return;
+        }
+
+        // The list is replaced by a placeholder and this waits until that is shown before the
+        // import starts.
+        XObject.RunOnUIThreadAndWait(() =>
+        {
+            _imageList.Clear();
+            _imageList.Add(NewCategoryHeader("Importing..."));
+        });
+
+        // The import runs off the UI thread; the list is rebuilt whether or not it succeeded,
+        // so a failed import still restores the normal list.
+        XObject.PostToBackgroundThread(async () =>
+        {
+            bool imported = await XResources.AddImportedBackgroundImage(fileData);
+            XObject.RunOnUIThread(() => { _ = RefreshBackgroundImageListAsync(); });
+            if (imported)
+            {
+                // The new image is selected only when the import reported success.
+                XObject.RunOnUIThread(() => { BlindsModel.BackgroundImageName = XResources.BackgroundImagesImportedSubPathAndFilename(fileData.FileName); });
+            }
+        });
+    }
+
+    private async void OnRemoveImageClicked()
+    {
+        // On success the selection falls back to a built-in image before the list is rebuilt,
+        // so the model never names the removed file.
+        if (await XResources.RemoveImportedBackgroundImage(BlindsModel.BackgroundImageName))
+        {
+            XObject.RunOnUIThread(() =>
+            {
+                BlindsModel.BackgroundImageName = "clock01.jpg";
+                _ = RefreshBackgroundImageListAsync();
             });
         }
     }

@@ -151,7 +151,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.League
 			// instead of a confirmation.
 			if (!XLog.Assert(league.Seasons.Count >= 2, "OnDeleteSeasonAsync", "OnDeleteSeasonAsync"))
 			{
-				await XMessageBox.ShowMessageAsync("The league must contain at least one season!", "Error");
+				await XMessageBox.ShowMessageAsync("The league must contain at least one season!", "Error", XMessageBoxButtons.Ok);
 				return;
 			}
 

@@ -81,7 +81,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.League
 					if (null == filePath)
 					{
 						await XMessageBox.ShowMessageAsync($"Error generating the file:\n\n{publishSeasonData?.PublishingError}",
-							"Error");
+							"Error", XMessageBoxButtons.Ok);
 						return;
 					}
 				}

@@ -78,7 +78,7 @@ public partial class TourneyPlayersPage : XPageBaseView
     // Pressing 'Run Seating' changes to the Toy Seating Page
     protected override void InitButtonBarButtons()
     {
-        var btnRunSeat      = new RunSeatingButton (ControlsViewModel, makeNarrow: false);
+        var btnRunSeat      = new RunSeatingButton (ControlsViewModel, addClickHandler: false);
         btnRunSeat.Click    += (_, _) => _tourneyPlayersPageModel.OnRunSeatingButtonClicked();
         ButtonBar.AddButton (btnRunSeat, 1);
         // Kept in layout while hidden so the other button-bar positions do not shift.

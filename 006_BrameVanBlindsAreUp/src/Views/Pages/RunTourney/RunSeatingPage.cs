@@ -111,7 +111,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.RunTourney
 
         protected override void InitButtonBarButtons()
         {
-            _btnPlayers = NewPlayerTrackingButton(isCurrentPage: false);
+            _btnPlayers = NewPlayerTrackingButton(allowSelectTrackingMode: false);
             // The empty space keeps the other button bar buttons from shifting when this one
             // hides.
             _btnPlayers.GoneWhenNotVisible = false; // Space of button to remain vacant when not visible

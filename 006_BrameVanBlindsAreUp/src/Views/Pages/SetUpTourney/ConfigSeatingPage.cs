@@ -42,7 +42,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
         #region Public Methods
         protected override void InitButtonBarButtons()
         {
-            var startSeatingButton = new RunSeatingButton(this.ControlsViewModel, isScreenButton: false);
+            var startSeatingButton = new RunSeatingButton(this.ControlsViewModel, addClickHandler: false);
             startSeatingButton.Click += (_, _) =>
             {
                 // This page's navigation entry is cleared before moving on to the RunSeating page.
@@ -275,7 +275,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
                 var radOrderTableSeat = Theme2.RadioButton(Lang.SeatDisplayOrderByTableAndSeat);
                 radOrderTableSeat.Padding = radOrderTableSeat.Padding.WithRightSetTo(0);
 
-                var radOrderPlayer = Theme2.RadioButton(Lang.SeatDisplayOrderByName, leftOffset: 9);
+                var radOrderPlayer = Theme2.RadioButton(Lang.SeatDisplayOrderByName, leftMargin: 9);
                 radOrderPlayer.Padding = radOrderTableSeat.Padding.WithRightSetTo(0);
 
                 var layoutChoices = new XTableLayoutView();

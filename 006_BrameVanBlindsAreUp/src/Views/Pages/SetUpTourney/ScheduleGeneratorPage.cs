@@ -130,7 +130,7 @@ public class ScheduleGeneratorPage : XPageBaseView
         InitSetFirstBigBlind();
         InitAntes();
 
-        _parametersLayout.Add(Theme2.EndOfPageBorder(padding: 12));
+        _parametersLayout.Add(Theme2.EndOfPageBorder(12));
 
         _pageLayout.SetCellView(row: 0, col: 1, _parametersLayout);
     }

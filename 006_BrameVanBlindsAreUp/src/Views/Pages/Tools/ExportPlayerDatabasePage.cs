@@ -69,7 +69,7 @@ public class ExportPlayerDatabasePage : XPageBaseView
         try
         {
             SetExportStatus("Selecting export file...", Theme.NormalTextColor);
-            var appSettings = XPlatform.AppSettings(includeProfileId: true);
+            var appSettings = XPlatform.AppSettings();
             // The last export folder is stored per profile and offered as the starting folder next
             // time.
             string? startingPath = appSettings.GetString("PlayerDatabase.ExportPath", null);

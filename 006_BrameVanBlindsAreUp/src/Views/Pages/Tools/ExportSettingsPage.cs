@@ -88,7 +88,7 @@ public class ExportSettingsPage : XPageBaseView
         {
             SetExportStatus("Selecting export file...", Theme.NormalTextColor);
             
-            var appSettings = XPlatform.AppSettings(includeProfileId: true);
+            var appSettings = XPlatform.AppSettings();
             // This key is separate from the player database export, so each page remembers its own
             // folder.
             string? startingPath = appSettings.GetString("Export.StartingPath", null);

@@ -222,7 +222,7 @@ public class GameHistoryPage : XPageBaseView
             GameHistoryFile? gameHistoryFile = _gameHistoryListView.SelectedGameHistoryFile;
             if (gameHistoryFile == null || !File.Exists(gameHistoryFile.PathAndFilename))
             {
-                await XMessageBox.ShowMessageAsync("Game results not available!", "Error");
+                await XMessageBox.ShowMessageAsync("Game results not available!", "Error", XMessageBoxButtons.Ok);
                 return;
             }
 
@@ -230,7 +230,7 @@ public class GameHistoryPage : XPageBaseView
             // A game with no entries has no results to add, so it is treated like a missing file.
             if (game == null || game.EntryCount == 0)
             {
-                await XMessageBox.ShowMessageAsync("Game results not available!", "Error");
+                await XMessageBox.ShowMessageAsync("Game results not available!", "Error", XMessageBoxButtons.Ok);
                 return;
             }
             
@@ -239,7 +239,7 @@ public class GameHistoryPage : XPageBaseView
             // Guard against adding the same game to one season twice.
             if (currentSeason.ContainsGame(game))
             {
-                await XMessageBox.ShowMessageAsync("Game has already been added to the current season.", "Error");
+                await XMessageBox.ShowMessageAsync("Game has already been added to the current season.", "Error", XMessageBoxButtons.Ok);
                 return;
             }
 
@@ -255,11 +255,11 @@ public class GameHistoryPage : XPageBaseView
 
             if (!await leagueManager.AddGameToCurrentSeasonAsync(game))
             {
-                await XMessageBox.ShowMessageAsync("Failed to add game.", "Error");
+                await XMessageBox.ShowMessageAsync("Failed to add game.", "Error", XMessageBoxButtons.Ok);
                 return;
             }
             
-            await XMessageBox.ShowMessageAsync("Game added to current League/Season.", "Success");
+            await XMessageBox.ShowMessageAsync("Game added to current League/Season.", "Success", XMessageBoxButtons.Ok);
             return;
         }
         catch (Exception exception)
@@ -283,9 +283,9 @@ public class GameHistoryPage : XPageBaseView
             // The default export name reuses the history file's own name.
             string? defaultExportFileName = Path.GetFileName(gameHistoryFile.PathAndFilename);
 
-            var appSettings = XPlatform.AppSettings(includeProfileId: true);
+            var appSettings = XPlatform.AppSettings();
             string? startingPath = appSettings.GetString("ExportGameStatus.StartingPath", null);
-            XFileData? fileData = await XPlatform.Native.PickCsvFileForSaving(defaultExportFileName, startingPath, includeExcelFormat: false);
+            XFileData? fileData = await XPlatform.Native.PickCsvFileForSaving(defaultExportFileName, startingPath);
             if (fileData == null)
             {
                 XPlatform.NotificationMessage("Export Cancelled");

@@ -120,7 +120,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
             // tournament, so the import refuses until a reset.
             if (this.BlindsModel.GameStatus.HasAnyPlayerStatusCounts)
             {
-                await XMessageBox.ShowMessageAsync("Tournament in progress.\n\nPlease Reset the current Tournament before replacing the Player Database and League.", "Import");
+                await XMessageBox.ShowMessageAsync("Tournament in progress.\n\nPlease Reset the current Tournament before replacing the Player Database and League.", "Import", XMessageBoxButtons.Ok);
                 return;
             }
             else

@@ -236,7 +236,7 @@ public class RandomSelectorPage : XPageBaseView {
 		layout.SetCellView(row++, 0, _txtResultsInfo, XContentAlignment.TopCenter);
 
 		_layoutResults = new XTableLayoutView() {
-			MinimumContentWidth = XPlatform.MeasureText(Font, "1234567890", XTextAlignment.Center, true).Width,
+			MinimumContentWidth = XPlatform.MeasureText(Font, "1234567890", multiline: false).Width,
 			MarginsAll = 10,
 			Padding = new XThickness(10, 0),
 			BordersAll = 1,

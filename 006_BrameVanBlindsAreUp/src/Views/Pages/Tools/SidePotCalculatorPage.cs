@@ -71,7 +71,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
 
             // A tap anywhere outside a text editor dismisses the soft keyboard; taps inside an
             // editor must keep it open.
-            if (a.EventType == XViewUIEventType.SingleTap
+            if (a.EventType == XViewUIEventType.Click
                 && !(a.OriginatingView is XTextEditView))
             {
                 XPlatform.Native.HideSoftKeyboard();
@@ -101,7 +101,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
         /// </summary>
         private XOrientation Orientation
         {
-            get { return Get(XOrientation.Portrait); }
+            get { return Get(XOrientation.Vertical); }
             set { Set(value); }
         }
 
@@ -113,7 +113,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
             // trigger a relayout.
             if (IsShown)
             {
-                Orientation = ViewRect.Orientation(XOrientation.Landscape);
+                Orientation = ViewRect.Orientation(XOrientation.Horizontal);
             }
         }
 
@@ -122,7 +122,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
             // Suspended so the cell moves, widths and scrolling flags apply as one layout pass.
             SuspendLayout();
 
-            if (Orientation == XOrientation.Portrait)
+            if (Orientation == XOrientation.Vertical)
             {
                 // The view is cleared from its other cell first so it is never in two cells at
                 // once.

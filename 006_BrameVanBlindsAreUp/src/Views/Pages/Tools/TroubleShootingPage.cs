@@ -173,7 +173,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
             // until the flag is free.
             if (!_flagRefresh.ObtainFlag())
             {
-                XObject.PostToUIThreadDelayed(async () => await Refresh(), delayMillis: 500);
+                XObject.PostToUIThreadDelayed(async () => await Refresh(), delayMilliseconds: 500);
                 return;
             }
 

@@ -16,7 +16,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Upgrades
         static UpgradeItemBaseView()
         {
             ButtonTextColorNormal = Color.Black;
-            ButtonTextColorProUpgrade = XUtils.Darken(Color.Goldenrod);
+            ButtonTextColorProUpgrade = XUtils.Darken(Color.Goldenrod, 0.5);
             ButtonColorUpgrade = Color.LightGreen;
             ButtonColorDowngrade = Color.LightYellow;
             ButtonColorChangeSubscription = Color.LightYellow;

@@ -284,7 +284,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Upgrades
 
                 // While the store is still fetching items, purchase data may be stale, so only
                 // "Updating..." is shown.
-                if (XInAppBilling.AvailableItemsStatus == XInAppBillingStatus.ItemRetrievalInProgress)
+                if (XInAppBilling.AvailableItemsStatus == XInAppBillingStatus.Initialising)
                 {
                     ShowPurchaseStatus("Updating...", ForeColor);
                 }

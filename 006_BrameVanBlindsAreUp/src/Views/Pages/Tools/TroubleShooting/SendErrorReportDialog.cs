@@ -224,7 +224,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools.TroubleShooting
                 {
                     resultMessage = resultMessage.Substring(0, tagStart);
                 }
-                await XMessageBox.ShowMessageAsync(resultMessage, "Submission Result");
+                await XMessageBox.ShowMessageAsync(resultMessage, "Submission Result", XMessageBoxButtons.Ok);
             }
         }
 

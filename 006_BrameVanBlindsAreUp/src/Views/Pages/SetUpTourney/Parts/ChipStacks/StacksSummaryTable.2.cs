@@ -100,7 +100,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.ChipStacks
         {
             if (_delayedUpdateStackSizes == null)
             {
-                _delayedUpdateStackSizes = new XDelayedTask(UpdateStackSizes, 500, dispatcherThread: true);
+                _delayedUpdateStackSizes = new XDelayedTask(UpdateStackSizes, 500, runOnUIThread: true);
             }
 
             _delayedUpdateStackSizes.Start();

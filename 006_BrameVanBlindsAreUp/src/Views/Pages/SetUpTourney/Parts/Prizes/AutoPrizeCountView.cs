@@ -146,7 +146,7 @@ public partial class AutoPrizeCountView : XLib.Views.XLinearLayoutView
 
         // This must exist before the first call below, because OnPlacesPaidChanged ends in
         // UpdateTablesDelayed, which starts this task.
-        _delayedUpdateTables = new XLib.XDelayedTask(UpdateTables);
+        _delayedUpdateTables = new XLib.XDelayedTask(UpdateTables, 100, true);
 
         OnPlacesPaidChanged();
         UpdateColors();

@@ -46,7 +46,7 @@ public partial class MinimumPrizeListView : XLib.Views.XTableLayoutView
         Bind(pm, "RoundToNearest", UpdateTableDelayed);
         Bind(pm, "FirstPrizeIsLargest", UpdateTableDelayed);
 
-        _delayedUpdateTable = new XLib.XDelayedTask(UpdateTable);
+        _delayedUpdateTable = new XLib.XDelayedTask(UpdateTable, 100, true);
 
         UpdateTableDelayed();
     }

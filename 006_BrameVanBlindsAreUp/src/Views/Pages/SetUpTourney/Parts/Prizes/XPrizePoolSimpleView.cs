@@ -15,7 +15,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
     public class XPrizePoolSimpleView : XTableLayoutView
     {
         XPayoutCalculatorModel _payoutCalculatorModel;
-        XNumericUpDown _numericPrizePool;
+        XNumericUpDownInt _numericPrizePool;
 
         public XPrizePoolSimpleView(XPayoutCalculatorModel payoutCalculatorModel) : base("PrizePoolSimpleView")
         {
@@ -42,7 +42,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 
             // Reserves width for the widest expected value so the control does not resize as
             // digits are added; the 10,000,000 maximum fits this sample.
-            int valueMaxTextWidth = XPlatform.MeasureText(_numericPrizePool.Font, "99,999,999", XMeasureTextOptions.Default).Width;
+            int valueMaxTextWidth = XPlatform.MeasureText(_numericPrizePool.Font, "99,999,999").Width;
             _numericPrizePool.ValueMinimumContentWidth = valueMaxTextWidth;
 
             SetCellView(0, 0, labelView);

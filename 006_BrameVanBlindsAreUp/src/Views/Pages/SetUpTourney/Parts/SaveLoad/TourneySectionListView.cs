@@ -369,7 +369,7 @@ public class TourneySectionListView : XLinearLayoutView
 
     void AddSection_DisplaySettings()
     {
-        _chkLoadDisplaySettings = NewCheckboxHeadingDivider("Display Settings", nameof(SettingsSelection.DisplaySettingsSelected));
+        _chkLoadDisplaySettings = NewCheckboxHeadingDivider("Display Settings", nameof(SettingsSelectionImport.DisplaySettingsSelected));
         _txtDisplaySettingsInfo = Theme2.Text(null);
 
         _sectionDisplaySettings = Theme2.SectionLayout();
@@ -404,7 +404,7 @@ public class TourneySectionListView : XLinearLayoutView
 
     void AddSection_AlarmSettings()
     {
-        _chkLoadAlarmSettings = NewCheckboxHeadingDivider("Alarm Settings", nameof(SettingsSelection.AlarmSettingsSelected));
+        _chkLoadAlarmSettings = NewCheckboxHeadingDivider("Alarm Settings", nameof(SettingsSelectionImport.AlarmSettingsSelected));
         _txtAlarmSettingsInfo = Theme2.Text(null);
 
         _sectionAlarmSettings = Theme2.SectionLayout();

@@ -302,6 +302,16 @@ namespace XLib
         }
 
         /// <summary>
+        /// Output an information message built from a composite format string and its arguments.
+        /// </summary>
+        /// <param name="format">The composite format string, e.g. "Level = {0}".</param>
+        /// <param name="args">The values for the format items.</param>
+        public static void Info(string format, params object[] args)
+        {
+            XLog.Log(XLogLevel.Info, string.Format(format, args));
+        }
+
+        /// <summary>
         /// Output an information message.
         /// </summary>
         /// <param name="message">The log message to output.</param>

@@ -47,7 +47,7 @@ public class AndroidPlatformTests
 
         RunOnUIThread(() =>
         {
-            Android.App.Application.DataDirectory = Path.Combine(Path.GetTempPath(), "AndroidPlatformTests-" + Guid.NewGuid().ToString("N"));
+            global::Android.App.Application.DataDirectory = Path.Combine(Path.GetTempPath(), "AndroidPlatformTests-" + Guid.NewGuid().ToString("N"));
             var activity = new BaseActivity();
             activity.PerformCreate(null);
             platformIsAndroid = XPlatform.Native is AndroidPlatform && XPlatform.IsAndroid;

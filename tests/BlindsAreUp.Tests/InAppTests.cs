@@ -33,7 +33,7 @@ public class InAppTests
                 try
                 {
                     Looper.PrepareMainLooper();
-                    Android.App.Application.DataDirectory = Path.Combine(Path.GetTempPath(), "InAppTests-" + Guid.NewGuid().ToString("N"));
+                    global::Android.App.Application.DataDirectory = Path.Combine(Path.GetTempPath(), "InAppTests-" + Guid.NewGuid().ToString("N"));
                     new BaseActivity().PerformCreate(null);
                     XPlatform.Application = new RalleDexApp();
                 }

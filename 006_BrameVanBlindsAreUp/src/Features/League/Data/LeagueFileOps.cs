@@ -112,8 +112,15 @@ public static class LeagueFileOps
 
     static async Task<SeasonData> LoadSeasonAsync(LeagueData league, int seasonId, string seasonFile)
     {
+        return await ReadSeasonAsync(league, seasonId, await XCsvFile.ReadCsvLinesAsync(seasonFile), seasonFile);
+    }
+
+    /// <summary>
+    /// Builds a season from the lines of a season file (or of a season section in an export file).
+    /// </summary>
+    static async Task<SeasonData> ReadSeasonAsync(LeagueData league, int seasonId, List<List<string>> lines, string seasonFile)
+    {
         var season = new SeasonData(league, seasonId, false);
-        var lines = await XCsvFile.ReadCsvLinesAsync(seasonFile);
         IReadOnlyList<Player> players = league.PlayerDatabase?.Players.SafeCopy() ?? (IReadOnlyList<Player>)Array.Empty<Player>();
 
         // Each [Publish] or [Game] section runs to the next section header.
@@ -240,6 +247,103 @@ public static class LeagueFileOps
             if (File.Exists(tempFilename))
                 File.Delete(tempFilename);
         }
+    }
+
+    /// <summary>
+    /// Replaces the player database and all leagues and seasons with those of a file that
+    /// ExportToFile wrote: the player database CSV, then "[League]", the league's fields and one
+    /// [Season] section per season. Reports each step to progress; returns an error message, or
+    /// null when done.
+    /// </summary>
+    public static async Task<string?> DeleteLeaguesAndImportFromFile(LeagueManager leagueManager, XFileData fileData, IProgress<string>? progress)
+    {
+        string tempFilename = Path.Combine(FileStoragePath, "import.tmp");
+        try
+        {
+            progress?.Report($"Reading {fileData.FileName}...");
+            var lines = await XCsvFile.ReadCsvLinesAsync(fileData);
+            int leagueStart = lines.FindIndex(f => f.Count > 0 && f[0] == "[League]");
+            if (leagueStart < 0)
+                leagueStart = lines.Count;
+
+            // The player lines go through the player database's own import, from a file holding
+            // only them.
+            progress?.Report("Importing players...");
+            File.WriteAllLines(tempFilename, lines.Take(leagueStart).Where(f => f.Count > 0)
+                .Select(f => string.Join(",", f.Select(v => XCsvFile.ToCsvFieldString(v)))), new UTF8Encoding(false));
+            string? error;
+            using (var tempFileData = XFileData.ForReading(tempFilename))
+                error = await leagueManager.PlayerDatabase.ImportFromFileAsync(tempFileData);
+            if (error != null)
+            {
+                progress?.Report("ERROR: " + error);
+                return error;
+            }
+            progress?.Report($"Imported {leagueManager.PlayerDatabase.Players.Count} players.");
+
+            // The league's fields run to the first [Season]; each season runs to the next one.
+            // Seasons are numbered 1, 2, ... in file order, and the exported current season (its
+            // position) is pointed at its new id.
+            var leagues = new List<LeagueData>();
+            if (leagueStart < lines.Count)
+            {
+                var league = new LeagueData(leagueManager, 1);
+                var seasons = new List<SeasonData>();
+                int index = leagueStart + 1;
+                while (index < lines.Count && !IsSeasonStart(lines[index]))
+                {
+                    var fields = lines[index++];
+                    if (fields.Count > 0 && !fields[0].StartsWith('#') && !league.ReadCsvField(fields))
+                        XLog.Warning($"Unknown league field '{fields[0]}' in {fileData.FileName}");
+                }
+                while (index < lines.Count)
+                {
+                    int end = index + 1;
+                    while (end < lines.Count && !IsSeasonStart(lines[end]))
+                        end++;
+                    var season = await ReadSeasonAsync(league, seasons.Count + 1, lines.GetRange(index, end - index), fileData.FileName);
+                    seasons.Add(season);
+                    progress?.Report($"Imported season '{season.SeasonName}' ({season.Games.Count} games).");
+                    index = end;
+                }
+                if (seasons.Count == 0)
+                    seasons.Add(new SeasonData(league, 1, true) { SeasonName = "Season 1" });
+                league.CurrentSeasonId = Math.Clamp(league.CurrentSeasonId, 0, seasons.Count - 1) + 1;
+                league.Seasons.AddRange(seasons);
+                leagues.Add(league);
+                progress?.Report($"Imported league '{league.LeagueName}'.");
+            }
+
+            progress?.Report("Replacing leagues...");
+            foreach (string file in Directory.GetFiles(FileStoragePath, "League_*.csv"))
+                File.Delete(file);
+            foreach (LeagueData league in leagues)
+            {
+                await SaveLeagueDataAsync(league);
+                foreach (SeasonData season in league.Seasons.SafeCopy())
+                    await SaveSeasonDataAsync(season);
+            }
+
+            await leagueManager.InitLeaguesAsync(leagues, true, progress);
+            progress?.Report("Done.");
+            return null;
+        }
+        catch (Exception ex)
+        {
+            XLog.Error(ex);
+            progress?.Report("ERROR: " + ex.Message);
+            return ex.Message;
+        }
+        finally
+        {
+            if (File.Exists(tempFilename))
+                File.Delete(tempFilename);
+        }
+    }
+
+    static bool IsSeasonStart(List<string> fields)
+    {
+        return fields.Count > 0 && fields[0] == "[Season]";
     }
 
     /// <summary>

@@ -393,7 +393,7 @@ public class EditGameResultsPageModel : BasePageModel {
 			var playerStatusList = PlayerStatus.GetPlayerStatusList(playerEntries);
 			var status = playerEntry.PlayerStatus;
 			var type = playerEntry.EntryType;
-			if(type == PlayerEntryType.Buyin || type == PlayerEntryType.Bounty)
+			if(type == PlayerEntryType.Entry || type == PlayerEntryType.ReEntry)
 				status.RemoveEntry();
 			else if(type == PlayerEntryType.Rebuy)
 				status.RemoveRebuy();

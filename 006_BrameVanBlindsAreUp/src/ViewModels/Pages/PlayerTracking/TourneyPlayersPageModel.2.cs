@@ -151,7 +151,7 @@ namespace BrameVan.BlindsAreUp.ViewModels.Pages.PlayerTracking
             {
                 enabled = true;
 
-                text = $"{psr.GetShortName ()}:" + "\n" + $"{TourneyPlayerViewModel.SelectedActions.Count} Actions";
+                text = $"{psr.GetShortScreenName ()}:" + "\n" + $"{TourneyPlayerViewModel.SelectedActions.Count} Actions";
             }
 
             UpdateActionButton(enabled, text, textColor);

@@ -48,7 +48,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.Dialogs
             _dlg.DialogView = CreateDialogView();
             _dlg.DialogView.FillParent = true;
 
-            _dlg.Buttons = XMessageBoxButtons.Cancel;
+            _dlg.CustomButtons = new[] { "Cancel" }; _dlg.CancelButtonIndex = 0;
         }
 
         XView CreateDialogView()

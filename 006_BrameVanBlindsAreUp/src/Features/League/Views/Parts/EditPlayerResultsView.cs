@@ -104,9 +104,9 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.Parts
 
             KnockedOutBySelectionView knockedOutByPlayer;
             {
-                // Built without the tournament restriction so any stored knocked-out-by player can
-                // be shown; the picker opened on click passes true instead.
-                knockedOutByPlayer = new KnockedOutBySelectionView(mustBelongToTournament: false);
+                // The "Knocked Out By" heading above names it, so the view adds no label of its
+                // own; the picker opened on click offers only the tournament's players.
+                knockedOutByPlayer = new KnockedOutBySelectionView(addHeader: false);
                 knockedOutByPlayer.Enabled = true;
                 knockedOutByPlayer.SelectPlayerClicked += () => KnockedOutBySelectionView_SelectPlayerClicked(knockedOutByPlayer);
                 knockedOutByPlayer.Margins = knockedOutByPlayer.Margins.WithLeftSetTo(9);
@@ -225,7 +225,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.Parts
                 return;
 
             var playerList = _viewModel.GetPlayersInTournament();
-            (var changed, var knockedOutByPlayer) = await knockedOutBySelectionView.SelectKnockedOutByPlayer(playerEntry, _viewModel.KnockedOutByPlayer, playerList, mustBelongToTournament: true);
+            (var changed, var knockedOutByPlayer) = await knockedOutBySelectionView.SelectKnockedOutByPlayer(playerEntry, _viewModel.KnockedOutByPlayer, playerList, showSaveButton: false);
             // Writes back only when the picker reports a change, so cancelling leaves the current
             // value as it is.
             if (changed)

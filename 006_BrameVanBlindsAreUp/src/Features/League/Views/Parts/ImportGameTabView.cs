@@ -183,7 +183,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.Parts
                     // Set only on success, so callers see null for a file with no valid entries.
                     GameHistoryData = gameHistoryData;
 
-                    var tourneyStatusSummaryView = new TourneyStatusSummaryView(gameHistoryData, trackTourneyStateChanges: true);
+                    var tourneyStatusSummaryView = new TourneyStatusSummaryView(gameHistoryData);
                     tourneyStatusSummaryView.Refresh();
 
                     _gameDataViewWrapper.SetCellView(0, 0, tourneyStatusSummaryView, XContentAlignment.TopCenter);

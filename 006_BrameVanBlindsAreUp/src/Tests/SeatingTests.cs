@@ -70,7 +70,7 @@ public class SeatingTests : XTestsBase
         AssertEqual( t26.ToString( TableIndexFormat.Letters ), "Z-10", "ToString(TableIndexFormat.Letters)" );
 
         // Letter form runs past Z like spreadsheet columns: table 27 is "AA", and table 676 is
-        // "ZZ" (26 * 26), while the number form stays plain.
+        // "YZ" ("ZZ" is 702), while the number form stays plain.
         var t27 = new TableSeat( 27, 1 );
         WriteLine( "new TableSeat(27, 1)" );
         AssertEqual( t27.Id, 2701, "Id" );
@@ -85,7 +85,7 @@ public class SeatingTests : XTestsBase
         AssertEqual( t676.CsvField, "67610", "CsvField" );
         AssertEqual( t676.ToString(), "676-10", "ToString()" );
         AssertEqual( t676.ToString( TableIndexFormat.Numbers ), "676-10", "ToString(TableIndexFormat.Numbers)" );
-        AssertEqual( t676.ToString( TableIndexFormat.Letters ), "ZZ-10", "ToString(TableIndexFormat.Letters)" );
+        AssertEqual( t676.ToString( TableIndexFormat.Letters ), "YZ-10", "ToString(TableIndexFormat.Letters)" );
 
         var list = new List<TableSeat> { new TableSeat( 6, 2 ), new TableSeat( 7, 3 ), new TableSeat( 5, 1 ), new TableSeat( 5, 3 ), new TableSeat( 7, 2 ), new TableSeat( 6, 1 ), new TableSeat( 7, 1 ), new TableSeat( 6, 3 ), new TableSeat( 5, 2 ) };
 

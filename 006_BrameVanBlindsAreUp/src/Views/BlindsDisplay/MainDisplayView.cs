@@ -124,7 +124,7 @@ public class MainDisplayView : XTableLayoutView
         _txtTimer = NewTimerTextView();
         _txtMessage = NewMessageTextView();
 
-        _mainBlindsView = new XBlindsView("#_mainBlindsView")
+        _mainBlindsView = new XBlindsView("#_mainBlindsView", false)
         {
             BoldFont = true
         };

@@ -572,8 +572,10 @@ namespace Android.Content.Res
 
 		public string[] List(string path)
 		{
+			if (Root == null)
+				return new string[0];
 			string dir = string.IsNullOrEmpty(path) ? Root : Path.Combine(Root, path);
-			if (Root == null || !Directory.Exists(dir))
+			if (!Directory.Exists(dir))
 				return new string[0];
 			return Directory.GetFileSystemEntries(dir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
 		}

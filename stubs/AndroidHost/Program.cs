@@ -28,6 +28,8 @@ static class Program
         // The app's private data folder, so settings and saved state outlive a run.
         Application.DataDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BlindsAreUp.AndroidHost");
         Application.HostPackageName = launch.Namespace;
+        // The installed app's packaged assets.
+        Application.AssetsDirectory = Path.Combine(AppContext.BaseDirectory, "Assets");
 
         Looper.PrepareMainLooper();
         var ui = new Handler(Looper.MainLooper);

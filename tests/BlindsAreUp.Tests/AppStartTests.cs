@@ -16,18 +16,12 @@ public class AppStartTests
 {
     /// <summary>
     /// Starts the app as the example host does: the launcher SplashActivity on the UI thread's
-    /// looper, which starts MainActivity; checks once MainActivity is resumed, then closes it.
+    /// looper, which starts MainActivity. Once only MainActivity runs, <paramref name="step"/> is
+    /// called on the UI thread until it returns a delay of -1; then the activities are closed.
     /// </summary>
-    [Fact]
-    public void SplashStartsMainActivityWithTheAppOnTheRunTourneyPage()
+    static void RunApp(Func<RalleDexApp, int> step)
     {
-        Type[] running = null;
-        object application = null;
-        Rectangle appViewRect = Rectangle.Empty;
-        XPageViewType currentPage = default;
-        object currentView = null;
         Exception error = null;
-
         var thread = new Thread(() =>
         {
             try
@@ -39,27 +33,20 @@ public class AppStartTests
                 ui.Post(() => context.StartActivity(new Intent(context, typeof(SplashActivity))));
 
                 var deadline = DateTime.UtcNow.AddSeconds(20);
-                void Check()
+                void Next()
                 {
                     bool started = Activity.Running.OfType<MainActivity>().Any() && !Activity.Running.OfType<SplashActivity>().Any();
-                    if (!started && DateTime.UtcNow < deadline)
+                    int delay = started || DateTime.UtcNow >= deadline ? step(XPlatform.Application as RalleDexApp) : 50;
+                    if (delay >= 0)
                     {
-                        ui.PostDelayed(Check, 50);
+                        ui.PostDelayed(Next, delay);
                         return;
-                    }
-                    running = Activity.Running.Select(a => a.GetType()).ToArray();
-                    application = XPlatform.Application;
-                    if (application is RalleDexApp app)
-                    {
-                        appViewRect = app.AppView.ViewRect;
-                        currentPage = app.MainAppView.ControlsViewModel.CurrentPage;
-                        currentView = app.MainAppView.ControlsViewModel.CurrentView;
                     }
                     foreach (var activity in Activity.Running.Reverse().ToList())
                         activity.PerformDestroy();
                     Looper.MainLooper.Quit();
                 }
-                ui.PostDelayed(Check, 50);
+                ui.PostDelayed(Next, 50);
                 Looper.Loop();
             }
             catch (Exception ex)
@@ -69,13 +56,79 @@ public class AppStartTests
         });
         thread.Start();
         thread.Join();
-
         Assert.Null(error);
+    }
+
+    [Fact]
+    public void SplashStartsMainActivityWithTheAppOnTheRunTourneyPage()
+    {
+        Type[] running = null;
+        RalleDexApp app = null;
+        RunApp(started =>
+        {
+            running = Activity.Running.Select(a => a.GetType()).ToArray();
+            app = started;
+            return -1;
+        });
+
         // The splash has no history: once MainActivity shows, only MainActivity runs.
         Assert.Equal(new[] { typeof(MainActivity) }, running);
-        Assert.IsType<RalleDexApp>(application);
-        Assert.Equal(new Rectangle(0, 0, 1080, 1920), appViewRect);
-        Assert.Equal(XPageViewType.RunTourney, currentPage);
-        Assert.IsType<RunTourneyPage>(currentView);
+        Assert.Same(app, XPlatform.Application);
+        Assert.Equal(new Rectangle(0, 0, 1080, 1920), app.AppView.ViewRect);
+        Assert.Equal(XPageViewType.RunTourney, app.MainAppView.ControlsViewModel.CurrentPage);
+        Assert.IsType<RunTourneyPage>(app.MainAppView.ControlsViewModel.CurrentView);
+    }
+
+    /// <summary>
+    /// Every page the app offers opens, as its navigation does, without an error logged. Left
+    /// out: pages behind feature switches that are off (they are not registered), and the chip
+    /// colour page, which edits the chip the chip set editor hands it.
+    /// </summary>
+    [Fact]
+    public void EveryPageTheAppOffersOpensWithoutAnError()
+    {
+        var switchedOff = new List<XPageViewType> { XPageViewType.None, XPageViewType.ChipColours };
+        if (!AppConfig.EnablePublishFeature)
+            switchedOff.AddRange(new[] { XPageViewType.PublishLeague, XPageViewType.PublishDetails, XPageViewType.PublishPreview });
+        if (!AppConfig.EnableWebServerFeature)
+            switchedOff.AddRange(new[] { XPageViewType.TourneyServer, XPageViewType.RemoteControl, XPageViewType.RemoteDisplay });
+        if (!AppConfig.EnablePokerStrategyTools)
+            switchedOff.Add(XPageViewType.StartingHandsHeatmap);
+        var pages = new Queue<XPageViewType>(Enum.GetValues<XPageViewType>().Except(switchedOff));
+
+        var errors = new List<string>();
+        var opened = new List<string>();
+        EventHandler<XLogEventArgs> onLog = (s, e) =>
+        {
+            if (e.LogLevel == XLogLevel.Error && !e.Message.StartsWith("Resource not found"))
+                lock (errors) errors.Add(e.Message.Split('\n')[0]);
+        };
+        XLog.LogEvent += onLog;
+        try
+        {
+            XPageViewType? page = null;
+            RunApp(app =>
+            {
+                if (page != null)
+                {
+                    var model = app.MainAppView.ControlsViewModel;
+                    lock (errors)
+                        opened.Add($"{page}: {(model.CurrentPage == page ? model.CurrentView?.GetType().Name : "not shown")} {string.Join(" | ", errors)}");
+                    errors.Clear();
+                }
+                if (pages.Count == 0)
+                    return -1;
+                page = pages.Dequeue();
+                app.MainAppView.ControlsViewModel.NavigateTo(page.Value);
+                return 300;
+            });
+        }
+        finally
+        {
+            XLog.LogEvent -= onLog;
+        }
+
+        // Each line reads "<page>: <view shown> <errors logged>": a view shown and no error.
+        Assert.All(opened, line => Assert.Matches(@"^\w+: \w+ $", line));
     }
 }

@@ -43,12 +43,7 @@ namespace XLib.Views
         /// <summary>
         /// Text shown hidden
         /// </summary>
-        Password,
-
-        /// <summary>
-        /// Text over several lines
-        /// </summary>
-        Multiline
+        Password
     }
 
     /// <summary>

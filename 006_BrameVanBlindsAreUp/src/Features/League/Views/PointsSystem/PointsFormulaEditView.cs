@@ -81,7 +81,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.PointsSystem
 			XTextEditView xTextEditView = Theme2.EditBox(this, "EditFormulaText");
 			xTextEditView.SingleLine = true;
 			xTextEditView.WordWrap = true;
-			xTextEditView.InputType = XTextEditInputType.Multiline;
+			xTextEditView.InputType = XTextEditInputType.Text;
 			xTextEditView.CapitaliseSentences = false;
 			xTextEditView.MaxTextLength = 500;
 			xTextEditView.EmptyTextMessage = "Points Formula";

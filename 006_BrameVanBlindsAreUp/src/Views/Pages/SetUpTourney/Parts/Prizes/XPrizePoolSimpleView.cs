@@ -15,7 +15,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
     public class XPrizePoolSimpleView : XTableLayoutView
     {
         XPayoutCalculatorModel _payoutCalculatorModel;
-        XNumericUpDownInt _numericPrizePool;
+        XNumericUpDownDecimal2 _numericPrizePool;
 
         public XPrizePoolSimpleView(XPayoutCalculatorModel payoutCalculatorModel) : base("PrizePoolSimpleView")
         {
@@ -32,7 +32,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
             labelView.TextAlign = XContentAlignment.MiddleLeft;
 
 
-            _numericPrizePool = Theme2.NumericUpDownInt(0, 10000000, 1, _payoutCalculatorModel, "SimplePrizePoolAmount");
+            _numericPrizePool = Theme2.NumericUpDownMoneyInt(0, 10000000, 1, _payoutCalculatorModel, "SimplePrizePoolAmount");
             _numericPrizePool.Margins = _numericPrizePool.Margins.WithTopSetTo(MoneyAndPrizesPage.PaddingTopBottom);
             _numericPrizePool.ValueBackColor = XPayoutCalculatorModel.MoneyBackColor;
             _numericPrizePool.ShowIncrement = true;

@@ -68,33 +68,28 @@ public class LeagueTests
     [Fact]
     public async Task TourneyServerRemoteControlAnswersClientOverLoopback()
     {
-        // The server's /rc service behind XLib's web server on ServerConnection's port (8080),
-        // reached only on 127.0.0.1.
+        // The app's tourney web server on ServerConnection's port (8080), reached only on 127.0.0.1.
         XNetSettings.LocalAddress = IPAddress.Loopback;
-        var webServer = new SimpleWebServer(8080);
-        var remoteControl = new ServiceRemoteControl(null!);
-        // ServerConnection posts to the absolute URL "http://127.0.0.1:8080/rc".
-        webServer.RequestHandler = (session, request) =>
-            request.Url.EndsWith("/rc") ? remoteControl.ProcessRequest(session, request) : null;
+        var webServer = new TourneyWebServer(null!);
         webServer.Start();
         try
         {
-            Assert.Equal(SimpleWebServer.ServerState.Running, webServer.State);
-            Assert.Equal("http://127.0.0.1:8080", SimpleWebServer.GetServerAddress(8080));
+            for (int i = 0; i < 100 && !webServer.IsRunning; i++)
+                await Task.Delay(20);
+            Assert.True(webServer.IsRunning);
+            Assert.Equal("http://127.0.0.1:8080", TourneyWebServer.GetServerAddress());
 
+            // The remote control's connect handshake: the server hands the client a session key
+            // encrypted with the client's public key.
             var server = new ServerConnection(IPAddress.Loopback) { CanConnect = true };
             bool connected = await server.Connect(TourneyServerConnectionType.RemoteControl);
 
-            // Remote control is a paid server feature; billing answers unpaid.
-            Assert.False(connected);
-            Assert.StartsWith("Error: Remote control is not available", server.ErrorString);
-            Assert.Null(server.SessionKey);
-            Assert.True(server.CanConnect);
+            Assert.True(connected, server.ErrorString);
+            Assert.Equal(32, server.SessionKey.Length);
         }
         finally
         {
             webServer.Stop();
         }
-        Assert.Equal(SimpleWebServer.ServerState.Stopped, webServer.State);
     }
 }

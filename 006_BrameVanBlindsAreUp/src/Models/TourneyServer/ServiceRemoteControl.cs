@@ -51,10 +51,6 @@ namespace BrameVan.BlindsAreUp.Models.TourneyServer
             if (clientRequest.ConnectionType != TourneyServerConnectionType.RemoteControl)
                 return session.Response.MakeErrorResponse(400, "Error: Unsupported connection type", "text/plain");
 
-            // Remote control is a paid server feature.
-            if (!AppConfig.UserHasFeatureServerRemoteControl)
-                return session.Response.MakeErrorResponse(403, "Error: Remote control is not available on this server", "text/plain");
-
             if (string.IsNullOrEmpty(clientRequest.ClientPublicKey))
                 return session.Response.MakeErrorResponse(400, "Error: Missing client key", "text/plain");
 

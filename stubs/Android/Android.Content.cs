@@ -25,6 +25,7 @@ namespace Android.Content
 		ResetTaskIfNeeded = 0x00200000,
 		ClearWhenTaskReset = 0x00080000,
 		NewDocument = 0x00080000,
+		GrantReadUriPermission = 0x00000001,
 	}
 
 	public abstract class Context : Java.Lang.Object
@@ -166,6 +167,28 @@ namespace Android.Content
 		public const string CategoryOpenable = "android.intent.category.OPENABLE";
 		public const string ExtraMimeTypes = "android.intent.extra.MIME_TYPES";
 		public const string ExtraTitle = "android.intent.extra.TITLE";
+		public const string ActionSend = "android.intent.action.SEND";
+		public const string ActionChooser = "android.intent.action.CHOOSER";
+		public const string ExtraEmail = "android.intent.extra.EMAIL";
+		public const string ExtraSubject = "android.intent.extra.SUBJECT";
+		public const string ExtraText = "android.intent.extra.TEXT";
+		public const string ExtraStream = "android.intent.extra.STREAM";
+		public const string ExtraIntent = "android.intent.extra.INTENT";
+
+		/// <summary>
+		/// The system's app chooser for the target intent (an action only: no app here takes it).
+		/// </summary>
+		public static Intent CreateChooser(Intent target, string title)
+		{
+			var chooser = new Intent(ActionChooser);
+			chooser.PutExtra(ExtraTitle, title);
+			chooser.ChooserTarget = target;
+			return chooser;
+		}
+
+		public Intent ChooserTarget { get; private set; }
+
+		public Intent PutExtra(string name, Android.Net.Uri value) => PutExtra(name, value?.ToString());
 
 		public string Action { get; }
 

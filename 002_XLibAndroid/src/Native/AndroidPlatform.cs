@@ -100,6 +100,7 @@ public class AndroidPlatform : NativePlatform
 	{
 		XServices.Register<ICastScreen, AndroidCastScreen>();
 		XServices.Register<NativeNotificationService, AndroidNotificationService>();
+		XServices.Register<XLib.Services.Email.IEmail, XLibAndroid.Services.Email.AndroidEmail>();
 		XServices.Register<XLib.Services.DeviceOrientation.IDeviceOrientation, XLibAndroidServices.Services.DeviceOrientation.DeviceOrientationAndroid>();
 	}
 

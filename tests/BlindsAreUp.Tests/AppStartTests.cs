@@ -79,6 +79,41 @@ public class AppStartTests
         Assert.IsType<RunTourneyPage>(app.MainAppView.ControlsViewModel.CurrentView);
     }
 
+    [Fact]
+    public void ClockCountsDownOnceStartedAndMovesToTheNextLevel()
+    {
+        int step = 0;
+        string before = null, running = null, paused = null;
+        int levelBefore = 0, levelAfter = 0;
+        RunApp(app =>
+        {
+            var blinds = app.BlindsModel;
+            switch (step++)
+            {
+                case 0:
+                    before = blinds.CurrentTimeText;
+                    levelBefore = blinds.CurrentLevel;
+                    // The Run Tourney page's start button.
+                    blinds.UserStartPause();
+                    return 1600;
+                case 1:
+                    running = blinds.CurrentTimeText;
+                    blinds.UserStartPause();
+                    paused = blinds.Running ? "running" : "paused";
+                    blinds.NextLevel();
+                    levelAfter = blinds.CurrentLevel;
+                    return -1;
+            }
+            return -1;
+        });
+
+        Assert.Equal("20:00", before);
+        // About a second and a half has gone from the level's 20 minutes.
+        Assert.Matches("^19:5[0-9]$", running);
+        Assert.Equal("paused", paused);
+        Assert.Equal(levelBefore + 1, levelAfter);
+    }
+
     /// <summary>
     /// Every page the app offers opens, as its navigation does, without an error logged. Left
     /// out: pages behind feature switches that are off (they are not registered), and the chip

@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using BrameVan.BlindsAreUp;
+using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views.Pages;
 using XLib;
@@ -112,6 +113,33 @@ public class AppStartTests
         Assert.Matches("^19:5[0-9]$", running);
         Assert.Equal("paused", paused);
         Assert.Equal(levelBefore + 1, levelAfter);
+    }
+
+    [Fact]
+    public void SavedScheduleLoadsBackWithItsLevels()
+    {
+        // As the schedule manager saves a schedule to the app's storage and loads it back.
+        XBlindSchedule saved = null, loaded = null;
+        string errors = "";
+        RunApp(app =>
+        {
+            saved = app.BlindsModel.BlindSchedule;
+            saved.GetBlind(2).Ante = 25;
+            var path = Path.Combine(XPlatform.FileSystem.PrivateAppStoragePath, "SavedScheduleTest.txt");
+            File.WriteAllText(path, ScheduleOps.ScheduleToText(saved));
+            loaded = ScheduleOps.ScheduleFromText(path, XCsvFile.Load(path, false).Lines, e => errors += e + "\n");
+            return -1;
+        });
+
+        Assert.Equal("", errors);
+        Assert.True(saved.BlindsCount > 5);
+        Assert.Equal(saved.BlindsCount, loaded.BlindsCount);
+        for (int level = 1; level <= saved.BlindsCount; level++)
+        {
+            XBlind a = saved.GetBlind(level), b = loaded.GetBlind(level);
+            Assert.Equal((a.SmallBlind, a.BigBlind, a.Ante, a.LevelLength, a.BreakLength), (b.SmallBlind, b.BigBlind, b.Ante, b.LevelLength, b.BreakLength));
+        }
+        Assert.Equal(25, loaded.GetBlind(2).Ante);
     }
 
     /// <summary>

@@ -36,6 +36,16 @@ static class Program
         ui.Post(() => Application.Context.StartActivity(new Intent(Application.Context, launch)));
         Console.Error.WriteLine($"Started {launch.FullName}. Close the input (Ctrl-D) or press Ctrl-C to stop.");
 
+        // As the system logs each activity it displays.
+        var displayed = new HashSet<Activity>();
+        void ReportDisplayed()
+        {
+            foreach (Activity activity in Activity.Running.Where(displayed.Add))
+                Console.Error.WriteLine($"I/ActivityManager: Displayed {activity.GetType().FullName} ({activity.Resources.DisplayMetrics.WidthPixels}x{activity.Resources.DisplayMetrics.HeightPixels})");
+            ui.PostDelayed(ReportDisplayed, 100);
+        }
+        ui.PostDelayed(ReportDisplayed, 100);
+
         int closing = 0;
         void Close()
         {

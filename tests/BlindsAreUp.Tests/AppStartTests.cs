@@ -20,7 +20,7 @@ public class AppStartTests
     /// looper, which starts MainActivity. Once only MainActivity runs, <paramref name="step"/> is
     /// called on the UI thread until it returns a delay of -1; then the activities are closed.
     /// </summary>
-    static void RunApp(Func<RalleDexApp, int> step)
+    internal static void RunApp(Func<RalleDexApp, int> step)
     {
         Exception error = null;
         var thread = new Thread(() =>
@@ -58,6 +58,30 @@ public class AppStartTests
         thread.Start();
         thread.Join();
         Assert.Null(error);
+    }
+
+    /// <summary>
+    /// Runs the app as <see cref="RunApp"/> does and returns the first line of each error or
+    /// assertion logged meanwhile.
+    /// </summary>
+    internal static List<string> RunAppLoggingErrors(Func<RalleDexApp, int> step)
+    {
+        var errors = new List<string>();
+        EventHandler<XLogEventArgs> onLog = (s, e) =>
+        {
+            if (e.LogLevel >= XLogLevel.Error && !e.Message.StartsWith("Resource not found"))
+                lock (errors) errors.Add(e.Message.Split('\n')[0]);
+        };
+        XLog.LogEvent += onLog;
+        try
+        {
+            RunApp(step);
+        }
+        finally
+        {
+            XLog.LogEvent -= onLog;
+        }
+        return errors;
     }
 
     [Fact]

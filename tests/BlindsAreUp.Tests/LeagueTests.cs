@@ -5,6 +5,8 @@ using BrameVan.BlindsAreUp.Features.Players.Models;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.Models.TourneyClient;
 using BrameVan.BlindsAreUp.Models.TourneyServer;
+using BrameVan.BlindsAreUp.ViewModels;
+using BrameVan.BlindsAreUp.ViewModels.Pages.League;
 using XLib.Net;
 using Xunit;
 
@@ -91,5 +93,71 @@ public class LeagueTests
         {
             webServer.Stop();
         }
+    }
+
+    /// <summary>
+    /// Starts the app, adds a game on the League page (Add Game Results), adds Alice, Bob and
+    /// Carol to it in the game's editor, then runs <paramref name="steps"/> on the UI thread.
+    /// </summary>
+    static void WithLeagueGameOfThree(Func<XPagesViewModel, EditGameResultsPageModel, Task> steps)
+    {
+        Task run = null;
+        AppStartTests.RunApp(app =>
+        {
+            run ??= Run(app.MainAppView.ControlsViewModel);
+            return run.IsCompleted ? -1 : 50;
+        });
+        run.GetAwaiter().GetResult();
+
+        async Task Run(XPagesViewModel pages)
+        {
+            await pages.LeagueManager.WaitForInitialiseToFinishAsync();
+            await pages.LeaguePageModel.OnAddBlankGameAsync();
+            await Task.Delay(100); // the editor starts on the game posted to the UI thread
+            var edit = pages.EditGameResultsPageModel;
+            await edit.PlayerDatabase.WaitForLoadToFinishAsync();
+            foreach (var name in new[] { "Alice", "Bob", "Carol" })
+            {
+                // Add Entry picks a player of the player database.
+                var player = edit.PlayerDatabase.AddNewPlayer();
+                player.Nickname = name;
+                await edit.AddPlayerEntryAsync(player);
+            }
+            await steps(pages, edit);
+        }
+    }
+
+    [Fact]
+    public void DeletedEntryLeavesTheGameResultsAndTheStandings()
+    {
+        string[] entries = null, standings = null;
+        WithLeagueGameOfThree(async (pages, edit) =>
+        {
+            // Delete Entry, then OK.
+            await edit.DeletePlayerEntryAsync(edit.EditPlayerEntries.Single(e => e.DisplayName == "Carol"));
+            entries = edit.GameData.PlayerEntries.Select(e => e.DisplayName).Order().ToArray();
+            standings = pages.LeaguePageModel.LeagueStandings.Select(s => s.PlayerName).Order().ToArray();
+        });
+
+        Assert.Equal(new[] { "Alice", "Bob" }, entries);
+        Assert.Equal(new[] { "Alice", "Bob" }, standings);
+    }
+
+    [Fact]
+    public void GameReportsEarlyBirdsRowCountsEarlyBirds()
+    {
+        Dictionary<string, string> rows = null;
+        WithLeagueGameOfThree(async (pages, edit) =>
+        {
+            // One entry's "Got Early Bird Chips" box, then the game's report from the League page.
+            edit.SelectedPlayerEntry = edit.EditPlayerEntries[0];
+            edit.PlayerResultsViewModel.SetProperty("EarlyBird", true);
+            pages.LeaguePageModel.OnSelectGame(edit.GameData);
+            var data = await pages.LeaguePageModel.StatsReport.GetData(pages.LeaguePageModel.StatsReportConfig);
+            rows = Enumerable.Range(0, data.Grid.RowCount).ToDictionary(r => data.Grid[r, 0] ?? $"#{r}", r => data.Grid[r, 1]);
+        });
+
+        Assert.Equal("3", rows["Entries + re-entries"]);
+        Assert.Equal("1", rows["Early birds"]);
     }
 }

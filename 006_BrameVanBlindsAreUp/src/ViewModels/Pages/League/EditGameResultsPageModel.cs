@@ -401,7 +401,7 @@ public class EditGameResultsPageModel : BasePageModel {
 			if(status.TotalEntryCount < status.KnockoutCount)
 				status.RemoveKnockout();
 			#pragma warning disable XPokerDesigner
-			var newEntries = PlayerEntry.GetPlayerEntryList(playerStatusList, true);
+			var newEntries = PlayerEntry.GetPlayerEntryList(playerStatusList, true).Where(entry=>entry.HasEnteredTournament).ToList();
 			await ShowPlayerEntries(newEntries);
 
 			if(index < 0)

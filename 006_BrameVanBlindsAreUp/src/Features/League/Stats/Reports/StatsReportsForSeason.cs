@@ -553,7 +553,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 			data.AddStatsRow(ref row, "Entries + re-entries", games, g => g.EntryCount.ToString("N0"));
 			data.AddStatsRowIfNotEmpty(ref row, "Rebuys", games, g => StatsReportsForSeason.ToStringIfNonZero(g.RebuyCount));
 			data.AddStatsRowIfNotEmpty(ref row, "Add-ons", games, g => StatsReportsForSeason.ToStringIfNonZero(g.AddOnCount));
-			data.AddStatsRowIfNotEmpty(ref row, "Early birds", games, g => StatsReportsForSeason.ToStringIfNonZero(g.EntryCount));
+			data.AddStatsRowIfNotEmpty(ref row, "Early birds", games, g => StatsReportsForSeason.ToStringIfNonZero(g.EarlyBirdCount));
 			data.AddStatsRowIfNotEmpty(ref row, "Bounty chips", games, g => StatsReportsForSeason.ToStringIfNonZero(g.BountyCount));
 			data.AddStatsRowIfNotEmpty(ref row, "Extras", games, g => StatsReportsForSeason.ToStringIfNonZero(g.ExtrasCount));
 			// Buy-ins paid counts re-entries too. For example, 12 entries at 20 gives 240.

@@ -18,7 +18,7 @@ public class StatsReportView : XTableLayoutView
 
     // Changes arriving close together are meant to collapse into one refresh, so the report data
     // is not fetched once per property set.
-    _delayedRefresh = new XLib.XDelayedTask(async () => await RefreshOutput(), 100, restartTimerOnStart: true);
+    _delayedRefresh = new XLib.XDelayedTask(async () => await RefreshOutput(), 100, runOnUIThread: true, restartTimerOnStart: true);
   }
 
   public ReportConfig ReportConfig { get => Get<ReportConfig>(); set => Set(value); }

@@ -32,7 +32,9 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers
             AddNoSelectionMessageView();
             AddPlayerStatusMessageView();
             AddRows();
+            AddKnockedOutBySection();
             AddReEntrySection();
+            AddSeatingSection();
             AddUserSettings();
             AddGotoLatestEntryButton();
         }
@@ -149,6 +151,37 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers
             SetCellAlignment(rowsContainer, XContentAlignment.TopCenter);
         }
 
+        private void AddKnockedOutBySection()
+        {
+            var knockedOutByContainerView = new XTableLayoutView();
+            knockedOutByContainerView.WidthFillParent = true;
+            var knockedOutByView = new KnockedOutBySelectionView();
+            knockedOutByView.SelectPlayerClicked += () => OnSelectKnockedOutByPlayer(knockedOutByView);
+
+            knockedOutByView.BindToSource(nameof(knockedOutByView.Enabled), _tourneyPlayerViewModel, nameof(TourneyPlayerViewModel.KnockedOutByEnabled));
+            knockedOutByView.BindToSource(nameof(knockedOutByView.KnockedOutByPlayer), _tourneyPlayerViewModel, nameof(TourneyPlayerViewModel.KnockedOutByPlayer));
+
+            var bountyTextView = Theme2.CenterText("");
+            bountyTextView.BindToSource(nameof(bountyTextView.Text), _tourneyPlayerViewModel, nameof(TourneyPlayerViewModel.BountyTransferMessage));
+
+            knockedOutByContainerView.SetCellView(0, 0, knockedOutByView, XContentAlignment.MiddleCenter);
+            knockedOutByContainerView.SetCellView(1, 0, bountyTextView);
+
+            Add(knockedOutByContainerView);
+
+            SetCellAlignment(knockedOutByContainerView, XContentAlignment.TopCenter);
+        }
+
+        // The knocker is picked from the players still in the tournament; cancelling keeps the
+        // current choice.
+        private async void OnSelectKnockedOutByPlayer(KnockedOutBySelectionView knockedOutByView)
+        {
+            var (saveClicked, selectedPlayer) = await knockedOutByView.SelectKnockedOutByPlayer(_tourneyPlayerViewModel.SelectedPlayerEntry,
+                _tourneyPlayerViewModel.KnockedOutByPlayer, _tourneyPlayerViewModel.GetPlayersRemainingInTournament(), showSaveButton: false);
+            if (saveClicked)
+                _tourneyPlayerViewModel.KnockedOutByPlayer = selectedPlayer;
+        }
+
         private void AddReEntrySection()
         {
             var reEntryContainerView = new XTableLayoutView();
@@ -170,6 +203,26 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers
             Add(reEntryContainerView);
 
             SetCellAlignment(reEntryContainerView, XContentAlignment.TopCenter);
+        }
+
+        private void AddSeatingSection()
+        {
+            var seatingContainerView = new XTableLayoutView();
+            seatingContainerView.WidthFillParent = true;
+            var seatInfoTextView = Theme2.CenterText("");
+
+            seatInfoTextView.BindToSource(nameof(seatInfoTextView.Enabled), _tourneyPlayerViewModel, nameof(TourneyPlayerViewModel.SeatingSectionEnabled));
+            seatInfoTextView.BindToSource(nameof(seatInfoTextView.Text), _tourneyPlayerViewModel, nameof(TourneyPlayerViewModel.SeatInfoText));
+
+            // As in the re-entry section, the divider goes in row 0 and hides with the section.
+            seatingContainerView.SetCellView(0, 0, Theme2.Divider(0, -1));
+            seatingContainerView.SetCellView(1, 0, seatInfoTextView);
+
+            seatingContainerView.BindToSource(nameof(seatingContainerView.Visible), _tourneyPlayerViewModel, nameof(TourneyPlayerViewModel.SeatingSectionVisible));
+
+            Add(seatingContainerView);
+
+            SetCellAlignment(seatingContainerView, XContentAlignment.TopCenter);
         }
 
         private void AddUserSettings()

@@ -80,9 +80,18 @@ namespace XLibAndroid
 		}
 	
 		/// <summary>
-		/// Named keys map to their XKeys; any other key is its character.
+		/// The key with the Ctrl, Alt and Shift of the event's meta state.
 		/// </summary>
 		public static XKeys ToXKeys(this KeyEvent e)
+		{
+			return XKeys.Combine(e.ToXKey(), e.IsCtrlPressed ? XKeys.Control : XKeys.None, e.IsAltPressed ? XKeys.Alt : XKeys.None)
+				.Combine(e.IsShiftPressed ? XKeys.Shift : XKeys.None);
+		}
+
+		/// <summary>
+		/// Named keys map to their XKeys; any other key is its character.
+		/// </summary>
+		private static XKeys ToXKey(this KeyEvent e)
 		{
 			switch (e.KeyCode)
 			{

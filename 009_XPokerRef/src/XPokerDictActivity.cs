@@ -2,6 +2,7 @@ using Android.App;
 using Android.OS;
 using XLib;
 using XLibAndroid;
+using XLibAndroid.Extras.Ads;
 
 namespace XPokerRef
 {
@@ -14,6 +15,7 @@ namespace XPokerRef
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
+            AndroidAdsView.RegisterViewType(this);
             XPlatform.Application = new XPokerDictApplication();
         }
     }

@@ -95,15 +95,25 @@ namespace Android.Views
 		Up = 1,
 	}
 
+	[Flags]
+	public enum MetaKeyStates
+	{
+		None = 0,
+		ShiftOn = 0x1,
+		AltOn = 0x2,
+		CtrlOn = 0x1000,
+	}
+
 	public class KeyEvent : Java.Lang.Object
 	{
 		private readonly int _unicodeChar;
 
-		public KeyEvent(KeyEventActions action, Keycode code, int unicodeChar = 0)
+		public KeyEvent(KeyEventActions action, Keycode code, int unicodeChar = 0, MetaKeyStates metaState = MetaKeyStates.None)
 		{
 			Action = action;
 			KeyCode = code;
 			_unicodeChar = unicodeChar;
+			MetaState = metaState;
 		}
 
 		public KeyEventActions Action { get; }
@@ -111,6 +121,14 @@ namespace Android.Views
 		public Keycode KeyCode { get; }
 
 		public int UnicodeChar => _unicodeChar;
+
+		public MetaKeyStates MetaState { get; }
+
+		public bool IsCtrlPressed => (MetaState & MetaKeyStates.CtrlOn) != 0;
+
+		public bool IsAltPressed => (MetaState & MetaKeyStates.AltOn) != 0;
+
+		public bool IsShiftPressed => (MetaState & MetaKeyStates.ShiftOn) != 0;
 	}
 
 	public class Display : Java.Lang.Object

@@ -1,10 +1,13 @@
 using System.Drawing;
+using Android.App;
 using Android.OS;
+using Android.Views;
 using XLib;
 using XLib.Views;
 using XLibAndroid;
 using XLibAndroid.Native;
 using Xunit;
+using MainActivity = BlindsAreUp.Android.MainActivity;
 
 namespace BlindsAreUp.Tests;
 
@@ -76,5 +79,53 @@ public class AndroidPlatformTests
         Assert.Equal(shortRect.Height, longRect.Height);
         Assert.True(longRect.Width > shortRect.Width);
         Assert.Equal(shortRect.Bottom, longRect.Top);
+    }
+
+    /// <summary>
+    /// The dialog's view is handed to a new native dialog each time it shows.
+    /// </summary>
+    [Fact]
+    public void QuickSetupOpensAndAppliesTwice()
+    {
+        int step = 0;
+        var shown = new List<bool>();
+        XDialogBox dialog = null;
+        AppStartTests.RunApp(app =>
+        {
+            switch (step++)
+            {
+                case 0:
+                case 2:
+                    // The Run Tourney page's Quick Setup button.
+                    dialog = app.MainAppView.ControlsViewModel.ShowQuickSetupDialog();
+                    return 300;
+                case 1:
+                case 3:
+                    shown.Add(dialog.IsShowing);
+                    _ = dialog.SelectOkAndClose();
+                    return 1500;
+            }
+            return -1;
+        });
+
+        Assert.Equal(new[] { true, true }, shown);
+    }
+
+    [Fact]
+    public void CtrlRightOnTheRunTourneyPageMovesToTheNextLevel()
+    {
+        int levelBefore = 0, levelAfter = 0;
+        AppStartTests.RunApp(app =>
+        {
+            levelBefore = app.BlindsModel.CurrentLevel;
+            // The keyboard's key press and release, as the system hands them to the activity.
+            var activity = Activity.Running.OfType<MainActivity>().Single();
+            activity.OnKeyDown(Keycode.DpadRight, new KeyEvent(KeyEventActions.Down, Keycode.DpadRight, 0, MetaKeyStates.CtrlOn));
+            activity.OnKeyUp(Keycode.DpadRight, new KeyEvent(KeyEventActions.Up, Keycode.DpadRight, 0, MetaKeyStates.CtrlOn));
+            levelAfter = app.BlindsModel.CurrentLevel;
+            return -1;
+        });
+
+        Assert.Equal(levelBefore + 1, levelAfter);
     }
 }

@@ -45,6 +45,8 @@ namespace XLibAndroid.Controls
 					View view = _xView.NativeView as View;
 					if (XLog.AssertNotNull(view, "NativeView", "XView"))
 					{
+						// A view shown before (a dialog's view shown again) leaves its old host first.
+						(view.Parent as ViewGroup)?.RemoveView(view);
 						AddView(view);
 					}
 					LayoutXView();

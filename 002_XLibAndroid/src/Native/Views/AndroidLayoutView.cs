@@ -52,11 +52,13 @@ namespace XLibAndroid.Native.Views
         }
 
         /// <summary>
-        /// Only a view found in the panel by its Id is removed; anything else is refused through
-        /// the assert.
+        /// Stub views, which Add skips, are not in the panel. Only a view found in the panel by
+        /// its Id is removed; anything else is refused through the assert.
         /// </summary>
         public void Remove(INativeView e)
         {
+            if (e is NativeViewStub)
+                return;
             View control = e as View;
             if (!XLog.AssertNotNull(control, "control", "Remove"))
                 return;

@@ -1,6 +1,7 @@
 // Stand-in for Android.App of Mono.Android: the application context and the folders the host
 // sets, Activity with plain virtual lifecycle methods that the host (or StartActivity) runs,
-// Service, dialogs that keep what is set on them, and notifications that are only recorded.
+// Service, dialogs that keep what is set on them (a dismissed one runs its dismiss listener from
+// the UI thread's queue), and notifications that are only recorded.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,11 +109,11 @@ namespace Android.App
 
 		/// <summary>
 		/// Starts the activity the intent names; one that sets a result hands it to OnActivityResult
-		/// when it finishes.
+		/// when it finishes, as the system's document picker does.
 		/// </summary>
 		public void StartActivityForResult(Intent intent, int requestCode)
 		{
-			Launch(this, intent);
+			Launch(this, intent, requestCode);
 		}
 		public virtual void OnWindowFocusChanged(bool hasFocus) { }
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
@@ -201,7 +202,7 @@ namespace Android.App
 			RunLater(PerformDestroy);
 		}
 
-		private static void RunLater(Action action)
+		internal static void RunLater(Action action)
 		{
 			if (Looper.MainLooper != null)
 				new Handler(Looper.MainLooper).Post(action);
@@ -213,10 +214,21 @@ namespace Android.App
 		/// Creates the activity class the intent names and runs its lifecycle (from the UI
 		/// thread's queue when there is one). A single-task/top activity already running is reused
 		/// and given the intent. The starting activity is paused, then stopped, and destroyed when it
-		/// is declared NoHistory.
+		/// is declared NoHistory. An intent that one of the system's own activities answers goes
+		/// there, and its result to the caller's OnActivityResult.
 		/// </summary>
-		internal static void Launch(Context from, Intent intent)
+		internal static void Launch(Context from, Intent intent, int requestCode = -1)
 		{
+			if (SystemActivities.Answers(intent))
+			{
+				RunLater(() =>
+				{
+					Intent data = SystemActivities.Run(intent);
+					if (requestCode >= 0 && from is Activity caller)
+						caller.OnActivityResult(requestCode, data == null ? Result.Canceled : Result.Ok, data);
+				});
+				return;
+			}
 			Type type = intent?.ComponentType;
 			if (type == null || !typeof(Activity).IsAssignableFrom(type))
 				throw new ActivityNotFoundException("No Activity found to handle " + (intent?.Action ?? "(null)"));
@@ -381,12 +393,17 @@ namespace Android.App
 
 		public virtual void Hide() => IsShowing = false;
 
+		/// <summary>
+		/// Closes the dialog; as on Android, the dismiss listener runs from the UI thread's queue.
+		/// </summary>
 		public virtual void Dismiss()
 		{
 			if (!IsShowing)
 				return;
 			IsShowing = false;
-			_onDismissListener?.OnDismiss(this);
+			IDialogInterfaceOnDismissListener listener = _onDismissListener;
+			if (listener != null)
+				Activity.RunLater(() => listener.OnDismiss(this));
 		}
 
 		public virtual void Cancel() => Dismiss();

@@ -1,6 +1,6 @@
 // Stand-in for Android.Content of Mono.Android: Context (file and cache folders under the folder
 // the host sets in Android.App.Application.DataDirectory, system services), Intent,
-// SharedPreferences kept in a file there, clipboard and dialog interfaces.
+// SharedPreferences kept in a file there and safe across threads, clipboard and dialog interfaces.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -102,7 +102,8 @@ namespace Android.Content
 
 		/// <summary>
 		/// Starts the activity the intent names by its class; an intent naming only an action has no
-		/// activity here, as on a device without that app.
+		/// activity here, as on a device without that app, unless the system's own document picker or
+		/// share sheet answers it (Android.App.SystemActivities).
 		/// </summary>
 		public virtual void StartActivity(Intent intent)
 		{
@@ -117,13 +118,16 @@ namespace Android.Content
 	}
 
 	/// <summary>
-	/// Opens "file:" and plain-path URIs as files.
+	/// Opens "file:" and plain-path URIs as files, and a FileProvider's
+	/// "content://&lt;authority&gt;/root/&lt;path&gt;" URIs as the file at that path.
 	/// </summary>
 	public class ContentResolver : Java.Lang.Object
 	{
 		private static string PathOf(Android.Net.Uri uri)
 		{
 			string s = uri.ToString();
+			if (s.StartsWith("content://", StringComparison.Ordinal))
+				return s.Substring(s.IndexOf("/root/", StringComparison.Ordinal) + 5);
 			return s.StartsWith("file://", StringComparison.Ordinal) ? s.Substring(7) : s;
 		}
 
@@ -163,6 +167,7 @@ namespace Android.Content
 		}
 
 		public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
+		public const string ActionGetContent = "android.intent.action.GET_CONTENT";
 		public const string ActionCreateDocument = "android.intent.action.CREATE_DOCUMENT";
 		public const string CategoryOpenable = "android.intent.category.OPENABLE";
 		public const string ExtraMimeTypes = "android.intent.extra.MIME_TYPES";
@@ -176,7 +181,7 @@ namespace Android.Content
 		public const string ExtraIntent = "android.intent.extra.INTENT";
 
 		/// <summary>
-		/// The system's app chooser for the target intent (an action only: no app here takes it).
+		/// The system's app chooser (share sheet) for the target intent.
 		/// </summary>
 		public static Intent CreateChooser(Intent target, string title)
 		{
@@ -297,7 +302,8 @@ namespace Android.Content
 	/// <summary>
 	/// Preferences of one name, shared by every caller and saved as JSON in
 	/// "shared_prefs/&lt;name&gt;.json" under the data folder. Reading a value as another type
-	/// throws, as Android's ClassCastException does.
+	/// throws, as Android's ClassCastException does. As on Android, the preferences and their
+	/// editors are safe to use from any thread.
 	/// </summary>
 	internal class SharedPreferences : ISharedPreferences
 	{
@@ -400,7 +406,7 @@ namespace Android.Content
 
 			private ISharedPreferencesEditor Put(string key, object value)
 			{
-				_puts[key] = value;
+				lock (_puts) _puts[key] = value;
 				return this;
 			}
 
@@ -411,16 +417,22 @@ namespace Android.Content
 
 			public ISharedPreferencesEditor Remove(string key)
 			{
-				_puts.Remove(key);
-				_removes.Add(key);
+				lock (_puts)
+				{
+					_puts.Remove(key);
+					_removes.Add(key);
+				}
 				return this;
 			}
 
 			public bool Commit()
 			{
-				_prefs.Apply(_puts, _removes);
-				_puts.Clear();
-				_removes.Clear();
+				lock (_puts)
+				{
+					_prefs.Apply(_puts, _removes);
+					_puts.Clear();
+					_removes.Clear();
+				}
 				return true;
 			}
 

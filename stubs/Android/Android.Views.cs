@@ -1,6 +1,7 @@
 // Stand-in for Android.Views of Mono.Android: views that keep the properties set on them and run
 // Android's measure/layout passes (no drawing surface), the window an activity lays out at the
-// screen's size, input events and the soft keyboard service.
+// screen's size, input events (a click listener makes its view clickable, as on Android) and the
+// soft keyboard service.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -362,7 +363,20 @@ namespace Android.Views
 
 		// Input
 
-		public event EventHandler Click;
+		private EventHandler _click;
+
+		/// <summary>
+		/// As Android's click listener does, subscribing makes the view clickable.
+		/// </summary>
+		public event EventHandler Click
+		{
+			add
+			{
+				_click += value;
+				Clickable = true;
+			}
+			remove => _click -= value;
+		}
 
 		public event EventHandler<TouchEventArgs> Touch;
 
@@ -387,9 +401,9 @@ namespace Android.Views
 
 		public virtual bool PerformClick()
 		{
-			if (Click == null)
+			if (_click == null)
 				return false;
-			Click(this, EventArgs.Empty);
+			_click(this, EventArgs.Empty);
 			return true;
 		}
 

@@ -95,9 +95,13 @@ namespace AndroidX.Core.Content
 		public static Permission CheckSelfPermission(Context context, string permission) => Permission.Granted;
 	}
 
+	/// <summary>
+	/// Shares any file as a "root-path" provider does: the URI holds the file's whole path, which
+	/// the ContentResolver opens.
+	/// </summary>
 	public static class FileProvider
 	{
 		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) =>
-			Android.Net.Uri.Parse("content://" + authority + "/" + System.IO.Path.GetFileName(file.Path));
+			Android.Net.Uri.Parse("content://" + authority + "/root" + file.AbsolutePath);
 	}
 }

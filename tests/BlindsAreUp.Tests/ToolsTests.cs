@@ -1,4 +1,11 @@
+using System.Reflection;
+using Android.Views;
+using BrameVan.BlindsAreUp.Features.Players.Models;
+using BrameVan.BlindsAreUp.Features.Players.Views;
 using BrameVan.BlindsAreUp.Models;
+using BrameVan.BlindsAreUp.ViewModels;
+using BrameVan.BlindsAreUp.Views.Pages;
+using XLibAndroid.Native.Views;
 using BrameVan.BlindsAreUp.Models.Tools.SidePotCalculator;
 using BrameVan.BlindsAreUp.Tools.DealCalc.Models;
 using Android.OS;
@@ -84,5 +91,85 @@ public class ToolsTests
         // ICM: Bob finishes first 75 % of the time: 0.75 x 70 + 0.25 x 30 = 60.
         Assert.Equal((XDecimal2)60, stacks[0].ICMPrize);
         Assert.Equal((XDecimal2)40, stacks[1].ICMPrize);
+    }
+
+    [Fact]
+    public void PlayerDatabaseExportWritesItsCsvUnderDocumentsAndAnImportOfACsvPutThereReplacesTheDatabase()
+    {
+        // The system's document picker shows the data folder's Documents: the export's CSV lands
+        // there, and a user puts the file to import there.
+        const BindingFlags instance = BindingFlags.NonPublic | BindingFlags.Instance;
+        int step = 0;
+        string exported = null, documents = null;
+        List<string> players = null;
+        var errors = AppStartTests.RunAppLoggingErrors(app =>
+        {
+            var pages = app.MainAppView.ControlsViewModel;
+            switch (step++)
+            {
+                case 0:
+                    app.BlindsModel.PlayerDatabase.AddNewPlayer().FirstName = "Ann";
+                    pages.NavigateTo(XPageViewType.ExportPlayerDatabase);
+                    return 500;
+                case 1:
+                    // The page's Export... button.
+                    pages.CurrentView.GetType().GetMethod("DoExport", instance).Invoke(pages.CurrentView, null);
+                    return 1500;
+                case 2:
+                    documents = Path.Combine(global::Android.App.Application.DataDirectory, "Documents");
+                    exported = File.ReadAllText(Path.Combine(documents, "PlayersAndLeague.csv"));
+                    File.WriteAllText(Path.Combine(documents, "Players.csv"), exported.Replace("Ann", "Zoe"));
+                    pages.NavigateTo(XPageViewType.ImportPlayerDatabase);
+                    return 500;
+                case 3:
+                    // The page's Import... button, then OK on its "Replace ...?" question.
+                    pages.CurrentView.GetType().GetMethod("DoImport", instance).Invoke(pages.CurrentView, null);
+                    return 500;
+                case 4:
+                    var question = (global::Android.App.AlertDialog)typeof(AndroidMessageBox).GetField("_currentDialog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    question.PerformButtonClick(-1);
+                    return 2000;
+                default:
+                    players = app.BlindsModel.PlayerDatabase.Players.Select(p => p.FirstName).ToList();
+                    return -1;
+            }
+        });
+
+        Assert.Empty(errors);
+        Assert.Contains("1,,Ann,", exported);
+        Assert.Equal(new[] { "Zoe" }, players);
+    }
+
+    [Fact]
+    public void TapOnAPlayerDatabaseRowSelectsItsPlayer()
+    {
+        int step = 0;
+        Player tapped = null, selected = null;
+        AppStartTests.RunApp(app =>
+        {
+            var pages = app.MainAppView.ControlsViewModel;
+            switch (step++)
+            {
+                case 0:
+                    app.BlindsModel.PlayerDatabase.AddNewPlayer().FirstName = "Ann";
+                    pages.NavigateTo(XPageViewType.PlayerDatabase);
+                    return 500;
+                case 1:
+                    // The row as laid out in the window; a finger lands on the panel that fills it.
+                    IEnumerable<View> Tree(View v) => new[] { v }.Concat(v is ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => Tree(g.GetChildAt(i))) : new View[0]);
+                    var row = Tree(global::Android.App.Activity.Running.Last().Window.DecorView).OfType<AndroidBaseView>().First(v => v.XView is PlayerListItem);
+                    tapped = ((PlayerListItem)row.XView).Player;
+                    var panel = ((ViewGroup)row).GetChildAt(0);
+                    panel.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 10, 10));
+                    panel.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 10, 10));
+                    return 300;
+                default:
+                    selected = ((PlayerDatabasePage)pages.CurrentView).SelectedPlayer;
+                    return -1;
+            }
+        });
+
+        Assert.NotNull(tapped);
+        Assert.Same(tapped, selected);
     }
 }

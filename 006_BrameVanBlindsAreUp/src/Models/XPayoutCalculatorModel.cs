@@ -143,7 +143,7 @@ namespace BrameVan.BlindsAreUp.Models
 		/// </summary>
 		public int BountiesUser { get => GetInt(0); set => Set(value); }
 
-		public int TotalEntries => Players;
+		public int TotalEntries { get => GetInt(0); private set => Set(value); }
 		public int PlayersRemaining => Math.Max(0, Players - Knockouts);
 
 		#endregion
@@ -255,8 +255,10 @@ namespace BrameVan.BlindsAreUp.Models
 					BountiesLinkedString = "";
 				}
 
-				// Limits
+				// Limits, stored as the player tracking actions read them by name
 				var maxPlayers = MaxPlayers;
+				MaxPlayers = maxPlayers;
+				TotalEntries = Players;
 				MaxTotalRebuys = _chipStacks != null && _chipStacks.RebuysAvailable
 					? (_chipStacks.RebuysMaxPerPlayer > 0 ? _chipStacks.RebuysMaxPerPlayer * Players : maxPlayers)
 					: 0;
@@ -360,8 +362,9 @@ namespace BrameVan.BlindsAreUp.Models
 			if (prizeCount > MaxConfigurablePlacesPaid) prizeCount = MaxConfigurablePlacesPaid;
 			if (prizeCount == PrizeCount && Percentages != null && Percentages.Length == prizeCount) return;
 
-			Percentages = GetPrizePercentagesFor(prizeCount);
+			// The count goes first, so whoever follows Percentages reads it with its count.
 			PrizeCount = prizeCount;
+			Percentages = GetPrizePercentagesFor(prizeCount);
 		}
 
 		private XDecimal1[] GetPrizePercentagesFor(int prizeCount)
@@ -391,15 +394,11 @@ namespace BrameVan.BlindsAreUp.Models
 			Percentages = percentages;
 		}
 
-		/// <summary>
-		/// The preset's percentages come as invariant comma-separated values.
-		/// </summary>
-		public void UserAppliesPresetPercentages(string percentagesCsv)
+		public void UserAppliesPresetPercentages(XDecimal1[] percentages)
 		{
-			var percentages = XDecimal1.ListFromInvariantString(percentagesCsv);
-			if (percentages == null || percentages.Count == 0) return;
+			if (percentages == null || percentages.Length == 0) return;
 			SetPercentages(percentages);
-			SetCustomSchedulePrizePercentages(percentages.Count, percentages.ToArray());
+			SetCustomSchedulePrizePercentages(percentages.Length, percentages);
 		}
 
 		/// <summary>
@@ -409,8 +408,8 @@ namespace BrameVan.BlindsAreUp.Models
 		{
 			var array = percentages.ToArray();
 			if (array.Length < 1 || array.Length > MaxConfigurablePlacesPaid) return;
-			Percentages = array;
 			PrizeCount = array.Length;
+			Percentages = array;
 		}
 
 		/// <summary>

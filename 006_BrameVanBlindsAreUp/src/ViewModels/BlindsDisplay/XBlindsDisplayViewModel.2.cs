@@ -25,16 +25,6 @@ namespace BrameVan.BlindsAreUp.ViewModels.BlindsDisplay
             set => Set(value, nameof (TimerText));
         }
 
-        private void _blindsModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            // Only these two property names affect the title; all other model changes are ignored
-            // here.
-            if (e.PropertyName == "#BlindSchedule" || e.PropertyName == "ShowMainTitle")
-            {
-                UpdateTitleText();
-            }
-        }
-
         private void UpdateTitleText() { TitleText = BlindsModel.BlindSchedule.Name; }
     }
 }

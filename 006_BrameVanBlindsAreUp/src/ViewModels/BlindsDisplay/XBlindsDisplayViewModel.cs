@@ -58,8 +58,17 @@ namespace BrameVan.BlindsAreUp.ViewModels.BlindsDisplay
         public XBlindsModel BlindsModel => this._blindsModel;
         public readonly SeatingDisplayViewModel SeatingDisplayViewModel;
 
-#endregion // Public properties
-#region Events
+        #endregion // Public properties
+
+        #region Events
+
+        private void _blindsModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            // "#BlindSchedule" is a custom property name raised by the model, not a real property
+            // name.
+            if (e.PropertyName == "#BlindSchedule" || e.PropertyName == nameof(BlindsModel.ShowMainTitle))
+                UpdateTourneyTitleText();
+        }
 
         private void _blindsModel_CurrentTimeTextChanged()
         {

@@ -72,7 +72,7 @@ namespace BrameVan.BlindsAreUp.Views.Chips
 		/// </summary>
 		public void UpdateChipDisplayDelayed()
 		{
-			_delayedUpdateChipDisplay ??= new XDelayedTask(UpdateChipDisplay, 100);
+			_delayedUpdateChipDisplay ??= new XDelayedTask(UpdateChipDisplay, 100, runOnUIThread: true);
 
 			_delayedUpdateChipDisplay.Start();
 		}

@@ -15,6 +15,7 @@ public class EditTourneyInfoPage : XPageBaseView
     readonly XBlindSchedule _schedule;
     readonly XTextEditView _txtName;
     readonly XTextEditView _txtDescription;
+    bool _showingScheduleInfo;
 
     public EditTourneyInfoPage(XPageViewType pageType, XPagesViewModel pagesViewModel) : base(pageType, pagesViewModel)
     {
@@ -56,11 +57,12 @@ public class EditTourneyInfoPage : XPageBaseView
     }
 
     /// <summary>
-    /// Only real changes mark the schedule for saving, so reloading the fields writes nothing.
+    /// Only the user's real changes mark the schedule for saving; showing the saved values writes
+    /// nothing back.
     /// </summary>
     void OnTextChanged()
     {
-        if (_schedule.Name == _txtName.Text && _schedule.Description == _txtDescription.Text)
+        if (_showingScheduleInfo || (_schedule.Name == _txtName.Text && _schedule.Description == _txtDescription.Text))
             return;
 
         _schedule.Name = _txtName.Text;
@@ -71,9 +73,11 @@ public class EditTourneyInfoPage : XPageBaseView
 
     void UpdateScheduleInfo()
     {
+        _showingScheduleInfo = true;
         if (_txtName.Text != _schedule.Name)
             _txtName.Text = _schedule.Name;
         if (_txtDescription.Text != _schedule.Description)
             _txtDescription.Text = _schedule.Description;
+        _showingScheduleInfo = false;
     }
 }

@@ -244,6 +244,50 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             _prizesExpandablePanelView.SummaryText = str.ToString();
         }
 
+        private void AddPrizePercentagesPresetsTable(XLayoutView layoutView)
+        {
+            _presetsHeading = Theme2.HeadingDivider("Presets");
+            _presetsHeading.Padding = new XThickness(3 + PaddingLeftRight, 0);
+            layoutView.Add(_presetsHeading);
+            _presetsTable = NewPanelTable(false, true);
+            _presetsTable.WidthFillParent = false;
+            _presetsTable.Padding = _presetsTable.Padding.WithTopSetTo(0);
+
+            // create rows
+            _presetTableLabels = new XTextView[4];
+            _presetTablePercentages = new XTextView[4];
+            _presetTableButtons = new XCustomButton[4];
+
+            float buttonFontSize = FontSize * 0.8f;
+            _presetPercentagesFontSizeNormal = FontSize;
+            _presetPercentagesFontSizeSmall = FontSize * 0.9f;
+
+            for (int i = 0; i < 4; i++)
+            {
+                _presetTableLabels[i] = new XTextView("[Label]");
+                _presetTablePercentages[i] = new XTextView("[Percentages]") { Margins = new XThickness(9, 3), FontSize = _presetPercentagesFontSizeNormal, TextAlign = XContentAlignment.MiddleCenter};
+                _presetTableButtons[i] = new XCustomButton("Apply") { FontSize = buttonFontSize };
+                _presetTableButtons[i].Click += (s, e) => OnPresetApplyClicked(s as XCustomButton);
+                _presetsTable.SetCellView(i, 0, _presetTableLabels[i], XContentAlignment.MiddleRight);
+                _presetsTable.SetCellView(i, 1, _presetTablePercentages[i], XContentAlignment.MiddleCenter);
+                _presetsTable.SetCellView(i, 2, _presetTableButtons[i], XContentAlignment.MiddleLeft);
+            }
+
+            _presetsTable.SetColumnWidths(-1, -2, -1);
+            _presetsTable.SetAllRowHeights(-1);
+            _presetsTable.WidthFillParent = true;
+            layoutView.Add(_presetsTable);
+
+            // this will be hit when data changes, but we might want to ignore that
+            _delayedUpdatePrizePercentagesPresetsTable = new XDelayedTask(UpdatePrizePercentagesPresetsTable, 100, true, true);
+
+            Bind(_payoutCalculatorModel, nameof(_payoutCalculatorModel.PrizeCount), _delayedUpdatePrizePercentagesPresetsTable.Start);
+            Bind(_payoutCalculatorModel, nameof(_payoutCalculatorModel.Percentages), _delayedUpdatePrizePercentagesPresetsTable.Start);
+
+            // do it as soon as possible
+            UpdatePrizePercentagesPresetsTable();
+        }
+
         private XTextView _presetsHeading;
 
         private XTableLayoutView _presetsTable;
@@ -314,6 +358,16 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             _presetsTable.ResumeLayout();
             
             ResumeLayout();
+        }
+
+        private void OnPresetApplyClicked(XCustomButton? btn)
+        {
+            if (!XLog.AssertArgumentNotNull(btn, nameof(btn), nameof(OnPresetApplyClicked))) return;
+            var percentages = btn.GetProperty<XDecimal1[]?>("Percentages", null);
+            // Applying null or empty percentages would clear the prize split, so such a click is
+            // ignored.
+            if (!XLog.Assert((percentages != null) && (percentages.Length > 0), nameof(OnPresetApplyClicked), nameof(OnPresetApplyClicked))) return;
+            _payoutCalculatorModel.UserAppliesPresetPercentages(percentages);
         }
 
         private void AddSettingsTable(XLayoutView layoutView)

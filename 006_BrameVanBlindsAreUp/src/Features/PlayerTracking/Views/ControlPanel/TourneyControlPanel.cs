@@ -45,7 +45,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.ControlPanel {
 			UpdatePanelLayout();
 			// Created after the first synchronous layout. Later setting changes go through this
 			// task and rebuild the layout 50 ms later instead of immediately.
-			_delayedPanelLayout = new XDelayedTask(UpdatePanelLayout, 50);
+			_delayedPanelLayout = new XDelayedTask(UpdatePanelLayout, 50, runOnUIThread: true);
 			AppConfig.SubscriptionLevel.Changed += UpdatePanelLayoutDelayed;
 			BindAndRunNow(_blindsModel, "PlayerTrackingMode", OnPlayerTrackingModeChanged);
 			OnPlayerTrackingModeChanged();

@@ -82,7 +82,8 @@ public class AndroidPlatformTests
     }
 
     /// <summary>
-    /// The dialog's view is handed to a new native dialog each time it shows.
+    /// The dialog's view is handed to a new native dialog each time it shows, and each close
+    /// leaves no error behind.
     /// </summary>
     [Fact]
     public void QuickSetupOpensAndAppliesTwice()
@@ -90,7 +91,7 @@ public class AndroidPlatformTests
         int step = 0;
         var shown = new List<bool>();
         XDialogBox dialog = null;
-        AppStartTests.RunApp(app =>
+        var errors = AppStartTests.RunAppLoggingErrors(app =>
         {
             switch (step++)
             {
@@ -109,6 +110,7 @@ public class AndroidPlatformTests
         });
 
         Assert.Equal(new[] { true, true }, shown);
+        Assert.Empty(errors);
     }
 
     [Fact]

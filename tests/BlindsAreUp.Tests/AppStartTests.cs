@@ -17,10 +17,12 @@ public class AppStartTests
 {
     /// <summary>
     /// Starts the app as the example host does: the launcher SplashActivity on the UI thread's
-    /// looper, which starts MainActivity. Once only MainActivity runs, <paramref name="step"/> is
-    /// called on the UI thread until it returns a delay of -1; then the activities are closed.
+    /// looper, with the packaged assets, which starts MainActivity. Once only MainActivity runs
+    /// (or the <paramref name="activity"/> named instead, as `am start -n` does),
+    /// <paramref name="step"/> is called on the UI thread until it returns a delay of -1; then the
+    /// activities are closed.
     /// </summary>
-    internal static void RunApp(Func<RalleDexApp, int> step)
+    internal static void RunApp(Func<RalleDexApp, int> step, Type activity = null)
     {
         Exception error = null;
         var thread = new Thread(() =>
@@ -29,14 +31,16 @@ public class AppStartTests
             {
                 Looper.PrepareMainLooper();
                 global::Android.App.Application.DataDirectory = Path.Combine(Path.GetTempPath(), "AppStartTests-" + Guid.NewGuid().ToString("N"));
+                global::Android.App.Application.AssetsDirectory = Path.Combine(AppContext.BaseDirectory, "Assets");
                 var ui = new Handler(Looper.MainLooper);
                 var context = global::Android.App.Application.Context;
-                ui.Post(() => context.StartActivity(new Intent(context, typeof(SplashActivity))));
+                ui.Post(() => context.StartActivity(new Intent(context, activity ?? typeof(SplashActivity))));
 
                 var deadline = DateTime.UtcNow.AddSeconds(20);
                 void Next()
                 {
-                    bool started = Activity.Running.OfType<MainActivity>().Any() && !Activity.Running.OfType<SplashActivity>().Any();
+                    bool started = activity != null ? Activity.Running.Any(a => a.GetType() == activity)
+                        : Activity.Running.OfType<MainActivity>().Any() && !Activity.Running.OfType<SplashActivity>().Any();
                     int delay = started || DateTime.UtcNow >= deadline ? step(XPlatform.Application as RalleDexApp) : 50;
                     if (delay >= 0)
                     {
@@ -64,7 +68,7 @@ public class AppStartTests
     /// Runs the app as <see cref="RunApp"/> does and returns the first line of each error or
     /// assertion logged meanwhile.
     /// </summary>
-    internal static List<string> RunAppLoggingErrors(Func<RalleDexApp, int> step)
+    internal static List<string> RunAppLoggingErrors(Func<RalleDexApp, int> step, Type activity = null)
     {
         var errors = new List<string>();
         EventHandler<XLogEventArgs> onLog = (s, e) =>
@@ -75,7 +79,7 @@ public class AppStartTests
         XLog.LogEvent += onLog;
         try
         {
-            RunApp(step);
+            RunApp(step, activity);
         }
         finally
         {

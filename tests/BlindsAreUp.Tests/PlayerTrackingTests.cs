@@ -25,18 +25,7 @@ public class PlayerTrackingTests
     public void KnockoutWithTheKnockerPickedOnThePanelMovesTheBountyChip()
     {
         IEnumerator<int> steps = null;
-        // Switching bounties on re-lays the Run Tourney tiles off the UI thread (TourneyControlPanel's
-        // delayed re-layout, mended on its own): what that logs is left out here.
-        var offThread = new List<string>();
-        EventHandler<XLogEventArgs> onLog = (s, e) =>
-        {
-            if (e.Message.Contains("TourneyControlPanel.UpdatePanelLayout"))
-                lock (offThread) offThread.Add(e.Message.Split('\n')[0]);
-        };
-        XLog.LogEvent += onLog;
         var errors = AppStartTests.RunAppLoggingErrors(app => (steps ??= Steps(app)).MoveNext() ? steps.Current : -1);
-        XLog.LogEvent -= onLog;
-        offThread.ForEach(e => errors.Remove(e));
         Assert.Empty(errors);
     }
 

@@ -1,6 +1,3 @@
-using Android.App;
-using Android.Content;
-using Android.OS;
 using XLib;
 using XLib.Extras.Ads;
 using XLibAndroid.Extras.Ads;
@@ -36,51 +33,18 @@ public class PokerRefTests
     [Fact]
     public void DictionaryAppStartsWithNoErrorLogged()
     {
-        var errors = new List<string>();
-        EventHandler<XLogEventArgs> onLog = (s, e) =>
-        {
-            if (e.LogLevel >= XLogLevel.Error && !e.Message.StartsWith("Resource not found"))
-                lock (errors) errors.Add(e.Message.Split('\n')[0]);
-        };
-        XLog.LogEvent += onLog;
         // As in the app's own process, where no other app has registered an ads view type.
         XAdsView.CreateAdsViewMethod = null;
-        Exception? error = null;
-        object? nativeAdsView = null;
-        var thread = new Thread(() =>
+        object nativeAdsView = null;
+        int step = 0;
+        var errors = AppStartTests.RunAppLoggingErrors(_ =>
         {
-            try
-            {
-                Looper.PrepareMainLooper();
-                global::Android.App.Application.DataDirectory = Path.Combine(Path.GetTempPath(), "PokerRefTests-" + Guid.NewGuid().ToString("N"));
-                var ui = new Handler(Looper.MainLooper);
-                var context = global::Android.App.Application.Context;
-                ui.Post(() => context.StartActivity(new Intent(context, typeof(XPokerDictActivity))));
-                ui.PostDelayed(() =>
-                {
-                    nativeAdsView = (XPlatform.Application as XPokerDictApplication)?.PokerDictAppView.AdsView.NativeView;
-                    foreach (var activity in Activity.Running.Reverse().ToList())
-                        activity.PerformDestroy();
-                    Looper.MainLooper.Quit();
-                }, 500);
-                Looper.Loop();
-            }
-            catch (Exception ex)
-            {
-                error = ex;
-            }
-        });
-        try
-        {
-            thread.Start();
-            thread.Join();
-        }
-        finally
-        {
-            XLog.LogEvent -= onLog;
-        }
+            if (step++ == 0)
+                return 500;
+            nativeAdsView = (XPlatform.Application as XPokerDictApplication)?.PokerDictAppView.AdsView.NativeView;
+            return -1;
+        }, typeof(XPokerDictActivity));
 
-        Assert.Null(error);
         Assert.Empty(errors);
         // The ads view is the platform's, as MainActivity registers it.
         Assert.IsType<AndroidAdsView>(nativeAdsView);

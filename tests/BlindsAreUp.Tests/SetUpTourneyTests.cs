@@ -29,36 +29,26 @@ public class SetUpTourneyTests
     [Fact]
     public void AlarmAtALevelsEndPlaysTheNamedSoundsFile()
     {
-        // The host hands the app its packaged assets.
-        string assets = global::Android.App.Application.AssetsDirectory;
-        global::Android.App.Application.AssetsDirectory = Path.Combine(AppContext.BaseDirectory, "Assets");
         string played = null;
         int step = 0;
-        try
+        var errors = RunAppLoggingErrors(app =>
         {
-            var errors = RunAppLoggingErrors(app =>
+            var blinds = app.BlindsModel;
+            if (step++ == 0)
             {
-                var blinds = app.BlindsModel;
-                if (step++ == 0)
-                {
-                    blinds.EndOfLevelAlarmEnabled = true;
-                    blinds.EndOfLevelAlarmSoundName = "Tannoy";
-                    // A one-second first level, then the clock's start button.
-                    blinds.UpdateBlindLevelLength(1, true, 1 / 60f);
-                    blinds.UserResetLevel();
-                    blinds.UserStartPause();
-                    return 2500;
-                }
-                var player = typeof(AndroidPlatform).GetField("_player", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(XPlatform.Native) as MediaPlayer;
-                played = player?.DataSource?.Path;
-                return -1;
-            });
-            Assert.Empty(errors);
-        }
-        finally
-        {
-            global::Android.App.Application.AssetsDirectory = assets;
-        }
+                blinds.EndOfLevelAlarmEnabled = true;
+                blinds.EndOfLevelAlarmSoundName = "Tannoy";
+                // A one-second first level, then the clock's start button.
+                blinds.UpdateBlindLevelLength(1, true, 1 / 60f);
+                blinds.UserResetLevel();
+                blinds.UserStartPause();
+                return 2500;
+            }
+            var player = typeof(AndroidPlatform).GetField("_player", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(XPlatform.Native) as MediaPlayer;
+            played = player?.DataSource?.Path;
+            return -1;
+        });
+        Assert.Empty(errors);
         Assert.EndsWith(Path.Combine("XResources", "Sounds", "tannoy.wav"), played);
     }
 

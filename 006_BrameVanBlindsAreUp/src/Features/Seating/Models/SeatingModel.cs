@@ -847,15 +847,17 @@ public class SeatingModel : XObject
 
 	public TableSeat GetRandomBalancedFreeSeat(IReadOnlyList<SeatStatus> freeSeats, IReadOnlyList<SeatStatus> ignoreSeats = null, int ignoreTableNumber = -1)
 	{
-		// Set for the duration of the pick and cleared in finally, so it is reset even when an
-		// exception returns NoSeat.
-		_inGetRandomBalancedFreeSeat = true;
-
+		// One pick at a time: the model is called from the UI thread and from background work
+		// (table changes, loading), and every pick refills the same scratch arrays.
+		lock (_random)
 		try
 		{
+			// Set for the duration of the pick and cleared in finally, so it is reset even when an
+			// exception returns NoSeat.
+			_inGetRandomBalancedFreeSeat = true;
+
 			// Returns false when there is nothing to count. The ref arrays are scratch buffers
-			// owned by this instance and are resized or refilled by the helper, so two overlapping
-			// calls on one model would share them.
+			// owned by this instance and are resized or refilled by the helper.
 			if (!TableBalancingHelpers.GetPlayerAndFreeSeatCounts(freeSeats, ignoreSeats, ignoreTableNumber, ref _tempTablePlayerCounts, ref _tempTableFreeSeatCounts, ref _tempAllFreeSeatIds, out int maxTableNum))
 			{
 				return TableSeat.NoSeat;
@@ -975,6 +977,7 @@ public class SeatingModel : XObject
 	}
 	public bool GetPlayerAndFreeSeatCounts(ref int[] tablePlayerCounts, ref int[] tableFreeSeatCounts, out int maxTableNum)
 	{
+		lock (_random)
 		return TableBalancingHelpers.GetPlayerAndFreeSeatCounts(Seats.SafeCopy(), null, -1, ref tablePlayerCounts, ref tableFreeSeatCounts, ref _tempAllFreeSeatIds, out maxTableNum);
 	}
 

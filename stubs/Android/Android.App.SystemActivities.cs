@@ -1,5 +1,5 @@
 // Stand-in for the system's own activities that answer an app's intents: the document picker
-// (CREATE_DOCUMENT, OPEN_DOCUMENT, GET_CONTENT) over a "Documents" folder under
+// (CREATE_DOCUMENT, OPEN_DOCUMENT) over a "Documents" folder under
 // Android.App.Application.DataDirectory, where a user puts a file to import and finds one exported,
 // and the share sheet (CHOOSER with SEND), whose mail app writes the message it receives, with its
 // attachment, to a file in that folder and to the log.
@@ -17,7 +17,7 @@ namespace Android.App
 
 		public static bool Answers(Intent intent) =>
 			intent != null && intent.ComponentType == null &&
-			(intent.Action is Intent.ActionCreateDocument or Intent.ActionOpenDocument or Intent.ActionGetContent ||
+			(intent.Action is Intent.ActionCreateDocument or Intent.ActionOpenDocument ||
 			 intent.Action == Intent.ActionChooser && intent.ChooserTarget?.Action == Intent.ActionSend);
 
 		/// <summary>

@@ -167,7 +167,6 @@ namespace Android.Content
 		}
 
 		public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
-		public const string ActionGetContent = "android.intent.action.GET_CONTENT";
 		public const string ActionCreateDocument = "android.intent.action.CREATE_DOCUMENT";
 		public const string CategoryOpenable = "android.intent.category.OPENABLE";
 		public const string ExtraMimeTypes = "android.intent.extra.MIME_TYPES";

@@ -88,25 +88,19 @@ public class AndroidPlatformTests
     [Fact]
     public void QuickSetupOpensAndAppliesTwice()
     {
-        int step = 0;
         var shown = new List<bool>();
-        XDialogBox dialog = null;
-        var errors = AppStartTests.RunAppLoggingErrors(app =>
+        var errors = AppStartTests.RunAppLoggingErrors(async app =>
         {
-            switch (step++)
+            for (int time = 0; time < 2; time++)
             {
-                case 0:
-                case 2:
-                    // The Run Tourney page's Quick Setup button.
-                    dialog = app.MainAppView.ControlsViewModel.ShowQuickSetupDialog();
-                    return 300;
-                case 1:
-                case 3:
-                    shown.Add(dialog.IsShowing);
-                    _ = dialog.SelectOkAndClose();
-                    return 1500;
+                // The Run Tourney page's Quick Setup button, then the dialog's OK.
+                var dialog = app.MainAppView.ControlsViewModel.ShowQuickSetupDialog();
+                await AppStartTests.Until(() => dialog.IsShowing);
+                shown.Add(dialog.IsShowing);
+                _ = dialog.SelectOkAndClose();
+                await AppStartTests.Until(() => !dialog.IsShowing);
+                await Task.Delay(500);
             }
-            return -1;
         });
 
         Assert.Equal(new[] { true, true }, shown);

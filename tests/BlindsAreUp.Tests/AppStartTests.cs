@@ -1,8 +1,10 @@
 using System.Drawing;
+using System.Reflection;
 using Android.App;
 using Android.Content;
 using Android.OS;
 using BrameVan.BlindsAreUp;
+using BrameVan.BlindsAreUp.Features.Seating.Models;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views.Pages;
@@ -30,6 +32,8 @@ public class AppStartTests
             try
             {
                 Looper.PrepareMainLooper();
+                // Activities an earlier test left running would be taken for this run's own.
+                CloseActivities();
                 global::Android.App.Application.DataDirectory = Path.Combine(Path.GetTempPath(), "AppStartTests-" + Guid.NewGuid().ToString("N"));
                 global::Android.App.Application.AssetsDirectory = Path.Combine(AppContext.BaseDirectory, "Assets");
                 var ui = new Handler(Looper.MainLooper);
@@ -37,19 +41,28 @@ public class AppStartTests
                 ui.Post(() => context.StartActivity(new Intent(context, activity ?? typeof(SplashActivity))));
 
                 var deadline = DateTime.UtcNow.AddSeconds(20);
+                int settled = 0;
                 void Next()
                 {
+                    // The app has started once its first page shows and it has restored its settings,
+                    // player database, tourney and seating (which keeps its loading flag to itself),
+                    // as a user waits for it; that holds for 300 ms.
                     bool started = activity != null ? Activity.Running.Any(a => a.GetType() == activity)
-                        : Activity.Running.OfType<MainActivity>().Any() && !Activity.Running.OfType<SplashActivity>().Any();
-                    int delay = started || DateTime.UtcNow >= deadline ? step(XPlatform.Application as RalleDexApp) : 50;
+                        : Activity.Running.OfType<MainActivity>().Any() && !Activity.Running.OfType<SplashActivity>().Any()
+                          && XPlatform.Application is RalleDexApp { BlindsModel: var blinds } app && app.MainAppView?.ControlsViewModel.CurrentView != null
+                          && !blinds.RestoringState && !blinds.PlayerDatabase.IsLoading && !blinds.GameStatus.IsLoading
+                          && !(bool)typeof(SeatingModel).GetField("_loading", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(blinds.Seating);
+                    settled = started ? settled + 1 : 0;
+                    int delay = settled > 6 || DateTime.UtcNow >= deadline ? step(XPlatform.Application as RalleDexApp) : 50;
                     if (delay >= 0)
                     {
                         ui.PostDelayed(Next, delay);
                         return;
                     }
-                    foreach (var activity in Activity.Running.Reverse().ToList())
-                        activity.PerformDestroy();
-                    Looper.MainLooper.Quit();
+                    CloseActivities();
+                    // The closed app's delayed saves finish here, before the next run points the
+                    // data folder elsewhere.
+                    ui.PostDelayed(Looper.MainLooper.Quit, 1000);
                 }
                 ui.PostDelayed(Next, 50);
                 Looper.Loop();
@@ -57,11 +70,18 @@ public class AppStartTests
             catch (Exception ex)
             {
                 error = ex;
+                CloseActivities();
             }
         });
         thread.Start();
         thread.Join();
         Assert.Null(error);
+
+        static void CloseActivities()
+        {
+            foreach (var running in Activity.Running.Reverse())
+                running.PerformDestroy();
+        }
     }
 
     /// <summary>
@@ -86,6 +106,27 @@ public class AppStartTests
             XLog.LogEvent -= onLog;
         }
         return errors;
+    }
+
+    /// <summary>
+    /// Runs the app as <see cref="RunApp"/> does, with <paramref name="steps"/> as one flow on its
+    /// UI thread, and returns the first line of each error or assertion logged meanwhile.
+    /// </summary>
+    internal static List<string> RunAppLoggingErrors(Func<RalleDexApp, Task> steps, Type activity = null)
+    {
+        Task run = null;
+        var errors = RunAppLoggingErrors(app => (run ??= steps(app)).IsCompleted ? -1 : 50, activity);
+        run.GetAwaiter().GetResult();
+        return errors;
+    }
+
+    /// <summary>
+    /// Waits, as a user watches the screen, until the condition holds (10 s at the most).
+    /// </summary>
+    internal static async Task Until(Func<bool> condition)
+    {
+        for (var deadline = DateTime.UtcNow.AddSeconds(10); !condition() && DateTime.UtcNow < deadline;)
+            await Task.Delay(50);
     }
 
     [Fact]

@@ -101,20 +101,15 @@ public class LeagueTests
     /// </summary>
     static void WithLeagueGameOfThree(Func<XPagesViewModel, EditGameResultsPageModel, Task> steps)
     {
-        Task run = null;
-        AppStartTests.RunApp(app =>
-        {
-            run ??= Run(app.MainAppView.ControlsViewModel);
-            return run.IsCompleted ? -1 : 50;
-        });
-        run.GetAwaiter().GetResult();
+        AppStartTests.RunAppLoggingErrors(app => Run(app.MainAppView.ControlsViewModel));
 
         async Task Run(XPagesViewModel pages)
         {
             await pages.LeagueManager.WaitForInitialiseToFinishAsync();
             await pages.LeaguePageModel.OnAddBlankGameAsync();
-            await Task.Delay(100); // the editor starts on the game posted to the UI thread
             var edit = pages.EditGameResultsPageModel;
+            // The editor starts on the game posted to the UI thread.
+            await AppStartTests.Until(() => edit.GameData != null);
             await edit.PlayerDatabase.WaitForLoadToFinishAsync();
             foreach (var name in new[] { "Alice", "Bob", "Carol" })
             {
@@ -123,6 +118,7 @@ public class LeagueTests
                 player.Nickname = name;
                 await edit.AddPlayerEntryAsync(player);
             }
+            await AppStartTests.Until(() => edit.EditPlayerEntries.Count == 3);
             await steps(pages, edit);
         }
     }
@@ -133,10 +129,14 @@ public class LeagueTests
         string[] entries = null, standings = null;
         WithLeagueGameOfThree(async (pages, edit) =>
         {
+            // The season's standings with a result in this game.
+            string[] Standings() => pages.LeaguePageModel.LeagueStandings.Where(s => s.GameResults.ContainsKey(edit.GameData)).Select(s => s.PlayerName).Order().ToArray();
+            await AppStartTests.Until(() => Standings().Length == 3);
             // Delete Entry, then OK.
             await edit.DeletePlayerEntryAsync(edit.EditPlayerEntries.Single(e => e.DisplayName == "Carol"));
+            await AppStartTests.Until(() => Standings().Length == 2);
             entries = edit.GameData.PlayerEntries.Select(e => e.DisplayName).Order().ToArray();
-            standings = pages.LeaguePageModel.LeagueStandings.Select(s => s.PlayerName).Order().ToArray();
+            standings = Standings();
         });
 
         Assert.Equal(new[] { "Alice", "Bob" }, entries);

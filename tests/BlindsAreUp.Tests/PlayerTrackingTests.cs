@@ -24,12 +24,11 @@ public class PlayerTrackingTests
     [Fact]
     public void KnockoutWithTheKnockerPickedOnThePanelMovesTheBountyChip()
     {
-        IEnumerator<int> steps = null;
-        var errors = AppStartTests.RunAppLoggingErrors(app => (steps ??= Steps(app)).MoveNext() ? steps.Current : -1);
+        var errors = AppStartTests.RunAppLoggingErrors(Steps);
         Assert.Empty(errors);
     }
 
-    private static IEnumerator<int> Steps(RalleDexApp app)
+    private static async Task Steps(RalleDexApp app)
     {
         var blinds = app.BlindsModel;
         var game = blinds.GameStatus;
@@ -38,7 +37,8 @@ public class PlayerTrackingTests
         game.PayCalc.ShowBounties = true;
         app.MainAppView.ControlsViewModel.NavigateToPlayerTrackingPage();
         // The tourney's saved entries and seating load once the player database is restored.
-        do yield return 500; while (game.IsLoading);
+        await Task.Delay(500);
+        await AppStartTests.Until(() => !game.IsLoading);
         game.Seating.SeatingOptionOn = true;
         var players = new[] { "Ann", "Bob", "Cat", "Dan" }.Select(name =>
         {
@@ -47,7 +47,7 @@ public class PlayerTrackingTests
             return game.GetPlayerStatus(player);
         }).ToList();
         var (ann, dan) = (players[0], players[3]);
-        yield return 200;
+        await Task.Delay(200);
 
         var page = (TourneyPlayersPage)app.MainAppView.ControlsViewModel.CurrentView;
         var pageModel = app.MainAppView.ControlsViewModel.TourneyPlayersPageModel;
@@ -55,12 +55,9 @@ public class PlayerTrackingTests
         var list = (PlayerEntryListView)page.ChildViewWithType(typeof(PlayerEntryListView), true);
         var panelView = page.ChildViewWithType(typeof(TourneyPlayerView), true);
         TourneyPlayerViewRowData Row(PlayerTrackingType type) => panel.AllRowData.First(r => r.TrackingType == type);
-        IEnumerable<int> ActionButton(PlayerStatus player)
+        async Task ActionButton(PlayerStatus player)
         {
-            var done = pageModel.OnActionButtonClicked([player]);
-            while (!done.IsCompleted)
-                yield return 50;
-            Assert.True(done.Result);
+            Assert.True(await pageModel.OnActionButtonClicked([player]));
             list.SelectedPlayerEntry = player.LatestEntry;
         }
         void Click(XView view) => view.Notify(new XViewUIEventArgs(view, XViewUIEventType.Click, XMouseButton.Left, default));
@@ -78,8 +75,7 @@ public class PlayerTrackingTests
             list.SelectedPlayerEntry = player.LatestEntry;
             Row(PlayerTrackingType.Player).AddOptionChecked = true;
             Row(PlayerTrackingType.Bounty).AddOptionChecked = true;
-            foreach (var delay in ActionButton(player))
-                yield return delay;
+            await ActionButton(player);
         }
 
         // Dan's panel: tick the knockout and pick Ann in the "Knocked Out by" dialog.
@@ -89,18 +85,17 @@ public class PlayerTrackingTests
         Row(PlayerTrackingType.Knockout).AddOptionChecked = true;
         var knockedOutBy = panelView.ChildViewWithType(typeof(KnockedOutBySelectionView), true);
         Click(knockedOutBy.ChildViewWithText("Select..."));
-        yield return 100;
-        var dialog = (AlertDialog)typeof(AndroidMessageBox).GetField("_currentDialog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        AlertDialog dialog = null;
+        await AppStartTests.Until(() => (dialog = (AlertDialog)typeof(AndroidMessageBox).GetField("_currentDialog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)) != null);
         var dialogView = ((XViewHostControl)dialog.View).XView;
         var names = (XListView)dialogView.ChildViewWithType(typeof(XListView), true);
         names.SelectedItem = names.ChildViews.OfType<PlayerNameView>().Single(v => v.PlayerObject == ann.Player);
         Click(dialogView.ChildViewWithText(XDialogBoxWithCustomOkButton.ForceUppercaseButtonText ? "SELECT" : "Select", true));
-        yield return 100;
+        await AppStartTests.Until(() => knockedOutBy.ChildViewWithText(ann.Player.DisplayName) != null);
 
         Assert.Equal(ann.Player.DisplayName, knockedOutBy.ChildViewWithText(ann.Player.DisplayName)?.Text);
         Assert.Equal("Dan gives Bounty Chip to Ann", Shown("Dan gives Bounty Chip to Ann"));
-        foreach (var delay in ActionButton(dan))
-            yield return delay;
+        await ActionButton(dan);
         Assert.Equal((2, 0), (ann.BountyChipCount, dan.BountyChipCount));
         Assert.Same(ann.Player, dan.LatestEntry.KnockedOutByPlayer);
 
@@ -108,11 +103,11 @@ public class PlayerTrackingTests
         panel.ShowUndoOptionsChecked = true;
         Row(PlayerTrackingType.Knockout).UndoOptionChecked = true;
         Assert.Equal("Ann returns Bounty Chip to Dan", Shown("Ann returns Bounty Chip to Dan"));
-        foreach (var delay in ActionButton(dan))
-            yield return delay;
+        await ActionButton(dan);
         Assert.Equal((1, 1), (ann.BountyChipCount, dan.BountyChipCount));
 
-        // With seating on, Ann's panel shows her seat.
+        // With seating on, Ann's panel shows her seat, once seating has given her one.
+        await AppStartTests.Until(() => ann.Seat.IsSeat);
         list.SelectedPlayerEntry = ann.LatestEntry;
         Assert.True(ann.Seat.IsSeat);
         Assert.Equal($"Seat: {ann.Seat}", Shown($"Seat: {ann.Seat}"));

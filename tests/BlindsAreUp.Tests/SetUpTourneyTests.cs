@@ -30,23 +30,17 @@ public class SetUpTourneyTests
     public void AlarmAtALevelsEndPlaysTheNamedSoundsFile()
     {
         string played = null;
-        int step = 0;
-        var errors = RunAppLoggingErrors(app =>
+        var errors = RunAppLoggingErrors(async app =>
         {
             var blinds = app.BlindsModel;
-            if (step++ == 0)
-            {
-                blinds.EndOfLevelAlarmEnabled = true;
-                blinds.EndOfLevelAlarmSoundName = "Tannoy";
-                // A one-second first level, then the clock's start button.
-                blinds.UpdateBlindLevelLength(1, true, 1 / 60f);
-                blinds.UserResetLevel();
-                blinds.UserStartPause();
-                return 2500;
-            }
-            var player = typeof(AndroidPlatform).GetField("_player", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(XPlatform.Native) as MediaPlayer;
-            played = player?.DataSource?.Path;
-            return -1;
+            blinds.EndOfLevelAlarmEnabled = true;
+            blinds.EndOfLevelAlarmSoundName = "Tannoy";
+            // A one-second first level, then the clock's start button.
+            blinds.UpdateBlindLevelLength(1, true, 1 / 60f);
+            blinds.UserResetLevel();
+            blinds.UserStartPause();
+            var player = typeof(AndroidPlatform).GetField("_player", BindingFlags.NonPublic | BindingFlags.Instance);
+            await Until(() => (played = (player.GetValue(XPlatform.Native) as MediaPlayer)?.DataSource?.Path) != null);
         });
         Assert.Empty(errors);
         Assert.EndsWith(Path.Combine("XResources", "Sounds", "tannoy.wav"), played);
@@ -76,19 +70,14 @@ public class SetUpTourneyTests
     [Fact]
     public void RunTourneyShowsTheScheduleNameAndReLaysItsTilesOnTheUIThread()
     {
-        int step = 0;
         string title = null, name = null;
-        var errors = RunAppLoggingErrors(app =>
+        var errors = RunAppLoggingErrors(async app =>
         {
-            if (step++ == 0)
-            {
-                title = app.MainAppView.ControlsViewModel.BlindsDisplayViewModel.TourneyTitleText;
-                name = app.BlindsModel.BlindSchedule.Name;
-                // A bounties tile joins the Run Tourney tiles.
-                app.BlindsModel.PayoutCalculatorModel.ShowBounties = true;
-                return 300;
-            }
-            return -1;
+            title = app.MainAppView.ControlsViewModel.BlindsDisplayViewModel.TourneyTitleText;
+            name = app.BlindsModel.BlindSchedule.Name;
+            // A bounties tile joins the Run Tourney tiles, which are laid out again shortly after.
+            app.BlindsModel.PayoutCalculatorModel.ShowBounties = true;
+            await Task.Delay(500);
         });
 
         Assert.Equal(name, title);
@@ -98,36 +87,29 @@ public class SetUpTourneyTests
     [Fact]
     public void PresetsApplySetsItsPercentages()
     {
-        int step = 0;
         XDecimal<DecimalParams1>[] preset = null, applied = null;
         string[] labels = null;
         string heading = null;
-        var errors = RunAppLoggingErrors(app =>
+        var errors = RunAppLoggingErrors(async app =>
         {
             var pages = app.MainAppView.ControlsViewModel;
-            switch (step++)
-            {
-                case 0:
-                    pages.NavigateTo(XPageViewType.MoneyAndPrizes);
-                    return 1000;
-                case 1:
-                    // The prize count changes the presets shown.
-                    app.BlindsModel.PayoutCalculatorModel.UserChangesPrizeCountTo(4);
-                    return 500;
-            }
+            pages.NavigateTo(XPageViewType.MoneyAndPrizes);
+            XCustomButton apply = null;
+            await Until(() => (apply = Views((XView)pages.CurrentView).OfType<XCustomButton>().FirstOrDefault(b => b.Text == "Apply" && b.Visible && b.Enabled)) != null);
+            // The prize count changes the presets shown, and the Prizes heading sums up the shares.
+            app.BlindsModel.PayoutCalculatorModel.UserChangesPrizeCountTo(4);
             var views = Views((XView)pages.CurrentView).ToList();
+            var prizes = views.OfType<XExpandablePanelView>().First(p => p.Text == "Prizes");
+            await Until(() => apply.GetProperty<XDecimal<DecimalParams1>[]>("Percentages")?.Length == 4 && prizes.SummaryText.Split(' ').Length == 4);
             labels = views.OfType<XTextView>().Where(v => v.Visible).Select(v => v.Text).Where(t => t.StartsWith("[")).ToArray();
-            heading = views.OfType<XExpandablePanelView>().First(p => p.Text == "Prizes").SummaryText;
-            var apply = views.OfType<XCustomButton>().First(b => b.Text == "Apply" && b.Visible && b.Enabled);
+            heading = prizes.SummaryText;
             preset = apply.GetProperty<XDecimal<DecimalParams1>[]>("Percentages");
             Tap(apply);
             applied = app.BlindsModel.PayoutCalculatorModel.Percentages;
-            return -1;
         });
 
         Assert.Empty(errors);
         Assert.Empty(labels);
-        // The Prizes heading sums up the 4 prizes' shares.
         Assert.Equal(4, heading.Split(' ').Length);
         Assert.Equal(4, preset.Length);
         Assert.Equal(preset, applied);
@@ -136,33 +118,29 @@ public class SetUpTourneyTests
     [Fact]
     public void LoadedTourneyKeepsItsDescription()
     {
-        int step = 0;
         string description = null, shown = null;
-        RunApp(app =>
+        RunAppLoggingErrors(async app =>
         {
             var blinds = app.BlindsModel;
-            switch (step++)
-            {
-                case 0:
-                    blinds.BlindSchedule.Name = "Before";
-                    blinds.BlindSchedule.Description = "Old description";
-                    app.MainAppView.ControlsViewModel.NavigateTo(XPageViewType.EditTourneyInfo);
-                    return 300;
-                case 1:
-                    // A saved tourney, loaded as the Load Tournament Settings page does.
-                    var saved = XBlindSchedule.NewEmptySchedule();
-                    saved.CopyAllFrom(blinds.BlindSchedule);
-                    saved.Name = "Friday Game";
-                    saved.Description = "Deep stacks";
-                    var path = Path.Combine(XPlatform.FileSystem.PrivateAppStoragePath, "FridayGame.txt");
-                    File.WriteAllText(path, ScheduleOps.ScheduleToText(saved));
-                    var loaded = ScheduleOps.ScheduleFromText(path, XCsvFile.Load(path, false).Lines, e => { });
-                    ScheduleOps.LoadSettings(loaded, blinds, new SettingsSelection(null));
-                    return 300;
-            }
+            var pages = app.MainAppView.ControlsViewModel;
+            blinds.BlindSchedule.Name = "Before";
+            blinds.BlindSchedule.Description = "Old description";
+            pages.NavigateTo(XPageViewType.EditTourneyInfo);
+            string Shown() => string.Join("|", Views((XView)pages.CurrentView).OfType<XTextEditView>().Select(v => v.Text));
+            await Until(() => Shown() == "Before|Old description");
+            // A saved tourney, loaded as the Load Tournament Settings page does.
+            var saved = XBlindSchedule.NewEmptySchedule();
+            saved.CopyAllFrom(blinds.BlindSchedule);
+            saved.Name = "Friday Game";
+            saved.Description = "Deep stacks";
+            var path = Path.Combine(XPlatform.FileSystem.PrivateAppStoragePath, "FridayGame.txt");
+            File.WriteAllText(path, ScheduleOps.ScheduleToText(saved));
+            var loaded = ScheduleOps.ScheduleFromText(path, XCsvFile.Load(path, false).Lines, e => { });
+            ScheduleOps.LoadSettings(loaded, blinds, new SettingsSelection(null));
+            await Until(() => Shown().StartsWith("Friday Game"));
+            await Task.Delay(300);
             description = blinds.BlindSchedule.Description;
-            shown = string.Join("|", Views((XView)app.MainAppView.ControlsViewModel.CurrentView).OfType<XTextEditView>().Select(v => v.Text));
-            return -1;
+            shown = Shown();
         });
 
         Assert.Equal("Deep stacks", description);
@@ -172,29 +150,27 @@ public class SetUpTourneyTests
     [Fact]
     public void ChipStacksComputesTheStackFromTheChipSet()
     {
-        int step = 0, total = 0, chipsUsed = 0;
-        var errors = RunAppLoggingErrors(app =>
+        int total = 0, chipsUsed = 0;
+        var errors = RunAppLoggingErrors(async app =>
         {
-            switch (step++)
+            app.MainAppView.ControlsViewModel.NavigateTo(XPageViewType.ChipStacks);
+            XChipsCountsView view = null;
+            await Until(() => (view = Views((XView)app.MainAppView.ControlsViewModel.CurrentView).OfType<XChipsCountsView>().FirstOrDefault()) != null);
+            // As the calculator's Starting Stack box sets it; each chip of the set shows its count
+            // below it.
+            app.BlindsModel.StartingStackCalculatorModel.StartingStackSize = 7500;
+            await Until(() =>
             {
-                case 0:
-                    app.MainAppView.ControlsViewModel.NavigateTo(XPageViewType.ChipStacks);
-                    return 500;
-                case 1:
-                    // As the calculator's Starting Stack box sets it.
-                    app.BlindsModel.StartingStackCalculatorModel.StartingStackSize = 7500;
-                    return 800;
-            }
-            // Each chip of the set shows its count below it.
-            var view = Views((XView)app.MainAppView.ControlsViewModel.CurrentView).OfType<XChipsCountsView>().First();
-            for (int col = 0; col < view.ColumnCount; col++)
-            {
-                var text = ((XTextView)view.GetCellView(1, col)).Text;
-                if (!text.StartsWith("x ")) continue;
-                chipsUsed++;
-                total += ((XChipImage)view.GetCellView(0, col)).Chip.ChipValue * int.Parse(text.Substring(2));
-            }
-            return -1;
+                (total, chipsUsed) = (0, 0);
+                for (int col = 0; col < view.ColumnCount; col++)
+                {
+                    var text = (view.GetCellView(1, col) as XTextView)?.Text ?? "";
+                    if (!text.StartsWith("x ")) continue;
+                    chipsUsed++;
+                    total += ((XChipImage)view.GetCellView(0, col)).Chip.ChipValue * int.Parse(text.Substring(2));
+                }
+                return total == 7500;
+            });
         });
 
         Assert.Empty(errors);

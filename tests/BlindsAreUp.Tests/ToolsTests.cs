@@ -99,40 +99,32 @@ public class ToolsTests
         // The system's document picker shows the data folder's Documents: the export's CSV lands
         // there, and a user puts the file to import there.
         const BindingFlags instance = BindingFlags.NonPublic | BindingFlags.Instance;
-        int step = 0;
-        string exported = null, documents = null;
+        string exported = null;
         List<string> players = null;
-        var errors = AppStartTests.RunAppLoggingErrors(app =>
+        var errors = AppStartTests.RunAppLoggingErrors(async app =>
         {
             var pages = app.MainAppView.ControlsViewModel;
-            switch (step++)
-            {
-                case 0:
-                    app.BlindsModel.PlayerDatabase.AddNewPlayer().FirstName = "Ann";
-                    pages.NavigateTo(XPageViewType.ExportPlayerDatabase);
-                    return 500;
-                case 1:
-                    // The page's Export... button.
-                    pages.CurrentView.GetType().GetMethod("DoExport", instance).Invoke(pages.CurrentView, null);
-                    return 1500;
-                case 2:
-                    documents = Path.Combine(global::Android.App.Application.DataDirectory, "Documents");
-                    exported = File.ReadAllText(Path.Combine(documents, "PlayersAndLeague.csv"));
-                    File.WriteAllText(Path.Combine(documents, "Players.csv"), exported.Replace("Ann", "Zoe"));
-                    pages.NavigateTo(XPageViewType.ImportPlayerDatabase);
-                    return 500;
-                case 3:
-                    // The page's Import... button, then OK on its "Replace ...?" question.
-                    pages.CurrentView.GetType().GetMethod("DoImport", instance).Invoke(pages.CurrentView, null);
-                    return 500;
-                case 4:
-                    var question = (global::Android.App.AlertDialog)typeof(AndroidMessageBox).GetField("_currentDialog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                    question.PerformButtonClick(-1);
-                    return 2000;
-                default:
-                    players = app.BlindsModel.PlayerDatabase.Players.Select(p => p.FirstName).ToList();
-                    return -1;
-            }
+            app.BlindsModel.PlayerDatabase.AddNewPlayer().FirstName = "Ann";
+            pages.NavigateTo(XPageViewType.ExportPlayerDatabase);
+            // The page's Export... button.
+            await AppStartTests.Until(() => pages.CurrentPage == XPageViewType.ExportPlayerDatabase);
+            pages.CurrentView.GetType().GetMethod("DoExport", instance).Invoke(pages.CurrentView, null);
+            var documents = Path.Combine(global::Android.App.Application.DataDirectory, "Documents");
+            var file = Path.Combine(documents, "PlayersAndLeague.csv");
+            await AppStartTests.Until(() => File.Exists(file) && new FileInfo(file).Length > 0);
+            await Task.Delay(300);
+            exported = File.ReadAllText(file);
+            File.WriteAllText(Path.Combine(documents, "Players.csv"), exported.Replace("Ann", "Zoe"));
+            pages.NavigateTo(XPageViewType.ImportPlayerDatabase);
+            // The page's Import... button, then OK on its "Replace ...?" question.
+            await AppStartTests.Until(() => pages.CurrentPage == XPageViewType.ImportPlayerDatabase);
+            pages.CurrentView.GetType().GetMethod("DoImport", instance).Invoke(pages.CurrentView, null);
+            global::Android.App.AlertDialog question = null;
+            await AppStartTests.Until(() => (question = (global::Android.App.AlertDialog)typeof(AndroidMessageBox).GetField("_currentDialog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)) != null);
+            question.PerformButtonClick(-1);
+            await AppStartTests.Until(() => app.BlindsModel.PlayerDatabase.Players.Any(p => p.FirstName == "Zoe"));
+            await Task.Delay(300);
+            players = app.BlindsModel.PlayerDatabase.Players.Select(p => p.FirstName).ToList();
         });
 
         Assert.Empty(errors);
@@ -143,30 +135,22 @@ public class ToolsTests
     [Fact]
     public void TapOnAPlayerDatabaseRowSelectsItsPlayer()
     {
-        int step = 0;
         Player tapped = null, selected = null;
-        AppStartTests.RunApp(app =>
+        AppStartTests.RunAppLoggingErrors(async app =>
         {
             var pages = app.MainAppView.ControlsViewModel;
-            switch (step++)
-            {
-                case 0:
-                    app.BlindsModel.PlayerDatabase.AddNewPlayer().FirstName = "Ann";
-                    pages.NavigateTo(XPageViewType.PlayerDatabase);
-                    return 500;
-                case 1:
-                    // The row as laid out in the window; a finger lands on the panel that fills it.
-                    IEnumerable<View> Tree(View v) => new[] { v }.Concat(v is ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => Tree(g.GetChildAt(i))) : new View[0]);
-                    var row = Tree(global::Android.App.Activity.Running.Last().Window.DecorView).OfType<AndroidBaseView>().First(v => v.XView is PlayerListItem);
-                    tapped = ((PlayerListItem)row.XView).Player;
-                    var panel = ((ViewGroup)row).GetChildAt(0);
-                    panel.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 10, 10));
-                    panel.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 10, 10));
-                    return 300;
-                default:
-                    selected = ((PlayerDatabasePage)pages.CurrentView).SelectedPlayer;
-                    return -1;
-            }
+            app.BlindsModel.PlayerDatabase.AddNewPlayer().FirstName = "Ann";
+            pages.NavigateTo(XPageViewType.PlayerDatabase);
+            // The row as laid out in the window; a finger lands on the panel that fills it.
+            IEnumerable<View> Tree(View v) => new[] { v }.Concat(v is ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => Tree(g.GetChildAt(i))) : new View[0]);
+            AndroidBaseView row = null;
+            await AppStartTests.Until(() => (row = Tree(global::Android.App.Activity.Running.Last().Window.DecorView).OfType<AndroidBaseView>().FirstOrDefault(v => v.XView is PlayerListItem)) != null);
+            tapped = ((PlayerListItem)row.XView).Player;
+            var panel = ((ViewGroup)row).GetChildAt(0);
+            panel.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 10, 10));
+            panel.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 10, 10));
+            await AppStartTests.Until(() => ((PlayerDatabasePage)pages.CurrentView).SelectedPlayer != null);
+            selected = ((PlayerDatabasePage)pages.CurrentView).SelectedPlayer;
         });
 
         Assert.NotNull(tapped);

@@ -243,6 +243,7 @@ namespace XLibAndroid.Native
 				// The gradient spans the bounds the path has accumulated. A path whose bounds were
 				// never included gets its gradient from whatever reset values those bounds hold.
 				Shader shader = NativeGradientBrush ((XGradientBrush)brush, path.BoundsLeft, path.BoundsTop, path.BoundsRight, path.BoundsBottom);
+				_paint.Alpha = 255;
 				_paint.SetShader (shader);
 				_canvas.DrawPath (androidPath.nativePath (), _paint);
 				_paint.SetShader (null);
@@ -351,6 +352,7 @@ namespace XLibAndroid.Native
 				dst.Set (r.Left, r.Top, r.Right, r.Bottom);
 
 				Android.Graphics.ColorFilter previous = _paint.ColorFilter;
+				_paint.Alpha = 255;
 
 				if (alpha < 1.0f) {
 					// Alpha is mapped onto 0..255, for example 0.5 gives 127. It is put back to

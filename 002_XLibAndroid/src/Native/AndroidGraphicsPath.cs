@@ -17,6 +17,7 @@ namespace XLibAndroid.Native
 		Context _context;
 		TextPaint _textPaint;
 		Android.Graphics.Path _path = new Android.Graphics.Path ();
+		float _clipRemainderX, _clipRemainderY;
 		/// <summary>
 		/// Set by AddText and cleared only by Reset. Adding other figures does not clear it.
 		/// </summary>
@@ -38,6 +39,8 @@ namespace XLibAndroid.Native
 
 			base.BoundsReset ();
 			ContainsText = false;
+			_clipRemainderX = 0f;
+			_clipRemainderY = 0f;
 		}
 
 		public override void Offset (float dx, float dy) 
@@ -50,9 +53,15 @@ namespace XLibAndroid.Native
 			base.BoundsBottom += dy;
 
 			if (!ClipRect.IsEmpty) {
-				// The clip rect moves by whole pixels only, so fractional offsets cause it to
-				// drift from the path, for example 0.6 moves it by 0.
-				ClipRect.Offset ((int)dx, (int)dy);
+				// The clip rect moves by whole pixels only, so the fractional part is carried
+				// over to later offsets to keep it within half a pixel of the path.
+				_clipRemainderX += dx;
+				_clipRemainderY += dy;
+				int ix = (int)System.Math.Round (_clipRemainderX);
+				int iy = (int)System.Math.Round (_clipRemainderY);
+				_clipRemainderX -= ix;
+				_clipRemainderY -= iy;
+				ClipRect.Offset (ix, iy);
 			}
 		}
 

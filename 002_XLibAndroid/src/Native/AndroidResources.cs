@@ -37,9 +37,10 @@ namespace XLibAndroid.Native
 					{
 						try
 						{
-							_fullAssetNames = new List<string>();
+							List<string> names = new List<string>();
 							AssetManager assets = _context.Resources.Assets;
-							AppendAssetNames(_fullAssetNames, assets, AssetRootPath);
+							AppendAssetNames(names, assets, AssetRootPath);
+							_fullAssetNames = names;
 						}
 						catch (Exception ex)
 						{

@@ -162,7 +162,7 @@ namespace Android.Text
 		Null = 0,
 		ClassText = 1,
 		ClassNumber = 2,
-		NumberVariationPassword = 0x10,
+		TextVariationPassword = 0x80,
 		TextFlagNoSuggestions = 0x80000,
 		TextFlagMultiLine = 0x20000,
 		TextFlagCapSentences = 0x4000,

@@ -580,7 +580,7 @@ namespace XLibAndroid.Native.Views
 				// Tried adding InputTypes.TextFlagNoSuggestions -- no help.  Tried all kinds
 				// of options to get it to show all showable characters since support is terrible on Android.
 				// It would be possible to hide and show and reveal.
-				_editText.InputType = Android.Text.InputTypes.NumberVariationPassword;
+				_editText.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationPassword;
 				_editText.SetSingleLine(true);
 				_editText.SetLines(1);
 				_editText.SetMaxLines(Int32.MaxValue);

@@ -39,6 +39,7 @@ namespace XLibAndroid.Native.Views
 			OnXViewPaddingChanged();
 			OnXViewTextAlignChanged();
 			OnXViewWordWrapChanged();
+			OnXViewTextShadowSizeChanged();
 		}
 		#endregion
 

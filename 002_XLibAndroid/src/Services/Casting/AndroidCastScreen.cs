@@ -208,14 +208,14 @@ namespace XLibAndroid.Services.Casting
                 {
                     _presentation.DisplayRemoved -= _presentation_DisplayRemoved;
 
-                    _presentation.Hide();
+                    _presentation.Dismiss();
                 } 
                 catch(Exception e) 
                 {
                     XLog.Error(e);
                 }
 
-                // Cleared even when Hide threw, so the next call always builds a fresh
+                // Cleared even when Dismiss threw, so the next call always builds a fresh
                 // presentation.
                 _presentation = null;
             }

@@ -100,6 +100,7 @@ namespace XLibAndroid.Services.Notifications
             catch(Exception ex)
             {
                 XLog.Error(ex);
+                StopSelf();
                 return StartCommandResult.NotSticky;
             }
 
@@ -112,6 +113,7 @@ namespace XLibAndroid.Services.Notifications
             catch(Exception ex) 
             {
                 XLog.Error(ex);
+                StopSelf();
                 return StartCommandResult.NotSticky;
             }
 

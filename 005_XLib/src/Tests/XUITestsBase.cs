@@ -57,8 +57,10 @@ namespace XLib.Tests {
 
         public void ClickAndPause(XView btn) {
             WriteLine("Click button " + DisplayName(btn));
-            // The click event is sent from the test thread, not through RunOnUIThreadAndWait.
-            btn.Notify(new XViewUIEventArgs(btn, XViewUIEventType.Click));
+            // The click event is sent on the UI thread and the call waits for it.
+            XObject.RunOnUIThreadAndWait(() => {
+                btn.Notify(new XViewUIEventArgs(btn, XViewUIEventType.Click));
+            });
             Pause();
         }
 
@@ -73,8 +75,10 @@ namespace XLib.Tests {
         }
 
         public void SelectItemAndPause(XListView listView, int itemIndex) {
-            // The index is set straight from the test thread, without going to the UI thread.
-            listView.SelectedItemIndex = itemIndex;
+            // The index is set on the UI thread and the call waits for it.
+            XObject.RunOnUIThreadAndWait(() => {
+                listView.SelectedItemIndex = itemIndex;
+            });
             Pause();
         }
 

@@ -71,13 +71,12 @@ public class AsyncLock
                 {
                     if (outerEntry)
                     {
-                        // Outer entry: the owning thread may enter again; any other thread gets
+                        // Outer entry: the owning flow may enter again; any other flow gets
                         // false and retries.
-                        if (_parent._owningThreadId == 0)
-                            _parent._owningThreadId = ThreadId;
-                        else if (_parent._owningThreadId != ThreadId)
+                        if (_parent._owningId != 0 && _parent._owningId != _oldId)
                             return false;
 
+                        _parent._owningThreadId = ThreadId;
                         _parent._owningId = AsyncId;
                     }
                     else
@@ -108,28 +107,26 @@ public class AsyncLock
                 var parent = _parent;
                 var oldId = _oldId;
                 var oldThreadId = _oldThreadId;
-                // Release runs on a pool task, so the lock may still be held when Dispose returns.
-                Task.Run(async () =>
+                // The flow gets its caller's id back and the release completes before Dispose returns.
+                _asyncId.Value = oldId;
+                parent._reentrancy.Wait();
+                try
                 {
-                    await parent._reentrancy.WaitAsync();
-                    try
+                    Interlocked.Decrement(ref parent._reentrances);
+                    parent._owningId = oldId;
+                    parent._owningThreadId = oldThreadId;
+
+                    if (parent._reentrances == 0)
                     {
-                        Interlocked.Decrement(ref parent._reentrances);
-                        parent._owningId = oldId;
-                        parent._owningThreadId = oldThreadId;
+                        parent._owningId = 0;
+                        parent._owningThreadId = 0;
 
-                        if (parent._reentrances == 0)
-                        {
-                            parent._owningId = 0;
-                            parent._owningThreadId = 0;
-
-                            // _retry has a maximum count of 1, so it is released only when empty.
-                            if (parent._retry.CurrentCount == 0)
-                                parent._retry.Release();
-                        }
+                        // _retry has a maximum count of 1, so it is released only when empty.
+                        if (parent._retry.CurrentCount == 0)
+                            parent._retry.Release();
                     }
-                    finally { parent._reentrancy.Release(); }
-                });
+                }
+                finally { parent._reentrancy.Release(); }
             }
         }
     }

@@ -325,7 +325,7 @@ namespace XLib.Views
 				// With SelectOnMouseDown the selection already happened on mouse down, so a click
 				// only raises the click event.
 				if (!SelectOnMouseDown) SelectItem(args.View);
-				OnItemClicked(_selectedItem);
+				OnItemClicked(args.View);
 				return;
 			}
 			else if (args.EventType == XViewUIEventType.MouseDown)

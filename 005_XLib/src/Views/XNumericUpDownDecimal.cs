@@ -344,7 +344,7 @@ public class XNumericUpDownDecimal<T> : XTableLayoutView where T : IDecimalParam
                         break;
                     }
                 }
-                if(newValue >= 1 && fraction.HasFraction){
+                if(newValue >= 1 && fraction.HasFraction && newValue + fraction < Value){
                     newValue += fraction;
                 }
                 if(newValue < MinValue){

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Globalization;
 using System.Drawing;
 using XLib.Drawing;
 
@@ -91,6 +92,7 @@ namespace XLib.Views
 			_valueLayout.BindToSource("Margins", this, "ValueMargins");
 
 			Bind("Value", OnValueChanged);
+			Bind("ShowValue", ResetValueText);
 			Bind("Increment", OnIncrementChanged);
 			Bind("ShowIncrement", OnShowIncrementChanged);
 			Bind("MinValue", OnMinValueChanged);
@@ -549,7 +551,8 @@ namespace XLib.Views
 					s = s.Substring(0, s.Length - ValueSuffix.Length);
 				}
 
-				if (!int.TryParse(s, out int v))
+				var styles = ReadOnly ? NumberStyles.Integer | NumberStyles.AllowThousands : NumberStyles.Integer;
+				if (!int.TryParse(s, styles, CultureInfo.CurrentCulture, out int v))
 				{
 					valid = false;
 				}

@@ -60,6 +60,8 @@ namespace XLib.Views
 				OptionText = text,
 				OptionDescription = description
 			});
+
+			OnSelectedOptionIdChanged();
 		}
 
 		void OnSelectedOptionIdChanged()

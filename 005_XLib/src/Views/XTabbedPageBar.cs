@@ -87,7 +87,7 @@ namespace XLib.Views
 
             // Selecting the first tab on first layout makes SelectedTabContentView non-null as
             // soon as any tab exists.
-            if (SelectedIndex == -1)
+            if (SelectedIndex == -1 && _buttons.Count > 0)
                 SelectedIndex = 0;
 
             return base.LayoutContent(bounds, measureOnly);

@@ -178,11 +178,16 @@ namespace XLib.Views
                 return;
 
             // A child already in the table is moved: its old cell is cleared and it stays attached
-            // to the container. Any view that was in the target cell is overwritten but not
-            // detached here; ResizeTable detaches children that are no longer in the table.
+            // to the container. Any view that was in the target cell is detached from the
+            // container.
             if (child is not null && _table.Contains(child))
             {
                 _table.Remove(child);
+
+                if (oldView is not null)
+                {
+                    _tableLayoutAdapter.RemoveChild(_container, oldView);
+                }
             }
             else
             {

@@ -191,9 +191,9 @@ namespace XLib.Views
 		{
 			get
 			{
-				// This reads the native control directly and fails if NativeView has not been
+				// This reads the native control, creating it first if NativeView has not been
 				// accessed yet.
-				return _nativeTextEditView.TextLength;
+				return NativeTextEditView.TextLength;
 			}
 		}
 
@@ -202,8 +202,8 @@ namespace XLib.Views
 		//
 		public void AppendText(string text, Color color)
 		{
-			// This also depends on the native view already existing.
-			_nativeTextEditView.AppendText(text, color, true);
+			// This also creates the native view if it does not exist yet.
+			NativeTextEditView.AppendText(text, color, true);
 		}
 
 		//

@@ -385,11 +385,17 @@ namespace XLib
                 if (AppView != null)
                 {
                     // Layout is suspended while the whole view tree restores its state, so that
-                    // layout runs once at the end. An exception skips ResumeLayout and is only
-                    // logged.
+                    // layout runs once at the end. An exception is logged after layout has been
+                    // resumed.
                     AppView.SuspendLayout();
-                    AppView.RestoreInstanceState(settings, KeyPath(path, "MainView"));
-                    AppView.ResumeLayout();
+                    try
+                    {
+                        AppView.RestoreInstanceState(settings, KeyPath(path, "MainView"));
+                    }
+                    finally
+                    {
+                        AppView.ResumeLayout();
+                    }
                 }
 
                 base.RestoreInstanceState(settings, path);

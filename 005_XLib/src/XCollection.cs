@@ -101,11 +101,13 @@ public class XCollection<T> : System.Collections.Generic.ICollection<T>
         lock (_list)
         {
             // Captured before the add. With auto-sort on, the item may end up at another position
-            // once sorted.
+            // once sorted, so the index is taken again after sorting.
             newIndex = _list.Count;
             _list.Add(item);
             _safeCopy = null;
             AutoSortIfEnabled();
+            if (_autoSort)
+                newIndex = _list.IndexOf(item);
         }
 
         // Events are raised after the lock is released, so handlers never run while holding it.
@@ -472,7 +474,7 @@ public class XCollection<T> : System.Collections.Generic.ICollection<T>
             // newIndex is a position in the list before removal. Moving A from 0 to 2 in [A,B,C,D]
             // removes A to give [B,C,D], then inserts at 1 to give [B,A,C,D].
             if (oldIndex < newIndex)
-                _list.Insert(newIndex - 1, item);
+                _list.Insert(--newIndex, item);
             else
                 _list.Insert(newIndex, item);
             _safeCopy = null;

@@ -156,8 +156,8 @@ namespace XLib
         {
             if (_started)
             {
-                // On a pool thread the post-to-background branch in RunAction is not taken, so the
-                // action runs on that pool thread unless the RunOnUIThread property is set.
+                // On a pool thread the post-to-background branch in RunAction is not taken, and
+                // passing true sends the action to the UI thread.
                 await Task.Run(() => RunAction(true));
             }
         }
@@ -180,9 +180,9 @@ namespace XLib
                 return;
             }
 
-            // The RunOnUIThread property decides this branch. The runOnUIThread argument is only
-            // passed through to XObject.RunOnUIThread here.
-            if (RunOnUIThread)
+            // Either the RunOnUIThread property or the runOnUIThread argument selects this branch,
+            // and the argument is also passed through to XObject.RunOnUIThread here.
+            if (RunOnUIThread || runOnUIThread)
             {
                 XObject.RunOnUIThread(_action, runOnUIThread);
                 return;

@@ -70,7 +70,7 @@ namespace XLib
 
         public override int GetHashCode()
         {
-            return _key;
+            return HasLetter ? (Modifiers | LetterLower) : _key;
         }
 
         public override string ToString()

@@ -1253,7 +1253,7 @@ namespace XLib
         /// <summary>
         /// Check if currently running on the UI thread
         /// </summary>
-        public static bool OnUIThread => SynchronizationContext.Current != null;
+        public static bool OnUIThread => _uiSynchronizationContext == null || SynchronizationContext.Current != null;
 
         /// <summary>
         /// Invoke the specified action on the UI thread using a synchronization context

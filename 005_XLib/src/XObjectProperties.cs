@@ -230,11 +230,15 @@ namespace XLib
 			{
 				// The other object's names are read as a snapshot; each value is then read under
 				// its own lock and the count only includes values that actually changed.
+				List<string> names = properties.PropertyNames;
+				var values = new List<object>(names.Count);
+				foreach (string propertyName in names)
+					values.Add(properties.GetProperty<object>(propertyName));
 				lock (_lockObject)
 				{
-					foreach (string propertyName in properties.PropertyNames)
+					for (int i = 0; i < names.Count; i++)
 					{
-						if (SetProperty(propertyName, properties.GetProperty<object>(propertyName)))
+						if (SetProperty(names[i], values[i]))
 							count++;
 					}
 				}

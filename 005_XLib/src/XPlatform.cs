@@ -652,7 +652,7 @@ namespace XLib
 				if (!Native.SupportsOpenWithDefaultApp(fullFilePath))
 				{
 					XLog.Error(errorMessage ?? "No default app for: " + fullFilePath);
-					NotificationMessage(errorMessage ?? "No default app found");
+					NativeViews?.NotificationMessage(errorMessage ?? "No default app found");
 					return false;
 				}
 				Native?.OpenWithDefaultApp(fullFilePath);
@@ -662,7 +662,7 @@ namespace XLib
 			{
 				XLog.Error(errorMessage ?? "Failed to open default app for: " + fullFilePath);
 				XLog.Error(e);
-				NotificationMessage(errorMessage ?? "Failed to open default app");
+				NativeViews?.NotificationMessage(errorMessage ?? "Failed to open default app");
 				return false;
 			}
 		}

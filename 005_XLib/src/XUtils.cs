@@ -104,7 +104,7 @@ namespace XLib
 		/// </summary>
 		public static string ToIsoDateTimeOffset (this DateTime a)
 		{
-			return a.ToString ("yyyy-MM-ddTHH:mm:sszzz");
+			return a.ToString ("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
@@ -243,7 +243,7 @@ namespace XLib
 		{
 			// MinValue acts as the "no date" marker and round-trips through FromYMDHMS as empty
 			// text.
-			var result = (a == DateTime.MinValue) ? "" : a.ToString ("yyyy-MM-dd HH:mm:ss");
+			var result = (a == DateTime.MinValue) ? "" : a.ToString ("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 			return result;
 		}
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using NoStringEvaluating;
 using NoStringEvaluating.Extensions;
 using NoStringEvaluating.Functions.Base;
@@ -531,7 +532,7 @@ public class PointsSystemData : XObject
 	{
 		wtr.WriteLine($"PointsSystemType,{PointsSystemType}");
 		// Each value is its own CSV field; ReadPointsList reads them back from column 1 on.
-		wtr.WriteLine($"PointsList," + string.Join(",", PointsList));
+		wtr.WriteLine($"PointsList," + string.Join(",", PointsList.Select(p => p.ToString(CultureInfo.InvariantCulture))));
 		wtr.WriteLine($"PointsFormula," + XCsvFile.ToCsvFieldString(PointsFormula));
 		wtr.WriteLine($"PointsDecimalPlaces,{PointsDecimalPlaces}");
 		wtr.WriteLine($"UsePlayersFirstKnockout,{UsePlayersFirstKnockout}");
@@ -622,7 +623,7 @@ public class PointsSystemData : XObject
 		int maxVals = Math.Min(row.Count - 1, 50);
 		for (int i = 1; i <= maxVals; i++)
 		{
-			if (!float.TryParse(row[i], out float val))
+			if (!float.TryParse(row[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float val))
 			{
 				val = 0f;
 				ok = false;

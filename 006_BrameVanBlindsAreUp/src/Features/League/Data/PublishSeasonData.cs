@@ -96,6 +96,7 @@ public class PublishSeasonData : XObject
         {
             case PublishSeasonFileType.None: return "";
             case PublishSeasonFileType.Pdf: return $"SeasonData-L{ParentSeason.ParentLeague.LeagueId}S{ParentSeason.SeasonId}.pdf";
+            case PublishSeasonFileType.Csv: return $"SeasonData-L{ParentSeason.ParentLeague.LeagueId}S{ParentSeason.SeasonId}.csv";
             case PublishSeasonFileType.WebPage: return $"SeasonData-L{ParentSeason.ParentLeague.LeagueId}S{ParentSeason.SeasonId}.html";
         }
         return $"{publishSeasonFileType} file";

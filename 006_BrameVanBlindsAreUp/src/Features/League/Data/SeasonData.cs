@@ -183,7 +183,7 @@ public class SeasonData : XObject
 
                 var standingsDictionary = new Dictionary<int, LeagueStanding>();
 
-                foreach ( GameHistoryData gameData in Games )
+                foreach ( GameHistoryData gameData in Games.SafeCopy() )
                 {
                     // A game with no ParentSeason, or one pointing to another season, is
                     // re-parented to this season before scoring.
@@ -272,6 +272,10 @@ public class SeasonData : XObject
                             if ( doesThisHaveMoreBestCards < 0 )
                             {
                                 thisStanding.Position = position; // No Tie, just use existing position.
+                            }
+                            else if ( doesThisHaveMoreBestCards == 0 )
+                            {
+                                thisStanding.Position = prevStanding.Position; // Still tied with the previous one.
                             }
                         }
                     }
@@ -425,9 +429,11 @@ public class SeasonData : XObject
                 if ( knockedOutByPlayer.PlayerId != playerId )
                     continue;
 
-                // sourceName is null if the player is not found, and a null dictionary key would
-                // throw here.
+                // sourceName is null if the player is not found, and such entries are skipped
+                // because a null dictionary key would throw.
                 string sourceName = entry.PlayerStatus.GetPlayer()?.GetDisplayName( statsPname );
+                if ( sourceName == null )
+                    continue;
 
                 if ( !entryDictionary.ContainsKey( sourceName ) )
                     entryDictionary[sourceName] = 1;

@@ -362,9 +362,9 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 					row++;
 
 					data.AddStatsRow(ref row, "Best finish",
-						s => s.GameResults.Values.Min(gr => gr.FinishPositionForPoints).ToString());
+						s => s.GameResults.Count == 0 ? "" : s.GameResults.Values.Min(gr => gr.FinishPositionForPoints).ToString());
 					data.AddStatsRow(ref row, "Worst finish",
-						s => s.GameResults.Values.Max(gr => gr.FinishPositionForPoints).ToString());
+						s => s.GameResults.Count == 0 ? "" : s.GameResults.Values.Max(gr => gr.FinishPositionForPoints).ToString());
 					data.AddStatsRow(ref row, "Average finish/game", s =>
 					{
 						var gamesPlayed = (float)s.GameResults.Count;
@@ -387,9 +387,9 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 				}
 
 				data.AddStatsRow(ref row, "Best finish",
-					s => s.GameResults.Values.Min(gr => gr.FinalFinishPosition).ToString());
+					s => s.GameResults.Count == 0 ? "" : s.GameResults.Values.Min(gr => gr.FinalFinishPosition).ToString());
 				data.AddStatsRow(ref row, "Worst finish",
-					s => s.GameResults.Values.Max(gr => gr.FinalFinishPosition).ToString());
+					s => s.GameResults.Count == 0 ? "" : s.GameResults.Values.Max(gr => gr.FinalFinishPosition).ToString());
 				data.AddStatsRow(ref row, "Average finish/game", s =>
 				{
 					var gamesPlayed = (float)s.GameResults.Count;

@@ -174,6 +174,10 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.Parts
                 if (gameHistoryData.EntryCount == 0 || gameHistoryData.PlayerEntries.Count == 0)
                 {
                     statusText.AppendLine("Cannot find any valid entries in file!");
+
+                    GameHistoryData = null;
+                    _gameDataViewWrapper.Clear();
+                    _gameDataViewWrapper.Visible = false;
                 }
                 else
                 {

@@ -134,7 +134,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
 
             // For example 2 entries and 2 knockouts means the player is out, so there is no live
             // entry to remove.
-            if (playerStatus.EntryCount <= playerStatus.KnockoutCount)
+            if (playerStatus.TotalEntryCount <= playerStatus.KnockoutCount)
             {
                 XMessageBox.ShowMessage("'" + playerStatus.GetShortScreenName() + "' is not in the Tournament!", "Undo Player Entry");
                 return false;

@@ -132,10 +132,15 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models.Actions
         {
             if (gameStatus.RebuysAddKnockouts)
             {
-                // The knockout counter rises first, and only if CanAddKnockouts holds; the base
-                // add then counts the rebuy.
-                if (XLog.Assert(gameStatus.CanAddKnockouts, nameof(gameStatus.CanAddKnockouts), nameof(NumbersOnlyActionAdd)))
+                // The knockout counter rises only if CanAddKnockouts holds and the base add
+                // counts the rebuy (it returns true even when the rebuy maximum refuses it).
+                bool addKnockout = XLog.Assert(gameStatus.CanAddKnockouts, nameof(gameStatus.CanAddKnockouts), nameof(NumbersOnlyActionAdd));
+                int rebuys = gameStatus.PayCalc.Rebuys;
+                if (!base.NumbersOnlyActionAdd(gameStatus) || gameStatus.PayCalc.Rebuys == rebuys)
+                    return false;
+                if (addKnockout)
                     gameStatus.PayCalc.Knockouts++;
+                return true;
             }
             return base.NumbersOnlyActionAdd(gameStatus);
         }

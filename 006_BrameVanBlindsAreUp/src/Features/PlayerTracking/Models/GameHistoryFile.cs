@@ -83,8 +83,8 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models
                             data.SetFieldInt( csvLine );
                             break;
 
-                        // Only Prize1 to Prize9 are read back, so rows Prize10 and above written
-                        // by Write are ignored.
+                        // Prize1 to Prize9 are matched here; rows Prize10 and above written by
+                        // Write are matched in the default case.
                         case "Prize1":
                         case "Prize2":
                         case "Prize3":
@@ -95,6 +95,11 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models
                         case "Prize8":
                         case "Prize9":
                             data.AddPrize( csvLine );
+                            break;
+
+                        default:
+                            if ( command.StartsWith( "Prize" ) && int.TryParse( command.Substring( 5 ), out _ ) )
+                                data.AddPrize( csvLine );
                             break;
                     }
                 }

@@ -347,7 +347,7 @@ public class TourneyPlayerViewModel : XObject
 		
 		// Add the seat time to the string
 		
-		DateTime seatedTimeUtc = playerStatus.SeatTimeUtc;
+		DateTime seatedTimeUtc = playerStatus?.SeatTimeUtc ?? DateTime.MinValue;
 		
 		// DateTime.MinValue marks a seat time that was never set, and then no seat line is added.
 		if( seatedTimeUtc != DateTime.MinValue )

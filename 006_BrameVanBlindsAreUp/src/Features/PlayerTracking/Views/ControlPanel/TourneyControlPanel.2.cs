@@ -55,6 +55,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.ControlPanel
             _tileAddOns    .SetAddUndoActions(AddAction, UndoAction);
             _tileBounties  .SetAddUndoActions(AddAction, UndoAction);
             _tileEarlyBirds.SetAddUndoActions(AddAction, UndoAction);
+            _tileExtras    .SetAddUndoActions(AddAction, UndoAction);
             _tileKnockouts .SetAddUndoActions(AddAction, UndoAction);
 
             // Knockouts show "- " on the add button, since a knockout removes a player even though

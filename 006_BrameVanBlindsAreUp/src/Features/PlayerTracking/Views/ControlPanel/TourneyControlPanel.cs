@@ -145,7 +145,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.ControlPanel {
 				} else {
 					// Passes false because the tracking-mode question has already been handled
 					// above.
-					await AddAction(tourneyControlTile, false);
+					if (isAdd) { await AddAction(tourneyControlTile, false); } else { UndoAction(tourneyControlTile); }
 				}
 			} else if (isAdd) {
 				AddAction(tourneyControlTile);
@@ -206,7 +206,7 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.ControlPanel {
 				// With more than three tiles, if only Players and one other tile sit on the first
 				// row, start a new row so the remaining tiles fill the second row instead of
 				// leaving one tile alone at the end of the first.
-				if (_showTileCount > 3 && n == 2) { NextLine(ref row, ref col); }
+				if (_showTileCount > 3 && n == 2 && col != 0) { NextLine(ref row, ref col); }
 				if (haveRebuys) { SetCellAndAdvance(ref row, ref col, _tileRebuys, ref n); }
 				if (haveAddOns) { SetCellAndAdvance(ref row, ref col, _tileAddOns, ref n); }
 				if (haveExtras && !haveExtrasInserted) { SetCellAndAdvance(ref row, ref col, _tileExtras, ref n); }

@@ -128,10 +128,10 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers {
 
         PlayerEntryListItem CreatePlayerEntryListItem(PlayerEntry playerEntry) {
             var item = new PlayerEntryListItem(playerEntry, MultiSelectEnabled);
-            // Runs once at creation, so an item starts in step with MultiSelectedPlayers.
+            // Does not run at creation, so a new unticked item leaves MultiSelectedPlayers as it is.
             item.Bind(nameof(item.IsChecked), () => {
                 OnPlayerListItemCheckedChanged(playerEntry, item.IsChecked);
-            }, true);
+            }, false);
             return item;
         }
 

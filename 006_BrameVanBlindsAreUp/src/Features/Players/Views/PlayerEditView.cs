@@ -10,7 +10,7 @@ namespace BrameVan.BlindsAreUp.Features.Players.Views;
 /// Editor for one Player. Its text fields are bound both ways to the player's properties, and it
 /// marks the player as being edited while it is shown.
 /// </summary>
-public class PlayerEditView : XLinearLayoutView
+public partial class PlayerEditView : XLinearLayoutView
 {
     //==========================================================================
     #region Fields

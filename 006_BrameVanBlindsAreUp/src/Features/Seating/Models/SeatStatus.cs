@@ -113,8 +113,8 @@ public class SeatStatus : XObject // Either a reserved seat or a player's seat
     public static int SortOrderByPlayerName(SeatStatus a, SeatStatus b)      // static compare function for sorting SeatStatus lists in player first/last name display order
     {
         // Seats with no player sort after named ones; ties among empty seats fall back to seat id.
-        var aPlayerName = a.SeatedPlayerStatus?.GetPlayerOrNull().DisplayName;
-        var bPlayerName = b.SeatedPlayerStatus?.GetPlayerOrNull().DisplayName;
+        var aPlayerName = a.SeatedPlayerStatus?.GetPlayerOrNull()?.DisplayName;
+        var bPlayerName = b.SeatedPlayerStatus?.GetPlayerOrNull()?.DisplayName;
         if (aPlayerName != null && bPlayerName != null)
         {
             return aPlayerName.CompareTo(bPlayerName);

@@ -2251,6 +2251,9 @@ public class SeatingModel : XObject
 							var playerStatus = seat.SeatedPlayerStatus;
 							if (playerStatus == null) continue;
 
+							// players already in their suggested final table seat stay where they are
+							if (table == finalTable && seatSuggestions.TryGetValue(seat.Seat, out var keepPlayer) && keepPlayer == playerStatus) continue;
+
 							await ApplySeating(playerStatus, TableSeat.NoSeat, seatTimeUtc);
 						}
 					}

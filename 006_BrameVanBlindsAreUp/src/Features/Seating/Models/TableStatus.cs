@@ -162,6 +162,7 @@ namespace BrameVan.BlindsAreUp.Features.Seating.Models
         public void UpdateTableNames()
         {
             this.TableIndex = GetTableIndex();
+            OnCustomTableNameChanged();
             foreach (var seat in Seats)
             {
                 seat.UpdateTableSeatNumber();

@@ -165,7 +165,10 @@ public class SeatingBrowser2Col : XTableLayoutView
 		get => _tableStatusView.EnableTableAndPlayerActionButtons;
 		set
 		{
-			_unseatedPlayersView.ShowPlayerActionButtons = value;
+			if (_unseatedPlayersView != null)
+			{
+				_unseatedPlayersView.ShowPlayerActionButtons = value;
+			}
 			_tableStatusView.EnableTableAndPlayerActionButtons = value;
 		}
 	}

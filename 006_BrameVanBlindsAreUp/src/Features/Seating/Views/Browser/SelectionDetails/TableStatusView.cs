@@ -396,15 +396,29 @@ namespace BrameVan.BlindsAreUp.Features.Seating.Views.Browser.SelectionDetails
 
         /// <summary>
         /// The menu stays disabled while the handler's task runs. If no handler is subscribed,
-        /// awaiting the null result throws before the button is enabled again.
+        /// nothing is awaited, and the button is enabled again in every case.
         /// </summary>
         private async void _btnTableAction_Click()
         {
             if (EnableTableAndPlayerActionButtons)
             {
                 _btnTableActionMenu.Enabled = false;
-                await TableActionButtonClicked?.Invoke(_table);
-                _btnTableActionMenu.Enabled = true;
+                try
+                {
+                    var task = TableActionButtonClicked?.Invoke(_table);
+                    if (task != null)
+                    {
+                        await task;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    XLog.Error(ex);
+                }
+                finally
+                {
+                    _btnTableActionMenu.Enabled = true;
+                }
             }
         }
 

@@ -282,9 +282,18 @@ namespace BrameVan.BlindsAreUp.Features.Seating.Views.Browser.SelectionDetails
 			{
 				// The menu stays disabled until the awaited handler finishes, so a second click
 				// cannot start an overlapping action.
+				var handler = UnseatedActionButtonClicked;
+				if(handler == null)
+					return;
 				_btnUnseatedActionMenu.Enabled = false;
-				await UnseatedActionButtonClicked?.Invoke();
-				_btnUnseatedActionMenu.Enabled = true;
+				try
+				{
+					await handler();
+				}
+				finally
+				{
+					_btnUnseatedActionMenu.Enabled = true;
+				}
 			}
 		}
 	}

@@ -9,7 +9,7 @@ namespace BrameVan.BlindsAreUp.Models.Chips
     /// A chip denomination with face colour, stripe colour, style and a flag saying whether it is
     /// shown to players.
     /// </summary>
-    public class XChip : XObject
+    public partial class XChip : XObject
     {
         public XChip()
         {

@@ -152,9 +152,9 @@ namespace BrameVan.BlindsAreUp.Models.Chips
 				XChip chip;
 				if (InternalDefaultChipList.TryGetValue(value, out chip))
 				{
-					// Adds the shared cached instance, not a copy, so property changes on it reach
-					// the default table used by every list.
-					Add(chip);
+					// Adds a copy of the shared cached instance, so property changes on it never
+					// reach the default table used by every list.
+					Add(new XChip(chip));
 				}
 				else
 				{

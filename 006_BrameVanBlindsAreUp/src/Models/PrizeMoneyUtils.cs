@@ -30,6 +30,7 @@ public static class PrizeMoneyUtils
         {
             XLog.Error($"Invalid 'Round to Nearest' value: {roundToNearest}");
             roundToNearestDouble = 1;
+            roundToNearest = 1;
         }
 
         // Each pass of this loop is one phase. Phase 3 and later repeat until the pool is gone or

@@ -131,6 +131,7 @@ namespace BrameVan.BlindsAreUp.Models.TourneyClient
             if (ok)
             {
                 // After a successful connect, only Disconnect is enabled; CanConnect stays false.
+                this.IsConnected = true;
                 this.CanDisconnect = true;
                 this.ConnectionStatusString = "Connected";
             }
@@ -223,6 +224,7 @@ namespace BrameVan.BlindsAreUp.Models.TourneyClient
             await Task.Delay(1000);
 
             // Done
+            this.IsConnected = false;
             this.CanConnect = true;
             this.ConnectionStatusString = "Disconnected";
         }

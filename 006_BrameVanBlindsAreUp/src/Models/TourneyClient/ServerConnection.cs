@@ -141,6 +141,7 @@ namespace BrameVan.BlindsAreUp.Models.TourneyClient
 
             if (ret)
             {
+                IsConnected = true;
                 CanDisconnect = true;
                 ConnectionStatusString = "Connected";
             }
@@ -250,6 +251,7 @@ namespace BrameVan.BlindsAreUp.Models.TourneyClient
 
             // Simulate the minimum disconnect time.
             await Task.Delay(1000);
+            IsConnected = false;
             CanConnect = true;
             ConnectionStatusString = "Disconnected";
         }

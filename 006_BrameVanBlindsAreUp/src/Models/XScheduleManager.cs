@@ -302,6 +302,11 @@ namespace BrameVan.BlindsAreUp.Models
 
 				// Load the schedule in background.
 				var newSchedule = await loadScheduleInternalStorageAsync(filename);
+				if (newSchedule == null)
+				{
+					// Error already logged.
+					return false;
+				}
 
 				// Assign it in UI thread.
 				blindsModel.BlindSchedule.PayoutCalculatorModel.Loading = true;

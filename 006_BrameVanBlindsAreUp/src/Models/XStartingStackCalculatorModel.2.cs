@@ -135,6 +135,7 @@ namespace BrameVan.BlindsAreUp.Models
             SaveInstanceStateInt(state, objectPath, "PlayerCount", PlayerCount);
             SaveInstanceStateInt(state, objectPath, "RebuysAddonsCount", RebuysAddonsCount);
             SaveInstanceStateBoolean(state, objectPath, "EnableRebuysAddons", EnableRebuysAddons);
+            SaveInstanceStateInt(state, objectPath, "EarlyBirdBonusChips", EarlyBirdBonusChips);
             SaveInstanceStateBoolean(state, objectPath, "IncludeColorUpChips", IncludeColorUpChips);
             SaveInstanceStateIntArray(state, objectPath, "StartingStackChipValues", StartingStackChipValues);
             SaveInstanceStateIntArray(state, objectPath, "StartingStackChipCounts", StartingStackChipCounts);
@@ -158,15 +159,17 @@ namespace BrameVan.BlindsAreUp.Models
                 "RebuysAddonsCount", RebuysAddonsCount);
             EnableRebuysAddons = GetInstanceStateBoolean(state, objectPath,
                 "EnableRebuysAddons", EnableRebuysAddons);
+            EarlyBirdBonusChips = GetInstanceStateInt(state, objectPath,
+                "EarlyBirdBonusChips", EarlyBirdBonusChips);
             IncludeColorUpChips = GetInstanceStateBoolean(state, objectPath,
                 "IncludeColorUpChips", IncludeColorUpChips);
 
             var values = GetInstanceStateIntArray(state, objectPath,
-                "StartingStackChipValues", null);
+                "StartingStackChipValues", StartingStackChipValues);
             var counts = GetInstanceStateIntArray(state, objectPath,
-                "StartingStackChipCounts", null);
+                "StartingStackChipCounts", StartingStackChipCounts);
 
-            // Missing arrays reset all nine chip slots to zero.
+            // Missing arrays keep the current chip slots.
             SetChipValuesAndCounts(values, counts, recalc: true);
 
             _loading = false;

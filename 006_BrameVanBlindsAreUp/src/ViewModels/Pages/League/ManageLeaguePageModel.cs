@@ -238,7 +238,10 @@ public class ManageLeaguePageModel : BasePageModel
 		{
 			var okay = await LeagueManager.CheckCanAddSeason();
 			if (!okay)
+			{
+				EditingEnabled = true;
 				return;
+			}
 
 			var newSeason = await LeagueManager.AddNewSeasonAsync();
 			SelectedSeason = newSeason;

@@ -96,8 +96,8 @@ namespace BrameVan.BlindsAreUp.ViewModels.Pages.PlayerTracking
         {
             TourneyPlayerViewModel.SelectedPlayerEntry = playerEntry;
             {
-                // In all-actions mode the button is left alone here; it is refreshed by changes to
-                // the selected actions.
+                // In all-actions mode the button is refreshed from the selected player and the
+                // selected actions.
                 if (ConfiguredTrackingOp is PlayerTrackingOp op)
                 {
                     bool add = op.IsAdd;
@@ -114,6 +114,10 @@ namespace BrameVan.BlindsAreUp.ViewModels.Pages.PlayerTracking
                     Color color = add ? action.ActionTextColor : Color.Black;
 
                     UpdateActionButton(enabled, text, color);
+                }
+                else
+                {
+                    UpdateActionButtonForAllActions();
                 }
             }
         }

@@ -187,9 +187,17 @@ namespace BrameVan.BlindsAreUp.ViewModels.Pages.PlayerTracking
             if (selectedActions.FindIndex(op => op.IsAdd && op.PlayerTrackingType == PlayerTrackingType.Knockout) != -1) { // IF SELECTED ACTIONS CONTAINS KNOCKOUTPLAYER
                 int indexForChipAction = selectedActions.FindIndex(op => op.IsAdd && (op.PlayerTrackingType == PlayerTrackingType.AddOn || op.PlayerTrackingType == PlayerTrackingType.Rebuy));
                 if (indexForChipAction != -1) {
-                    PlayerTrackingOp tmp = selectedActions[indexForChipAction];
-                    selectedActions.RemoveAt(indexForChipAction);
+                    int indexForKnockout = selectedActions.FindIndex(op => op.IsAdd && op.PlayerTrackingType == PlayerTrackingType.Knockout);
+                    PlayerTrackingOp tmp = selectedActions[indexForKnockout];
+                    selectedActions.RemoveAt(indexForKnockout);
                     selectedActions.Add(tmp);
+                    // With rebuys adding knockouts, a rebuy needs the knockout first, so it follows it.
+                    int indexForRebuy = selectedActions.FindIndex(op => op.IsAdd && op.PlayerTrackingType == PlayerTrackingType.Rebuy);
+                    if (_gameStatus.RebuysAddKnockouts && indexForRebuy != -1) {
+                        tmp = selectedActions[indexForRebuy];
+                        selectedActions.RemoveAt(indexForRebuy);
+                        selectedActions.Add(tmp);
+                    }
                 }
             }
             // 2. BOUNTY START STACK SIZE SHOULD BE MOVED TO LAST ALWAYS

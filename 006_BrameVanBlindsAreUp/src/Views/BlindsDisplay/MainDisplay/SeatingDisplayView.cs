@@ -355,9 +355,9 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.MainDisplay
 					}
 				}
 			}
-			catch (Exception e){XLog.Error(e);}
-			// Also returns true after a caught exception, with whatever values were set up to that
-			// point.
+			catch (Exception e){XLog.Error(e); if (numColumns == 0) return false;}
+			// After a caught exception, returns true with whatever values were set up to that
+			// point, unless no column count was worked out yet.
 			return true;
 		}
 		int CalcAveragePlayerNameWidth(IReadOnlyList<SeatStatus> displaySeats, XFont playerNameFont)

@@ -56,7 +56,7 @@ public class MainDisplayView : XTableLayoutView
         _blindsModel = _blindsDisplayViewModel.BlindsModel;
 
         FillParent = true;
-        RowCount = 5;
+        RowCount = 7;
         ColumnCount = 1;
         SetColumnWidth(0, -2);
 

@@ -6,7 +6,7 @@ using XLib;
 
 namespace BrameVan.BlindsAreUp.Views.BlindsDisplay.Sidebars.Components;
 
-public class ChipSetSideComp : SidebarComponent
+public partial class ChipSetSideComp : SidebarComponent
 {
     XChipsDisplayView _chipsDisplayView;
 

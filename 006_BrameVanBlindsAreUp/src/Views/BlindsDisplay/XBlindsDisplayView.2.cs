@@ -150,7 +150,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
 
 
             RowCount = 1;
-            ColumnCount = 2;
+            ColumnCount = 3;
 
             SetColumnWidth(0, 0.0f);
             SetColumnWidth(1, 1.0f);

@@ -517,7 +517,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
 				}
 			}
 			// refresh
-			UpdateStyles();
+			XObject.RunOnUIThreadAndWait(() => UpdateStyles());
 		}
 
 		private void OnFormatBlindChipValuesChanged()

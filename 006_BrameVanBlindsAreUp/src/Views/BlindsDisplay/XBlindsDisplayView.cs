@@ -59,8 +59,8 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
 
             RowCount = 1;
             
-            // Column indexes 0 to 2 are set just below, whatever this count says.
-            ColumnCount = 2;
+            // Column indexes 0 to 2 are set just below.
+            ColumnCount = 3;
             SetColumnWidth(0, 0);
             SetColumnWidth(1, 1);
             SetColumnWidth(2, 0);

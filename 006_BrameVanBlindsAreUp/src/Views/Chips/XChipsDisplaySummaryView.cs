@@ -7,7 +7,7 @@ using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Views.Chips
 {
-	public class XChipsDisplaySummaryView : XChipsDisplayView
+	public partial class XChipsDisplaySummaryView : XChipsDisplayView
 	{
 		private bool _fixedHeight;
 

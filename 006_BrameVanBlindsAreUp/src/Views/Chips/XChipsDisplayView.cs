@@ -10,7 +10,7 @@ using XLib.Views;
 
 namespace BrameVan.BlindsAreUp.Views.Chips
 {
-	public class XChipsDisplayView : XLinearLayoutView
+	public partial class XChipsDisplayView : XLinearLayoutView
 	{
 		private XBlindSchedule _schedule;
 		private XChipList _chipList;

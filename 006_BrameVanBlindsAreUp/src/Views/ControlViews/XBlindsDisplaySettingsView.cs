@@ -164,7 +164,7 @@ namespace BrameVan.BlindsAreUp.Views.ControlViews
                 XBlindsDisplayColoursView.OriginalColor = Theme.BlindsDisplayBackColor;
                 ControlsViewModel.CurrentControlsView = XControlsViewType.BlindsDisplayColours;
             }
-            else if (e.OriginatingView is XTextView)
+            else if (e.OriginatingView == _customBackColorSquare)
                 Theme.BlindsDisplayBackColor = e.OriginatingView.BackColor;
         }
 
@@ -183,7 +183,7 @@ namespace BrameVan.BlindsAreUp.Views.ControlViews
                 XBlindsDisplayColoursView.OriginalColor = Theme.BlindsDisplayTextColor;
                 ControlsViewModel.CurrentControlsView = XControlsViewType.BlindsDisplayColours;
             }
-            else if (e.OriginatingView is XTextView)
+            else if (e.OriginatingView == _customTextColorSquare)
                 Theme.BlindsDisplayTextColor = e.OriginatingView.BackColor;
         }
 

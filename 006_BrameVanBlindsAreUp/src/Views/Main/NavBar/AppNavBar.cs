@@ -12,7 +12,7 @@ namespace BrameVan.BlindsAreUp.Views.Main.NavBar
     /// Tab bar whose layout follows Orientation and whose highlighted button follows SelectedTab;
     /// the latest instance is kept in Instance.
     /// </summary>
-    public class AppNavBar : XTableLayoutView
+    public partial class AppNavBar : XTableLayoutView
     {
         public XOrientation Orientation
         {

@@ -49,7 +49,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
                 BlindsDisplayColoursPage.OriginalColor = Theme.BlindsDisplayBackColor;
                 ControlsViewModel.CurrentPage = XPageViewType.BlindsDisplayColours;
             }
-            else if (e.OriginatingView is XTextView)
+            else if (e.OriginatingView == _customBackColorSquare)
             {
                 Theme.BlindsDisplayBackColor = e.OriginatingView.BackColor;
             }
@@ -65,7 +65,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
                 BlindsDisplayColoursPage.OriginalColor = Theme.BlindsDisplayTextColor;
                 ControlsViewModel.CurrentPage = XPageViewType.BlindsDisplayColours;
             }
-            else if (e.OriginatingView is XTextView)
+            else if (e.OriginatingView == _customTextColorSquare)
             {
                 Theme.BlindsDisplayTextColor = e.OriginatingView.BackColor;
             }

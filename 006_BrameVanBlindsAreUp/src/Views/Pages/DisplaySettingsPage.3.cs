@@ -381,10 +381,10 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 				return;
 			}
 
-			// The "Custom:" label is also an XTextView, so clicking it applies the label's back
-			// colour too.
+			// The "Custom:" label is also an XTextView, so only the custom square applies its
+			// colour.
 			var thisSquare = e.OriginatingView as XTextView;
-			if (thisSquare == null) return; 
+			if (thisSquare == null || thisSquare != _customBackColorSquare) return; 
 
 			L.BlindsDisplayBackColor = thisSquare.BackColor;
 		}
@@ -409,7 +409,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 			}
 
 			var thisSquare = e.OriginatingView as XTextView;
-			if (thisSquare == null) return; 
+			if (thisSquare == null || thisSquare != _customTextColorSquare) return; 
 
 			L.BlindsDisplayTextColor = thisSquare.BackColor;
 		}

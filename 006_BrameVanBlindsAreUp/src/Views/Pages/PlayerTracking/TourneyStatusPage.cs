@@ -9,7 +9,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.PlayerTracking;
 /// <summary>
 /// Page that hosts a single tournament status summary in a vertically scrolling table layout.
 /// </summary>
-public class TourneyStatusPage : XPageBaseView
+public partial class TourneyStatusPage : XPageBaseView
 {
     TourneyStatusSummaryView _tourneyStatusSummaryView;
     XTableLayoutView _pageLayout = new XTableLayoutView();

@@ -260,11 +260,11 @@ namespace BrameVan.BlindsAreUp.Views.Pages.RunTourney.Controls
                 return;
             }
 
-            // The only button here is labelled "Reset Tournament", yet index 0 calls
-            // UserResetLevel.
+            // The only button here is labelled "Reset Tournament", and index 0 calls
+            // UserResetTournament.
             if (messageBox.CustomButtonClickedIndex == 0)
             {
-                _blindsModel.UserResetLevel();
+                _blindsModel.UserResetTournament();
             }
         }
     }

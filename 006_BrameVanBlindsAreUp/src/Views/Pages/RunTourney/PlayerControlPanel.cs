@@ -237,7 +237,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.RunTourney
                 // E.g. players, early birds and bounties with more tiles to come: with four shown
                 // tiles the two-column row is already full, while with five or more the break
                 // keeps rebuys and add-ons together on the next row.
-                if (_showTileCount > 3 && tileCount == 2)  // if room, adds will be on the first line, so we just need an end of line
+                if (_showTileCount > 4 && tileCount == 2)  // if room, adds will be on the first line, so we just need an end of line
                     NextLine(ref row, ref col);
 
                 if (showRebuys)

@@ -35,8 +35,8 @@ namespace BrameVan.BlindsAreUp.Views.Pages.RunTourney
             _seating = controlsVM.BlindsModel.Seating;
             
             // The browser is built later on the first appearance, so requests that arrive earlier
-            // are dropped by the null-conditional. Awaiting the null result would throw.
-            _seating.RequestShowTable += async tableNum => await _seatingBrowser2Col?.ShowTable(tableNum);
+            // are dropped by the null check.
+            _seating.RequestShowTable += async tableNum => { var browser = _seatingBrowser2Col; if (browser != null) await browser.ShowTable(tableNum); };
 
             _seatingPageModel = controlsVM.SeatingPageModel;
 

@@ -201,9 +201,9 @@ namespace BrameVan.BlindsAreUp.Views.Pages.RunTourney.SubPages
 			if (!XLog.AssertNotNull(_configuredForTrackingOp, "_configuredForTrackingOp"))
 				return;
 
-			// Even in multi-select, some player must be showing in the entry view before the
-			// action runs.
-			if (!XLog.AssertNotNull(_playerEntryView.Player, "Player"))
+			// In single-select, a player must be showing in the entry view before the action
+			// runs; in multi-select, ticked players may stand in for it.
+			if (!_playerListView.MultiSelectEnabled && !XLog.AssertNotNull(_playerEntryView.Player, "Player"))
 				return;
 
 			if (_configuredForTrackingOp.Value.Add)

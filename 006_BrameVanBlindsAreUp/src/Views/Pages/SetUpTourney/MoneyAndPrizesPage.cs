@@ -507,6 +507,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             switch (e.PropertyName)
             {
                 case nameof(_payoutCalculatorModel.PrizeCount):
+                    if (_numericPrizeCount == null) break;
                     _loading = true;
                     // Setting the control raises its ValueChanged event. The _loading flag makes
                     // _numericPrizeCount_ValueChanged skip that echo, so a model-driven change is
@@ -520,6 +521,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
                     break;
 
                 case nameof(_payoutCalculatorModel.RoundToNearest):
+                    if (_numericRoundToNearest == null) break;
                     SuspendLayout();
                     _numericRoundToNearest.Value = _payoutCalculatorModel.RoundToNearest;
                     ResumeLayout();
@@ -527,6 +529,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
 
                 case nameof(_payoutCalculatorModel.PrizePoolInc):
                 case nameof(_payoutCalculatorModel.PrizePercentInc):
+                    if (_prizePoolSimpleView == null || _numericPrizePoolIncrements == null || _numericPrizePercentIncrements == null) break;
                     SuspendLayout();
                     UpdateIncText();
                     // A change to either increment refreshes both controls and the simple view, so

@@ -269,6 +269,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.EditSchedule
         private void _breakOptions_CheckedViewChanged(object sender, EventArgs e)
         {
             if (_loading) return;
+            if (!XLog.AssertNotNull(_blind, nameof(_blind), nameof(_breakOptions_CheckedViewChanged))) return;
             if (!_blind.HasBreak) return;
 
             if (_breakOptions.CheckedIndex == 0)

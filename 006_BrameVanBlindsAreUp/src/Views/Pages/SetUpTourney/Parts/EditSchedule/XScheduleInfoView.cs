@@ -17,7 +17,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.EditSchedule
     /// View that presents the name and description of a blind schedule, followed by summary info about its
     /// chip stacks, level lengths and breaks.
     /// </summary>
-    public class XScheduleInfoView : XLinearLayoutView
+    public partial class XScheduleInfoView : XLinearLayoutView
     {
         XBlindSchedule _schedule;
         XTextView _txtScheduleName, _txtScheduleDescription;

@@ -123,11 +123,11 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.SaveLoad
 			_txtTourneyDescription = Theme2.Text(null);
 
 			// When tourney info is not optional there is no checkbox, so
-			// _chkTourneyNameDescription stays null and the selection flag is cleared; Update
+			// _chkTourneyNameDescription stays null and the selection flag is set; Update
 			// checks for null before using it.
 			if(_settingsSelection.TourneyInfoNotOptional)
 			{
-				_settingsSelection.TournamentInfoSelected = false;
+				_settingsSelection.TournamentInfoSelected = true;
 				this.Add(Theme2.Heading("Title"));
 				this.Add(_txtTourneyTitle);
 				this.Add(Theme2.Heading("Description"));

@@ -170,8 +170,8 @@ public class TourneySectionListView : XLinearLayoutView
         if (_settingsSelection.TourneyInfoNotOptional)
         {
             // When tournament info is not optional there is no checkbox bound to this flag, so it
-            // is set to false here and nothing else on this view changes it.
-            _settingsSelection.TournamentInfoSelected = false;
+            // is set to true here and nothing else on this view changes it.
+            _settingsSelection.TournamentInfoSelected = true;
 
             Add(Theme2.Heading("Title"));
             Add(_txtTourneyTitle);

@@ -13,7 +13,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools.Casting
    /// Sends a blinds display view to a remote screen while casting is enabled, a display is
    /// connected and the user has the cast feature; tracks connection status and the shrink margin.
    /// </summary>
-   public class CastBlindsDisplay : XObject
+   public partial class CastBlindsDisplay : XObject
    {
       private readonly XPagesViewModel _controlsViewModel;
       private readonly string _saveRestoreSettingsBaseName;

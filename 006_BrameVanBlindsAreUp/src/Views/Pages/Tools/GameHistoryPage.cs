@@ -104,10 +104,10 @@ public class GameHistoryPage : XPageBaseView
     protected override async void OnFirstAppearanceBackgroundThread()
     {
         XObject.RunOnUIThreadAndWait(CreateDetailsView);
-        XObject.RunOnUIThreadAndWait(() => { ShowSelectedItem().Wait(); } );
+        XObject.RunOnUIThreadAsync(ShowSelectedItem).Wait();
         
         await _gameHistory.UpdateGameHistoryFilesAsync();
-        XObject.PostToUIThread(() => { ShowSelectedItem().Wait(); } );
+        XObject.PostToUIThread(async () => { await ShowSelectedItem(); } );
     }
     
     public override async void OnAppearing()

@@ -8,7 +8,7 @@ using XPokerRef;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.Tools.PokerStrategy;
 
-public class StartingHandsHeatmapPage : XPageBaseView
+public partial class StartingHandsHeatmapPage : XPageBaseView
 {
 	private HeatmapView _heatmapView;
 	private XTextView _txtPlayerCount;

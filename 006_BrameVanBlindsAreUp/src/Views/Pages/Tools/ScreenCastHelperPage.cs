@@ -73,8 +73,8 @@ public class ScreenCastHelperPage : XPageBaseView
                 }
                 else
                 {
-                    // With ColumnCount set to 2 on Android, this span reaches past the last
-                    // column.
+                    // With ColumnCount set to 3 on Android, this span covers the text and button
+                    // columns.
                     table.SetColSpan(rowIndex, 1, 2);
                 }
             }
@@ -93,8 +93,8 @@ public class ScreenCastHelperPage : XPageBaseView
                 string cs_005 = "Wait for Android to find available devices.";
                 string cs_006 = "Tap a device name to connect to it.";
 
-                table.ColumnCount = 2;
-                table.SetColumnWidths(-1, -2);
+                table.ColumnCount = 3;
+                table.SetColumnWidths(-1, -2, -1);
                 // Passing null as the action when the dialog is unsupported makes AddRow leave out
                 // the button and widen the text.
                 AddRow("1)", cs_002, "Wi-Fi Settings", XPlatform.Native.SupportsOpenSystemDialog(SystemDialog.WifiSettings) ? OpenWifiSettings : null);

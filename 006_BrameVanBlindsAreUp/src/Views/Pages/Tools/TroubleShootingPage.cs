@@ -186,9 +186,13 @@ namespace BrameVan.BlindsAreUp.Views.Pages.Tools
                 // raises ItemSelected, which shows it.
                 if ((troubleShooter == null) || !troubleShooter.HasData)
                 {
-                    if (_listView.SelectedItemIndex > 0)
+                    if (_listView.SelectedItemIndex != 0)
                     {
                         _listView.SelectedItemIndex = 0;
+                    }
+                    else
+                    {
+                        await ShowSelectedView();
                     }
                 }
                 else

@@ -54,6 +54,12 @@ namespace BrameVan.BlindsAreUp.Views
             // these are XObjects, so we can use the helper methods
             SaveInstanceXObject(state, objectPath, nameof(_blindsDisplayViewModel), _blindsDisplayViewModel);
             SaveInstanceXObject(state, objectPath, nameof(_controlsViewModel), _controlsViewModel);
+
+            var controlsView = CurrentControlsView;
+            if (controlsView != null)
+            {
+                SaveInstanceXObject(state, objectPath, controlsView.Name, controlsView);
+            }
         }
 
         public override void RestoreInstanceState(ISettings state, string objectPath)

@@ -43,7 +43,7 @@ namespace BrameVan.BlindsAreUp.Views
             var pMaxView = Portrait.Full;
             var lMinView = Landscape.Half;
             var pMediumView = Portrait.Large;
-            var pSmallView = Portrait.Full;
+            var pSmallView = Portrait.Small;
             var lMediumView = Landscape.Large;
             var lMaxView = Landscape.Full;
 

@@ -166,7 +166,12 @@ BrameVan.BlindsAreUp.Views.BlindsDisplayViews
 			}
 
 			// Pool table
-			_prizePoolTable.SetTableSize( rowCount, 2 );
+			int poolRowCount = ( _blindsModel.ShowPrizes ? 1 : 0 ) + 1;
+			if( _payoutCalculatorModel.ShowTournamentView )
+				poolRowCount += 1 + ( _payoutCalculatorModel.ShowRebuys ? 1 : 0 )
+					+ ( _payoutCalculatorModel.ShowAddOns ? 1 : 0 )
+					+ ( _payoutCalculatorModel.ShowExtras ? 1 : 0 );
+			_prizePoolTable.SetTableSize( poolRowCount, 2 );
 			_prizePoolTable.Visible = _blindsModel.ShowPrizePool;
 			rowCount = 0;
 
@@ -216,8 +221,7 @@ BrameVan.BlindsAreUp.Views.BlindsDisplayViews
 				}
 			}
 
-			// Cuts the table down to the rows actually filled, since earlier sizing used the prize
-			// count.
+			// Sets the table to the rows actually filled.
 			_prizePoolTable.SetTableSize( rowCount, 2 );
 
 			ResumeLayout();

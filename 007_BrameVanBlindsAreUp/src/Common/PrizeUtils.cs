@@ -28,6 +28,7 @@ namespace BrameVan.BlindsAreUp.Common
             {
                 XLog.Error($"Invalid 'Round to Nearest' value: {roundToNearest}");
                 roundingStep = 1;
+                roundToNearest = 1;
             }
             while (remainingPrizeAmount > 0)
             {

@@ -18,6 +18,11 @@ public class DealCalcViewModel: XObject
     /// </summary>
     private bool _initialising = true;
 
+    /// <summary>
+    /// The last positive RoundToNearest, restored when a non-positive value is entered.
+    /// </summary>
+    private XDecimal<DecimalParams2> _lastValidRoundToNearest = (XDecimal<DecimalParams2>)0.01;
+
     public readonly DealCalcModel DealCalc;
 
     public XCollection<PlayerStack> PlayerStacks = new(true);
@@ -55,6 +60,11 @@ public class DealCalcViewModel: XObject
         // so a first run keeps the defaults.
         InitAsFirstInstall();
         RestoreState();
+
+        if (RoundToNearest > 0)
+        {
+            _lastValidRoundToNearest = RoundToNearest;
+        }
 
         _initialising = false;
     }
@@ -238,8 +248,11 @@ public class DealCalcViewModel: XObject
             {
                 if (!XLog.Assert(RoundToNearest > 0, $"RoundToNearest == {RoundToNearest}", "OnPropertyChanged"))
                 {
+                    RoundToNearest = _lastValidRoundToNearest;
                     return;
                 }
+
+                _lastValidRoundToNearest = RoundToNearest;
 
                 this.SaveMoneyIntProperty(nameof(RoundToNearest), RoundToNearest);
 

@@ -163,13 +163,14 @@ public class XPokerTdaRulesView : XTableLayoutView
                 // Is a line not under a Rule heading (at end of section)?
                 else if (currentRuleHeadingDescriptions == null)
                 {
-                    // This branch files the line itself under the empty heading, not as a
-                    // description. Later lines then go into that same list.
+                    // This branch files the line itself under the empty heading. Later lines then
+                    // go into that same list.
                     currentRuleHeadingDescriptions = [];
                     // The empty key can be added only once per chapter, since
                     // currentRuleHeadingDescriptions stays non-null until the next h1.
                     if (XLog.AssertNotNull(currentRuleHeadings, nameof(currentRuleHeadings), nameof(LoadRules)))
                         currentRuleHeadings.Add("", currentRuleHeadingDescriptions);
+                    currentRuleHeadingDescriptions.Add(t);
                 }
                 // Line is a rule subsection body line.
                 else

@@ -627,6 +627,13 @@ namespace BrameVan.BlindsAreUp.Features.GameHistory.Models
 						//
 						default:
 						{
+							// Prize10 and above are the rest of the prizes list.
+							if (key.StartsWith("Prize") && int.TryParse(key.Substring(5), out _))
+							{
+								AddPrize(svLine);
+								break;
+							}
+
 							// Unknown keys do not stop the read; they are collected in Errors.
 							var message = $"Unsupported Game History File field: {key}";
 							Errors.Add(message);

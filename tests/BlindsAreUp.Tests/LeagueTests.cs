@@ -27,6 +27,20 @@ public class LeagueTests
     }
 
     [Fact]
+    public void GameHistoryReadsPrizesFromTheTenthOn()
+    {
+        var rows = new List<List<string>> { new() { "PrizePool", "550" } };
+        for (int place = 1; place <= 10; place++)
+            rows.Add(new() { $"Prize{place}", $"{(11 - place) * 10}" });
+        var game = new GameHistoryData();
+        game.ReadGameData(rows, new List<Player>());
+
+        Assert.Empty(game.Errors);
+        Assert.Equal(10, game.PrizeList.Count);
+        Assert.Equal(10d, (double)game.GetPrizeForPosition(10));
+    }
+
+    [Fact]
     public void PointsFormulaAwardsPointsFromGameValues()
     {
         var game = GameWithTwelveEntriesAtTwenty();

@@ -112,4 +112,46 @@ public class PlayerTrackingTests
         Assert.True(ann.Seat.IsSeat);
         Assert.Equal($"Seat: {ann.Seat}", Shown($"Seat: {ann.Seat}"));
     }
+
+    /// <summary>
+    /// Tourney Players page, Player Database tracking with rebuys: Ann enters, then a knockout
+    /// is taken with an add-on (her add-on comes first), or, where rebuys add knockouts, her
+    /// rebuy (the knockout the rebuy forces comes first). Both actions are done.
+    /// </summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void KnockoutTakenWithAnAddOnOrRebuyDoesBoth(bool rebuysAddKnockouts)
+    {
+        var errors = AppStartTests.RunAppLoggingErrors(async app =>
+        {
+            var blinds = app.BlindsModel;
+            var game = blinds.GameStatus;
+            blinds.AskForPlayerTrackingMode = false;
+            blinds.PlayerTrackingMode = PlayerTrackingMode.PlayerDatabase;
+            game.StackSizes.RebuysAvailable = true;
+            game.StackSizes.AddOnsAvailable = true;
+            game.PayCalc.RebuysAddKnockouts = rebuysAddKnockouts;
+            app.MainAppView.ControlsViewModel.NavigateToPlayerTrackingPage();
+            await Task.Delay(500);
+            await AppStartTests.Until(() => !game.IsLoading);
+            var ann = game.GetPlayerStatus(blinds.PlayerDatabase.AddNewPlayer());
+            await Task.Delay(200);
+            var page = (TourneyPlayersPage)app.MainAppView.ControlsViewModel.CurrentView;
+            var pageModel = app.MainAppView.ControlsViewModel.TourneyPlayersPageModel;
+            var list = (PlayerEntryListView)page.ChildViewWithType(typeof(PlayerEntryListView), true);
+            TourneyPlayerViewRowData Row(PlayerTrackingType type) => pageModel.TourneyPlayerViewModel.AllRowData.First(r => r.TrackingType == type);
+            list.SelectedPlayerEntry = ann.LatestEntry;
+            Row(PlayerTrackingType.Player).AddOptionChecked = true;
+            Assert.True(await pageModel.OnActionButtonClicked([ann]));
+
+            list.SelectedPlayerEntry = ann.LatestEntry;
+            Row(rebuysAddKnockouts ? PlayerTrackingType.Rebuy : PlayerTrackingType.AddOn).AddOptionChecked = true;
+            Row(PlayerTrackingType.Knockout).AddOptionChecked = true;
+            Assert.True(await pageModel.OnActionButtonClicked([ann]));
+            Assert.Equal((1, rebuysAddKnockouts ? 1 : 0, rebuysAddKnockouts ? 0 : 1), (ann.KnockoutCount, ann.RebuyCount, ann.AddOnCount));
+            Assert.Equal(rebuysAddKnockouts, ann.IsInTournament);
+        });
+        Assert.Empty(errors);
+    }
 }

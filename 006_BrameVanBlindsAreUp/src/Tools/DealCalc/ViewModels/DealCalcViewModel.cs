@@ -25,6 +25,10 @@ public class DealCalcViewModel : XObject
    /// </summary>
    private bool _initialising = true;
    /// <summary>
+   /// The last positive RoundToNearest, restored when a non-positive value is entered.
+   /// </summary>
+   private XDecimal<DecimalParams2> _lastValidRoundToNearest = (XDecimal<DecimalParams2>)0.01;
+   /// <summary>
    /// Used to split property names such as "InputPrize3" into a prefix and a number.
    /// </summary>
    private readonly char[] _digits = "1234567890".ToCharArray();
@@ -134,6 +138,11 @@ public class DealCalcViewModel : XObject
       // three players and three prizes.
       InitAsFirstInstall();
       RestoreState();
+
+      if (RoundToNearest > 0)
+      {
+         _lastValidRoundToNearest = RoundToNearest;
+      }
 
       _initialising = false;
    }
@@ -254,9 +263,15 @@ public class DealCalcViewModel : XObject
       {
          if (!_initialising)
          {
-            // A rounding step of zero or less is rejected before it is saved or passed to the
-            // model.
-            if (!XLog.Assert(RoundToNearest > 0, $"{nameof(RoundToNearest)} == {RoundToNearest}", nameof(OnPropertyChanged))) return;
+            // A rounding step of zero or less is put back to the last valid one before it is saved
+            // or passed to the model.
+            if (!XLog.Assert(RoundToNearest > 0, $"{nameof(RoundToNearest)} == {RoundToNearest}", nameof(OnPropertyChanged)))
+            {
+               RoundToNearest = _lastValidRoundToNearest;
+               return;
+            }
+
+            _lastValidRoundToNearest = RoundToNearest;
 
             SaveMoneyIntProperty(nameof(RoundToNearest), RoundToNearest);
 

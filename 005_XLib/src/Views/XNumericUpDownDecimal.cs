@@ -81,6 +81,7 @@ public class XNumericUpDownDecimal<T> : XTableLayoutView where T : IDecimalParam
         _editValue.BindToSource("BackColor", this, "EffectiveValueBackColor");
         _valueLayout.BindToSource("Margins", this, "ValueMargins");
         Bind("Value", OnValueChanged);
+        Bind("ShowValue", ResetValueText);
         Bind("Increment", OnIncrementChanged);
         Bind("ShowIncrement", OnShowIncrementChanged);
         Bind("MinValue", OnMinValueChanged);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Globalization;
 using System.Drawing;
 using XLib.Drawing;
 
@@ -218,6 +219,8 @@ public abstract class XNumericUpDown : XTableLayoutView{
             OnWidthFillParentChanged();
         }else if(prop == "Value"){
             OnValueChanged();
+        }else if(prop == "ShowValue"){
+            SetCellView(0, _colNumValue, ShowValue ? _valueLayout : null);
         }else if(prop == "Increment"){
             OnIncrementChanged();
         }else if(prop == "ShowIncrement"){
@@ -420,7 +423,8 @@ public abstract class XNumericUpDown : XTableLayoutView{
                 text = text.Substring(0, text.Length-ValueSuffix.Length);
             }
 
-            if(!long.TryParse(text, out value)){
+            var styles = ReadOnly ? NumberStyles.Integer | NumberStyles.AllowThousands : NumberStyles.Integer;
+            if(!long.TryParse(text, styles, CultureInfo.CurrentCulture, out value)){
                 valid = false;
             }else{
                 if(value < MinValue || value > MaxValue){

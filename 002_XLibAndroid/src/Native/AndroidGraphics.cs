@@ -168,6 +168,7 @@ namespace XLibAndroid.Native
 				// The gradient runs over the rectangle being filled, so its colours stretch to fit
 				// whatever size is passed in.
 				Shader shader = NativeGradientBrush ((XGradientBrush)brush, rect.Left, rect.Top, rect.Right, rect.Bottom);
+				_paint.Alpha = 255;
 				_paint.SetShader (shader);
 				_canvas.DrawRect (r, _paint);
 				// The shader is cleared here, otherwise later solid-colour draws with this paint

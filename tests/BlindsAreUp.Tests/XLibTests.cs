@@ -46,4 +46,22 @@ public class XLibTests
         XServices.ClearInstances(true);
         Assert.NotSame(first, XServices.Get<IGreeting>());
     }
+
+    [Fact]
+    public void XUtilsDateTextReadsBackInACultureWithDotTimeSeparator()
+    {
+        var saved = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+        try
+        {
+            var started = new DateTime(2024, 5, 17, 21, 45, 30);
+
+            Assert.Equal(started, XUtils.FromYMDHMS(started.ToYMDHMS()));
+            Assert.StartsWith("2024-05-17T21:45:30", started.ToIsoDateTimeOffset());
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = saved;
+        }
+    }
 }

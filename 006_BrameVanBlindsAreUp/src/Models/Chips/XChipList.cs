@@ -150,8 +150,8 @@ namespace BrameVan.BlindsAreUp.Models.Chips
         }
 
         /// <summary>
-        /// The shared default instances are added themselves, not copies, so editing them here
-        /// changes them in the default table as well.
+        /// Copies of the shared default instances are added, so editing them here never changes
+        /// them in the default table.
         /// </summary>
         public void AddDefaultChips(params int[] chipValues)
         {
@@ -160,7 +160,7 @@ namespace BrameVan.BlindsAreUp.Models.Chips
                 XChip chip;
                 if (InternalDefaultChipList.TryGetValue(chipValue, out chip))
                 {
-                    Add(chip);
+                    Add(new XChip(chip));
                 }
                 else
                 {

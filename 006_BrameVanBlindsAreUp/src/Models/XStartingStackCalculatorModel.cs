@@ -258,9 +258,9 @@ namespace BrameVan.BlindsAreUp.Models
             EnableRebuysAddons = GetInstanceStateBoolean(settings, name, nameof(EnableRebuysAddons), EnableRebuysAddons);
             IncludeColorUpChips = GetInstanceStateBoolean(settings, name, nameof(IncludeColorUpChips), IncludeColorUpChips);
 
-            // A missing key yields null, which makes `SetChipValuesAndCounts` zero all 12 slots.
-            var valuesArray = GetInstanceStateIntArray(settings, name, nameof(StartingStackChipValues), null);
-            var countsArray = GetInstanceStateIntArray(settings, name, nameof(StartingStackChipCounts), null);
+            // A missing key keeps the current chip slots.
+            var valuesArray = GetInstanceStateIntArray(settings, name, nameof(StartingStackChipValues), StartingStackChipValues);
+            var countsArray = GetInstanceStateIntArray(settings, name, nameof(StartingStackChipCounts), StartingStackChipCounts);
 
             // This recalcs immediately, but change notification is suppressed because `_loading`
             // is still true.

@@ -177,4 +177,18 @@ public class SetUpTourneyTests
         Assert.True(chipsUsed > 1);
         Assert.Equal(7500, total);
     }
+
+    [Fact]
+    public void FirstStartGivesTheChipCalculatorTheChipSet()
+    {
+        int[] values = null;
+        var errors = RunAppLoggingErrors(app =>
+        {
+            values = app.BlindsModel.BlindSchedule.ChipCalc.StartingStackChipValues.ToArray();
+            return -1;
+        });
+
+        Assert.Empty(errors);
+        Assert.Contains(values, v => v > 0);
+    }
 }

@@ -254,7 +254,7 @@ public class TimerControlsView : XTableLayoutView
 
     /// <summary>
     /// This box is shown when a reset will restart the tournament anyway. Index 0 is its "Reset
-    /// Tournament" button and calls UserResetLevel; Cancel (1) does nothing.
+    /// Tournament" button and calls UserResetTournament; Cancel (1) does nothing.
     /// </summary>
     private void ResetTournamentMessageBox_CustomButtonClicked (object? sender, EventArgs e)
     {
@@ -263,7 +263,7 @@ public class TimerControlsView : XTableLayoutView
             return;
         
         if (rbox.CustomButtonClickedIndex == 0)
-            _blindsModel.UserResetLevel();
+            _blindsModel.UserResetTournament();
     }
 
     #endregion

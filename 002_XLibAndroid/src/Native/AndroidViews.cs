@@ -48,8 +48,8 @@ namespace XLibAndroid.Native
 			{
 				// Font size is a 25th of the shorter screen side in dp: 1080 px at density 3 gives
 				// 1080/25/3 = 14.4.
-				int num = Math.Min(_metrics.WidthPixels, _metrics.HeightPixels);
-				DefaultFontSize = num / 25f / _metrics.Density;
+				int shorterSidePixels = Math.Min(_metrics.WidthPixels, _metrics.HeightPixels);
+				DefaultFontSize = shorterSidePixels / 25f / _metrics.Density;
 				DevicePixelScaling = _metrics.Ydpi / 160f;
 				if (UserInterfaceIdiom == XUserInterfaceIdiom.Tablet)
 				{
@@ -61,15 +61,15 @@ namespace XLibAndroid.Native
 				// Size grows with the longer screen side in inches: 2400 px at 400 dpi is 6 in, so
 				// 6.4 + 6*2 = 18.4, then multiplied by the user's font scale (ScaledDensity /
 				// Density).
-				int num2 = Math.Max(_metrics.WidthPixels, _metrics.HeightPixels);
-				float num3 = Math.Min(_metrics.Xdpi, _metrics.Ydpi);
-				float num4 = 6.4f + (float)num2 / num3 * 2f;
-				float num5 = _metrics.ScaledDensity / _metrics.Density;
-				DefaultFontSize = num4 * num5;
+				int longerSidePixels = Math.Max(_metrics.WidthPixels, _metrics.HeightPixels);
+				float dpi = Math.Min(_metrics.Xdpi, _metrics.Ydpi);
+				float screenFontSize = 6.4f + (float)longerSidePixels / dpi * 2f;
+				float fontScale = _metrics.ScaledDensity / _metrics.Density;
+				DefaultFontSize = screenFontSize * fontScale;
 				textView.TextSize = DefaultFontSize;
 				// Pixel scaling is the measured width of "M" at that size relative to 14 pixels.
-				float num6 = textView.Paint.MeasureText("M");
-				DevicePixelScaling = num6 / 14f;
+				float mWidth = textView.Paint.MeasureText("M");
+				DevicePixelScaling = mWidth / 14f;
 			}
 			global::Android.Views.ViewConfiguration viewConfiguration = global::Android.Views.ViewConfiguration.Get(context);
 			DragStartThreshold = viewConfiguration.ScaledTouchSlop;
@@ -139,54 +139,54 @@ namespace XLibAndroid.Native
 			}
 		}
 
-		public override XLib.Native.Views.INativeLayoutView CreateLayoutView(XLayoutView e)
+		public override XLib.Native.Views.INativeLayoutView CreateLayoutView(XLayoutView xParent)
 		{
-			return new AndroidLayoutView(_context, e);
+			return new AndroidLayoutView(_context, xParent);
 		}
 
-		public override XLib.Native.Views.INativeTextView CreateTextView(XTextView e)
+		public override XLib.Native.Views.INativeTextView CreateTextView(XTextView xTextView)
 		{
-			return new AndroidTextView(_context, e);
+			return new AndroidTextView(_context, xTextView);
 		}
 
-		public override XLib.Native.Views.INativeTextEditView CreateTextEditView(XTextEditView e)
+		public override XLib.Native.Views.INativeTextEditView CreateTextEditView(XTextEditView xTextEditView)
 		{
-			return new AndroidTextEditView(_context, e);
+			return new AndroidTextEditView(_context, xTextEditView);
 		}
 
-		public override XLib.Native.Views.INativeButtonView CreateButtonView(XButtonView e)
+		public override XLib.Native.Views.INativeButtonView CreateButtonView(XButtonView xButtonView)
 		{
-			return new AndroidButtonView(_context, e);
+			return new AndroidButtonView(_context, xButtonView);
 		}
 
-		public override XLib.Native.Views.INativeCheckboxView CreateCheckboxView(XCheckboxView e)
+		public override XLib.Native.Views.INativeCheckboxView CreateCheckboxView(XCheckboxView xCheckboxView)
 		{
-			return new AndroidCheckboxView(_context, e);
+			return new AndroidCheckboxView(_context, xCheckboxView);
 		}
 
-		public override XLib.Native.Views.INativeRadioButtonView CreateRadioButtonView(XRadioButtonView e)
+		public override XLib.Native.Views.INativeRadioButtonView CreateRadioButtonView(XRadioButtonView xRadioButtonView)
 		{
-			return new AndroidRadioButtonView(_context, e);
+			return new AndroidRadioButtonView(_context, xRadioButtonView);
 		}
 
-		public override XLib.Native.Views.INativeCustomView CreateCustomView(XCustomView e)
+		public override XLib.Native.Views.INativeCustomView CreateCustomView(XCustomView xCustomView)
 		{
-			return new AndroidCustomView(_context, e);
+			return new AndroidCustomView(_context, xCustomView);
 		}
 
-		public override XLib.Native.Views.INativeWebView CreateWebView(XWebView e)
+		public override XLib.Native.Views.INativeWebView CreateWebView(XWebView xWebView)
 		{
-			return new AndroidWebView(_context, e);
+			return new AndroidWebView(_context, xWebView);
 		}
 
-		public override XLib.Native.Views.INativeWebView2 CreateWebView2(XWebView2 e)
+		public override XLib.Native.Views.INativeWebView2 CreateWebView2(XWebView2 xWebView2)
 		{
-			return new AndroidWebView2(_context, e);
+			return new AndroidWebView2(_context, xWebView2);
 		}
 
-		public override XLib.Native.Views.INativeDatePickerView CreateDatePickerView(XDatePickerView e)
+		public override XLib.Native.Views.INativeDatePickerView CreateDatePickerView(XDatePickerView xDatePickerView)
 		{
-			return new AndroidDatePickerView(_context, e);
+			return new AndroidDatePickerView(_context, xDatePickerView);
 		}
 
 		public override void NotificationMessage(string msg)

@@ -63,7 +63,7 @@ namespace XLibAndroid.Native
 				// Density).
 				int longerSidePixels = Math.Max(_metrics.WidthPixels, _metrics.HeightPixels);
 				float dpi = Math.Min(_metrics.Xdpi, _metrics.Ydpi);
-				float screenFontSize = 6.4f + (float)longerSidePixels / dpi * 2f;
+				float screenFontSize = 6.4f + longerSidePixels / dpi * 2f;
 				float fontScale = _metrics.ScaledDensity / _metrics.Density;
 				DefaultFontSize = screenFontSize * fontScale;
 				textView.TextSize = DefaultFontSize;

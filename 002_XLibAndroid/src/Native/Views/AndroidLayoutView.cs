@@ -17,10 +17,10 @@ namespace XLibAndroid.Native.Views
     /// </summary>
     public class AndroidLayoutView : AndroidBaseView, INativeLayoutView
     {
-        public AndroidLayoutView(Context e, XLayoutView layout)
-            : base(e, layout)
+        public AndroidLayoutView(Context context, XLayoutView layout)
+            : base(context, layout)
         {
-            _contentPanel = new Controls.ContentPanel(e);
+            _contentPanel = new Controls.ContentPanel(context);
             _contentPanel.FocusableInTouchMode = true;
             AddDefaultClickListeners(this);
             AddView(_contentPanel);
@@ -31,15 +31,15 @@ namespace XLibAndroid.Native.Views
         /// Stub views are skipped with a warning. A child whose Id is already present in the panel
         /// is refused. An index of -1, or one outside 0..ChildCount, appends at the end.
         /// </summary>
-        public void Add(INativeView e, int index = -1)
+        public void Add(INativeView child, int index = -1)
         {
-            if (e is NativeViewStub)
+            if (child is NativeViewStub)
             {
-                XLog.Warning("Not showing " + e.GetType().Name);
+                XLog.Warning("Not showing " + child.GetType().Name);
                 return;
             }
 
-            View control = e as View;
+            View control = child as View;
             if (!XLog.AssertNotNull(control, "control", "Add"))
                 return;
             if (!XLog.Assert(_contentPanel.FindViewById(control.Id) == null, "Add", "Add"))
@@ -55,11 +55,11 @@ namespace XLibAndroid.Native.Views
         /// Stub views, which Add skips, are not in the panel. Only a view found in the panel by
         /// its Id is removed; anything else is refused through the assert.
         /// </summary>
-        public void Remove(INativeView e)
+        public void Remove(INativeView child)
         {
-            if (e is NativeViewStub)
+            if (child is NativeViewStub)
                 return;
-            View control = e as View;
+            View control = child as View;
             if (!XLog.AssertNotNull(control, "control", "Remove"))
                 return;
             if (!XLog.Assert(_contentPanel.FindViewById(control.Id) != null, "Remove", "Remove"))
@@ -67,9 +67,9 @@ namespace XLibAndroid.Native.Views
             _contentPanel.RemoveView(control);
         }
 
-        public int IndexOf(INativeView e)
+        public int IndexOf(INativeView child)
         {
-            View control = e as View;
+            View control = child as View;
             if (!XLog.AssertNotNull(control, "control", "IndexOf"))
                 return -1;
             return _contentPanel.IndexOfChild(control);

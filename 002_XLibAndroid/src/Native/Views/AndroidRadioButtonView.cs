@@ -20,12 +20,12 @@ namespace XLibAndroid.Native.Views
     /// </summary>
     public class AndroidRadioButtonView : AndroidBaseView, INativeRadioButtonView
     {
-        public AndroidRadioButtonView(Context e, XRadioButtonView control)
-            : base(e, control)
+        public AndroidRadioButtonView(Context context, XRadioButtonView control)
+            : base(context, control)
         {
             // _radioButton is null during the base constructor, so the overrides that run from
             // there must return early.
-            _radioButton = new RadioButton(e);
+            _radioButton = new RadioButton(context);
             _radioButton.Focusable = true;
             _radioButton.Checked = _xRadioButtonView.Checked;
             _radioButton.CheckedChange += _radioButton_CheckedChange;

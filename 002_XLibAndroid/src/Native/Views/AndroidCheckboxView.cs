@@ -84,25 +84,25 @@ namespace XLibAndroid.Native.Views
         private void UpdateControlPadding()
         {
             bool containsText = !string.IsNullOrEmpty(_xCheckboxView.Text);
-            int num = _savePaddingLeft;
-            int num2;
+            int paddingLeft = _savePaddingLeft;
+            int paddingRight;
             // Right padding is 2/3 of the spacing when text is present, 1/5 otherwise: 13 or 4 px
             // at spacing 20.
             if (containsText)
             {
-                num2 = _textSpacing * 2 / 3;
+                paddingRight = _textSpacing * 2 / 3;
             }
             else
             {
-                num2 = _textSpacing / 5;
+                paddingRight = _textSpacing / 5;
             }
             // Below JellyBeanMr1 extra left padding of half the spacing is added when there is
             // text.
             if (global::XLibAndroid.Utils.ApiLessThan(XLib.Native.OSAndroid.AndroidVersion.Android_4_2_Api_17_JellyBean_MR1) && containsText)
             {
-                num += _textSpacing / 2;
+                paddingLeft += _textSpacing / 2;
             }
-            _checkbox.SetPadding(num, _checkbox.PaddingTop, num2, _checkbox.PaddingBottom);
+            _checkbox.SetPadding(paddingLeft, _checkbox.PaddingTop, paddingRight, _checkbox.PaddingBottom);
         }
     }
 }

@@ -27,7 +27,7 @@ namespace XLibAndroid.Services.Notifications
 
         private AndroidNotificationService OwnerNotificationService;
 
-        public override IBinder OnBind(Intent e)
+        public override IBinder OnBind(Intent intent)
         {
             return null;
         }
@@ -36,9 +36,9 @@ namespace XLibAndroid.Services.Notifications
         /// Every failure returns NotSticky, so the system does not recreate the service without the
         /// intent that carries the notification id and channel.
         /// </summary>
-        public override StartCommandResult OnStartCommand(Intent e, StartCommandFlags x, int y)
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            if(!XLog.AssertArgumentNotNull(e, "intent", nameof(OnStartCommand)))
+            if(!XLog.AssertArgumentNotNull(intent, "intent", nameof(OnStartCommand)))
             {
                 return StartCommandResult.NotSticky;
             }
@@ -47,8 +47,8 @@ namespace XLibAndroid.Services.Notifications
             {
                 // A missing extras bundle throws and lands in the catch below. A missing
                 // NotificationId key reads as 0, which then finds no owner.
-                _notificationId = e.Extras.GetInt("NotificationId");
-                _channelId = e.Extras.GetString("ChannelId");
+                _notificationId = intent.Extras.GetInt("NotificationId");
+                _channelId = intent.Extras.GetString("ChannelId");
 
                 // Owners are registered in a static map keyed by notification id, so the intent
                 // must carry the same id the owner used.

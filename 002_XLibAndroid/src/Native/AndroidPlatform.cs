@@ -109,11 +109,11 @@ public class AndroidPlatform : NativePlatform
 		XServices.ClearInstances(true);
 	}
 
-	public AndroidPlatform(Context e)
+	public AndroidPlatform(Context context)
 	{
-		Log.Debug("XLibLog", "Creating AndroidPlatform() : Context='{0}'", e);
-		_context = e;
-		_activity = e as Activity;
+		Log.Debug("XLibLog", "Creating AndroidPlatform() : Context='{0}'", context);
+		_context = context;
+		_activity = context as Activity;
 		_displayMetrics = _context.Resources.DisplayMetrics;
 		_androidResources = new AndroidResources(_context);
 	}
@@ -138,129 +138,129 @@ public class AndroidPlatform : NativePlatform
 		}
 	}
 
-	public override ISettings AppSettings(bool e, string x, string y)
+	public override ISettings AppSettings(bool createIfNotExists, string path, string appSettingsFileExtension)
 	{
 		// Preferences are keyed by "<name>Prefs". Asking for a different name commits the current
 		// store before replacing it, so unsaved changes are written first.
-		string @as = (x ?? XPlatform.AppShortName) + "Prefs";
-		if (_settings == null || @as != _prefsName)
+		string prefsName = (path ?? XPlatform.AppShortName) + "Prefs";
+		if (_settings == null || prefsName != _prefsName)
 		{
 			if (_settings != null)
 			{
 				_settings.CommitChanges();
 			}
-			_prefsName = @as;
-			ISharedPreferences by = _context.GetSharedPreferences(_prefsName, FileCreationMode.Private);
-			_settings = new AndroidSettings(by, e);
+			_prefsName = prefsName;
+			ISharedPreferences preferences = _context.GetSharedPreferences(_prefsName, FileCreationMode.Private);
+			_settings = new AndroidSettings(preferences, createIfNotExists);
 		}
 		return _settings;
 	}
 
-	public override XFontMetrics GetFontMetrics(XFont e)
+	public override XFontMetrics GetFontMetrics(XFont xFont)
 	{
-		float x = e.Size;
-		float y = TypedValue.ApplyDimension(ComplexUnitType.Sp, x, _displayMetrics);
+		float fontSize = xFont.Size;
+		float textSizePixels = TypedValue.ApplyDimension(ComplexUnitType.Sp, fontSize, _displayMetrics);
 		// A zero or negative pixel size falls back to 1 so that the paint and the point conversion
 		// still get a positive value.
-		if (!XLog.Assert(y > 0f, "textSize must be larger than zero", "GetFontMetrics"))
+		if (!XLog.Assert(textSizePixels > 0f, "textSize must be larger than zero", "GetFontMetrics"))
 		{
-			y = 1f;
+			textSizePixels = 1f;
 		}
-		TextPaint by = new TextPaint();
-		SetTextPaintFontProperties(by, e);
-		by.TextSize = y;
-		Paint.FontMetrics @as = by.GetFontMetrics();
+		TextPaint paint = new TextPaint();
+		SetTextPaintFontProperties(paint, xFont);
+		paint.TextSize = textSizePixels;
+		Paint.FontMetrics fontMetrics = paint.GetFontMetrics();
 		// Ascent is negated because Android reports it as negative above the baseline.
 		// SizeInPoints converts pixels to points through the vertical DPI: 32 px at 160 ydpi gives
 		// 32 / (160 / 72) = 14.4 pt.
 		return new XFontMetrics
 		{
 			NativeName = "",
-			SizeInPoints = y / ((float)_displayMetrics.Ydpi / 72f),
-			Ascent = 0f - @as.Ascent,
-			Descent = @as.Descent,
-			LineSpacing = 0f - @as.Ascent + @as.Bottom + @as.Leading
+			SizeInPoints = textSizePixels / ((float)_displayMetrics.Ydpi / 72f),
+			Ascent = 0f - fontMetrics.Ascent,
+			Descent = fontMetrics.Descent,
+			LineSpacing = 0f - fontMetrics.Ascent + fontMetrics.Bottom + fontMetrics.Leading
 		};
 	}
 
-	public static void SetTextPaintFontProperties(TextPaint e, XFont x)
+	public static void SetTextPaintFontProperties(TextPaint paint, XFont font)
 	{
-		Typeface y = ToNativeTypeface(x);
-		e.SetTypeface(y);
+		Typeface typeface = ToNativeTypeface(font);
+		paint.SetTypeface(typeface);
 		// Fake bold is used only when bold is requested and the chosen typeface is not bold
 		// itself, such as a generic family name with Bold set.
-		e.FakeBoldText = x.Bold && !y.IsBold;
+		paint.FakeBoldText = font.Bold && !typeface.IsBold;
 	}
 
 	/// <summary>
 	/// The generic family names take precedence over Bold, so a bold monospace font returns the
 	/// plain Monospace typeface and relies on fake bold.
 	/// </summary>
-	public static Typeface ToNativeTypeface(XFont e)
+	public static Typeface ToNativeTypeface(XFont font)
 	{
-		if (e.Name == XFont.GenericMonospaceName)
+		if (font.Name == XFont.GenericMonospaceName)
 		{
 			return Typeface.Monospace;
 		}
-		if (e.Name == XFont.GenericSansSerifName)
+		if (font.Name == XFont.GenericSansSerifName)
 		{
 			return Typeface.SansSerif;
 		}
-		if (e.Name == XFont.GenericSerifName)
+		if (font.Name == XFont.GenericSerifName)
 		{
 			return Typeface.Serif;
 		}
-		if (e.Bold)
+		if (font.Bold)
 		{
 			return Typeface.DefaultBold;
 		}
 		return Typeface.Default;
 	}
 
-	public override System.Drawing.Size MeasureText(XFont e, string x, int y, bool @as)
+	public override System.Drawing.Size MeasureText(XFont xFont, string text, int maxWidth, bool multiline)
 	{
-		TextPaint by = new TextPaint();
-		SetTextPaintFontProperties(by, e);
-		float @do = e.Size;
-		float fb = TypedValue.ApplyDimension(ComplexUnitType.Sp, @do, _context.Resources.DisplayMetrics);
-		by.TextSize = fb;
-		by.AntiAlias = true;
+		TextPaint paint = new TextPaint();
+		SetTextPaintFontProperties(paint, xFont);
+		float fontSize = xFont.Size;
+		float textSizePixels = TypedValue.ApplyDimension(ComplexUnitType.Sp, fontSize, _context.Resources.DisplayMetrics);
+		paint.TextSize = textSizePixels;
+		paint.AntiAlias = true;
 		// When wrapping is off the layout width is a very large constant, so every explicit line
 		// break still yields its own line but no line ever wraps.
-		int fc = (@as ? y : 1610612733);
-		StaticLayout fd;
+		int layoutWidth = (multiline ? maxWidth : 1610612733);
+		StaticLayout layout;
 		if (Utils.ApiAtLeast(AndroidVersion.Android_6_Api_23_Marshmallow))
 		{
-			Android.Text.StaticLayout.Builder fj = Android.Text.StaticLayout.Builder.Obtain(x, 0, x.Length, by, fc);
-			fj.SetAlignment(Layout.Alignment.AlignNormal);
-			fj.SetLineSpacing(0f, 1f);
-			fj.SetIncludePad(value: true);
-			fd = fj.Build();
+			Android.Text.StaticLayout.Builder builder = Android.Text.StaticLayout.Builder.Obtain(text, 0, text.Length, paint, layoutWidth);
+			builder.SetAlignment(Layout.Alignment.AlignNormal);
+			builder.SetLineSpacing(0f, 1f);
+			builder.SetIncludePad(value: true);
+			layout = builder.Build();
 		}
 		else
 		{
-			fd = new StaticLayout(x, by, fc, Layout.Alignment.AlignNormal, 1f, 0f, includepad: true);
+			layout = new StaticLayout(text, paint, layoutWidth, Layout.Alignment.AlignNormal, 1f, 0f, includepad: true);
 		}
-		int fe = fd.LineCount;
-		float ff = 0f;
+		int lineCount = layout.LineCount;
+		float maxLineWidth = 0f;
 		// A single line is measured with MeasureText because the layout's line width can differ
 		// from the paint's advance; multi-line text takes the widest laid-out line.
-		if (fe == 1)
+		if (lineCount == 1)
 		{
-			ff = by.MeasureText(x);
+			maxLineWidth = paint.MeasureText(text);
 		}
 		else
 		{
-			for (int fh = 0; fh < fe; fh++)
+			for (int line = 0; line < lineCount; line++)
 			{
-				ff = Math.Max(ff, fd.GetLineWidth(fh));
+				maxLineWidth = Math.Max(maxLineWidth, layout.GetLineWidth(line));
 			}
 		}
 		// Width is rounded up and clamped to the requested width; height comes from the layout,
 		// including font padding.
-		int fg = Math.Min((int)Math.Ceiling(ff), y);
-		XLog.Assert(fg <= y, "MeasureText", "MeasureText");
-		return new System.Drawing.Size(fg, fd.Height);
+		int width = Math.Min((int)Math.Ceiling(maxLineWidth), maxWidth);
+		XLog.Assert(width <= maxWidth, "MeasureText", "MeasureText");
+		return new System.Drawing.Size(width, layout.Height);
 	}
 
 	public override XGraphicsPath NewGraphicsPath()
@@ -273,9 +273,9 @@ public class AndroidPlatform : NativePlatform
 		return new AndroidBitmap();
 	}
 
-	public override XBitmap NewBitmap(int e, int x)
+	public override XBitmap NewBitmap(int w, int h)
 	{
-		return new AndroidBitmap(e, x);
+		return new AndroidBitmap(w, h);
 	}
 
 	public override bool IsNetworkAvailable()
@@ -295,14 +295,14 @@ public class AndroidPlatform : NativePlatform
 		}
 	}
 
-	public override bool SupportsOpenSystemDialog(SystemDialog e)
+	public override bool SupportsOpenSystemDialog(SystemDialog whichDialog)
 	{
-		return OpenSystemDialogInternal(e, false);
+		return OpenSystemDialogInternal(whichDialog, false);
 	}
 
-	public override bool OpenSystemDialog(SystemDialog e)
+	public override bool OpenSystemDialog(SystemDialog whichDialog)
 	{
-		return OpenSystemDialogInternal(e, true);
+		return OpenSystemDialogInternal(whichDialog, true);
 	}
 
 	/// <summary>
@@ -310,54 +310,54 @@ public class AndroidPlatform : NativePlatform
 	/// with it true it starts the activity. Both paths share the same switch so the check and the
 	/// action stay in step.
 	/// </summary>
-	private bool OpenSystemDialogInternal(SystemDialog e, bool x)
+	private bool OpenSystemDialogInternal(SystemDialog whichDialog, bool open)
 	{
-		switch (e)
+		switch (whichDialog)
 		{
 		case SystemDialog.CastSettings:
 			// Opening the cast settings turns off background auto-connect before the activity is
 			// launched.
 			XPlatform.Tweaks.Android.CastAutoConnectWhenInBackground = false;
-			return DoActivityIntent(_castSettingsIntentNames, x);
+			return DoActivityIntent(_castSettingsIntentNames, open);
 		case SystemDialog.WifiSettings:
-			return DoActivityIntent(_wifiSettingsIntentNames, x);
+			return DoActivityIntent(_wifiSettingsIntentNames, open);
 		case SystemDialog.SoundSettings:
-			return DoActivityIntent("android.settings.SOUND_SETTINGS", x);
+			return DoActivityIntent("android.settings.SOUND_SETTINGS", open);
 		case SystemDialog.DisplaySettings:
-			return DoActivityIntent("android.settings.DISPLAY_SETTINGS", x);
+			return DoActivityIntent("android.settings.DISPLAY_SETTINGS", open);
 		case SystemDialog.AboutDevice:
-			return DoActivityIntent("android.settings.DEVICE_INFO_SETTINGS", x);
+			return DoActivityIntent("android.settings.DEVICE_INFO_SETTINGS", open);
 		case SystemDialog.TextToSpeechSettings:
-			return DoActivityIntent("com.android.settings.TTS_SETTINGS", x);
+			return DoActivityIntent("com.android.settings.TTS_SETTINGS", open);
 		case SystemDialog.BatteryOptimisationSettings:
 			if (!Utils.ApiAtLeast(AndroidVersion.Android_6_Api_23_Marshmallow))
 			{
 				return false;
 			}
-			return DoActivityIntent("android.settings.IGNORE_BATTERY_OPTIMIZATION_SETTINGS", x);
+			return DoActivityIntent("android.settings.IGNORE_BATTERY_OPTIMIZATION_SETTINGS", open);
 		default:
-			if (x)
+			if (open)
 			{
-				return base.OpenSystemDialog(e);
+				return base.OpenSystemDialog(whichDialog);
 			}
-			return base.SupportsOpenSystemDialog(e);
+			return base.SupportsOpenSystemDialog(whichDialog);
 		}
 	}
 
 	/// <summary>
 	/// Any exception from building or starting the intent counts as unsupported and returns false.
 	/// </summary>
-	private bool DoActivityIntent(string e, bool x)
+	private bool DoActivityIntent(string action, bool start)
 	{
 		try
 		{
-			Android.Content.Intent y = new Android.Content.Intent(e);
-			if (x)
+			Android.Content.Intent intent = new Android.Content.Intent(action);
+			if (start)
 			{
-				_context.StartActivity(y);
+				_context.StartActivity(intent);
 				return true;
 			}
-			if (y.ResolveActivity(_context.PackageManager) != null)
+			if (intent.ResolveActivity(_context.PackageManager) != null)
 			{
 				return true;
 			}
@@ -372,14 +372,14 @@ public class AndroidPlatform : NativePlatform
 	/// Candidate actions are tried in order and the first one that starts or resolves wins. An
 	/// exception on one entry moves on to the next instead of failing the whole call.
 	/// </summary>
-	private bool DoActivityIntent(string[] e, bool x)
+	private bool DoActivityIntent(string[] actions, bool start)
 	{
-		foreach (string e2 in e)
+		foreach (string action in actions)
 		{
 			try
 			{
-				Android.Content.Intent intent = new Android.Content.Intent(e2);
-				if (x)
+				Android.Content.Intent intent = new Android.Content.Intent(action);
+				if (start)
 				{
 					_context.StartActivity(intent);
 					return true;
@@ -421,9 +421,9 @@ public class AndroidPlatform : NativePlatform
 		}
 	}
 
-	public override void Vibrate(long[] e)
+	public override void Vibrate(long[] milliseconds)
 	{
-		if (!XLog.Assert(e != null && e.Length != 0, "Vibrate", "Vibrate"))
+		if (!XLog.Assert(milliseconds != null && milliseconds.Length != 0, "Vibrate", "Vibrate"))
 		{
 			return;
 		}
@@ -436,16 +436,16 @@ public class AndroidPlatform : NativePlatform
 				{
 					// On API 33 and later the waveform is sent with explicit vibration attributes.
 					// The -1 repeat index means the pattern plays once.
-					VibrationAttributes val = VibrationAttributes.CreateForUsage(17);
-					vibrator.Vibrate(VibrationEffect.CreateWaveform(e, -1), val);
+					VibrationAttributes attributes = VibrationAttributes.CreateForUsage(17);
+					vibrator.Vibrate(VibrationEffect.CreateWaveform(milliseconds, -1), attributes);
 				}
 				else if (Utils.ApiAtLeast(AndroidVersion.Android_8_Api_26_Oreo))
 				{
-					vibrator.Vibrate(VibrationEffect.CreateWaveform(e, -1));
+					vibrator.Vibrate(VibrationEffect.CreateWaveform(milliseconds, -1));
 				}
 				else
 				{
-					vibrator.Vibrate(e, -1);
+					vibrator.Vibrate(milliseconds, -1);
 				}
 			}
 		}
@@ -541,8 +541,8 @@ public class AndroidPlatform : NativePlatform
 					}
 					return;
 				}
-				SystemUiFlags val = SystemUiFlags.LayoutStable | SystemUiFlags.LayoutHideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky;
-				decorView.SystemUiVisibility = (StatusBarVisibility)val;
+				SystemUiFlags flags = SystemUiFlags.LayoutStable | SystemUiFlags.LayoutHideNavigation | SystemUiFlags.LayoutFullscreen | SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky;
+				decorView.SystemUiVisibility = (StatusBarVisibility)flags;
 			}
 			else if (Utils.ApiAtLeast(AndroidVersion.Android_11_Api_30_R))
 			{
@@ -617,21 +617,21 @@ public class AndroidPlatform : NativePlatform
 		}
 	}
 
-	private Android.Content.Intent RateIntentForUrl(string e)
+	private Android.Content.Intent RateIntentForUrl(string url)
 	{
-		Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse(string.Format("{0}?id={1}", e, Context.PackageName)));
+		Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse(string.Format("{0}?id={1}", url, Context.PackageName)));
 		// NoHistory and MultipleTask keep the store page out of this app's back stack; the third
 		// flag depends on the API level.
-		ActivityFlags val = ActivityFlags.NoHistory | ActivityFlags.MultipleTask;
+		ActivityFlags flags = ActivityFlags.NoHistory | ActivityFlags.MultipleTask;
 		if (Utils.ApiAtLeast(AndroidVersion.Android_5_Api_21_Lollipop))
 		{
-			val |= ActivityFlags.NewDocument;
+			flags |= ActivityFlags.NewDocument;
 		}
 		else
 		{
-			val |= ActivityFlags.ClearWhenTaskReset;
+			flags |= ActivityFlags.ClearWhenTaskReset;
 		}
-		intent.AddFlags(val);
+		intent.AddFlags(flags);
 		return intent;
 	}
 
@@ -640,17 +640,17 @@ public class AndroidPlatform : NativePlatform
 	/// component. With the argument false the unpinned intent is returned even when no store
 	/// matches.
 	/// </summary>
-	private Android.Content.Intent GetAppRatingIntent(bool e = true)
+	private Android.Content.Intent GetAppRatingIntent(bool requirePlayStore = true)
 	{
 		Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse("market://details?id=" + Context.PackageName));
-		bool flag = false;
+		bool found = false;
 		IList<ResolveInfo> list;
 		if (Utils.ApiAtLeast(AndroidVersion.Android_13_Api_33_T))
 		{
 			// The value 65536 is passed as the resolve flag here, where the older branch uses
 			// MatchDefaultOnly.
-			PackageManager.ResolveInfoFlags val = PackageManager.ResolveInfoFlags.Of(65536L);
-			list = Context.PackageManager.QueryIntentActivities(intent, val);
+			PackageManager.ResolveInfoFlags resolveInfoFlags = PackageManager.ResolveInfoFlags.Of(65536L);
+			list = Context.PackageManager.QueryIntentActivities(intent, resolveInfoFlags);
 		}
 		else
 		{
@@ -661,25 +661,25 @@ public class AndroidPlatform : NativePlatform
 			if (item.ActivityInfo.ApplicationInfo.PackageName.Equals("com.android.vending"))
 			{
 				ActivityInfo activityInfo = item.ActivityInfo;
-				ComponentName val2 = new ComponentName(activityInfo.ApplicationInfo.PackageName, activityInfo.Name);
+				ComponentName componentName = new ComponentName(activityInfo.ApplicationInfo.PackageName, activityInfo.Name);
 				intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ResetTaskIfNeeded);
-				intent.SetComponent(val2);
-				flag = true;
+				intent.SetComponent(componentName);
+				found = true;
 				break;
 			}
 		}
-		if (!(!flag && e))
+		if (!(!found && requirePlayStore))
 		{
 			return intent;
 		}
 		return null;
 	}
 
-	public override bool SupportsOpenWithDefaultApp(string e)
+	public override bool SupportsOpenWithDefaultApp(string fullFilePath)
 	{
 		try
 		{
-			return new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse(e)).ResolveActivity(Context.PackageManager) != null;
+			return new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse(fullFilePath)).ResolveActivity(Context.PackageManager) != null;
 		}
 		catch (System.Exception x)
 		{
@@ -688,15 +688,15 @@ public class AndroidPlatform : NativePlatform
 		}
 	}
 
-	public override void OpenWithDefaultApp(string e)
+	public override void OpenWithDefaultApp(string fullFilePath)
 	{
-		Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse(e));
+		Android.Content.Intent intent = new Android.Content.Intent("android.intent.action.VIEW", Uri.Parse(fullFilePath));
 		Context.StartActivity(intent);
 	}
 
-	public override System.IO.Stream OpenAssetStream(string e)
+	public override System.IO.Stream OpenAssetStream(string assetName)
 	{
-		AssetFileDescriptor assetFileDescriptor = _androidResources.GetAssetFileDescriptor(e);
+		AssetFileDescriptor assetFileDescriptor = _androidResources.GetAssetFileDescriptor(assetName);
 		if (assetFileDescriptor != null)
 		{
 			return assetFileDescriptor.CreateInputStream();
@@ -704,7 +704,7 @@ public class AndroidPlatform : NativePlatform
 		return null;
 	}
 
-	public override void PlayAudioResource(string e, bool looped)
+	public override void PlayAudioResource(string resourceName, bool looped)
 	{
 		try
 		{
@@ -712,23 +712,23 @@ public class AndroidPlatform : NativePlatform
 			// exists at a time.
 			StopAudio();
 			AudioFocusStart();
-			AssetFileDescriptor assetFileDescriptor = _androidResources.GetAssetFileDescriptor(e);
+			AssetFileDescriptor assetFileDescriptor = _androidResources.GetAssetFileDescriptor(resourceName);
 			_player = new MediaPlayer();
 			_player.SetDataSource(assetFileDescriptor.FileDescriptor, assetFileDescriptor.StartOffset, assetFileDescriptor.Length);
 			// Start happens in the prepared callback because PrepareAsync returns before the
 			// player is ready.
-			MediaPlayerOnPreparedListener @object = new MediaPlayerOnPreparedListener(delegate(MediaPlayer y)
+			MediaPlayerOnPreparedListener preparedListener = new MediaPlayerOnPreparedListener(delegate(MediaPlayer player)
 			{
 				try
 				{
-					y.Start();
+					player.Start();
 				}
 				catch (System.Exception x)
 				{
 					XLog.Error(x);
 				}
 			});
-			_player.SetOnPreparedListener(@object);
+			_player.SetOnPreparedListener(preparedListener);
 			_player.PrepareAsync();
 		}
 		catch (System.Exception x)
@@ -786,9 +786,9 @@ public class AndroidPlatform : NativePlatform
 			AudioManager audioManager = (AudioManager)Context.GetSystemService("audio");
 			if (Utils.ApiAtLeast(AndroidVersion.Android_8_Api_26_Oreo))
 			{
-				AudioAttributes val = new AudioAttributes.Builder().SetUsage(AudioUsageKind.Media).SetContentType(AudioContentType.Speech)
+				AudioAttributes attributes = new AudioAttributes.Builder().SetUsage(AudioUsageKind.Media).SetContentType(AudioContentType.Speech)
 					.Build();
-				_audioFocusRequestClass = new AudioFocusRequestClass.Builder(AudioFocus.GainTransientMayDuck).SetAudioAttributes(val).Build();
+				_audioFocusRequestClass = new AudioFocusRequestClass.Builder(AudioFocus.GainTransientMayDuck).SetAudioAttributes(attributes).Build();
 				audioManager.RequestAudioFocus(_audioFocusRequestClass);
 			}
 			else
@@ -871,17 +871,17 @@ public class AndroidPlatform : NativePlatform
 		}
 	}
 
-	public override List<string> GetSystemSoundNames(XSystemSoundType e = XSystemSoundType.All, bool x = false)
+	public override List<string> GetSystemSoundNames(XSystemSoundType soundType = XSystemSoundType.All, bool forceReload = false)
 	{
 		try
 		{
 			// Double-checked under a lock so that concurrent callers load the sound lists only
 			// once; passing true forces a reload.
-			if (!_systemSoundsLoaded || x)
+			if (!_systemSoundsLoaded || forceReload)
 			{
 				lock (this)
 				{
-					if (!_systemSoundsLoaded || x)
+					if (!_systemSoundsLoaded || forceReload)
 					{
 						_systemSoundUris = new Dictionary<string, string>();
 						_systemSoundRingtoneNames = InitSounds(RingtoneType.Ringtone);
@@ -897,15 +897,15 @@ public class AndroidPlatform : NativePlatform
 			XLog.Error(e2);
 		}
 		List<string> list = new List<string>();
-		if ((e & XSystemSoundType.Alarm) == XSystemSoundType.Alarm && _systemSoundAlarmNames != null)
+		if ((soundType & XSystemSoundType.Alarm) == XSystemSoundType.Alarm && _systemSoundAlarmNames != null)
 		{
 			list.AddRange(_systemSoundAlarmNames);
 		}
-		if ((e & XSystemSoundType.Notification) == XSystemSoundType.Notification && _systemSoundNotificationNames != null)
+		if ((soundType & XSystemSoundType.Notification) == XSystemSoundType.Notification && _systemSoundNotificationNames != null)
 		{
 			list.AddRange(_systemSoundNotificationNames);
 		}
-		if ((e & XSystemSoundType.Ringtone) == XSystemSoundType.Ringtone && _systemSoundRingtoneNames != null)
+		if ((soundType & XSystemSoundType.Ringtone) == XSystemSoundType.Ringtone && _systemSoundRingtoneNames != null)
 		{
 			list.AddRange(_systemSoundRingtoneNames);
 		}
@@ -915,28 +915,28 @@ public class AndroidPlatform : NativePlatform
 		return list;
 	}
 
-	private List<string> InitSounds(RingtoneType e)
+	private List<string> InitSounds(RingtoneType ringtoneType)
 	{
 		List<string> list = new List<string>();
 		try
 		{
-			RingtoneManager obj = new RingtoneManager(Context);
-			obj.SetType(e);
-			ICursor cursor = obj.Cursor;
+			RingtoneManager ringtoneManager = new RingtoneManager(Context);
+			ringtoneManager.SetType(ringtoneType);
+			ICursor cursor = ringtoneManager.Cursor;
 			while (cursor.MoveToNext())
 			{
-				string text = cursor.GetString(0);
-				string text2 = cursor.GetString(1);
+				string id = cursor.GetString(0);
+				string title = cursor.GetString(1);
 				// Cursor columns 0, 1 and 2 are read as the id, the title and the base URI; the
 				// sound URI is "<base>/<id>".
-				string text3 = cursor.GetString(2) + "/" + text;
+				string uri = cursor.GetString(2) + "/" + id;
 				// A title already mapped by an earlier type is skipped. Ringtones load first, so a
 				// title shared with an alarm keeps the ringtone URI and appears only in the
 				// ringtone list.
-				if (!_systemSoundUris.ContainsKey(text2))
+				if (!_systemSoundUris.ContainsKey(title))
 				{
-					_systemSoundUris[text2] = text3;
-					list.Add(text2);
+					_systemSoundUris[title] = uri;
+					list.Add(title);
 				}
 			}
 		}
@@ -1047,8 +1047,8 @@ public class AndroidPlatform : NativePlatform
 	{
 		try
 		{
-			bool? obj = _player?.IsPlaying;
-			if (obj.HasValue && obj == true)
+			bool? playerPlaying = _player?.IsPlaying;
+			if (playerPlaying.HasValue && playerPlaying == true)
 			{
 				return true;
 			}
@@ -1056,8 +1056,8 @@ public class AndroidPlatform : NativePlatform
 			{
 				return true;
 			}
-			bool? obj2 = _playingRingtone?.IsPlaying;
-			if (obj2.HasValue && obj2 == true)
+			bool? ringtonePlaying = _playingRingtone?.IsPlaying;
+			if (ringtonePlaying.HasValue && ringtonePlaying == true)
 			{
 				return true;
 			}
@@ -1069,30 +1069,30 @@ public class AndroidPlatform : NativePlatform
 		return false;
 	}
 
-	public override void LogMessage(XLogLevel e, string x)
+	public override void LogMessage(XLogLevel xLogLevel, string text)
 	{
 		if (ForceAllLoggingAsInfo)
 		{
-			Log.Info("XLibLog", x);
+			Log.Info("XLibLog", text);
 			return;
 		}
-		switch (e)
+		switch (xLogLevel)
 		{
 		case XLogLevel.Debug:
-			Log.Debug("XLibLog", x);
+			Log.Debug("XLibLog", text);
 			break;
 		case XLogLevel.Info:
-			Log.Info("XLibLog", x);
+			Log.Info("XLibLog", text);
 			break;
 		case XLogLevel.Warning:
-			Log.Warn("XLibLog", x);
+			Log.Warn("XLibLog", text);
 			break;
 		case XLogLevel.Error:
 		case XLogLevel.InternalError:
-			Log.Error("XLibLog", x);
+			Log.Error("XLibLog", text);
 			break;
 		default:
-			XLog.Error($"Unsupported Log Level: {e}");
+			XLog.Error($"Unsupported Log Level: {xLogLevel}");
 			break;
 		}
 	}
@@ -1143,18 +1143,18 @@ public class AndroidPlatform : NativePlatform
 	{
 		try
 		{
-			InputMethodManager obj = (InputMethodManager)_context.GetSystemService("input_method");
+			InputMethodManager inputMethodManager = (InputMethodManager)_context.GetSystemService("input_method");
 			if (!XLog.Assert(_context is Activity, "HideSoftKeyboard", "HideSoftKeyboard"))
 			{
 				return;
 			}
-			View val = ((Android.App.Activity)_context).Window.CurrentFocus;
-			if (val == null)
+			View view = ((Android.App.Activity)_context).Window.CurrentFocus;
+			if (view == null)
 			{
 				// With no focused view, a new unattached view is used for its window token.
-				val = new View(_context);
+				view = new View(_context);
 			}
-			obj.HideSoftInputFromWindow(val.WindowToken, HideSoftInputFlags.None);
+			inputMethodManager.HideSoftInputFromWindow(view.WindowToken, HideSoftInputFlags.None);
 		}
 		catch (System.Exception e)
 		{
@@ -1162,11 +1162,11 @@ public class AndroidPlatform : NativePlatform
 		}
 	}
 
-	public override bool HasPermission(XPermission e)
+	public override bool HasPermission(XPermission permission)
 	{
 		try
 		{
-			return ContextCompat.CheckSelfPermission(Context, PermissionString(e)) == Permission.Granted;
+			return ContextCompat.CheckSelfPermission(Context, PermissionString(permission)) == Permission.Granted;
 		}
 		catch (System.Exception e2)
 		{
@@ -1176,26 +1176,26 @@ public class AndroidPlatform : NativePlatform
 		}
 	}
 
-	public override void RequestPermissions(XPermission[] e, Action<XPermission[], bool> x = null)
+	public override void RequestPermissions(XPermission[] permissions, Action<XPermission[], bool> onPermissionRequestComplete = null)
 	{
 		if (XLog.AssertNotNull(_activity, "_activity", "RequestPermissions"))
 		{
-			_requestPermissions = e;
-			_onRequestFinished = x;
+			_requestPermissions = permissions;
+			_onRequestFinished = onPermissionRequestComplete;
 			// Only one request is tracked at a time; a second call replaces the stored permissions
 			// and callback. The request code is always 0.
-			ActivityCompat.RequestPermissions(_activity, PermissionStrings(e), 0);
+			ActivityCompat.RequestPermissions(_activity, PermissionStrings(permissions), 0);
 		}
 	}
 
-	public void OnRequestPermissionsResult(int e, string[] x, Permission[] y)
+	public void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
 	{
 		try
 		{
 			// Success reflects only the first permission's result; an empty result, such as a
 			// cancelled dialog, counts as denied.
-			bool obj = y.Length != 0 && y[0] == Permission.Granted;
-			_onRequestFinished?.Invoke(_requestPermissions, obj);
+			bool granted = grantResults.Length != 0 && grantResults[0] == Permission.Granted;
+			_onRequestFinished?.Invoke(_requestPermissions, granted);
 		}
 		catch (System.Exception e2)
 		{
@@ -1205,19 +1205,19 @@ public class AndroidPlatform : NativePlatform
 		_onRequestFinished = null;
 	}
 
-	public static string[] PermissionStrings(XPermission[] e)
+	public static string[] PermissionStrings(XPermission[] permissions)
 	{
 		List<string> list = new List<string>();
-		foreach (XPermission e2 in e)
+		foreach (XPermission permission in permissions)
 		{
-			list.Add(PermissionString(e2));
+			list.Add(PermissionString(permission));
 		}
 		return list.ToArray();
 	}
 
-	public static string PermissionString(XPermission e)
+	public static string PermissionString(XPermission permission)
 	{
-		switch (e)
+		switch (permission)
 		{
 		case XPermission.ReadExternalStorage:
 			if (Utils.ApiAtLeast(AndroidVersion.Android_13_Api_33_T))
@@ -1246,7 +1246,7 @@ public class AndroidPlatform : NativePlatform
 		case XPermission.Notifications:
 			return "android.permission.POST_NOTIFICATIONS";
 		default:
-			XLog.InternalError($"Unsupported permission: {e}");
+			XLog.InternalError($"Unsupported permission: {permission}");
 			// An unsupported permission maps to an empty string after an internal error is logged.
 			return "";
 		}
@@ -1254,18 +1254,18 @@ public class AndroidPlatform : NativePlatform
 
 	public override bool SupportsClipboard => true;
 
-	public override Task SetClipboardTextAsync(string e)
+	public override Task SetClipboardTextAsync(string text)
 	{
 		try
 		{
-			Android.Content.ClipboardManager obj = Context.GetSystemService("clipboard") as Android.Content.ClipboardManager;
-			if (obj == null)
+			Android.Content.ClipboardManager clipboardManager = Context.GetSystemService("clipboard") as Android.Content.ClipboardManager;
+			if (clipboardManager == null)
 			{
 				XLog.Error("No Clipboard Service!");
 			}
 			else
 			{
-				obj.PrimaryClip = Android.Content.ClipData.NewPlainText("Text", e);
+				clipboardManager.PrimaryClip = Android.Content.ClipData.NewPlainText("Text", text);
 			}
 		}
 		catch (System.Exception e2)
@@ -1275,7 +1275,7 @@ public class AndroidPlatform : NativePlatform
 		return Task.CompletedTask;
 	}
 
-	public override Task SetClipboardHtmlAsync(string e, string x)
+	public override Task SetClipboardHtmlAsync(string html, string plainText)
 	{
 		try
 		{
@@ -1288,10 +1288,10 @@ public class AndroidPlatform : NativePlatform
 			{
 				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 				stringBuilder.AppendFormat("\r\n<!DOCTYPE HTML PUBLIC \"-//W3C//DTD HTML 4.0 Transitional//EN\">\r\n<html>\r\n<head>\r\n<meta http-equiv=Content-Type content=\"text/html; charset={0}\">\r\n</head>\r\n<body>\r\n<!--StartFragment-->\r\n", System.Text.Encoding.UTF8.WebName);
-				stringBuilder.AppendLine(e);
+				stringBuilder.AppendLine(html);
 				stringBuilder.Append("\r\n<!--EndFragment-->\r\n</body>\r\n</html>\r\n");
 				string text = stringBuilder.ToString();
-				clipboardManager.PrimaryClip = Android.Content.ClipData.NewHtmlText("HTML Text", x, text);
+				clipboardManager.PrimaryClip = Android.Content.ClipData.NewHtmlText("HTML Text", plainText, text);
 			}
 		}
 		catch (System.Exception e2)
@@ -1328,15 +1328,15 @@ public class AndroidPlatform : NativePlatform
 					{
 						System.IO.Directory.CreateDirectory(text);
 					}
-					string text2 = System.IO.Path.Combine(text, "clipboard_image.png");
-					if (System.IO.File.Exists(text2))
+					string imagePath = System.IO.Path.Combine(text, "clipboard_image.png");
+					if (System.IO.File.Exists(imagePath))
 					{
-						System.IO.File.Delete(text2);
+						System.IO.File.Delete(imagePath);
 					}
-					image.Save(text2, XImageFormat.Png);
+					image.Save(imagePath, XImageFormat.Png);
 					// The authority is "<package>.provider", so the manifest must declare a
 					// FileProvider that covers the clipboard folder.
-					Uri uriForFile = FileProvider.GetUriForFile(Context, Context.ApplicationContext.PackageName + ".provider", new Java.IO.File(text2));
+					Uri uriForFile = FileProvider.GetUriForFile(Context, Context.ApplicationContext.PackageName + ".provider", new Java.IO.File(imagePath));
 					clipboardManager.PrimaryClip = Android.Content.ClipData.NewUri(Context.ContentResolver, "Image", uriForFile);
 				});
 			}
@@ -1357,15 +1357,15 @@ public class AndroidPlatform : NativePlatform
 		return _textToSpeechAndroid;
 	}
 
-	public override async Task<XFileData> PickFile(string[] e = null, string x = null)
+	public override async Task<XFileData> PickFile(string[] filters = null, string title = null)
 	{
-		string.IsNullOrEmpty(x);
-		return await FilePickerImplementation.GetInstance(_context).PickFile(e);
+		string.IsNullOrEmpty(title);
+		return await FilePickerImplementation.GetInstance(_context).PickFile(filters);
 	}
 
-	public override async Task<XFileData> PickFileForSaving(string e, string x, string y = null, bool z = false)
+	public override async Task<XFileData> PickFileForSaving(string suggestedFileName, string filter, string title = null, bool returnBase64Data = false)
 	{
-		string.IsNullOrEmpty(y);
-		return await FilePickerImplementation.GetInstance(_context).PickFileForSaving(e, x);
+		string.IsNullOrEmpty(title);
+		return await FilePickerImplementation.GetInstance(_context).PickFileForSaving(suggestedFileName, filter);
 	}
 }

@@ -947,10 +947,8 @@ public class AndroidPlatform : NativePlatform
 		return list;
 	}
 
-	public override bool PlaySystemSound(string e, int x, bool y = false)
+	public override bool PlaySystemSound(string systemSoundName, int maxPlayTimeMillis, bool waitToComplete = false)
 	{
-		string name = e;
-		int maxPlayTimeMillis = x;
 		// Set before the thread hop so that IsPlayingAudio reports true while the call is queued,
 		// keeping the delayed focus release from firing too early.
 		_preparingToPlaySystemSound = true;
@@ -958,7 +956,7 @@ public class AndroidPlatform : NativePlatform
 		{
 			Action action = delegate
 			{
-				PlaySystemSound(name, maxPlayTimeMillis);
+				PlaySystemSound(systemSoundName, maxPlayTimeMillis);
 			};
 			XObject.PostToUIThread(action);
 			// Off the UI thread this returns true at once, before the sound is looked up; an
@@ -980,13 +978,13 @@ public class AndroidPlatform : NativePlatform
 			{
 				GetSystemSoundNames();
 			}
-			if (!_systemSoundUris.ContainsKey(name))
+			if (!_systemSoundUris.ContainsKey(systemSoundName))
 			{
-				XLog.Error("Unknown sound name: '" + name + "'");
+				XLog.Error("Unknown sound name: '" + systemSoundName + "'");
 				return false;
 			}
 			AudioFocusStart();
-			_playingRingtone = RingtoneManager.GetRingtone(Context, Uri.Parse(_systemSoundUris[name]));
+			_playingRingtone = RingtoneManager.GetRingtone(Context, Uri.Parse(_systemSoundUris[systemSoundName]));
 			_playingRingtone.Play();
 			// Zero or a negative time lets the sound play until it ends or is stopped.
 			if (maxPlayTimeMillis > 0)
@@ -1301,9 +1299,8 @@ public class AndroidPlatform : NativePlatform
 		return Task.CompletedTask;
 	}
 
-	public override Task SetClipboardImageAsync(XBitmap e)
+	public override Task SetClipboardImageAsync(XBitmap image)
 	{
-		XBitmap image = e;
 		try
 		{
 			Android.Content.ClipboardManager clipboardManager = Context.GetSystemService("clipboard") as Android.Content.ClipboardManager;

@@ -1356,13 +1356,11 @@ public class AndroidPlatform : NativePlatform
 
 	public override async Task<XFileData> PickFile(string[] filters = null, string title = null)
 	{
-		string.IsNullOrEmpty(title);
 		return await FilePickerImplementation.GetInstance(_context).PickFile(filters);
 	}
 
 	public override async Task<XFileData> PickFileForSaving(string suggestedFileName, string filter, string title = null, bool returnBase64Data = false)
 	{
-		string.IsNullOrEmpty(title);
 		return await FilePickerImplementation.GetInstance(_context).PickFileForSaving(suggestedFileName, filter);
 	}
 }

@@ -169,8 +169,7 @@ public class XCollection<T> : System.Collections.Generic.ICollection<T>
         // lock.
         if (!MaintainSafeCopy)
         {
-            System.Collections.Generic.IEnumerator<T> e = _list.GetEnumerator();
-            return e;
+            return _list.GetEnumerator();
         }
 
         // The cached snapshot is returned until the next mutation, so enumeration sees a fixed set

@@ -35,8 +35,7 @@ namespace XLib
         {
             // Items are joined with no spaces. An empty array gives an empty string, and null
             // elements become empty items.
-            string catsStr = string.Join(",", cats);
-            return catsStr;
+            return string.Join(",", cats);
         }
 
         /// <summary>
@@ -449,8 +448,7 @@ namespace XLib
                 // Skipping 2 frames drops this method and the logging method, so the trace begins
                 // at their caller.
                 StackTrace stackTrace = new StackTrace(skipFrames, fNeedFileInfo);
-                string stackTraceWithLeadingLine = "\n" + stackTrace.ToString();
-                return stackTraceWithLeadingLine;
+                return "\n" + stackTrace.ToString();
             }
             catch (Exception)
             {

@@ -243,8 +243,7 @@ namespace XLib
 		{
 			// MinValue acts as the "no date" marker and round-trips through FromYMDHMS as empty
 			// text.
-			var result = (a == DateTime.MinValue) ? "" : a.ToString ("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-			return result;
+			return (a == DateTime.MinValue) ? "" : a.ToString ("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 		}
 
 		public static DateTime FromYMDHMS(string s)

@@ -253,9 +253,7 @@ namespace XLibAndroid.Services.Notifications
 
             notBuilder.SetContentIntent(pendingIntent);
 
-            var notification = notBuilder.Build();
-
-            return notification;
+            return notBuilder.Build();
         }
     }
 }

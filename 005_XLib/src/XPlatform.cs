@@ -343,9 +343,9 @@ namespace XLib
 		/// <summary>
 		/// Returns the font metrics of the given font, which determine font measurements relative to resolution.
 		/// </summary>
-		public static XFontMetrics GetFontMetrics(XFont XFont)
+		public static XFontMetrics GetFontMetrics(XFont xFont)
 		{
-			return Native.GetFontMetrics(XFont);
+			return Native.GetFontMetrics(xFont);
 		}
 
 		/// <summary>
@@ -357,7 +357,7 @@ namespace XLib
 		/// A cached version of <see cref="MeasureText(XFont, string, int, bool)" /> with the main difference that it hashes the
 		/// resulting sizes to make the results faster.
 		/// </summary>
-		public static Size MeasureText(XFont XFont, string text, int maxWidth = int.MaxValue / 4 * 3, bool multiline = true)
+		public static Size MeasureText(XFont xFont, string text, int maxWidth = int.MaxValue / 4 * 3, bool multiline = true)
 		{
 			if (text == null)
 				return Size.Empty;
@@ -367,7 +367,7 @@ namespace XLib
 			bool useCache = text.Length > 0 && (!char.IsDigit(text[0]) || !text.Contains(':'));
 			if (useCache)
 			{
-				textHash = textHash * 31 + XFont.GetHashCode();
+				textHash = textHash * 31 + xFont.GetHashCode();
 				textHash = textHash * 31 + text.GetHashCode();
 				textHash = textHash * 31 + maxWidth.GetHashCode();
 				textHash = textHash * 31 + multiline.GetHashCode();
@@ -375,7 +375,7 @@ namespace XLib
 					if (_cachedMeasureText.TryGetValue(textHash, out var sizeIn))
 						return sizeIn;
 			}
-			var size = Native.MeasureText(XFont, text, maxWidth, multiline);
+			var size = Native.MeasureText(xFont, text, maxWidth, multiline);
 			if (useCache)
 				lock (_cachedMeasureText)
 				{

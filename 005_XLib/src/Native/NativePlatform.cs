@@ -34,7 +34,7 @@ namespace XLib.Native
         public virtual XBitmap NewBitmap(int w, int h) { XLog.Error("XBitmap is not implemented on this platform."); return null; }
         public virtual XBitmap AppScreenshot() { XLog.Error("AppScreenshot is not implemented on this platform."); return null; }
         public abstract XFontMetrics GetFontMetrics(XFont xFont);
-        public abstract Size MeasureText(XFont xFont, string text, int maxWidth, bool noBreakText);
+        public abstract Size MeasureText(XFont xFont, string text, int maxWidth, bool multiline);
 
         public abstract XGraphicsPath NewGraphicsPath();
 

@@ -85,7 +85,7 @@ namespace XLib.Native
         /// <summary>
         /// The argument is the asset name, resolved by each platform's own asset storage.
         /// </summary>
-        public abstract System.IO.Stream OpenAssetStream(string v);
+        public abstract System.IO.Stream OpenAssetStream(string assetName);
 
         public abstract void LogMessage(XLogLevel xLogLevel, string text);
 

@@ -25,8 +25,8 @@ public class QRCode : AbstractQRCode, IDisposable
 
       using (XGraphics graphics = bitmap.GetGraphics())
       {
-         var lightWarmingBrush_init = new XSolidBrush(lightColor);
-         var drawingBrush_init      = new XSolidBrush(darkColor);
+         var lightBrush = new XSolidBrush(lightColor);
+         var darkBrush  = new XSolidBrush(darkColor);
 
          graphics.FillRectangle(lightColor, new Rectangle(0, 0, size, size));
          // A percentage outside 1–100 quietly disables the icon rather than throwing.
@@ -68,11 +68,11 @@ public class QRCode : AbstractQRCode, IDisposable
                   Rectangle rect = new Rectangle(j - offset, k - offset,
                      pixelsPerModule, pixelsPerModule);
 
-                  graphics.FillRectangle(drawingBrush_init, rect);
+                  graphics.FillRectangle(darkBrush, rect);
                }
                else
                {
-                  graphics.FillRectangle(lightWarmingBrush_init,
+                  graphics.FillRectangle(lightBrush,
                      new Rectangle(j - offset, k - offset, pixelsPerModule,
                         pixelsPerModule));
                }

@@ -381,12 +381,12 @@ namespace XLib.Dialogs.Parts
 			// used; other cells are transparent and cannot be clicked.
 			int rowGrey = 3;
 			int rowCol = rowGrey + 1;
-			float czGrey = 1;
+			float saturation = 1;
 			int rcCount = _rcShades.Count;
 			int iPos = 0;
 			// Running smallest distance; the closest chip to the selected colour gets the
 			// selection box.
-			float canKeSel = 100;
+			float bestSelDiff = 100;
 
 			// Colour slot
 			for (int i = 1; i <= 7; i++)
@@ -436,21 +436,21 @@ namespace XLib.Dialogs.Parts
 					{
 						rectColor.Greyscale = false;
 						// Saturation drops from 1.0 on row 1 to 0.4 on row 7.
-						rectColor.Color = XUtils.ColorFromHSB (_hueSelected, czGrey, lum);
+						rectColor.Color = XUtils.ColorFromHSB (_hueSelected, saturation, lum);
 						// Distance adds the saturation and lightness gaps; hue is equal for every
 						// chip.
-						colourSelDiff = Math.Abs (czGrey - _satSelected) + Math.Abs (lum - _lumSelected);
+						colourSelDiff = Math.Abs (saturation - _satSelected) + Math.Abs (lum - _lumSelected);
 					}
 
-					if (colourSelDiff != null && (_rcSelectedShade == null || canKeSel > colourSelDiff))
+					if (colourSelDiff != null && (_rcSelectedShade == null || bestSelDiff > colourSelDiff))
 					{
-						canKeSel = (float)colourSelDiff;
+						bestSelDiff = (float)colourSelDiff;
 						_rcSelectedShade = rectColor;
 						// This is where we decide best chip that will be selected.
 					}
 				}
 				// Less saturated on each following row
-				czGrey += -0.1f;
+				saturation += -0.1f;
 			}
 		}
 

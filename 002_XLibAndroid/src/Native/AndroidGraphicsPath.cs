@@ -128,7 +128,7 @@ namespace XLibAndroid.Native
 			_textPaint.AntiAlias = true;
 
 			// Measures with a very large width so the text is placed as one unwrapped line.
-			System.Drawing.Size size = XLib.XPlatform.MeasureText (font, text, 1610612733, true);
+			System.Drawing.Size size = XLib.XPlatform.MeasureText (font, text, XObject.UnconstrainedSize.Width, true);
 			Rectangle bounds = r.ToRectangle (false).AlignContent (size, ca);
 
 			float x;
@@ -184,7 +184,7 @@ namespace XLibAndroid.Native
 			_textPaint.TextSize = size_px;
 			_textPaint.AntiAlias = true;
 
-			System.Drawing.Size size = XLib.XPlatform.MeasureText (font, text, 1610612733, true);
+			System.Drawing.Size size = XLib.XPlatform.MeasureText (font, text, XObject.UnconstrainedSize.Width, true);
 			Rectangle bounds = r.ToRectangle (false).AlignContent (size, ca);
 
 			float x;

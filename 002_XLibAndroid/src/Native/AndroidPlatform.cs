@@ -227,7 +227,7 @@ public class AndroidPlatform : NativePlatform
 		paint.AntiAlias = true;
 		// When wrapping is off the layout width is a very large constant, so every explicit line
 		// break still yields its own line but no line ever wraps.
-		int layoutWidth = (multiline ? maxWidth : 1610612733);
+		int layoutWidth = (multiline ? maxWidth : XObject.UnconstrainedSize.Width);
 		StaticLayout layout;
 		if (Utils.ApiAtLeast(AndroidVersion.Android_6_Api_23_Marshmallow))
 		{

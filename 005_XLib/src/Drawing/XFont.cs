@@ -225,7 +225,7 @@ public class XFont : XObject
 
 			// A very large width limit and no wrapping, so only explicit line breaks split the
 			// text.
-			Size size = XPlatform.MeasureText(testFont, text, 1610612733, false);
+			Size size = XPlatform.MeasureText(testFont, text, UnconstrainedSize.Width, false);
 
 			if (firstLineIsTop || lastLineIsBottom)
 			{

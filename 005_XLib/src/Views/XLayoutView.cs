@@ -65,7 +65,7 @@ namespace XLib.Views
 				childViewRect.Width -= _scrollBarSizes.Width;
 				// With vertical scrolling the height is effectively unbounded, so children report
 				// their full natural height.
-				childViewRect.Height = 1610612733;
+				childViewRect.Height = UnconstrainedSize.Height;
 			}
 			// Layout is suspended so that children changed during this pass don't start nested
 			// layouts.
@@ -95,7 +95,7 @@ namespace XLib.Views
 				if (_scrollBarSizes.Width == 0)
 				{
 					// recalc as if the vert. scroll bar would not be needed, just to see how wide the scroll bar would have to be for this node content.
-					scrollBarSizes = NativeLayoutView.GetScrollBarSizes(new Rectangle(0, 0, 1610612733, 1610612733));
+					scrollBarSizes = NativeLayoutView.GetScrollBarSizes(new Rectangle(0, 0, UnconstrainedSize.Width, UnconstrainedSize.Height));
 					// With an overlay scroll bar of zero width, the width a real bar would need is
 					// still added, so the preferred size leaves room for it.
 					size.Width += scrollBarSizes.Width;

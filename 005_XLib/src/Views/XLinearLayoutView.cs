@@ -28,7 +28,7 @@ namespace XLib.Views
 			if (VerticalScrolling)
 			{
 				// Scrolling removes the height limit here too, as in LayoutContent.
-				maxHeight = 1610612733;
+				maxHeight = UnconstrainedSize.Height;
 			}
 
 			int x0 = maxRect.X;
@@ -57,12 +57,12 @@ namespace XLib.Views
 				{
 					// In a vertical layout only a HeightFillParent child is limited to the
 					// remaining height; all other children measure unbounded.
-					int childMaxHeight = XObject.IsUnconstrained(maxHeight) || !child.HeightFillParent ? 1610612733 : System.Math.Max(0, y1 - lastRect.Bottom);
+					int childMaxHeight = XObject.IsUnconstrained(maxHeight) || !child.HeightFillParent ? UnconstrainedSize.Height : System.Math.Max(0, y1 - lastRect.Bottom);
 					childMaxSize = new Size(maxWidth, childMaxHeight);
 				}
 				else
 				{
-					int childMaxWidth = XObject.IsUnconstrained(maxWidth) ? 1610612733 : System.Math.Max(0, x1 - lastRect.Right);
+					int childMaxWidth = XObject.IsUnconstrained(maxWidth) ? UnconstrainedSize.Width : System.Math.Max(0, x1 - lastRect.Right);
 					// When wrapping, a child is measured against the full row width because it may
 					// move to a new row; otherwise it gets only the space left to the right.
 					childMaxSize = new Size(WrapContents ? maxWidth : childMaxWidth, maxHeight);
@@ -144,7 +144,7 @@ namespace XLib.Views
 						x0 = maxRect.X;
 						y0 = maxBoundsBottom;	
 
-						childMaxSize = new Size(maxWidth, 1610612733);
+						childMaxSize = new Size(maxWidth, UnconstrainedSize.Height);
 						childPrefSize = child.GetPreferredSize(childMaxSize);
 						if (child.WidthFillParent && !XObject.IsUnconstrained(maxWidth)) 
 						{

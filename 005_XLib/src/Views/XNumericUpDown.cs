@@ -447,8 +447,8 @@ public abstract class XNumericUpDown : XTableLayoutView{
             string strMax = MaxValue.ToString("N0");
             string partSuffix = ValuePrefix+ValueSuffix+"0";//add one char margin, other controls seem to use 0 char
             bool changed = false;
-            int widthMin = XPlatform.MeasureText(Font, strMin+partSuffix, 1610612733, false).Width;
-            int widthMax = XPlatform.MeasureText(Font, strMax+partSuffix, 1610612733, false).Width;
+            int widthMin = XPlatform.MeasureText(Font, strMin+partSuffix, UnconstrainedSize.Width, false).Width;
+            int widthMax = XPlatform.MeasureText(Font, strMax+partSuffix, UnconstrainedSize.Width, false).Width;
             int width = Math.Max(widthMin, widthMax);
             width = Math.Max(width, ValueMinimumContentWidth);
             if(_editValue.MinimumContentWidth != width){

@@ -590,8 +590,8 @@ namespace XLib.Views
 
 				var doSetLayout = false;
 
-				var w1 = XPlatform.MeasureText(Font, minStr + suffix, 1610612733, false).Width;
-				var w2 = XPlatform.MeasureText(Font, maxStr + suffix, 1610612733, false).Width;
+				var w1 = XPlatform.MeasureText(Font, minStr + suffix, UnconstrainedSize.Width, false).Width;
+				var w2 = XPlatform.MeasureText(Font, maxStr + suffix, UnconstrainedSize.Width, false).Width;
 				var maxWidth = Math.Max(w1, w2);
 
 				maxWidth = Math.Max(maxWidth, ValueMinimumContentWidth);

@@ -534,7 +534,7 @@ namespace XLib.Views
             return LayoutChildViews(rect, measureOnly);
         }
 
-        public static readonly Size UnconstrainedSize = new Size(1610612733, 1610612733);
+        public static readonly Size UnconstrainedSize = XObject.UnconstrainedSize;
 
         //
         // protected methods
@@ -739,7 +739,7 @@ namespace XLib.Views
                                 // its final cell width and wrapping text gets its real height.
                                 int cellWidth = GetColWidthWithAnyColSpans(i, j);
                                 Size s = _tableLayoutAdapter.Measure(
-                                    child, new Size(cellWidth, 1610612733));
+                                    child, new Size(cellWidth, UnconstrainedSize.Height));
                                 // Cached so the placement pass need not measure again; an empty
                                 // size there means "not measured".
                                 _preferredSizes.Set(i, j, s);
@@ -878,7 +878,7 @@ namespace XLib.Views
                                 if (childSize.IsEmpty)
                                 {
                                     childSize = _tableLayoutAdapter.Measure(
-                                        child, new Size(cellWidth, 1610612733));
+                                        child, new Size(cellWidth, UnconstrainedSize.Height));
                                 }
 
                                 if (_tableLayoutAdapter.ChildWidthFillParent(child))

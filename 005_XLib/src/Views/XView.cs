@@ -572,10 +572,10 @@ public abstract class XView : XObject, IComparable<XView> {
   public int MinimumContentWidth { get { return Get(0, "MinimumContentWidth"); } set { Set(value, "MinimumContentWidth"); } }
 
   // The MaximumViewWidth limits the width available to the view when its preferred size is calculated.
-  public int MaximumViewWidth { get { return Get(1610612733, "MaximumViewWidth"); } set { Set(value, "MaximumViewWidth"); } }
+  public int MaximumViewWidth { get { return Get(UnconstrainedSize.Width, "MaximumViewWidth"); } set { Set(value, "MaximumViewWidth"); } }
 
   // Similar to MaximumViewWidth, but in vertical direction.
-  public int MaximumViewHeight { get { return Get(1610612733, "MaximumViewHeight"); } set { Set(value, "MaximumViewHeight"); } }
+  public int MaximumViewHeight { get { return Get(UnconstrainedSize.Height, "MaximumViewHeight"); } set { Set(value, "MaximumViewHeight"); } }
 
   int _minimumContentHeight;
   public int MinimumContentHeight {

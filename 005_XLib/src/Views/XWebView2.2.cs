@@ -1,5 +1,0 @@
-using XLib.Native.Views;
-
-namespace XLib.Views
-{
-}

@@ -499,16 +499,16 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Models
 			// Update playerEntries
 			if (e.OldItems != null)
 			{
-				foreach (Player lithiumPlayer in e.OldItems)
-					_playerEntries.Remove(GetPlayerStatus(lithiumPlayer));
+				foreach (Player player in e.OldItems)
+					_playerEntries.Remove(GetPlayerStatus(player));
 			}
 			if (e.NewItems != null)
 			{
-				foreach (Player lithiumPlayer in e.NewItems)
+				foreach (Player player in e.NewItems)
 				{
 					// Guards against a duplicate entry when the same player is re-added.
-					if (!_playerEntries.Contains(GetPlayerStatus(lithiumPlayer)))
-						_playerEntries.Add(GetPlayerStatus(lithiumPlayer));
+					if (!_playerEntries.Contains(GetPlayerStatus(player)))
+						_playerEntries.Add(GetPlayerStatus(player));
 				}
 			}
 

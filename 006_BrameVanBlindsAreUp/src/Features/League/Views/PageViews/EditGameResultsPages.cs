@@ -74,14 +74,14 @@ public static class EditGameResultsCommon
 	/// The value is used as both the vertical margin and the amount taken off the vertical padding,
 	/// so with 1 the total height matches 0 (3 padding becomes 2, plus 1 margin).
 	/// </summary>
-	public static XTextView NewMoneyTextView(int vertineMargin = 0, bool bold = false)
+	public static XTextView NewMoneyTextView(int verticalMargin = 0, bool bold = false)
 	{
 		XTextView view = new()
 		{
 			WidthFillParent = true,
 			BoldFont = bold,
-			Padding = new(6, 3 - vertineMargin),
-			Margins = new(6, vertineMargin, 3, vertineMargin),
+			Padding = new(6, 3 - verticalMargin),
+			Margins = new(6, verticalMargin, 3, verticalMargin),
 			TextAlign = XContentAlignment.MiddleRight
 		};
 		// Minimum width is that of "-9,999", so amounts up to four digits with a sign and

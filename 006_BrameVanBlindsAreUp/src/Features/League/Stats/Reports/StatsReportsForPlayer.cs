@@ -216,7 +216,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 				var prizesWon = new List<XDecimal<DecimalParams2>>();
 				var profits = new List<XDecimal<DecimalParams2>>();
 				var winCounts = new List<int>();
-				var renkinCounts = new List<int>();
+				var cashesCounts = new List<int>();
 				var knockedOut = new List<string>();
 				var totalKnockedOut = 0;
 				var knockedOutBy = new List<string>();
@@ -243,7 +243,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 					XDecimal<DecimalParams2> prize = 0;
 					XDecimal<DecimalParams2> profit = 0;
 					var won = 0;
-					var numRenkins = 0;
+					var numCashes = 0;
 
 					// A game without a result for this player leaves every value at zero, so each
 					// list still gets one entry per game and stays index-aligned with games and
@@ -278,7 +278,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 						profit = prize - total;
 
 						if (finishPosition == 1) won++;
-						if (prize > 0) numRenkins++;
+						if (prize > 0) numCashes++;
 					}
 
 					// Add the current game's results to the lists
@@ -305,7 +305,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 					profits.Add(profit);
 
 					winCounts.Add(won);
-					renkinCounts.Add(numRenkins);
+					cashesCounts.Add(numCashes);
 
 					knockedOut.Add(season.KnockedOutWhoForGame(player.PlayerId, game, out var knockedOutCount));
 					totalKnockedOut += knockedOutCount;
@@ -428,9 +428,9 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 					values: profits.ConvertAll((i) => FormatWrapper(i)));
 
 				data.AddStatsRowValuesIfNotEmpty(ref rowIndex, "Cashes",
-					average: FormatAverage(renkinCounts, finishPositions),
-					sum: FormatCount(renkinCounts.Sum()),
-					values: renkinCounts.ConvertAll(static (i) => FormatCount(i)));
+					average: FormatAverage(cashesCounts, finishPositions),
+					sum: FormatCount(cashesCounts.Sum()),
+					values: cashesCounts.ConvertAll(static (i) => FormatCount(i)));
 			});
 
 			return data;

@@ -415,14 +415,14 @@ namespace BrameVan.BlindsAreUp.Features.PlayerTracking.Views.ControlPanel {
 			return newView;
 		}
 
-		private XTextView2 NewLabel(bool lay=false, bool bol = false) {
+		private XTextView2 NewLabel(bool large=false, bool bold = false) {
 			var newView = new XTextView2("", false);
 			newView.Padding = new XThickness(6, 0);
 			newView.AutoSize = true;
-			if (lay && bol) { newView.AutoSizeMaxFontSize = FontSize * 1.2f; }
-			else if (lay) { newView.AutoSizeMaxFontSize = FontSize; }
+			if (large && bold) { newView.AutoSizeMaxFontSize = FontSize * 1.2f; }
+			else if (large) { newView.AutoSizeMaxFontSize = FontSize; }
 			else { newView.AutoSizeMaxFontSize = FontSize * 0.8f; }
-			if (bol) { newView.BoldFont = true; }
+			if (bold) { newView.BoldFont = true; }
 			return newView;
 		}
 

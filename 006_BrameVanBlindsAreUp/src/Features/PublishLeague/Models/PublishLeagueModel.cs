@@ -101,9 +101,9 @@ public class PublishLeagueModel
                 // This is when the user sees the date finalised on the card, so we use it here (there will be a 
                 // slight variance in the final read from the actual access date, but not by much).
                 publishSeasonData.LastPublished = generateBase!.LastGenerated;
-                LeagueData _ld = publishSeasonData.ParentSeason!.ParentLeague!;
+                LeagueData leagueData = publishSeasonData.ParentSeason!.ParentLeague!;
                 publishSeasonData.ParentSeason!.NeedSave = true;
-                await _ld.LeagueManager.SaveCurrentLeagueAndSeasonsAsync();
+                await leagueData.LeagueManager.SaveCurrentLeagueAndSeasonsAsync();
             }
             catch (Exception e)
             {

@@ -53,12 +53,12 @@ public class GenerateCsv : GenerateBase
                 // Save the league and its seasons...
                 league.LeagueManager.SaveCurrentLeagueAndSeasonsAsync().Wait();
             }
-            catch (Exception _e)
+            catch (Exception ex)
             {
-                XLog.Error(_e);
+                XLog.Error(ex);
                 // Exceptions are returned as text rather than thrown, so the caller shows them on
                 // the card.
-                error = _e.Message;
+                error = ex.Message;
             }
         });
 

@@ -11,7 +11,6 @@ using BrameVan.BlindsAreUp.Features.Seating.Views;
 using BrameVan.BlindsAreUp.Models;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.ViewModels.Pages.PlayerTracking;
-using TPs  = BrameVan.BlindsAreUp.Features.PlayerTracking.Views.TourneyPlayers;
 
 namespace BrameVan.BlindsAreUp.Views.Pages.PlayerTracking;
 
@@ -27,7 +26,7 @@ public partial class TourneyPlayersPage : XPageBaseView
     private readonly TourneyPlayersPageModel    _tourneyPlayersPageModel;
     private readonly TourneyPlayerViewModel     _tourneyPlayerViewModel;
     private PlayerEntryListView                 _playerEntryListView;
-    private TPs.TourneyPlayerView               _tourneyPlayerView;
+    private TourneyPlayerView                   _tourneyPlayerView;
     private XCustomButton2                      _btnDoAction;
 
     #endregion
@@ -58,7 +57,7 @@ public partial class TourneyPlayersPage : XPageBaseView
         _playerEntryListView.BindToSource           (nameof (_playerEntryListView.MultiSelectEnabled), _tourneyPlayersPageModel, nameof (_tourneyPlayersPageModel.MultiSelectEnabled));
         _playerEntryListView.ItemCheckedChanged     += (p, c) => _tourneyPlayersPageModel.OnPlayerCheckedChanged (p, c);
 
-        _tourneyPlayerView = new TPs.TourneyPlayerView (_tourneyPlayersPageModel.TourneyPlayerViewModel);
+        _tourneyPlayerView = new TourneyPlayerView (_tourneyPlayersPageModel.TourneyPlayerViewModel);
 
         var layout = new XTableLayoutView();
         layout.SetCellView                          (0, 0, _playerEntryListView);

@@ -17,7 +17,7 @@ public static class AppNavConfig
     // Static constructor to build the navigation configuration
     static AppNavConfig () {
         // Create individual root page configurations
-        AppNavBarButtonConfig roToruneys = new AppNavBarButtonConfig (AppNavBarTab.Home, XPageViewType.RunTourney, "Run\nTourney");
+        AppNavBarButtonConfig roRunTourney = new AppNavBarButtonConfig (AppNavBarTab.Home, XPageViewType.RunTourney, "Run\nTourney");
         // Each button pairs a tab with the page shown when that tab is tapped; the string is the
         // button label, where a line break splits it over two lines.
         AppNavBarButtonConfig roSetupTourney = new AppNavBarButtonConfig (AppNavBarTab.SetUpTourney, XPageViewType.SetUpTourney, "Set Up\nTourney");
@@ -35,7 +35,7 @@ public static class AppNavConfig
         // None tab as a root.
         AllRootPages = new List<AppNavBarButtonConfig> 
         {   // Always update AppNavigation.OnToolsRootPageMenuClick when adding an item to this list             
-            roToruneys, roSetupTourney, roDisplaySettings, roAlarmSettings, roPlayerDatabase, roPokerLeague, roTools,
+            roRunTourney, roSetupTourney, roDisplaySettings, roAlarmSettings, roPlayerDatabase, roPokerLeague, roTools,
         };
 
         // The buttons handed to the nav bar: all root pages plus roNone at the end.

@@ -81,7 +81,7 @@ public static class TourneyServerConfig
     static RSACryptoServiceProvider? _serverRSAPrivateKey = null;
     static object _serverRSAPrivateKeyLock = new object();
 
-    static SHA1 _SHA1CryptoServiceProvider = SHA1.Create();
+    static SHA1 _sha1 = SHA1.Create();
 
     public static async Task<RSACryptoServiceProvider?> GetClientRSAPublicKey()
     {

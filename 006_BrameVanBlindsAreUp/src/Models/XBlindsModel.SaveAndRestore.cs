@@ -28,7 +28,7 @@ namespace BrameVan.BlindsAreUp.Models
 			SaveTimeState(XPlatform.AppSettings(true), "BlindsModel");
 		}
 
-		public bool isFirstLevel()
+		public bool IsFirstLevel()
 		{
 			return (CurrentLevel <= 1);
 		}

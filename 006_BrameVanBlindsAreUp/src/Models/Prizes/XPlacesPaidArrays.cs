@@ -29,9 +29,9 @@ namespace BrameVan.BlindsAreUp.Models.Prizes
             static int[] CreateArray(double pct)
             {
                 // All arrays support up to 15 prizes
-                int[] result = new int[15];
+                int[] result = new int[XPayoutCalculatorModel.MaxConfigurablePlacesPaid];
                 result[0] = 2; // No single place payouts
-                for (int i = 1; i < 15; i++)
+                for (int i = 1; i < XPayoutCalculatorModel.MaxConfigurablePlacesPaid; i++)
                 {
                     int numPaidFromPct = (int)Math.Floor(i / pct);
                     result[i] = numPaidFromPct + 1;
@@ -115,7 +115,7 @@ namespace BrameVan.BlindsAreUp.Models.Prizes
         public static void UpdateCustomPlacesPaid(int prizeCount, int alloc, XPayoutCalculatorModel payCalc)
         {
             if (!XLog.Assert(prizeCount >= 1, "prizeCount >= 1", "UpdateCustomPlacesPaid")) return;
-            if (!XLog.Assert(prizeCount <= 15, "prizeCount <= MaxPrizeCount", "UpdateCustomPlacesPaid")) return;
+            if (!XLog.Assert(prizeCount <= XPayoutCalculatorModel.MaxConfigurablePlacesPaid, "prizeCount <= MaxPrizeCount", "UpdateCustomPlacesPaid")) return;
 
             // An allocation of 2 or fewer is ignored and the list is left unchanged.
             if (alloc <= 2)

@@ -90,7 +90,7 @@ public partial class AutoPrizeCountView : XLib.Views.XLinearLayoutView
 
         // Rows 1 to 15 map to prize counts 1 to 15; OnPlacesPaidChanged clamps the highlighted
         // count to the same 15.
-        for (int i = 1; i <= 15; i++)
+        for (int i = 1; i <= BrameVan.BlindsAreUp.Models.XPayoutCalculatorModel.MaxConfigurablePlacesPaid; i++)
         {
             _placesPaidTable.SetCellView(i, 0, CreatePlacesPaidCell(i));
             _placesPaidTable.SetCellView(i, 1, CreatePlacesPaidCell(i));
@@ -156,7 +156,7 @@ public partial class AutoPrizeCountView : XLib.Views.XLinearLayoutView
     {
         // This matches the 15 rows built in the constructor, so a highlighted count above 15 would
         // point at a row that does not exist.
-        int maxPlacesPaid = 15;
+        int maxPlacesPaid = BrameVan.BlindsAreUp.Models.XPayoutCalculatorModel.MaxConfigurablePlacesPaid;
 
         if (_moneyAndPrizesPageModel.PrizeCountHighlighted > maxPlacesPaid)
         {

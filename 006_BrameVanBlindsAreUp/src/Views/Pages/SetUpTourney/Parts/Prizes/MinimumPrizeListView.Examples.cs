@@ -19,7 +19,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
         /// Number of prize rows built up front; rows past the current prize count are hidden rather
         /// than removed.
         /// </summary>
-        const int MAX_PRIZE_COUNT = 15;
+        const int MAX_PRIZE_COUNT = XPayoutCalculatorModel.MaxConfigurablePlacesPaid;
 
         void AddExamplesTable()
         {

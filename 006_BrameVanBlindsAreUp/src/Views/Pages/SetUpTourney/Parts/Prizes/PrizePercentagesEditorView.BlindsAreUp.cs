@@ -20,9 +20,9 @@ public class PrizePercentagesEditorView : XTableLayoutView
 
 	XPayoutCalculatorModel _payoutCalculatorModel;
 
-	XTextView[] _labelViews = new XTextView[15];
-	XTextView[] _prizeAmountViews = new XTextView[15];
-	XNumericUpDownDecimal1[] _numericViews = new XNumericUpDownDecimal1[15];
+	XTextView[] _labelViews = new XTextView[XPayoutCalculatorModel.MaxConfigurablePlacesPaid];
+	XTextView[] _prizeAmountViews = new XTextView[XPayoutCalculatorModel.MaxConfigurablePlacesPaid];
+	XNumericUpDownDecimal1[] _numericViews = new XNumericUpDownDecimal1[XPayoutCalculatorModel.MaxConfigurablePlacesPaid];
 
 	XDelayedTask _delayedUpdatePrizeRows;
 	bool _loading;
@@ -37,7 +37,7 @@ public class PrizePercentagesEditorView : XTableLayoutView
 		SetColumnWidth(1, -2f);
 		SetColumnWidth(2, -1f);
 
-		for (int i = 0; i < 15; i++)
+		for (int i = 0; i < XPayoutCalculatorModel.MaxConfigurablePlacesPaid; i++)
 		{
 			AddPrizeRow(i);
 		}
@@ -121,7 +121,7 @@ public class PrizePercentagesEditorView : XTableLayoutView
 		_loading = true;
 		int rowIndexOfLast = prizeCount - 1;
 
-		for (int i = 0; i < 15; i++)
+		for (int i = 0; i < XPayoutCalculatorModel.MaxConfigurablePlacesPaid; i++)
 		{
 			XTextView labelView = _labelViews[i];
 			XTextView prizeAmountView = _prizeAmountViews[i];
@@ -171,7 +171,7 @@ public class PrizePercentagesEditorView : XTableLayoutView
 	{
 		SuspendLayout();
 
-		for (int i = 0; i < 15; i++)
+		for (int i = 0; i < XPayoutCalculatorModel.MaxConfigurablePlacesPaid; i++)
 		{
 			_numericViews[i].Increment = _payoutCalculatorModel.PrizePercentInc;
 		}

@@ -52,7 +52,7 @@ public partial class StartingHandsHeatmapPage : XPageBaseView
 
 		_txtPlayerCount = new XTextView("");
 		// Sized to fit three digits so the label width stays fixed as the value changes.
-		_txtPlayerCount.MinimumContentWidth = XPlatform.MeasureText(Font, "999", 1610612733, true).Width;
+		_txtPlayerCount.MinimumContentWidth = XPlatform.MeasureText(Font, "999", UnconstrainedSize.Width, true).Width;
 		_txtPlayerCount.TextAlign = XContentAlignment.MiddleCenter;
 		_txtPlayerCount.Padding = new XThickness(5, 3, 0, 3);
 
@@ -67,7 +67,7 @@ public partial class StartingHandsHeatmapPage : XPageBaseView
 		txtMinWin.Padding = new XThickness(10, 5);
 
 		_txtMinWin = new XTextView("");
-		_txtMinWin.MinimumContentWidth = XPlatform.MeasureText(Font, "999", 1610612733, true).Width;
+		_txtMinWin.MinimumContentWidth = XPlatform.MeasureText(Font, "999", UnconstrainedSize.Width, true).Width;
 		_txtMinWin.TextAlign = XContentAlignment.MiddleCenter;
 		_txtMinWin.Padding = new XThickness(5, 3, 0, 3);
 

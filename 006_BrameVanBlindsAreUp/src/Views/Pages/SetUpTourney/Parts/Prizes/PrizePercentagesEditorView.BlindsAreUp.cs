@@ -81,7 +81,7 @@ public class PrizePercentagesEditorView : XTableLayoutView
 		numericView.ReadOnly = true;
 
 		numericView.ValueChanged += prizePercentage_ValueChanged;
-		numericView.ValueMinimumContentWidth = XPlatform.MeasureText(base.Font, "99.99%", 1610612733, true).Width;
+		numericView.ValueMinimumContentWidth = XPlatform.MeasureText(base.Font, "99.99%", UnconstrainedSize.Width, true).Width;
 		numericView.Margins = new XThickness(PaddingLeftRight, 0, 6, 0);
 		Add(numericView);
 

@@ -362,10 +362,10 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Prizes
 			if (this._minWidthMoneyText == -1)
 			{
 				// Don't shrink less than "9,999", but allow to grow to "9,999,999".
-				this._minWidthMoneyText = XPlatform.MeasureText(txt.Font, "9,999", 1610612733, false).Width;
+				this._minWidthMoneyText = XPlatform.MeasureText(txt.Font, "9,999", UnconstrainedSize.Width, false).Width;
 				// The maximum includes margins, borders and padding because it caps the whole view
 				// width, while the minimum only sets the content width.
-				this._maxWidthMoneyText = XPlatform.MeasureText(txt.Font, "9,999,999", 1610612733, false).Width
+				this._maxWidthMoneyText = XPlatform.MeasureText(txt.Font, "9,999,999", UnconstrainedSize.Width, false).Width
 					+ txt.DeviceMargins.Horizontal + txt.DeviceBorders.Horizontal + txt.DevicePadding.Horizontal;
 			}
 

@@ -56,7 +56,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Schedule
             _txtLevel.TextAlign = XContentAlignment.MiddleCenter;
             // The minimum width fits "00)", so one- and two-digit level numbers keep the same
             // column width.
-            _txtLevel.MinimumContentWidth = XPlatform.MeasureText(_txtLevel.Font, "00)", 1610612733, false).Width;
+            _txtLevel.MinimumContentWidth = XPlatform.MeasureText(_txtLevel.Font, "00)", UnconstrainedSize.Width, false).Width;
 
             _layoutLevel = new XTableLayoutView();
             _layoutLevel.WidthFillParent = true;
@@ -114,7 +114,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Schedule
             _txtLabelMins.PaddingAll = 0;
 
             _layoutLevelLength = new XTableLayoutView();
-            _layoutLevelLength.MinimumContentWidth = XPlatform.MeasureText(_txtLabelMins.Font, "mins", 1610612733, true).Width;
+            _layoutLevelLength.MinimumContentWidth = XPlatform.MeasureText(_txtLabelMins.Font, "mins", UnconstrainedSize.Width, true).Width;
             _layoutLevelLength.Margins = new XThickness(3, 0, 0, 0);
             _layoutLevelLength.Padding = new XThickness(3, 0, 3, 0);
             _layoutLevelLength.Add(_txtLevelLength);

@@ -175,7 +175,7 @@ namespace BrameVan.BlindsAreUp.Views.BlindsDisplay
             _nextBlindsView.Click += _nextBlindsView_Click;
             Click += XBlindsDisplayView_Click;
 
-            Theme.ColorsChanged += new XVoidMethod(OnThemeColorsChanged);
+            Theme.ColorsChanged += OnThemeColorsChanged;
             // Called once so that the initial colours are applied without waiting for a theme
             // change.
             OnThemeColorsChanged();

@@ -227,9 +227,7 @@ public static class TourneyServerConfig
 
     public static byte[] CreateRandomBytes(int length)
     {
-        byte[] randomBytes = RandomNumberGenerator.GetBytes(length);
-
-        return randomBytes;
+        return RandomNumberGenerator.GetBytes(length);
     }
 
     public static byte[] NewAesKey()

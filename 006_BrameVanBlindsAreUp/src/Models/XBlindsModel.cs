@@ -1600,8 +1600,7 @@ namespace BrameVan.BlindsAreUp.Models
                 return 0;
             long now = DateTime.UtcNow.Ticks;
             long tStarted = _timerStarted;
-            long msElapsed = (now - tStarted) / TimeSpan.TicksPerMillisecond;
-            return msElapsed;
+            return (now - tStarted) / TimeSpan.TicksPerMillisecond;
         }
 
         private int updateTimeText()

@@ -428,8 +428,7 @@ namespace BrameVan.BlindsAreUp.Models
 
 				var file = await XCsvFile.LoadAsync(fullpath, false);
 
-				XBlindSchedule result = ScheduleOps.ScheduleFromText(fullpath, file.Lines, null);
-				return result;
+				return ScheduleOps.ScheduleFromText(fullpath, file.Lines, null);
 			}
 			catch (Exception ex)
 			{

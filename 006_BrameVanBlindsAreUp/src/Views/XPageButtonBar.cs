@@ -91,8 +91,7 @@ public class XPageButtonBar : XButtonBar {
     }
 
     public XCustomButton2 AddSmallDeleteButton(string text = "Delete", Action action = null) {
-        XCustomButton2 bt = AddSmallImageButton(text, "TrashAlt.png", action, width: -1);
-        return bt;
+        return AddSmallImageButton(text, "TrashAlt.png", action, width: -1);
     }
 
     public XCustomButton2 AddCreateItemButton(string text = "New", Action action = null) {

@@ -91,8 +91,7 @@ namespace BrameVan.BlindsAreUp.Views.Pages
 
         private XView Create_TimerControls()
         {
-            var control = new TimerControlsView(ControlsViewModel);
-            return control;
+            return new TimerControlsView(ControlsViewModel);
         }
 
 

@@ -68,8 +68,7 @@ public class ToolsPage : BaseNavPage
 			// The logo is drawn as a square 3.5 times the default font height, so it scales with
 			// text size; with a 20 px font height it is 70 x 70, not its 512 x 512 source size.
 			var w = (int) (XFont.DefaultFont.Height * 3.5);
-			var logoView = new XBitmapView { Image = logo, OverrideImageSize = new (w, w) };
-			return logoView;
+			return new XBitmapView { Image = logo, OverrideImageSize = new (w, w) };
 		}
 
 		XLinearLayoutView NewAppInfoView ()

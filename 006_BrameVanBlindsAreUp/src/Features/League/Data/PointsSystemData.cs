@@ -487,8 +487,7 @@ public class PointsSystemData : XObject
 		// "N" format uses the current culture's group separator, so 1234 with 0 places prints as
 		// "1,234" in en-US.
 		string formatStr = "N" + PointsDecimalPlaces.ToString();
-		string s = points.ToString(formatStr);
-		return s;
+		return points.ToString(formatStr);
 	}
 
 	private void ResetToDefaults()

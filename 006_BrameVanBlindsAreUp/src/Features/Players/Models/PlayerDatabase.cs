@@ -142,8 +142,7 @@ namespace BrameVan.BlindsAreUp.Features.Players.Models
 		{
 			// Interlocked keeps ids unique if players are created on several threads.
 			int playerId = Interlocked.Increment(ref _lastPlayerId);
-			Player player = new Player(this, playerId) { Nickname = playerName };
-			return player;
+			return new Player(this, playerId) { Nickname = playerName };
 		}
 
 		//--------------------------------------------------------------------------

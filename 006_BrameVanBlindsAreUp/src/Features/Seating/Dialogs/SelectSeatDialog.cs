@@ -161,8 +161,7 @@ namespace BrameVan.BlindsAreUp.Features.Seating.Dialogs
                 // change"; IsShowing is cleared in every case.
                 if (!await _dlg.ShowAsync()) return null;
 
-                var selectedSeat = _seatingBrowser2Col.SelectedSeat;
-                return selectedSeat;
+                return _seatingBrowser2Col.SelectedSeat;
             }
             catch (Exception ex)
             {

@@ -741,8 +741,7 @@ public class SeatingModel : XObject
 		// Works on a snapshot so changes to Seats from another thread cannot break the enumeration
 		// while counts are built.
 		var seats = Seats.SafeCopy();
-		var result = GetRandomBalancedFreeSeat(seats);
-		return result;
+		return GetRandomBalancedFreeSeat(seats);
 	}
 	
 	#endregion
@@ -1930,9 +1929,7 @@ public class SeatingModel : XObject
 
 		var action = await _tableActionDialog.ShowAsync(table);
 
-		int tableNum = await DoTableAction(action, table);
-
-		return tableNum;
+		return await DoTableAction(action, table);
 	}
 
 	#endregion

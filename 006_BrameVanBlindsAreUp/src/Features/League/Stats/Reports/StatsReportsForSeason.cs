@@ -347,8 +347,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 					// The zero guard avoids dividing by zero for a player with no games. For
 					// example, 30 points over 4 games gives 7.5.
 					var pointsPerGame = (gamesPlayed == 0 || totalPoints == 0) ? 0f : (totalPoints / gamesPlayed);
-					var pointsStr = season.PointsSystem.FormatPoints(pointsPerGame);
-					return pointsStr;
+					return season.PointsSystem.FormatPoints(pointsPerGame);
 				});
 
 				// Show finish positions for league points
@@ -371,8 +370,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 						var totalFinishPositions =
 							s.GameResults.Values.Sum(gr => gr.FinishPositionForPoints);
 						var avgFinishPosition = (gamesPlayed == 0 || totalFinishPositions == 0) ? 0f : (totalFinishPositions / gamesPlayed);
-						var avgFinishPositionStr = avgFinishPosition.ToString("N1");
-						return avgFinishPositionStr;
+						return avgFinishPosition.ToString("N1");
 					});
 					data.AddStatsRow(ref row, "Won top points",
 						s => ToStringIfNonZero(s.GameResults.Values.Count(gr => gr.FinishPositionForPoints == 1)));
@@ -397,8 +395,7 @@ namespace BrameVan.BlindsAreUp.Features.League.Stats.Reports
 						s.GameResults.Values.Sum(gr => gr.FinalFinishPosition);
 					var avgFinishPosition =
 						(gamesPlayed == 0 || totalFinishPositions == 0) ? 0f : (totalFinishPositions / gamesPlayed);
-					var avgFinishPositionStr = avgFinishPosition.ToString("N1");
-					return avgFinishPositionStr;
+					return avgFinishPosition.ToString("N1");
 				});
 				data.AddStatsRow(ref row, "Wins",
 					s => ToStringIfNonZero(s.GameResults.Values.Count(gr => gr.FinalFinishPosition == 1)));

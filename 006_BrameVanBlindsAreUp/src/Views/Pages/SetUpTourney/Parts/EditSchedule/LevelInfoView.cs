@@ -193,7 +193,6 @@ public class LevelInfoView : XLinearLayoutView
 		int s = timeInSeconds % 60;
 		var sb = new StringBuilder (h.ToString ("00") + ":" + m.ToString ("00"));
 		if (showSeconds) sb.Append (":" + s.ToString ("00"));
-		var ret = sb.ToString ();
-		return ret;
+		return sb.ToString ();
 	}
 }

@@ -269,30 +269,30 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.PointsSystem
 				// One column for finish position, one per remaining variable, and one for points.
 				// For example, a formula using f, e and k gives 1 + 2 + 1 = 4 columns.
 				_examplePointsTable.ColumnCount = 1 + listedVariableNames.Count + 1;
-				int num = 0;
-				int num2 = 0;
-				SetPointsTableText(num, num2, "Finish\nPosition (f)");
-				num2++;
+				int row = 0;
+				int column = 0;
+				SetPointsTableText(row, column, "Finish\nPosition (f)");
+				column++;
 				int i;
 				for (i = 0; i < listedVariableNames.Count; i++)
 				{
-					SetPointsTableText(num, num2, listedVariableNames[i]);
-					num2++;
+					SetPointsTableText(row, column, listedVariableNames[i]);
+					column++;
 				}
-				SetPointsTableText(num, num2, "Points");
-				num++;
+				SetPointsTableText(row, column, "Points");
+				row++;
 				// The same dictionary is reused for every row. A variable that a row does not set
 				// can keep the value left by the previous row.
 				Dictionary<string, double> decision = new Dictionary<string, double>();
 				// Uses a .NET standard numeric format. For example, PointsDecimalPlaces = 2 gives
 				// "N2", so 12.5 shows as "12.50".
 				string format = "N" + _pointsSystem.PointsDecimalPlaces;
-				for (int num3 = 1; num3 <= 12; num3++)
+				for (int position = 1; position <= 12; position++)
 				{
-					num2 = 0;
-					SetPointsTableText(num, num2, num3.ToString());
-					num2++;
-					float pointsForFormula = _pointsSystem.GetPointsForFormula(selectedExampleGame, num3, EditFormulaText, decision);
+					column = 0;
+					SetPointsTableText(row, column, position.ToString());
+					column++;
+					float pointsForFormula = _pointsSystem.GetPointsForFormula(selectedExampleGame, position, EditFormulaText, decision);
 					for (i = 0; i < listedVariableNames.Count; i++)
 					{
 						string key = listedVariableNames[i];
@@ -301,16 +301,16 @@ namespace BrameVan.BlindsAreUp.Features.League.Views.PointsSystem
 							// Variable values are rounded to 4 places, halves away from zero, so
 							// long fractions don't widen the column. For example, 2.71828 shows as
 							// 2.7183.
-							SetPointsTableText(num, num2, Math.Round(value, 4, MidpointRounding.AwayFromZero).ToString());
+							SetPointsTableText(row, column, Math.Round(value, 4, MidpointRounding.AwayFromZero).ToString());
 						}
 						else
 						{
-							SetPointsTableText(num, num2, "");
+							SetPointsTableText(row, column, "");
 						}
-						num2++;
+						column++;
 					}
-					SetPointsTableText(num, num2, pointsForFormula.ToString(format));
-					num++;
+					SetPointsTableText(row, column, pointsForFormula.ToString(format));
+					row++;
 				}
 			}
 			catch

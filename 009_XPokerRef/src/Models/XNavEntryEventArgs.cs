@@ -3,7 +3,7 @@ namespace XPokerRef.Models;
 /// <summary>
 /// Event arguments that carry one XNavEntry, set when the args are created.
 /// </summary>
-public class XNavEntryEventArgs(XNavEntry e) : EventArgs
+public class XNavEntryEventArgs(XNavEntry navEntry) : EventArgs
 {
-    public XNavEntry NavEntry { get; private set; } = e;
+    public XNavEntry NavEntry { get; private set; } = navEntry;
 }

@@ -56,7 +56,7 @@ namespace XLib.IO
     }
 
     // This replaces native .NET version which is BROKEN (needs app restart to read written changes)
-    public static void WriteAllText(string path, string text, bool useUTF8WithBOM = false)
+    public static void WriteAllText(string path, string text, bool append = false)
     {
       // Ensure folder exists, this can not fail... (more than once)
       string dir = Path.GetDirectoryName(path);
@@ -71,7 +71,7 @@ namespace XLib.IO
 
       // Update timestamp and update media browser
       bool update = !File.Exists(path);
-      var mode = useUTF8WithBOM ? FileMode.Append : FileMode.Create;
+      var mode = append ? FileMode.Append : FileMode.Create;
 
       // FileShare.Read lets readers opened with ReadWrite sharing keep reading during the write.
       using (var stream = File.Open(path, mode, FileAccess.Write, FileShare.Read))

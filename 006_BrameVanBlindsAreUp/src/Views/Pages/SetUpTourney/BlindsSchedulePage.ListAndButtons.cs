@@ -110,11 +110,11 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
             
             if (blind != null)
             {
-                // A new level is requested after the break only when a level row is selected; with
-                // a break row selected, afterBreak is false.
-                var afterBreak = _blindListView.SelectedBlindsItemType == BlindsItemType.Level;
+                // With a level row selected, its break moves onto the new level after it; with a
+                // break row selected, the break stays and the new level follows it.
+                var carryBreak = _blindListView.SelectedBlindsItemType == BlindsItemType.Level;
   
-                var newBlind = BlindsModel.AddBlind(blind.Level, afterBreak);
+                var newBlind = BlindsModel.AddBlind(blind.Level, carryBreak);
                 _blindListView.SelectBlindLevel(newBlind.Level, false);
             }
         }

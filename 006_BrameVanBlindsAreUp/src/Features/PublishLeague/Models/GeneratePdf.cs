@@ -95,7 +95,7 @@ namespace BrameVan.BlindsAreUp.Features.PublishLeague.Models
 
 					// Records the start time, not the finish time, and only when the whole run
 					// succeeded.
-					LastGenerated = started;
+					_lastGenerated = started;
 				}
 				catch (Exception ex)
 				{

@@ -1,11 +1,14 @@
 using System.Drawing;
+using System.Reflection;
 using Android.App;
 using Android.OS;
 using Android.Views;
 using XLib;
 using XLib.Views;
 using XLibAndroid;
+using XLibAndroid.Controls;
 using XLibAndroid.Native;
+using XLibAndroid.Native.Views;
 using Xunit;
 using MainActivity = BlindsAreUp.Android.MainActivity;
 
@@ -104,6 +107,33 @@ public class AndroidPlatformTests
         });
 
         Assert.Equal(new[] { true, true }, shown);
+        Assert.Empty(errors);
+    }
+
+    /// <summary>
+    /// A Yes/No question with a view of its own (or custom buttons) answers true for Yes and
+    /// false for No.
+    /// </summary>
+    [Fact]
+    public void YesNoDialogWithAViewAnswersTrueForYesAndFalseForNo()
+    {
+        var answers = new List<bool>();
+        var errors = AppStartTests.RunAppLoggingErrors(async app =>
+        {
+            foreach (var button in new[] { "Yes", "No" })
+            {
+                var box = new XMessageBox { DialogView = new XTextView("Remove the sound?"), Buttons = XMessageBoxButtons.YesNo, CustomButtons = new[] { "Help" } };
+                var answer = box.ShowAsync();
+                AlertDialog dialog = null;
+                await AppStartTests.Until(() => (dialog = (AlertDialog)typeof(AndroidMessageBox).GetField("_currentDialog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)) != null);
+                var tapped = ((XViewHostControl)dialog.View).XView.ChildViewWithText(button, true);
+                tapped.Notify(new XViewUIEventArgs(tapped, XViewUIEventType.Click, XMouseButton.Left, Point.Empty));
+                await AppStartTests.Until(() => answer.IsCompleted);
+                answers.Add(await answer);
+            }
+        });
+
+        Assert.Equal(new[] { true, false }, answers);
         Assert.Empty(errors);
     }
 

@@ -261,9 +261,9 @@ namespace XLibAndroid.Native.Views
                 }
                 else if (_xMessageBox.Buttons == XMessageBoxButtons.YesNo)
                 {
-                    buttons.Add("Yes");
-                    _xMessageBox.CustomCancelButtonIndex = start++;
                     buttons.Add("No");
+                    _xMessageBox.CustomCancelButtonIndex = start++;
+                    buttons.Add("Yes");
                     _xMessageBox.CustomAcceptButtonIndex = start++;
                 }
             }

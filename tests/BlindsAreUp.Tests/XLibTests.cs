@@ -1,5 +1,6 @@
 using XLib;
 using XLib.Services;
+using XLib.Views;
 using Xunit;
 
 // The tests share XPlatform's static state and the Android stand-in's main looper: one at a time.
@@ -63,5 +64,26 @@ public class XLibTests
         {
             System.Globalization.CultureInfo.CurrentCulture = saved;
         }
+    }
+
+    /// <summary>
+    /// With item selection off, the app handles the clicks on the list's items itself.
+    /// </summary>
+    [Fact]
+    public void XListViewReportsEachClickOnAnItem()
+    {
+        var clicked = new List<string>();
+        AppStartTests.RunApp(app =>
+        {
+            var list = new XListView { EnableItemSelection = false };
+            list.AddItem(new XTextView("Game 1"));
+            var second = list.AddItem(new XTextView("Game 2"));
+            list.ItemClicked += (s, e) => clicked.Add(e.View.Text);
+            for (int tap = 0; tap < 2; tap++)
+                second.Notify(new XViewUIEventArgs(second, XViewUIEventType.Click, XMouseButton.Left, default));
+            return -1;
+        });
+
+        Assert.Equal(new[] { "Game 2", "Game 2" }, clicked);
     }
 }

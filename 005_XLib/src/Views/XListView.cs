@@ -387,9 +387,9 @@ namespace XLib.Views
 		public event EventHandler<XViewUIEventArgs> ItemSelected;
 		public event EventHandler<XViewUIEventArgs> ItemDeselected;
 		/// <summary>
-		/// Declared without event or public, so only code in this class can use ItemClicked.
+		/// Raised for each click on an item, also where item selection is disabled.
 		/// </summary>
-		EventHandler<XViewUIEventArgs> ItemClicked;
+		public event EventHandler<XViewUIEventArgs> ItemClicked;
 
 		protected virtual void OnItemSelected(XView view)
 		{

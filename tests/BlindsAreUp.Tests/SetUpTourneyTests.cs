@@ -191,4 +191,33 @@ public class SetUpTourneyTests
         Assert.Empty(errors);
         Assert.Contains(values, v => v > 0);
     }
+
+    // ---- Chip list (XChipList) ----
+
+    [Fact]
+    public void ChipAddedBeforeTheEndIsAnnouncedBeforeItIsMoved()
+    {
+        var chips = new BrameVan.BlindsAreUp.Models.Chips.XChipList();
+        chips.AddDefaultChips(5, 10);
+        var events = new List<System.Collections.Specialized.NotifyCollectionChangedEventArgs>();
+        chips.CollectionChanged += (s, e) => events.Add(e);
+        // A view bound to the list replays each change at its index, as an ObservableCollection's
+        // subscriber does.
+        var bound = chips.ToList();
+        chips.AddDefaultChips(1);
+        foreach (var e in events)
+        {
+            var item = (BrameVan.BlindsAreUp.Models.Chips.XChip)(e.NewItems ?? e.OldItems)[0];
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+                bound.Insert(e.NewStartingIndex, item);
+            else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Move && e.OldStartingIndex < bound.Count)
+            {
+                bound.RemoveAt(e.OldStartingIndex);
+                bound.Insert(e.NewStartingIndex, item);
+            }
+        }
+
+        Assert.Equal(System.Collections.Specialized.NotifyCollectionChangedAction.Add, events[0].Action);
+        Assert.Equal(chips.ToList(), bound);
+    }
 }

@@ -419,6 +419,9 @@ namespace BrameVan.BlindsAreUp.Models.Chips
 				}
 			}
 
+			// Subscribers hear of the change before the moves that sorting it makes.
+			base.OnCollectionChanged(e);
+
 			// Skipping Move is required: SortChips uses Move, and sorting again on its own moves
 			// would recurse.
 			if (e.Action != NotifyCollectionChangedAction.Move)
@@ -431,8 +434,6 @@ namespace BrameVan.BlindsAreUp.Models.Chips
 			{
 				Save(XPlatform.AppSettings(true));
 			}
-
-			base.OnCollectionChanged(e);
 		}
 
 		private void Chip_PropertyChanged(object sender, PropertyChangedEventArgs e)

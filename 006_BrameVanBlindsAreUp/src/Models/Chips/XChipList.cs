@@ -431,6 +431,9 @@ namespace BrameVan.BlindsAreUp.Models.Chips
                 }
             }
 
+            // Subscribers hear of the change before the moves that sorting it makes.
+            base.OnCollectionChanged(e);
+
             // Moves are skipped because SortChips itself moves chips, which would otherwise
             // recurse.
             if (e.Action != NotifyCollectionChangedAction.Move)
@@ -443,8 +446,6 @@ namespace BrameVan.BlindsAreUp.Models.Chips
                 if (_saveAndRestoreChanges)
                     Save(XPlatform.AppSettings());
             }
-
-            base.OnCollectionChanged(e);
         }
 
         void Chip_PropertyChanged(object sender, PropertyChangedEventArgs e)

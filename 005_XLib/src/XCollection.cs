@@ -165,11 +165,11 @@ public class XCollection<T> : System.Collections.Generic.ICollection<T>
     /// <returns></returns>
     public System.Collections.Generic.IEnumerator<T> GetEnumerator()
     {
-        // Without a maintained safe copy, this enumerates the internal list directly and takes no
-        // lock.
+        // Without a maintained safe copy, this enumerates a copy taken under the lock, so other
+        // threads may add or remove items meanwhile.
         if (!MaintainSafeCopy)
         {
-            return _list.GetEnumerator();
+            return OwnSafeCopy().GetEnumerator();
         }
 
         // The cached snapshot is returned until the next mutation, so enumeration sees a fixed set

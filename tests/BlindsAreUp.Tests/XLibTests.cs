@@ -10,6 +10,25 @@ namespace BlindsAreUp.Tests;
 
 public class XLibTests
 {
+    // XCollection, XDelayedTask and XObjectBindings across threads.
+
+    [Fact]
+    public void XCollectionEnumerationGoesOnWhileAnotherThreadAdds()
+    {
+        var chips = new XCollection<int> { 5, 25, 100 };
+        var seen = new List<int>();
+
+        foreach (var chip in chips)
+        {
+            if (seen.Count == 0)
+                Task.Run(() => chips.Add(500)).Wait();
+            seen.Add(chip);
+        }
+
+        Assert.Equal(new[] { 5, 25, 100 }, seen);
+        Assert.Equal(4, chips.Count);
+    }
+
     [Fact]
     public void XDecimalMoneyKeepsTwoPlacesAndRoundsHalfAwayFromZero()
     {

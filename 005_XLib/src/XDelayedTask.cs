@@ -156,8 +156,7 @@ namespace XLib
         {
             if (_started)
             {
-                // On a pool thread the post-to-background branch in RunAction is not taken, and
-                // passing true sends the action to the UI thread.
+                // Passing true runs the action on the UI thread, and this pool thread waits for it.
                 await Task.Run(() => RunAction(true));
             }
         }
@@ -180,18 +179,13 @@ namespace XLib
                 return;
             }
 
-            // Either the RunOnUIThread property or the runOnUIThread argument selects this branch,
-            // and the argument is also passed through to XObject.RunOnUIThread here.
+            // Either the RunOnUIThread property or the runOnUIThread argument selects this branch.
+            // On the UI thread, or when the argument asks for it, the action runs (or is waited
+            // for) before this returns; only a call from another thread without the argument, such
+            // as the timer's, posts it.
             if (RunOnUIThread || runOnUIThread)
             {
-                XObject.RunOnUIThread(_action, runOnUIThread);
-                return;
-            }
-            else if (XObject.OnUIThread && !runOnUIThread)
-            {
-                // Called on the UI thread without asking for the UI thread, the action is moved to
-                // a background thread instead of running inline.
-                XObject.PostToBackgroundThread(_action);
+                XObject.RunOnUIThread(_action, runOnUIThread || XObject.OnUIThread);
                 return;
             }
 

@@ -30,6 +30,30 @@ public class XLibTests
     }
 
     [Fact]
+    public void XDelayedTaskRunNowOnTheUIThreadRunsThePendingActionBeforeReturning()
+    {
+        // As the app flushes its pending save when it pauses, and the sidebars their positions.
+        bool saveRan = false, layoutRan = false;
+        AppStartTests.RunApp(app =>
+        {
+            int ui = Environment.CurrentManagedThreadId;
+            int? savedOn = null, laidOutOn = null;
+            var save = new XDelayedTask(() => savedOn = Environment.CurrentManagedThreadId, 60000);
+            var layout = new XDelayedTask(() => laidOutOn = Environment.CurrentManagedThreadId, 60000, runOnUIThread: true);
+            save.Start();
+            layout.Start();
+            save.RunNowIfPending();
+            layout.RunNow();
+            saveRan = savedOn == ui;
+            layoutRan = laidOutOn == ui;
+            return -1;
+        });
+
+        Assert.True(saveRan);
+        Assert.True(layoutRan);
+    }
+
+    [Fact]
     public void XDecimalMoneyKeepsTwoPlacesAndRoundsHalfAwayFromZero()
     {
         XDecimal<DecimalParams2> buyIn = 10.005;

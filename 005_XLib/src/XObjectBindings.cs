@@ -76,7 +76,7 @@ namespace XLib
 			// update through the target's handler.
 			try
 			{
-				_bindingsInProgress.Add(binding);
+				lock (_bindings) _bindingsInProgress.Add(binding);
 				binding.SetTargetProperty();
 			} catch (Exception e)
 			{
@@ -85,7 +85,7 @@ namespace XLib
 			finally
 			{
 				// Removed in finally so a failing push does not leave the binding muted for good.
-				_bindingsInProgress.Remove(binding);
+				lock (_bindings) _bindingsInProgress.Remove(binding);
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace XLib
 
 			try
 			{
-				_bindingsInProgress.Add(binding);
+				lock (_bindings) _bindingsInProgress.Add(binding);
 				// Still marked in progress, so a property set inside the action does not re-enter
 				// this same binding.
 				if (runOnceImmediately)
@@ -127,7 +127,7 @@ namespace XLib
 			}
 			finally
 			{
-				_bindingsInProgress.Remove(binding);
+				lock (_bindings) _bindingsInProgress.Remove(binding);
 			}
 		}
 
@@ -266,8 +266,11 @@ namespace XLib
 				}
 
 				// Skips a binding whose own write caused this change.
-				if (_bindingsInProgress.Contains(binding))
-					continue;
+				lock (_bindings)
+				{
+					if (_bindingsInProgress.Contains(binding))
+						continue;
+				}
 
 				if (binding.BindingType == XObjectBindingType.TwoWay ||
 					binding.BindingType == XObjectBindingType.OneWayToTarget)
@@ -277,7 +280,7 @@ namespace XLib
 					{
 						try
 						{
-							_bindingsInProgress.Add(binding);
+							lock (_bindings) _bindingsInProgress.Add(binding);
 							if (binding.Action == null)
 							{
 								binding.SetTargetProperty();
@@ -298,7 +301,7 @@ namespace XLib
 						}
 						finally
 						{
-							_bindingsInProgress.Remove(binding);
+							lock (_bindings) _bindingsInProgress.Remove(binding);
 						}
 					}
 				}
@@ -326,8 +329,11 @@ namespace XLib
 					n++;
 				}
 
-				if (_bindingsInProgress.Contains(binding))
-					continue;
+				lock (_bindings)
+				{
+					if (_bindingsInProgress.Contains(binding))
+						continue;
+				}
 
 				if (binding.BindingType == XObjectBindingType.TwoWay ||
 					binding.BindingType == XObjectBindingType.OneWayToSource)
@@ -340,7 +346,7 @@ namespace XLib
 					{
 						try
 						{
-							_bindingsInProgress.Add(binding);
+							lock (_bindings) _bindingsInProgress.Add(binding);
 							binding.SetSourceProperty();
 						}
 						catch (Exception ex)
@@ -349,7 +355,7 @@ namespace XLib
 						}
 						finally
 						{
-							_bindingsInProgress.Remove(binding);
+							lock (_bindings) _bindingsInProgress.Remove(binding);
 						}
 					}
 				}

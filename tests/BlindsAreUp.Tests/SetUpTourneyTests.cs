@@ -220,4 +220,33 @@ public class SetUpTourneyTests
         Assert.Equal(System.Collections.Specialized.NotifyCollectionChangedAction.Add, events[0].Action);
         Assert.Equal(chips.ToList(), bound);
     }
+
+    // ---- Run Tourney clock reset, schedule file import, chip calculator values ----
+
+    [Fact]
+    public void ResetLevelKeepsTheTournamentStartedAndItsStartTime()
+    {
+        DateTime firstStart = default, afterRestart = default;
+        bool startedAfterReset = false, startedAfterTournamentReset = true;
+        var errors = RunAppLoggingErrors(async app =>
+        {
+            var blinds = app.BlindsModel;
+            blinds.UserStartPause();
+            firstStart = blinds.TournamentStartUtc;
+            await Task.Delay(100);
+            // The Reset box's "Reset Level" on a running clock, then the start button again.
+            blinds.UserResetLevel();
+            startedAfterReset = blinds.TournamentStarted;
+            blinds.UserStartPause();
+            afterRestart = blinds.TournamentStartUtc;
+            // "Reset Tournament" still resets it.
+            blinds.UserResetTournament();
+            startedAfterTournamentReset = blinds.TournamentStarted;
+        });
+
+        Assert.Empty(errors);
+        Assert.True(startedAfterReset);
+        Assert.Equal(firstStart, afterRestart);
+        Assert.False(startedAfterTournamentReset);
+    }
 }

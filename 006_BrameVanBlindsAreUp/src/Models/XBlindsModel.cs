@@ -1107,7 +1107,6 @@ namespace BrameVan.BlindsAreUp.Models
         public void reset()
         {
             IsOnBreak = false;
-            _tournamentStarted = false;
             // This is checked before pauseTimer: a full reset needs the clock stopped with the
             // full level time left. It is checked after IsOnBreak is cleared, so level time is
             // compared.
@@ -1115,10 +1114,11 @@ namespace BrameVan.BlindsAreUp.Models
 
             pauseTimer();
 
-            // The first reset only restarts the level. A second reset while still untouched resets
-            // the whole tournament.
+            // The first reset only restarts the level, and the tournament stays started. A second
+            // reset while still untouched resets the whole tournament.
             if (resetIsReset)
             {
+                _tournamentStarted = false;
                 InitTournamentStartTimeUtc(DateTime.MinValue);
                 CurrentLevel = 1;
                 PayoutCalculatorModel.ResetCounts();

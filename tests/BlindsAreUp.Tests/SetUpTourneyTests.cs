@@ -249,4 +249,28 @@ public class SetUpTourneyTests
         Assert.Equal(firstStart, afterRestart);
         Assert.False(startedAfterTournamentReset);
     }
+
+    [Fact]
+    public void ImportedOlderFileAppliesItsLegacySidebarFlags()
+    {
+        string summary = null;
+        (string, string) positions = default;
+        var errors = RunAppLoggingErrors(app =>
+        {
+            var blinds = app.BlindsModel;
+            // An older app's schedule file: only the show/hide flags, no sidebar positions.
+            var path = Path.Combine(XPlatform.FileSystem.PrivateAppStoragePath, "OldSidebars.txt");
+            File.WriteAllText(path, "Name,\"Old Game\"\r\nDescription,\"\"\r\nShowChipSet,False\r\nShowHandRankings,True\r\n");
+            var loaded = ScheduleOps.ScheduleFromText(path, XCsvFile.Load(path, false).Lines, e => { });
+            summary = loaded.ModelSettings.DisplaySettingsSummary();
+            ScheduleOps.LoadSettings(loaded, blinds, new SettingsSelectionImport(blinds));
+            positions = (blinds.SidebarModel.ChipSetPosition.ToString(), blinds.SidebarModel.HandRankingsPosition.ToString());
+            return -1;
+        });
+
+        Assert.Empty(errors);
+        Assert.Contains("Chip Set Sidebar: None", summary);
+        Assert.Contains("Poker Hand Rankings Sidebar: Right", summary);
+        Assert.Equal(("None", "Right"), positions);
+    }
 }

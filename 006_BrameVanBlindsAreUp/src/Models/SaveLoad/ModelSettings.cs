@@ -728,10 +728,10 @@ namespace BrameVan.BlindsAreUp.Models.SaveLoad
                     if (newFieldName != null)
                     {
                         // A legacy true flag becomes a right-sidebar position and false becomes
-                        // None. It is stored straight into Sidebars.Values without setting
-                        // Sidebars.HasSettings, so the converted value is applied or summarised
-                        // only once some other Sidebars field has been read.
+                        // None. It is stored straight into Sidebars.Values, and Sidebars.HasSettings
+                        // is set so the converted value is applied and summarised.
                         Sidebars.Values[newFieldName] = (bool)oValue ? SidebarPosition.Right : SidebarPosition.None;
+                        Sidebars.HasSettings = true;
                     }
                 }
                 // Returns true even after an error, so the caller treats the line as recognised

@@ -273,4 +273,19 @@ public class SetUpTourneyTests
         Assert.Contains("Poker Hand Rankings Sidebar: Right", summary);
         Assert.Equal(("None", "Right"), positions);
     }
+
+    [Fact]
+    public void PlainChipCalcValuesTakeTheManualStackInACopy()
+    {
+        // A manual starting stack (automatic calculation off) copied into a plain values object.
+        var source = new XStartingStackCalculatorValues { AutoCalcStartingStack = false };
+        source.StartingStackChipValues[0] = 25;
+        source.StartingStackChipCounts[0] = 8;
+        var copy = new XStartingStackCalculatorValues();
+        copy.CopyChipCalcValuesFrom(source);
+
+        Assert.False(copy.AutoCalcStartingStack);
+        Assert.Equal(source.StartingStackChipValues, copy.StartingStackChipValues);
+        Assert.Equal(source.StartingStackChipCounts, copy.StartingStackChipCounts);
+    }
 }

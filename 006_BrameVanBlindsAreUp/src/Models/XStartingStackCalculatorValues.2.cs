@@ -56,17 +56,16 @@ namespace BrameVan.BlindsAreUp.Models
             // anyway.
             if (!AutoCalcStartingStack)
             {
-                // Only a full model holds the arrays being copied and can recalculate, so a plain
-                // values object just takes the settings.
+                // Copy the chip values and counts.
+                for (int ci = 0; ci < 9; ci++)
+                {
+                    StartingStackChipValues[ci] = otherChipCalcValues.StartingStackChipValues[ci];
+                    StartingStackChipCounts[ci] = otherChipCalcValues.StartingStackChipCounts[ci];
+                }
+                // Only a full model can recalculate.
                 var thisModel = this as XStartingStackCalculatorModel;
                 if (thisModel != null)
                 {
-                    // Copy the chip values and counts.
-                    for (int ci = 0; ci < 9; ci++)
-                    {
-                        StartingStackChipValues[ci] = otherChipCalcValues.StartingStackChipValues[ci];
-                        StartingStackChipCounts[ci] = otherChipCalcValues.StartingStackChipCounts[ci];
-                    }
                     thisModel.Recalc();
                 }
             }

@@ -31,8 +31,8 @@ public class XStartingStackCalculatorValues : XObject {
 
     /// <summary>
     /// Copies the settings first, then the twelve chip values and counts only when auto-calculation
-    /// is off, because then the manual stack must come across too. When the target is a plain
-    /// values object, the settings alone are copied.
+    /// is off, because then the manual stack must come across too. A plain values object takes
+    /// them as well; only a calculator model recalculates.
     /// </summary>
     public void CopyChipCalcValuesFrom(XStartingStackCalculatorValues other) {
         if( !other.AssertNotNull("otherChipCalcValues", "CopyChipCalcValuesFrom") )
@@ -46,15 +46,15 @@ public class XStartingStackCalculatorValues : XObject {
         ChipCountWeight = other.ChipCountWeight;
 
         if( !AutoCalcStartingStack ) {
-            // Only a calculator model holds a recalculation step, so the arrays are copied and
-            // recomputed only on that subtype.
+            // Both arrays have fixed length 12, so indexes 0 to 11 are always in range on
+            // either side.
+            for( int i = 0; i < 12; i++ ) {
+                StartingStackChipValues[i] = other.StartingStackChipValues[i];
+                StartingStackChipCounts[i] = other.StartingStackChipCounts[i];
+                }
+            // Only a calculator model holds a recalculation step, so only that subtype is
+            // recomputed.
             if( this is XStartingStackCalculatorModel ssc ) {
-                // Both arrays have fixed length 12, so indexes 0 to 11 are always in range on
-                // either side.
-                for( int i = 0; i < 12; i++ ) {
-                    StartingStackChipValues[i] = other.StartingStackChipValues[i];
-                    StartingStackChipCounts[i] = other.StartingStackChipCounts[i];
-                    }
                 ssc.Recalc();
                 }
             }

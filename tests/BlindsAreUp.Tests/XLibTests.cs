@@ -10,7 +10,7 @@ namespace BlindsAreUp.Tests;
 
 public class XLibTests
 {
-    // XCollection, XDelayedTask and XObjectBindings across threads.
+    // XCollection and XDelayedTask across threads.
 
     [Fact]
     public void XCollectionEnumerationGoesOnWhileAnotherThreadAdds()

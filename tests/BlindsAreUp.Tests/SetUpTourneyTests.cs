@@ -8,6 +8,7 @@ using BrameVan.BlindsAreUp.Models.SaveLoad;
 using BrameVan.BlindsAreUp.ViewModels;
 using BrameVan.BlindsAreUp.Views.Chips;
 using BrameVan.BlindsAreUp.Views.Pages;
+using BrameVan.BlindsAreUp.Views.Pages.SetUpTourney.Parts.Schedule;
 using XLib;
 using XLib.Views;
 using XLibAndroid.Native;
@@ -287,5 +288,39 @@ public class SetUpTourneyTests
         Assert.False(copy.AutoCalcStartingStack);
         Assert.Equal(source.StartingStackChipValues, copy.StartingStackChipValues);
         Assert.Equal(source.StartingStackChipCounts, copy.StartingStackChipCounts);
+    }
+
+    [Fact]
+    public void GeneratorRefusingAStackBelowTheSmallestChipLeavesThePageReadyForTheNextRun()
+    {
+        string refusal = null;
+        bool savableAfterRefusal = true, savableAfterFix = false;
+        var errors = RunAppLoggingErrors(async app =>
+        {
+            var pages = app.MainAppView.ControlsViewModel;
+            pages.NavigateTo(XPageViewType.ScheduleGenerator);
+            XView Find(string text) => Views((XView)pages.CurrentView).FirstOrDefault(v => v.Text == text && v.Visible);
+            await Until(() => Find("Save & Edit")?.Enabled == true);
+            var list = Views((XView)pages.CurrentView).OfType<XBlindListView>().First();
+            // The user overrides the stack with 0 and generates: the generator gives no schedule.
+            ((XCheckboxView)Find("Override stack size")).Checked = true;
+            var stack = Views((XView)pages.CurrentView).OfType<XNumericUpDownInt>().First();
+            var tourneyStack = stack.Value;
+            stack.Value = 0;
+            Tap(Find("Generate"));
+            await Until(() => list.EmptyListMessage != "\nWorking...");
+            refusal = list.EmptyListMessage;
+            savableAfterRefusal = Find("Save & Edit").Enabled;
+            // Putting the stack back and generating again gives a schedule that can be saved.
+            stack.Value = tourneyStack;
+            Tap(Find("Generate"));
+            await Until(() => Find("Save & Edit").Enabled);
+            savableAfterFix = Find("Save & Edit").Enabled;
+        });
+
+        Assert.Empty(errors);
+        Assert.Contains("Smallest Chip", refusal);
+        Assert.False(savableAfterRefusal);
+        Assert.True(savableAfterFix);
     }
 }

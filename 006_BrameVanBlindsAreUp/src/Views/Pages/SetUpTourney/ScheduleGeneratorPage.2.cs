@@ -264,15 +264,18 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
       {
         var schedule = ScheduleGenerator.CalculateSchedule();
         // The generated schedule copies the current schedule's display formatting, so its values
-        // display the way the saved schedule will.
-        schedule.FormatChipValuesAsCurrency = BlindsModel.BlindSchedule.FormatChipValuesAsCurrency;
-        schedule.FormatChipValuesAs100ths = BlindsModel.BlindSchedule.FormatChipValuesAs100ths;
+        // display the way the saved schedule will. Parameters the generator refuses give no schedule.
+        if (schedule != null)
+        {
+            schedule.FormatChipValuesAsCurrency = BlindsModel.BlindSchedule.FormatChipValuesAsCurrency;
+            schedule.FormatChipValuesAs100ths = BlindsModel.BlindSchedule.FormatChipValuesAs100ths;
+        }
 
         XObject.RunOnUIThread(() =>
        {
          SuspendLayout ();
          _blindListView.NormalItemBackColor = _blindListView.DefaultNormalItemBackColor;
-         _blindListView.EmptyListMessage = "\nNo Levels!";
+         _blindListView.EmptyListMessage = schedule == null ? "\n" + ScheduleGenerator.ErrorMessage : "\nNo Levels!";
          // Cleared first so the list rebuilds even when the assigned schedule is the same object.
          _blindListView.Schedule = null;
          _blindListView.Schedule = schedule;
@@ -282,7 +285,8 @@ namespace BrameVan.BlindsAreUp.Views.Pages.SetUpTourney
          // Generate stays disabled until a parameter change calls NeedToGenerate, so the same
          // inputs are not recalculated.
          EnableParametersView (true);
-         _btnSaveAndEdit.Enabled = true;
+         // Without a schedule there is nothing to save.
+         _btnSaveAndEdit.Enabled = schedule != null;
          ResumeLayout ();
          _flagGenerating.AssignFalse ();
        });

@@ -311,16 +311,19 @@ public class ScheduleGeneratorPage : XPageBaseView
             var schedule = ScheduleGenerator.CalculateSchedule();
 
             // The generated schedule copies the live schedule's display formats so chip values
-            // look the same as in the tournament.
-            schedule.FormatChipValuesAsCurrency = BlindsModel.BlindSchedule.FormatChipValuesAsCurrency;
-            schedule.FormatChipValuesAs100ths = BlindsModel.BlindSchedule.FormatChipValuesAs100ths;
+            // look the same as in the tournament. Parameters the generator refuses give no schedule.
+            if (schedule != null)
+            {
+                schedule.FormatChipValuesAsCurrency = BlindsModel.BlindSchedule.FormatChipValuesAsCurrency;
+                schedule.FormatChipValuesAs100ths = BlindsModel.BlindSchedule.FormatChipValuesAs100ths;
+            }
 
             XObject.RunOnUIThread(() =>
             {
                 SuspendLayout();
 
                 _blindListView.NormalItemBackColor = _blindListView.DefaultNormalItemBackColor;
-                _blindListView.EmptyListMessage = "\nNo Levels!";
+                _blindListView.EmptyListMessage = schedule == null ? "\n" + ScheduleGenerator.ErrorMessage : "\nNo Levels!";
                 // Schedule is set to null first so the list rebuilds even if the new object counts
                 // as equal to the old one.
                 _blindListView.Schedule = null;
@@ -330,7 +333,8 @@ public class ScheduleGeneratorPage : XPageBaseView
                 _blindListView.SetGrayLevels(ScheduleGenerator.TargetNumberOfLevels + 1);
                 EnableParametersView(true);
                 // Generate stays disabled after a run and comes back only through NeedToGenerate.
-                _btnSaveAndEdit.Enabled = true;
+                // Without a schedule there is nothing to save.
+                _btnSaveAndEdit.Enabled = schedule != null;
 
                 ResumeLayout();
                 // The flag is cleared last, after the UI is restored. If CalculateSchedule throws,
